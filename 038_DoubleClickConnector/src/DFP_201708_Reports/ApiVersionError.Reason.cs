@@ -1,0 +1,13 @@
+using System;
+using System.Xml.Serialization;
+using System.CodeDom.Compiler;
+using System.Xml;
+
+namespace DoubleClickConnector.DFP_201708_Reports {
+    [GeneratedCode("System.Xml", "4.7.2102.0"), Serializable()]
+    [XmlType(TypeName="ApiVersionError.Reason", Namespace="https://www.google.com/apis/ads/publisher/v201708")]
+    public enum ApiVersionErrorReason {
+        UPDATE_TO_NEWER_VERSION,
+        UNKNOWN,
+    }
+}
