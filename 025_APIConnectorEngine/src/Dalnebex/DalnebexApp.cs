@@ -5,7 +5,6 @@ using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using APIConnectorInterfaces;
-using APIConnectorInterfaces.Helpers.Misc;
 using APIConnectorInterfaces.Interfaces;
 using APIConnectorInterfaces.Interfaces.Connector_Interfaces;
 using APIConnectorInterfaces.Licensing;

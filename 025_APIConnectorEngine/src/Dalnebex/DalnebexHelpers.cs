@@ -11,8 +11,7 @@ using System.Net.NetworkInformation;
 using System.Security.Cryptography;
 using APIConnectorInterfaces;
 using APIConnectorInterfaces.Exceptions;
-using APIConnectorInterfaces.Helpers.Encryption;
-using APIConnectorInterfaces.Helpers.Injected;
+using static APIConnectorInterfaces.Helpers.Injected;
 using APIConnectorInterfaces.Interfaces;
 
 namespace APIConnectorEngine.Dalnebex

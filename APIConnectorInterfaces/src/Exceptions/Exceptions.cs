@@ -1,0 +1,49 @@
+using System;
+
+namespace APIConnectorInterfaces.Exceptions
+{
+    /// <summary>
+    /// An error raised by a connector or the framework; Sender is the object (or type) that raised it.
+    /// </summary>
+    public class APIConnectorException : Exception
+    {
+        public APIConnectorException(string message, object sender, Exception innerException = null, AdditionalInfo additionalInfo = null)
+            : base(message, innerException)
+        {
+            Sender = sender;
+            AdditionalInfo = additionalInfo;
+        }
+
+        public APIConnectorException(string message, object sender, AdditionalInfo additionalInfo)
+            : this(message, sender, null, additionalInfo)
+        {
+        }
+
+        public object Sender { get; }
+        public AdditionalInfo AdditionalInfo { get; }
+    }
+
+    /// <summary>
+    /// An error of the engine itself.
+    /// </summary>
+    public class DalnebexException : APIConnectorException
+    {
+        public DalnebexException(string message, Exception innerException = null) : base(message, null, innerException)
+        {
+        }
+    }
+
+    public class APIConnectorLicenceException : APIConnectorException
+    {
+        public APIConnectorLicenceException(string message, object sender) : base(message, sender)
+        {
+        }
+    }
+
+    public class FileSystemAccessPreventedAPIConnectorException : APIConnectorException
+    {
+        public FileSystemAccessPreventedAPIConnectorException(string message, object sender) : base(message, sender)
+        {
+        }
+    }
+}

@@ -1,0 +1,183 @@
+using System;
+using System.Collections.Specialized;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Security.Cryptography;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading;
+using System.Xml;
+
+namespace APIConnectorInterfaces.Helpers
+{
+    public static class Env
+    {
+        public static bool IsRunningOnMono()
+        {
+            return Type.GetType("Mono.Runtime") != null;
+        }
+
+        /// <summary>
+        /// True when the program's folder is on a network share.
+        /// </summary>
+        public static bool IsRunningFromNetworkDrive()
+        {
+            var baseDir = AppDomain.CurrentDomain.BaseDirectory;
+            return baseDir.StartsWith(@"\\") || new DriveInfo(Path.GetPathRoot(baseDir)).DriveType == DriveType.Network;
+        }
+
+        public static string GetOsIndependentNewLines(int count)
+        {
+            return string.Concat(Enumerable.Repeat(Environment.NewLine, count));
+        }
+    }
+
+    public static class Security
+    {
+        private const string NONCE_CHARS = "abcdefghijklmnopqrstuvwxyzABCDEFGHIJKLMNOPQRSTUVWXYZ0123456789";
+        private static RandomNumberGenerator _rng;
+
+        private static RandomNumberGenerator Rng => _rng ?? (_rng = RandomNumberGenerator.Create());
+
+        public static string GenerateNonce(int numberOfCharacters)
+        {
+            var bytes = new byte[numberOfCharacters];
+            lock (NONCE_CHARS)
+            {
+                Rng.GetBytes(bytes);
+            }
+            return new string(bytes.Select(b => NONCE_CHARS[b % NONCE_CHARS.Length]).ToArray());
+        }
+
+        public static string FIPS_Base64SHA1Digest(string input)
+        {
+            using (var sha = SHA1.Create())
+            {
+                return Convert.ToBase64String(sha.ComputeHash(Encoding.UTF8.GetBytes(input)));
+            }
+        }
+
+        /// <summary>
+        /// A hex SHA-256 of the UTF-8 text: stable across runs, so it names mutexes and cache keys.
+        /// </summary>
+        public static string Hash(string input)
+        {
+            using (var sha = SHA256.Create())
+            {
+                return string.Concat(sha.ComputeHash(Encoding.UTF8.GetBytes(input)).Select(b => b.ToString("x2")));
+            }
+        }
+
+        /// <summary>
+        /// Releases the random number generator; it is made again when next needed.
+        /// </summary>
+        public static void Cleanup()
+        {
+            lock (NONCE_CHARS)
+            {
+                _rng?.Dispose();
+                _rng = null;
+            }
+        }
+    }
+
+    public static class Util
+    {
+        /// <summary>
+        /// A named mutex, visible to every process of the machine on Windows ("Global\" prefix).
+        /// </summary>
+        public static Mutex GetGloballyAccessibleMutex(string name)
+        {
+            return new Mutex(false, Env.IsRunningOnMono() ? name : @"Global\" + name);
+        }
+
+        /// <summary>
+        /// Copies every value of from into to, replacing values of the same name.
+        /// </summary>
+        public static void AddAcross(NameValueCollection from, NameValueCollection to)
+        {
+            foreach (string key in from.AllKeys)
+            {
+                to[key] = from[key];
+            }
+        }
+
+        public static string RemoveControlCharacters(string s)
+        {
+            return new string(s.Where(c => !char.IsControl(c)).ToArray());
+        }
+    }
+
+    public static class Files
+    {
+        /// <summary>
+        /// Reads a text file that another process may still have open for writing.
+        /// </summary>
+        public static string ReadTextFileEvenIfOpen(string path)
+        {
+            using (var fs = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete))
+            using (var sr = new StreamReader(fs))
+            {
+                return sr.ReadToEnd();
+            }
+        }
+    }
+
+    public static class Parsing
+    {
+        public static string FormatToPointDecimal(this double d)
+        {
+            return d.ToString(System.Globalization.CultureInfo.InvariantCulture);
+        }
+    }
+
+    public static class Exceptions
+    {
+        /// <summary>
+        /// The exception and the message of each type that failed to load, one per line.
+        /// </summary>
+        public static string ReflectionTypeLoadExceptionToString(this ReflectionTypeLoadException e)
+        {
+            var loaderErrors = e.LoaderExceptions.Where(x => x != null).Select(x => x.Message).Distinct();
+            return e.Message + Environment.NewLine + string.Join(Environment.NewLine, loaderErrors);
+        }
+    }
+
+    public static class StringHelpers
+    {
+        private static readonly Regex SENSITIVE_PARAMS = new Regex(
+            @"(?<=[?&](access_token|refresh_token|client_secret|api_key|apikey|key|password|token|code)=)[^&#]*",
+            RegexOptions.IgnoreCase | RegexOptions.Compiled);
+
+        /// <summary>
+        /// Hides the values of query parameters that carry secrets, e.g. ?access_token=abc becomes
+        /// ?access_token=CENSORED.
+        /// </summary>
+        public static string CensorCommonSensitiveUrlParams(this string url)
+        {
+            return url == null ? null : SENSITIVE_PARAMS.Replace(url, "CENSORED");
+        }
+    }
+
+    public class Xml
+    {
+        protected Xml() { }
+
+        /// <summary>
+        /// Drops the characters that XML 1.0 does not allow.
+        /// </summary>
+        public static string CleanInvalidXmlChars(string text)
+        {
+            return text == null ? null : new string(text.Where(c => XmlConvert.IsXmlChar(c) || char.IsSurrogate(c)).ToArray());
+        }
+
+        /// <summary>
+        /// An XmlDocument that never resolves external entities.
+        /// </summary>
+        public static XmlDocument CreateSafeXmlDocument()
+        {
+            return new XmlDocument { XmlResolver = null };
+        }
+    }
+}

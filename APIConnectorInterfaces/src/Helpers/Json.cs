@@ -1,0 +1,52 @@
+using System;
+using System.Data;
+using System.Xml;
+using Newtonsoft.Json;
+
+namespace APIConnectorInterfaces.Helpers
+{
+    public class Json
+    {
+        protected Json() { }
+
+        /// <summary>
+        /// Leaves the JSON as it is; connectors pass their own patcher when keys need fixing first.
+        /// </summary>
+        public static readonly Func<string, string> DEFAULT_JSON_PATCHER = json => json;
+
+        /// <summary>
+        /// Converts JSON to XML under a root element of the given name: each property becomes an
+        /// element and each array item a repeated element, e.g. {"a":[1,2]} gives
+        /// &lt;DATA&gt;&lt;a&gt;1&lt;/a&gt;&lt;a&gt;2&lt;/a&gt;&lt;/DATA&gt;. A top-level array becomes repeated "item" elements.
+        /// </summary>
+        public static XmlDocument JsonToXml(string json, string rootName, Func<string, string> troublesomeJSONKeyPatcher = null)
+        {
+            if (troublesomeJSONKeyPatcher != null)
+            {
+                json = troublesomeJSONKeyPatcher(json);
+            }
+            json = json.Trim();
+            if (json.StartsWith("["))
+            {
+                json = "{\"item\":" + json + "}";
+            }
+            return JsonConvert.DeserializeXmlNode(json, rootName);
+        }
+
+        /// <summary>
+        /// Undoes the escaping of names that are not valid XML, e.g. "_x0031_st" back to "1st".
+        /// </summary>
+        public static string RemoveAnyXmlSpecificNaming(string name)
+        {
+            return XmlConvert.DecodeName(name);
+        }
+
+        /// <summary>
+        /// The rows as a JSON array of objects, one property per column.
+        /// </summary>
+        public static string DataTableToJson(DataTable dt)
+        {
+            return JsonConvert.SerializeObject(dt, Newtonsoft.Json.Formatting.Indented);
+        }
+    }
+}

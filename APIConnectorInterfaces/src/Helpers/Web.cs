@@ -1,0 +1,83 @@
+using System;
+using System.Collections.Specialized;
+using System.IO;
+using System.Net;
+using System.Web;
+using APIConnectorInterfaces.Interfaces;
+
+namespace APIConnectorInterfaces.Helpers
+{
+    /// <summary>
+    /// Encoding and web request helpers. Requests go through the proxy that the global settings name.
+    /// </summary>
+    public class Web
+    {
+        protected Web() { }
+
+        public static string HtmlEncode(string s) => WebUtility.HtmlEncode(s);
+
+        public static string UrlEncode(string s) => s == null ? null : Uri.EscapeDataString(s);
+
+        /// <summary>
+        /// Parses "?a=1&amp;b=2"; the values are URL-decoded unless leaveEncoded is set.
+        /// </summary>
+        public static NameValueCollection ParseQueryString(string query, bool leaveEncoded)
+        {
+            if (!leaveEncoded)
+            {
+                return HttpUtility.ParseQueryString(query ?? "");
+            }
+            var nvc = new NameValueCollection();
+            foreach (var pair in (query ?? "").TrimStart('?').Split(new[] { '&' }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                var kv = pair.Split(new[] { '=' }, 2);
+                nvc.Add(kv[0], kv.Length > 1 ? kv[1] : "");
+            }
+            return nvc;
+        }
+
+        /// <summary>
+        /// The proxy from the global settings when UseProxy is on and an address is set, else none.
+        /// </summary>
+        public static IWebProxy GetProxy()
+        {
+            var cfg = Injected.GlobalSettingsMgr;
+            if (cfg == null || !cfg.UseProxy || string.IsNullOrEmpty(cfg.proxyAddress))
+            {
+                return null;
+            }
+            var address = cfg.proxyAddress.Contains("://") ? cfg.proxyAddress : "http://" + cfg.proxyAddress;
+            var proxy = new WebProxy(address, true);
+            if (!string.IsNullOrEmpty(cfg.proxyUsername))
+            {
+                proxy.Credentials = new NetworkCredential(cfg.proxyUsername, cfg.proxyPassword, cfg.proxyDomain);
+            }
+            return proxy;
+        }
+
+        public static HttpWebRequest CreateWebRequestWithProxyAndOtherDefaults(string url)
+        {
+            var w = (HttpWebRequest)WebRequest.Create(url);
+            w.Proxy = GetProxy();
+            w.UserAgent = CONSTS.ProductName;
+            w.CookieContainer = new CookieContainer();
+            w.AutomaticDecompression = DecompressionMethods.GZip | DecompressionMethods.Deflate;
+            return w;
+        }
+
+        /// <summary>
+        /// GETs url and returns the body; configure may change the request before it is sent.
+        /// </summary>
+        public static string HttpWebRequestGet(string url, CookieContainer cookies = null, Action<HttpWebRequest> configure = null)
+        {
+            var w = CreateWebRequestWithProxyAndOtherDefaults(url);
+            if (cookies != null) w.CookieContainer = cookies;
+            configure?.Invoke(w);
+            using (var response = w.GetResponse())
+            using (var reader = new StreamReader(response.GetResponseStream()))
+            {
+                return reader.ReadToEnd();
+            }
+        }
+    }
+}
