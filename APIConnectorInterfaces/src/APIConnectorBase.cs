@@ -1,11 +1,18 @@
 using System;
+using System.Collections.Specialized;
+using System.Net;
+using APIConnectorInterfaces.Exceptions;
+using APIConnectorInterfaces.Interfaces.Connector_Interfaces;
+using APIConnectorInterfaces.Interfaces.Connector_Services;
+using APIConnectorInterfaces.Tables_and_Data;
 
 namespace APIConnectorInterfaces
 {
     /// <summary>
-    /// The base class of every connector.
+    /// The base class of every connector. The engine makes one per connector and user, calls
+    /// Initialise (which builds the table set) and then OnRequestTable for each request.
     /// </summary>
-    public abstract class APIConnectorBase
+    public abstract class APIConnectorBase : IAPIConnector, IRequireACache
     {
         private const string HELP_ID_PREFIX = "helpid:";
         private const string HELP_ROOT_URL = "https://help.torlenor.invalid/";
@@ -20,6 +27,94 @@ namespace APIConnectorInterfaces
                 return HELP_ROOT_URL + helpId.Substring(HELP_ID_PREFIX.Length);
             }
             return helpId;
+        }
+
+        /// <summary>
+        /// The tables, made by PopulateTableSet.
+        /// </summary>
+        protected TableSet tableSet;
+
+        /// <summary>
+        /// The class name: the connector's DLL and folder are named after it.
+        /// </summary>
+        public string ConnectorId => GetType().Name;
+
+        public virtual string Name => ConnectorId;
+
+        public virtual string HelpUrl => "";
+
+        /// <summary>
+        /// False gives the connector a cache that keeps nothing.
+        /// </summary>
+        public virtual bool NeedCache => false;
+
+        protected IAPIConnectorServices HostServices { get; private set; }
+        protected IDataHelper DataHelper => HostServices.DataHelper;
+        protected IEncryptor Encryptor => HostServices.Encryptor;
+        protected ICache Cache => HostServices.Cache;
+        protected ILogger Logger => HostServices.Logger;
+
+        public abstract ePriceBand GetPriceBand();
+
+        public void Initialise(IAPIConnectorServices services)
+        {
+            HostServices = services;
+            tableSet = new TableSet();
+            PopulateTableSet(tableSet);
+        }
+
+        public TableSet GetTableSet() => tableSet;
+
+        protected abstract void PopulateTableSet(TableSet ts);
+
+        /// <summary>
+        /// Refuses a table whose special requirements the request does not meet, lets the connector
+        /// tweak the query, then hands the request to onRequestTable.
+        /// </summary>
+        public void OnRequestTable(RequestPackage r)
+        {
+            var table = tableSet.Find(r.TableName);
+            if (table != null && table.SpecialTableRequirements.Contains(eSpecialTableRequirement.NoSense) && HostServices.Environment.IsRunningIntegratedInSense)
+            {
+                throw new APIConnectorException($"Table {table.Name} is not available in Sense.", this);
+            }
+            if (table != null && table.SpecialTableRequirements.Contains(eSpecialTableRequirement.OnlyOnLocalhost) && !IsLocal(r.AdditionalRequestInfo?.UserHostAddress))
+            {
+                throw new APIConnectorException($"Table {table.Name} can only be requested from this machine.", this);
+            }
+            TweakQueryStringParameters(r.TableName, r.QueryParams);
+            onRequestTable(r);
+        }
+
+        public abstract void onRequestTable(RequestPackage r);
+
+        /// <summary>
+        /// Changes the query of a request before its parameters are read.
+        /// </summary>
+        protected virtual void TweakQueryStringParameters(string tableName, NameValueCollection queryParams)
+        {
+        }
+
+        protected void TrackAPICall(DateTime start, TrackingInfo trackingInfo)
+        {
+            HostServices.APICallTracker.TrackAPICall(start, trackingInfo);
+        }
+
+        /// <summary>
+        /// An HTML link opening in a new window, for table notes.
+        /// </summary>
+        protected static string buildLink(string url, string text)
+        {
+            return $"<a href='{url}' target='_blank'>{text}</a>";
+        }
+
+        /// <summary>
+        /// No address (a request not made over the network) counts as local.
+        /// </summary>
+        private static bool IsLocal(string userHostAddress)
+        {
+            IPAddress ip;
+            return string.IsNullOrEmpty(userHostAddress) || (IPAddress.TryParse(userHostAddress, out ip) && IPAddress.IsLoopback(ip));
         }
     }
 }

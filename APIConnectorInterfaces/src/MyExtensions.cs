@@ -77,6 +77,11 @@ namespace APIConnectorInterfaces
             dc.ExtendedProperties[RENDERER_KEY] = renderer;
         }
 
+        public static void EXT_SetRawDataMimeType(this DataTable dt, string mimeType)
+        {
+            dt.ExtendedProperties[RAW_MIME_TYPE_KEY] = mimeType;
+        }
+
         public static string EXT_GetRawDataMimeType(this DataTable dt)
         {
             return dt.ExtendedProperties[RAW_MIME_TYPE_KEY] as string;

@@ -40,6 +40,17 @@ namespace APIConnectorInterfaces.Exceptions
         }
     }
 
+    /// <summary>
+    /// A connector was asked for a table it does not offer; message says more when given.
+    /// </summary>
+    public class APIConnectorUnsupportedTableException : APIConnectorException
+    {
+        public APIConnectorUnsupportedTableException(object sender, string tableName, string message = null)
+            : base($"Table '{tableName}' is not supported." + (message == null ? "" : " " + message), sender)
+        {
+        }
+    }
+
     public class FileSystemAccessPreventedAPIConnectorException : APIConnectorException
     {
         public FileSystemAccessPreventedAPIConnectorException(string message, object sender) : base(message, sender)

@@ -30,6 +30,8 @@ namespace APIConnectorInterfaces.HTTP_and_Authorisation.OAuth2
         AuthorizationHeaderBearerToken,
         AuthorizationHeader_OAuthAccessTokenToken,
         QueryStringToken,
+        AccessTokenAsGetParam = QueryStringToken, QueryParameter = QueryStringToken, QueryString = QueryStringToken,
+        QueryStringOrPostBody = QueryStringToken, QueryStringParameter = QueryStringToken, URL_ARG = QueryStringToken,
     }
 
     public class OAuth2Token

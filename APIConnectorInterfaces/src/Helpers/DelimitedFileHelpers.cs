@@ -22,9 +22,9 @@ namespace APIConnectorInterfaces.Helpers
             return ToNVCs(ConvertDelimitedFileToDataTable(ReadLocalOrWebFile(path), ",", true, runMonoSafeSimpleVersion: true));
         }
 
-        public static IEnumerable<NameValueCollection> ConvertCSVLocalOrWebFileToEnumerableNVCs(string path)
+        public static IEnumerable<NameValueCollection> ConvertCSVLocalOrWebFileToEnumerableNVCs(string path, string fieldDelimiter = ",")
         {
-            return ToNVCs(ConvertDelimitedFileToDataTable(ReadLocalOrWebFile(path), ",", true, runMonoSafeSimpleVersion: false));
+            return ToNVCs(ConvertDelimitedFileToDataTable(ReadLocalOrWebFile(path), fieldDelimiter, true, runMonoSafeSimpleVersion: false));
         }
 
         /// <summary>

@@ -16,6 +16,8 @@ namespace APIConnectorInterfaces.Helpers
 
         public static string HtmlEncode(string s) => WebUtility.HtmlEncode(s);
 
+        public static string HtmlDecode(string s) => WebUtility.HtmlDecode(s);
+
         public static string UrlEncode(string s) => s == null ? null : Uri.EscapeDataString(s);
 
         /// <summary>

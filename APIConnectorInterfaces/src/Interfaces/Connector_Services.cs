@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Xml;
+using APIConnectorInterfaces.Exceptions;
 using APIConnectorInterfaces.HTTP_and_Authorisation;
 using APIConnectorInterfaces.HTTP_and_Authorisation.OAuth1;
 using APIConnectorInterfaces.HTTP_and_Authorisation.OAuth2;
@@ -64,6 +65,17 @@ namespace APIConnectorInterfaces.Interfaces.Connector_Services
     public interface IPathPermissionChecker
     {
         bool AllowedAccess(string path);
+    }
+
+    public static class PathPermissionCheckerExtensions
+    {
+        public static void ThrowExceptionIfAccessNotAllowed(this IPathPermissionChecker checker, string path)
+        {
+            if (!checker.AllowedAccess(path))
+            {
+                throw new FileSystemAccessPreventedAPIConnectorException($"Access to '{path}' is not permitted in this deployment.", checker);
+            }
+        }
     }
 
     public class PathPermissionChecker : IPathPermissionChecker
@@ -179,6 +191,14 @@ namespace APIConnectorInterfaces.Interfaces.Connector_Services
         public IEnumerator<string> GetEnumerator() => _values.GetEnumerator();
 
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+    }
+
+    /// <summary>
+    /// More about an API call, as one value of its TrackingInfo: the parts joined by spaces.
+    /// </summary>
+    public static class ExtraInfo
+    {
+        public static string Create(params string[] parts) => string.Join(" ", parts);
     }
 
     public interface IAPIUsageTracker

@@ -4,6 +4,7 @@ using System.Collections.Specialized;
 using System.Data;
 using System.Linq;
 using APIConnectorInterfaces.Interfaces;
+using APIConnectorInterfaces.Tables_and_Data.Parameters;
 
 namespace APIConnectorInterfaces.Tables_and_Data
 {
@@ -39,12 +40,23 @@ namespace APIConnectorInterfaces.Tables_and_Data
         Parallel,
         Batch,
         Auto,
+        BatchedRequest = Batch, BatchedStreamingRT = Batch,
     }
 
+    /// <summary>
+    /// Where a request comes from: DesignTime is a table asked for over HTTP (the web server, a
+    /// load script), Preview a look at a few rows in a user interface. The other names are the
+    /// connectors' own spellings of the two.
+    /// </summary>
     public enum eEnvironment
     {
         DesignTime,
         Preview,
+        RuntimeServer = DesignTime, Server = DesignTime, Production = DesignTime, PROD = DesignTime,
+        DataLoad = DesignTime, Script = DesignTime, GarvovexScript = DesignTime, DesigntimeReloadScript = DesignTime,
+        Standard = DesignTime, LocalQDC = DesignTime, CLOUD = DesignTime, DCS = DesignTime, PackageBuilder = DesignTime,
+        PREVIEW = Preview, Preview_if_POSSIBLE = Preview, PreviewInConfigApp = Preview, SensePreview = Preview,
+        SENSE_ENTITLEMENT_CHECK = Preview,
     }
 
     public enum eDataType
@@ -54,6 +66,15 @@ namespace APIConnectorInterfaces.Tables_and_Data
         Double,
         Boolean,
         DateTime,
+        Alphanumeric = String, DB_String = String, NULLABLE_STRING = String, S = String, STRING = String,
+        TEXT = String, Text = String, VARCHAR = String, str = String, text = String,
+        BIGINT = Int, DB_Int = Int, INT = Int, INTEGER = Int, Int32 = Int, Int64 = Int, NULLABLE_INT = Int, count = Int,
+        DECIMAL = Double, DOUBLE = Double, Float = Double, NUMBER = Double, NUMERIC = Double, Real = Double, flt = Double,
+        BIT = Boolean, BOOLEAN = Boolean, Bool = Boolean, DB_Boolean = Boolean, NULLABLE_BOOL = Boolean, boolean = Boolean,
+        DAT = DateTime, DATE = DateTime, DATETIME = DateTime, Date = DateTime, DateTime2 = DateTime, DateTime6 = DateTime,
+        DateTimeEpochUnixSeconds = DateTime, DateTimeString = DateTime, Datetime = DateTime, DB_DateTimeOffset = DateTime,
+        NULLABLE_DATETIME = DateTime, TIME = DateTime, TIMESTAMP = DateTime, Time = DateTime, Timestamp = DateTime,
+        datetime = DateTime,
     }
 
     public class DataTypeInfo
@@ -157,6 +178,33 @@ namespace APIConnectorInterfaces.Tables_and_Data
         {
             return TableWriter.WriteTable(dt, new AdditionalWriteTableInfo { IsOnlyOneTable = true });
         }
+
+        /// <summary>
+        /// Writes the one value of a raw table: a string, a byte[] or an Action&lt;Stream&gt; that
+        /// writes to the response, sent with the given MIME type. isFinal marks the last piece of a
+        /// streamed value; the web writer sends every piece as it comes.
+        /// </summary>
+        public bool WriteRAW(object data, string mimeType, bool isFinal = false)
+        {
+            using (var dt = new DataTable())
+            {
+                dt.Columns.Add(CONSTS.RAW_Table_Column_Name, typeof(object));
+                dt.Rows.Add(data);
+                dt.EXT_SetRawDataMimeType(mimeType);
+                return TableWriter.WriteTable(dt, AdditionalWriteTableInfo.Empty);
+            }
+        }
+    }
+
+    /// <summary>
+    /// Where a table may run: a NoSense table is refused when running integrated in Sense, an
+    /// OnlyOnLocalhost table to a request from another machine.
+    /// </summary>
+    public enum eSpecialTableRequirement
+    {
+        None,
+        NoSense,
+        OnlyOnLocalhost,
     }
 
     /// <summary>
@@ -180,6 +228,73 @@ namespace APIConnectorInterfaces.Tables_and_Data
         /// </summary>
         public bool? SupportAsyncRequests { get; set; }
         public bool SupportBatchRequests { get; set; }
+
+        /// <summary>
+        /// The form of a raw table's value; the other names are the connectors' own spellings.
+        /// </summary>
+        public enum eRawDataType
+        {
+            Text,
+            Html,
+            Xml,
+            /// <summary>Delimited text.</summary>
+            Csv,
+            Binary,
+            TEXT = Text, Txt = Text, text = Text, COMMON_RAW = Text, PreLoad_and_LoadText = Text,
+            HtmlRaw = Html,
+            XML = Xml, XMLOutput = Xml, Json_Xml = Xml,
+            CSV = Csv, TabSeparatedVariables = Csv,
+            BINARY = Binary, Bin = Binary, binary = Binary, BinaryCSV = Binary, CustomBinary = Binary, OCTET_STREAM = Binary,
+        }
+
+        public eRawDataType RawDataType { get; private set; }
+
+        /// <summary>
+        /// Every set's rule must hold for a request of this table.
+        /// </summary>
+        public List<ParameterSet> ParameterSets { get; } = new List<ParameterSet>();
+
+        public List<eSpecialTableRequirement> SpecialTableRequirements { get; } = new List<eSpecialTableRequirement>();
+
+        /// <summary>
+        /// Hidden from the list of tables a user interface offers (e.g. tables for tests).
+        /// </summary>
+        public bool DontShowInUIList { get; private set; }
+
+        public TableDefinition AddParameterSets(params ParameterSet[] parameterSets)
+        {
+            ParameterSets.AddRange(parameterSets);
+            return this;
+        }
+
+        public TableDefinition AsRequired(params ParameterSimple[] parameters) => AddParameterSets(ParameterSetCreator.Required(parameters));
+
+        public TableDefinition AsOptional(params ParameterSimple[] parameters) => AddParameterSets(ParameterSetCreator.Optional(parameters));
+
+        public TableDefinition SetNotes(string notes)
+        {
+            Notes = notes;
+            return this;
+        }
+
+        public TableDefinition SetIsRaw(eRawDataType rawDataType)
+        {
+            IsRaw = true;
+            RawDataType = rawDataType;
+            return this;
+        }
+
+        public TableDefinition AddSpecialTableRequirements(params eSpecialTableRequirement[] requirements)
+        {
+            SpecialTableRequirements.AddRange(requirements);
+            return this;
+        }
+
+        public TableDefinition SetDontShowInUIList()
+        {
+            DontShowInUIList = true;
+            return this;
+        }
     }
 
     /// <summary>
@@ -201,5 +316,33 @@ namespace APIConnectorInterfaces.Tables_and_Data
         }
 
         public IEnumerable<TableDefinition> TablesAndLinkedTables => _tables;
+
+        /// <summary>
+        /// The table of that name, in any case; null when there is none.
+        /// </summary>
+        public TableDefinition Find(string tableName)
+        {
+            return _tables.FirstOrDefault(t => t.Name.EXT_AreSameLetters(tableName));
+        }
+
+        /// <summary>
+        /// The parameters are shared by every request of a connector, so this holds a lock while it
+        /// sets each one's CurrentValue from the request's query, checks the asked table's parameter
+        /// sets (throwing the first broken rule) and runs copyValues, in which the connector copies
+        /// the values out. An unknown table is left to the connector to answer.
+        /// </summary>
+        public void ValidateAndUpdateParameterCurrentValuesThreadSafe(RequestPackage r, Action copyValues)
+        {
+            lock (_tables)
+            {
+                foreach (var p in _tables.SelectMany(t => t.ParameterSets).SelectMany(ps => ps.Parameters))
+                {
+                    p.CurrentValue = r.QueryParams?[p.Key];
+                }
+                var table = Find(r.TableName);
+                table?.ParameterSets.ForEach(ps => ps.Validate(table.Name));
+                copyValues();
+            }
+        }
     }
 }

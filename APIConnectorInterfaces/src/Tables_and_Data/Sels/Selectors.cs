@@ -7,9 +7,9 @@ using APIConnectorInterfaces.Tables_and_Data.Rendering;
 namespace APIConnectorInterfaces.Tables_and_Data.Sels
 {
     /// <summary>
-    /// Picks one column's value out of an XML node.
+    /// Picks one column's value out of an XML node; a plain Selector only declares a column.
     /// </summary>
-    public abstract class Selector
+    public class Selector
     {
         public string Name { get; set; }
         public eDataType? Type { get; set; }
@@ -20,6 +20,10 @@ namespace APIConnectorInterfaces.Tables_and_Data.Sels
         /// When set, every row gets this text instead of a value (for columns the service dropped).
         /// </summary>
         public string DeprecatedOverrideMessage { get; set; }
+        /// <summary>
+        /// Any value the connector keeps with the column.
+        /// </summary>
+        public object Tag { get; set; }
     }
 
     /// <summary>
