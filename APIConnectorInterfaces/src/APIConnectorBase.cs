@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Collections.Specialized;
+using System.Linq;
 using System.Net;
 using APIConnectorInterfaces.Exceptions;
 using APIConnectorInterfaces.Interfaces.Connector_Interfaces;
@@ -44,6 +46,11 @@ namespace APIConnectorInterfaces
         public virtual string HelpUrl => "";
 
         /// <summary>
+        /// The version of the service's API the connector calls, e.g. "v3".
+        /// </summary>
+        public virtual string APIVersion => "";
+
+        /// <summary>
         /// False gives the connector a cache that keeps nothing.
         /// </summary>
         public virtual bool NeedCache => false;
@@ -53,6 +60,10 @@ namespace APIConnectorInterfaces
         protected IEncryptor Encryptor => HostServices.Encryptor;
         protected ICache Cache => HostServices.Cache;
         protected ILogger Logger => HostServices.Logger;
+        /// <summary>
+        /// Shared by every user of the connector, e.g. a call throttler per account.
+        /// </summary>
+        protected IInMemoryStore ConnectorScopedInMemoryStore => HostServices.ConnectorWideInMemoryStore;
 
         public abstract ePriceBand GetPriceBand();
 
@@ -99,6 +110,28 @@ namespace APIConnectorInterfaces
         {
             HostServices.APICallTracker.TrackAPICall(start, trackingInfo);
         }
+
+        /// <summary>
+        /// Load-script lines (see GetAdditionalFieldsHelper) deriving more fields from a column, e.g. a
+        /// date from a timestamp; null for none.
+        /// </summary>
+        public virtual string[] GetAdditionalFields(string tableName, string columnName, string qualifier) => null;
+
+        /// <summary>
+        /// The addresses the connector calls, for firewalls and proxies; null when not listed.
+        /// </summary>
+        public virtual IRequiredPermissions GetRequiredPermissions() => null;
+
+        public virtual IEnumerable<UsefulLink> GetAPIDocs() => Enumerable.Empty<UsefulLink>();
+        public virtual IEnumerable<UsefulLink> GetAPIChangeLog() => Enumerable.Empty<UsefulLink>();
+        public virtual IEnumerable<UsefulLink> GetAPIStatusPage() => Enumerable.Empty<UsefulLink>();
+        public virtual IEnumerable<UsefulLink> GetAPITermsOfUse() => Enumerable.Empty<UsefulLink>();
+        public virtual string GetRSSFeedForAPI() => null;
+
+        /// <summary>
+        /// Where a user withdraws the connector's access to the account; null when the service has no such page.
+        /// </summary>
+        public virtual string GetRevokeAccessURL() => null;
 
         /// <summary>
         /// An HTML link opening in a new window, for table notes.

@@ -22,6 +22,24 @@ namespace APIConnectorInterfaces
         /// </summary>
         public const string SettingsRoot = "Settings";
         public const string RAW_Table_Column_Name = "RawData";
+        /// <summary>
+        /// The most rows a table fetches for a preview.
+        /// </summary>
+        public const int SENSE_PREVIEW_ROW_LIMIT = 20;
+
+        /// <summary>
+        /// The program's own page where an OAuth2 sign-in returns with its code.
+        /// </summary>
+        public static string GARVOVEX_REDIRECT_URL_v2 => Helpers.Injected.BaseUrlResolver() + "/oauth2/redirect";
+
+        /// <summary>
+        /// The notes of a connector's CanAuthenticate table, with a link to revoke its access when there is one.
+        /// </summary>
+        public static string BUILD_CAN_AUTH_DESCRIPTION(string revokeAccessUrl)
+        {
+            return "Says in one row whether the connector can connect with the credentials given." +
+                (string.IsNullOrEmpty(revokeAccessUrl) ? "" : $" <a href='{revokeAccessUrl}' target='_blank'>Revoke access</a>.");
+        }
 
         // Startup failures that BaseBootstrap recognises by their exact text.
         public const string LICENCE_TIME_LIMIT_EXCEEDED = "The licence time limit of this version has been exceeded.";

@@ -4,6 +4,7 @@ using System.Collections.Specialized;
 using System.Data;
 using System.Globalization;
 using System.Linq;
+using System.Xml;
 using APIConnectorInterfaces.Tables_and_Data;
 using APIConnectorInterfaces.Tables_and_Data.Rendering;
 
@@ -55,6 +56,24 @@ namespace APIConnectorInterfaces
                 return i;
             }
             return null;
+        }
+
+        /// <summary>
+        /// Adds the pair and returns the dictionary, for building one in a chain.
+        /// </summary>
+        public static Dictionary<TKey, TValue> EXT_AddTo<TKey, TValue>(this Dictionary<TKey, TValue> dictionary, TKey key, TValue value)
+        {
+            dictionary.Add(key, value);
+            return dictionary;
+        }
+
+        /// <summary>
+        /// The node's text as an integer; null for no node or not an integer.
+        /// </summary>
+        public static int? EXT_ParseInnerTextAsInt(this XmlNode node)
+        {
+            int i;
+            return int.TryParse(node?.InnerText, NumberStyles.Integer, CultureInfo.InvariantCulture, out i) ? i : (int?)null;
         }
 
         public static IDictionary<string, string> EXT_ToDictionary(this NameValueCollection nvc)

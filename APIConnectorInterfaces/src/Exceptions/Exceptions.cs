@@ -51,6 +51,19 @@ namespace APIConnectorInterfaces.Exceptions
         }
     }
 
+    /// <summary>
+    /// A parameter's value that the connector or the framework refuses; ParameterKey names it.
+    /// </summary>
+    public class APIConnectorInvalidParameterException : APIConnectorException
+    {
+        public APIConnectorInvalidParameterException(string message, string parameterKey, object sender) : base(message, sender)
+        {
+            ParameterKey = parameterKey;
+        }
+
+        public string ParameterKey { get; }
+    }
+
     public class FileSystemAccessPreventedAPIConnectorException : APIConnectorException
     {
         public FileSystemAccessPreventedAPIConnectorException(string message, object sender) : base(message, sender)

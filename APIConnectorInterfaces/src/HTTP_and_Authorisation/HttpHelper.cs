@@ -56,18 +56,19 @@ namespace APIConnectorInterfaces.HTTP_and_Authorisation
 
         public HttpHelperBasicResponse(WebResponse response, CookieContainer cookies)
         {
-            using (response)
-            using (var ms = new MemoryStream())
-            {
-                response.GetResponseStream().CopyTo(ms);
-                _body = ms.ToArray();
-            }
+            // Mono refuses to read a disposed response's properties: they are read before it is closed.
             var http = response as HttpWebResponse;
             StatusCode = http?.StatusCode ?? HttpStatusCode.OK;
             ContentType = response.ContentType;
             Headers = response.Headers;
             Cookies = cookies;
             var charset = http?.CharacterSet;
+            using (response)
+            using (var ms = new MemoryStream())
+            {
+                response.GetResponseStream().CopyTo(ms);
+                _body = ms.ToArray();
+            }
             try
             {
                 _encoding = string.IsNullOrEmpty(charset) ? Encoding.UTF8 : Encoding.GetEncoding(charset);

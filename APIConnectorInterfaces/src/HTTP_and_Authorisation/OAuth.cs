@@ -39,6 +39,41 @@ namespace APIConnectorInterfaces.HTTP_and_Authorisation.OAuth2
         public string access_token;
         public string refresh_token;
         public int? expires_in_seconds;
+        /// <summary>
+        /// The account signed in, e.g. its login.
+        /// </summary>
+        public string user_id;
+        /// <summary>
+        /// A line a user interface shows after sign-in, e.g. "User: Ann".
+        /// </summary>
+        public string ExtraInfoForUI;
+    }
+
+    /// <summary>
+    /// What a user interface needs to run a connector's sign-in.
+    /// </summary>
+    public class OAuth2MetaData
+    {
+        public string ClientID;
+        public string RedirectURL;
+        public string Scope;
+        public bool UsesRefreshToken;
+        public bool PreventEmbeddingTokenInRequestUrl;
+    }
+
+    /// <summary>
+    /// The service's sign-in page, shown in a popup or in the same window.
+    /// </summary>
+    public class OAuth2LoginScreenInfo
+    {
+        public OAuth2LoginScreenInfo(bool usePopup, string url)
+        {
+            UsePopup = usePopup;
+            Url = url;
+        }
+
+        public bool UsePopup { get; }
+        public string Url { get; }
     }
 
     public class CachedOAuth2AccessToken
@@ -64,8 +99,33 @@ namespace APIConnectorInterfaces.HTTP_and_Authorisation.OAuth2
         void Save(string refreshToken, CachedOAuth2AccessToken token);
     }
 
+    /// <summary>
+    /// A connector's OAuth2 sign-in: the user is sent to GetOAuthInfo's page with a state, the
+    /// service returns to the redirect URL with a code, and ConvertCodeToToken gets the token.
+    /// </summary>
     public interface IOAuth2Implementation
     {
+        OAuth2MetaData GetMetaData();
+        /// <summary>
+        /// The addresses the sign-in calls.
+        /// </summary>
+        List<string> GetOAuthUrls();
+        OAuth2LoginScreenInfo GetOAuthInfo(bool usePopup, string state);
+        /// <summary>
+        /// The service returns the state it was given, to be checked against it.
+        /// </summary>
+        bool SupportsStateVerification { get; }
+        OAuth2Token ConvertCodeToToken(string code);
+        /// <summary>
+        /// The names of URL and body parameters whose values never go into logs.
+        /// </summary>
+        string[] GetSensitiveUrlParams();
+        void OnOAuthFlowStarting();
+        void OnOAuthFlowFinished();
+        /// <summary>
+        /// The token must not be put into a request URL (e.g. of a load script).
+        /// </summary>
+        bool PreventEmbeddingTokenInRequestUrl { get; }
     }
 
     public interface IOAuth2ImplementationRefreshToken : IOAuth2Implementation

@@ -107,6 +107,17 @@ namespace APIConnectorInterfaces.Helpers
         {
             return new string(s.Where(c => !char.IsControl(c)).ToArray());
         }
+
+        /// <summary>
+        /// A hex SHA-1 of the UTF-8 text, for cache keys (not for security).
+        /// </summary>
+        public static string Sha1HashNotSecure(string input)
+        {
+            using (var sha = SHA1.Create())
+            {
+                return string.Concat(sha.ComputeHash(Encoding.UTF8.GetBytes(input)).Select(b => b.ToString("x2")));
+            }
+        }
     }
 
     public static class Files

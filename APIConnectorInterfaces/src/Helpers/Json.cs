@@ -41,6 +41,11 @@ namespace APIConnectorInterfaces.Helpers
             return XmlConvert.DecodeName(name);
         }
 
+        public static T FromJson<T>(string json)
+        {
+            return JsonConvert.DeserializeObject<T>(json);
+        }
+
         /// <summary>
         /// The rows as a JSON array of objects, one property per column.
         /// </summary>

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Specialized;
 using System.IO;
 using System.Net;
+using System.Text;
 using System.Web;
 using APIConnectorInterfaces.Interfaces;
 
@@ -80,6 +81,26 @@ namespace APIConnectorInterfaces.Helpers
             {
                 return reader.ReadToEnd();
             }
+        }
+
+        /// <summary>
+        /// POSTs postData (UTF-8) as contentType, asking for accept, and returns the body; the request
+        /// is made by HttpWebRequestGet, whose configure step here writes the body.
+        /// </summary>
+        public static string HttpWebRequestPost(string url, string postData, string contentType, string accept)
+        {
+            return HttpWebRequestGet(url, null, w =>
+            {
+                var body = Encoding.UTF8.GetBytes(postData);
+                w.Method = "POST";
+                w.ContentType = contentType;
+                w.Accept = accept;
+                w.ContentLength = body.Length;
+                using (var stream = w.GetRequestStream())
+                {
+                    stream.Write(body, 0, body.Length);
+                }
+            });
         }
     }
 }

@@ -183,6 +183,14 @@ namespace APIConnectorInterfaces.Interfaces.Connector_Services
             return new TrackingInfo(parentName, tableName ?? "");
         }
 
+        /// <summary>
+        /// A call that is not part of a table, e.g. the sign-in's ConvertCodeToToken.
+        /// </summary>
+        public static TrackingInfo Operation(string operationName)
+        {
+            return new TrackingInfo(operationName);
+        }
+
         public static TrackingInfo TableAndPage(string tableName, int page)
         {
             return new TrackingInfo(tableName, "page " + page);
@@ -231,8 +239,16 @@ namespace APIConnectorInterfaces.Interfaces.Connector_Services
         T Get<T>(Func<T> create);
     }
 
+    /// <summary>
+    /// Keeps small values as text beyond the life of one object (in the integrated host, of one process).
+    /// </summary>
     public interface ISerialisationService
     {
+        /// <summary>
+        /// Null when nothing is kept under key.
+        /// </summary>
+        string Load(string key);
+        void Save(string key, string value);
     }
 
     public interface IDataHelper
@@ -242,7 +258,7 @@ namespace APIConnectorInterfaces.Interfaces.Connector_Services
         DataTable CreateDataTable(IEnumerable<Selector> sels, bool addDefaultRow);
         DataTable CreateEmptyDataTable(params string[] colNames);
         void SetKnownColumnTypes(DataTable dt, Dictionary<string, DataTypeInfo> columnNameToDataTypeInfo);
-        XmlDocument ConvertJsonToXml(string json, Func<string, string> troublesomeJSONKeyPatcher);
+        XmlDocument ConvertJsonToXml(string json, Func<string, string> troublesomeJSONKeyPatcher = null);
         string ConvertToJsonObject(string json, string jsonProp);
         string EncodeJsString(string s);
         DataTable ConvertJsonToDataTable(string json, Func<string, string> troublesomeJSONKeyPatcher);
@@ -250,8 +266,8 @@ namespace APIConnectorInterfaces.Interfaces.Connector_Services
         DataTable ConvertXmlDocToDataTable(XmlDocument doc);
         DataTable ConvertToDataTable(XmlNodeList nodeList);
         DataTable ConvertToDataTable(IEnumerable<XmlNode> nodes);
-        DataTable ConvertToDataTable(XmlNodeList nodeList, IEnumerable<Selector> selectors, XmlNamespaceManager xmlNamespaceManager);
-        DataTable ConvertToDataTable(IEnumerable<XmlNode> nodes, IEnumerable<Selector> selectors, XmlNamespaceManager xmlNamespaceManager);
+        DataTable ConvertToDataTable(XmlNodeList nodeList, IEnumerable<Selector> selectors, XmlNamespaceManager xmlNamespaceManager = null);
+        DataTable ConvertToDataTable(IEnumerable<XmlNode> nodes, IEnumerable<Selector> selectors, XmlNamespaceManager xmlNamespaceManager = null);
         DataTable FlattenToDataTable(IEnumerable<XmlNode> nodes);
         void SetAllRowValues(DataTable dt, string columnName, object columnValue);
         DataTable ConvertDelimitedFileToDataTable(string contents, string fieldDelimiter, bool includesHeaderRow, bool runMonoSafeSimpleVersion);

@@ -4,7 +4,9 @@ using System.Collections.Specialized;
 using System.Data;
 using System.Linq;
 using APIConnectorInterfaces.Interfaces;
+using APIConnectorInterfaces.Tables_and_Data;
 using APIConnectorInterfaces.Tables_and_Data.Parameters;
+using APIConnectorInterfaces.Tables_and_Data.Sels;
 
 namespace APIConnectorInterfaces.Tables_and_Data
 {
@@ -140,6 +142,159 @@ namespace APIConnectorInterfaces.Tables_and_Data
     }
 
     /// <summary>
+    /// Where a table may run: a NoSense table is refused when running integrated in Sense, an
+    /// OnlyOnLocalhost table to a request from another machine.
+    /// </summary>
+    public enum eSpecialTableRequirement
+    {
+        None,
+        NoSense,
+        OnlyOnLocalhost,
+    }
+
+}
+
+namespace APIConnectorInterfaces.Tables_and_Data.Parameters
+{
+    /// <summary>
+    /// A table a connector offers.
+    /// </summary>
+    public class TableDefinition
+    {
+        public TableDefinition(string name)
+        {
+            Name = name;
+        }
+
+        public string Name { get; }
+        public string Notes { get; set; }
+        /// <summary>
+        /// A raw table answers with one value (text or bytes) instead of rows.
+        /// </summary>
+        public bool IsRaw { get; set; }
+        /// <summary>
+        /// Null when the table does not say; false forbids parallel requests.
+        /// </summary>
+        public bool? SupportAsyncRequests { get; set; }
+        public bool SupportBatchRequests { get; set; }
+
+        /// <summary>
+        /// The form of a raw table's value; the other names are the connectors' own spellings.
+        /// </summary>
+        public enum eRawDataType
+        {
+            Text,
+            Html,
+            Xml,
+            /// <summary>Delimited text.</summary>
+            Csv,
+            Binary,
+            TEXT = Text, Txt = Text, text = Text, COMMON_RAW = Text, PreLoad_and_LoadText = Text,
+            HtmlRaw = Html,
+            XML = Xml, XMLOutput = Xml, Json_Xml = Xml,
+            CSV = Csv, TabSeparatedVariables = Csv,
+            BINARY = Binary, Bin = Binary, binary = Binary, BinaryCSV = Binary, CustomBinary = Binary, OCTET_STREAM = Binary,
+        }
+
+        public eRawDataType RawDataType { get; private set; }
+
+        /// <summary>
+        /// Every set's rule must hold for a request of this table.
+        /// </summary>
+        public List<ParameterSet> ParameterSets { get; } = new List<ParameterSet>();
+
+        public List<eSpecialTableRequirement> SpecialTableRequirements { get; } = new List<eSpecialTableRequirement>();
+
+        /// <summary>
+        /// The declared columns; null when the table declares none.
+        /// </summary>
+        public TableSchema Schema { get; private set; }
+
+        /// <summary>
+        /// Set on the table that checks a connection: its one row has Column equal to TrueValue when
+        /// the connection works, else the reason in ErrorMessageColumn.
+        /// </summary>
+        public (string Column, string TrueValue, string ErrorMessageColumn)? ConnectionCheck { get; private set; }
+
+        /// <summary>
+        /// Hidden from the list of tables a user interface offers (e.g. tables for tests).
+        /// </summary>
+        public bool DontShowInUIList { get; private set; }
+
+        public TableDefinition AddParameterSets(params ParameterSet[] parameterSets)
+        {
+            ParameterSets.AddRange(parameterSets);
+            return this;
+        }
+
+        public TableDefinition AsRequired(params ParameterSimple[] parameters) => AddParameterSets(ParameterSetCreator.Required(parameters));
+
+        public TableDefinition AsOptional(params ParameterSimple[] parameters) => AddParameterSets(ParameterSetCreator.Optional(parameters));
+
+        public TableDefinition AtLeastOneOf(params ParameterSimple[] parameters) => AddParameterSets(ParameterSetCreator.AtLeastOneOf(parameters));
+
+        /// <summary>
+        /// tableName names the column that says whether the connection works.
+        /// </summary>
+        public TableDefinition SetIsConnectionCheckTable(string tableName, string trueValue, string errorMessageColumnName)
+        {
+            ConnectionCheck = (tableName, trueValue, errorMessageColumnName);
+            return this;
+        }
+
+        public TableDefinition SetSchema(TableSchema schema)
+        {
+            Schema = schema;
+            return this;
+        }
+
+        /// <summary>
+        /// The columns are those the selectors make, in their order.
+        /// </summary>
+        public TableDefinition SetColumns(IEnumerable<Selector> selectors, eSchemaErrorMode errorMode)
+        {
+            return SetSchema(new TableSchema(selectors.Select(sel => new TableColumn(sel.Name, sel.Type ?? eDataType.String)), errorMode, eSchemaColumnMode.Exact));
+        }
+
+        /// <summary>
+        /// The columns come with the rows (e.g. a raw table's one value).
+        /// </summary>
+        public TableDefinition SetSchemaless(eSchemaErrorMode errorMode, string description)
+        {
+            return SetSchema(new TableSchema(new TableColumn[0], errorMode, eSchemaColumnMode.AddIfNotPresent, description));
+        }
+
+        public TableDefinition SetNotes(string notes)
+        {
+            Notes = notes;
+            return this;
+        }
+
+        public TableDefinition SetIsRaw(eRawDataType rawDataType)
+        {
+            IsRaw = true;
+            RawDataType = rawDataType;
+            return this;
+        }
+
+        public TableDefinition AddSpecialTableRequirements(params eSpecialTableRequirement[] requirements)
+        {
+            SpecialTableRequirements.AddRange(requirements);
+            return this;
+        }
+
+        public TableDefinition SetDontShowInUIList()
+        {
+            DontShowInUIList = true;
+            return this;
+        }
+    }
+
+}
+
+namespace APIConnectorInterfaces
+{
+    /// <summary>
     /// One request for a table: its name and parameters, and where its rows are written.
     /// </summary>
     public class RequestPackage
@@ -194,106 +349,13 @@ namespace APIConnectorInterfaces.Tables_and_Data
                 return TableWriter.WriteTable(dt, AdditionalWriteTableInfo.Empty);
             }
         }
-    }
-
-    /// <summary>
-    /// Where a table may run: a NoSense table is refused when running integrated in Sense, an
-    /// OnlyOnLocalhost table to a request from another machine.
-    /// </summary>
-    public enum eSpecialTableRequirement
-    {
-        None,
-        NoSense,
-        OnlyOnLocalhost,
-    }
-
-    /// <summary>
-    /// A table a connector offers.
-    /// </summary>
-    public class TableDefinition
-    {
-        public TableDefinition(string name)
-        {
-            Name = name;
-        }
-
-        public string Name { get; }
-        public string Notes { get; set; }
-        /// <summary>
-        /// A raw table answers with one value (text or bytes) instead of rows.
-        /// </summary>
-        public bool IsRaw { get; set; }
-        /// <summary>
-        /// Null when the table does not say; false forbids parallel requests.
-        /// </summary>
-        public bool? SupportAsyncRequests { get; set; }
-        public bool SupportBatchRequests { get; set; }
 
         /// <summary>
-        /// The form of a raw table's value; the other names are the connectors' own spellings.
+        /// The MIME types of common raw values.
         /// </summary>
-        public enum eRawDataType
+        public static class eCommonRawForm
         {
-            Text,
-            Html,
-            Xml,
-            /// <summary>Delimited text.</summary>
-            Csv,
-            Binary,
-            TEXT = Text, Txt = Text, text = Text, COMMON_RAW = Text, PreLoad_and_LoadText = Text,
-            HtmlRaw = Html,
-            XML = Xml, XMLOutput = Xml, Json_Xml = Xml,
-            CSV = Csv, TabSeparatedVariables = Csv,
-            BINARY = Binary, Bin = Binary, binary = Binary, BinaryCSV = Binary, CustomBinary = Binary, OCTET_STREAM = Binary,
-        }
-
-        public eRawDataType RawDataType { get; private set; }
-
-        /// <summary>
-        /// Every set's rule must hold for a request of this table.
-        /// </summary>
-        public List<ParameterSet> ParameterSets { get; } = new List<ParameterSet>();
-
-        public List<eSpecialTableRequirement> SpecialTableRequirements { get; } = new List<eSpecialTableRequirement>();
-
-        /// <summary>
-        /// Hidden from the list of tables a user interface offers (e.g. tables for tests).
-        /// </summary>
-        public bool DontShowInUIList { get; private set; }
-
-        public TableDefinition AddParameterSets(params ParameterSet[] parameterSets)
-        {
-            ParameterSets.AddRange(parameterSets);
-            return this;
-        }
-
-        public TableDefinition AsRequired(params ParameterSimple[] parameters) => AddParameterSets(ParameterSetCreator.Required(parameters));
-
-        public TableDefinition AsOptional(params ParameterSimple[] parameters) => AddParameterSets(ParameterSetCreator.Optional(parameters));
-
-        public TableDefinition SetNotes(string notes)
-        {
-            Notes = notes;
-            return this;
-        }
-
-        public TableDefinition SetIsRaw(eRawDataType rawDataType)
-        {
-            IsRaw = true;
-            RawDataType = rawDataType;
-            return this;
-        }
-
-        public TableDefinition AddSpecialTableRequirements(params eSpecialTableRequirement[] requirements)
-        {
-            SpecialTableRequirements.AddRange(requirements);
-            return this;
-        }
-
-        public TableDefinition SetDontShowInUIList()
-        {
-            DontShowInUIList = true;
-            return this;
+            public const string XML = "text/xml";
         }
     }
 
@@ -318,6 +380,14 @@ namespace APIConnectorInterfaces.Tables_and_Data
         public IEnumerable<TableDefinition> TablesAndLinkedTables => _tables;
 
         /// <summary>
+        /// True when the named table exists and takes the parameter.
+        /// </summary>
+        public bool ContainsTableAndParameter(string tableName, ParameterSimple parameter)
+        {
+            return Find(tableName)?.ParameterSets.Any(ps => ps.Parameters.Contains(parameter)) == true;
+        }
+
+        /// <summary>
         /// The table of that name, in any case; null when there is none.
         /// </summary>
         public TableDefinition Find(string tableName)
@@ -327,9 +397,9 @@ namespace APIConnectorInterfaces.Tables_and_Data
 
         /// <summary>
         /// The parameters are shared by every request of a connector, so this holds a lock while it
-        /// sets each one's CurrentValue from the request's query, checks the asked table's parameter
-        /// sets (throwing the first broken rule) and runs copyValues, in which the connector copies
-        /// the values out. An unknown table is left to the connector to answer.
+        /// sets each one's CurrentValue from the request's query (ParameterSimple.ReadValue), checks
+        /// the asked table's parameter sets (throwing the first broken rule) and runs copyValues, in
+        /// which the connector copies the values out. An unknown table is left to the connector to answer.
         /// </summary>
         public void ValidateAndUpdateParameterCurrentValuesThreadSafe(RequestPackage r, Action copyValues)
         {
@@ -337,7 +407,7 @@ namespace APIConnectorInterfaces.Tables_and_Data
             {
                 foreach (var p in _tables.SelectMany(t => t.ParameterSets).SelectMany(ps => ps.Parameters))
                 {
-                    p.CurrentValue = r.QueryParams?[p.Key];
+                    p.ReadValue(r.QueryParams);
                 }
                 var table = Find(r.TableName);
                 table?.ParameterSets.ForEach(ps => ps.Validate(table.Name));

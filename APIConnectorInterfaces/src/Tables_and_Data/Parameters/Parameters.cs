@@ -1,6 +1,11 @@
+using System;
 using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.Globalization;
 using System.Linq;
 using APIConnectorInterfaces.Exceptions;
+using APIConnectorInterfaces.HTTP_and_Authorisation.OAuth2;
+using APIConnectorInterfaces.Tables_and_Data.Parameters.ValidationRules;
 
 namespace APIConnectorInterfaces.Tables_and_Data.Parameters
 {
@@ -93,10 +98,126 @@ namespace APIConnectorInterfaces.Tables_and_Data.Parameters
         public eInputParameterMode ParameterMode { get; set; }
 
         /// <summary>
+        /// Earlier names of the parameter, still read when the request does not give Key.
+        /// </summary>
+        public string[] OldKeys { get; set; }
+        /// <summary>
+        /// The value when the request gives none.
+        /// </summary>
+        public string DefaultValue { get; set; }
+        /// <summary>
+        /// The bounds of an integer value, checked when a value is given.
+        /// </summary>
+        public int? Minimum { get; set; }
+        public int? Maximum { get; set; }
+        /// <summary>
+        /// Not shown by user interfaces.
+        /// </summary>
+        public bool Hidden { get; set; }
+        /// <summary>
+        /// Kept encrypted where the value is saved.
+        /// </summary>
+        public bool Encrypted { get; set; }
+        /// <summary>
+        /// Part of the connection (credentials, server) rather than of one table's query.
+        /// </summary>
+        public bool IsConnectionParam { get; set; }
+        /// <summary>
+        /// The values a user interface offers.
+        /// </summary>
+        public List<PossibleParameterValue> PossibleValues { get; } = new List<PossibleParameterValue>();
+
+        private readonly List<IValidationRule> _rules = new List<IValidationRule>();
+
+        /// <summary>
         /// The value of the request being handled (null when not given), set by
         /// TableSet.ValidateAndUpdateParameterCurrentValuesThreadSafe.
         /// </summary>
         public string CurrentValue { get; internal set; }
+
+        public ParameterSimple SetPossibleValues(params string[] values)
+        {
+            PossibleValues.Clear();
+            PossibleValues.AddRange(values.Select(v => new PossibleParameterValue(v)));
+            return this;
+        }
+
+        /// <summary>
+        /// A rule that a given value must pass.
+        /// </summary>
+        public ParameterSimple AddValidationRule(IValidationRule rule)
+        {
+            _rules.Add(rule);
+            return this;
+        }
+
+        /// <summary>
+        /// The value as an integer; null when none is given or it is not one.
+        /// </summary>
+        public int? CurrentValueAsInt()
+        {
+            int i;
+            return int.TryParse(CurrentValue, NumberStyles.Integer, CultureInfo.InvariantCulture, out i) ? i : (int?)null;
+        }
+
+        public int CurrentValueAsInt(int defaultValue) => CurrentValueAsInt() ?? defaultValue;
+
+        /// <summary>
+        /// Sets CurrentValue from the query: Key, else an old key, else DefaultValue.
+        /// </summary>
+        internal void ReadValue(NameValueCollection query)
+        {
+            CurrentValue = query?.EXT_FirstMatch(new[] { Key }.Concat(OldKeys ?? new string[0]).ToArray()) ?? DefaultValue;
+        }
+
+        /// <summary>
+        /// Checks a given value: within Minimum..Maximum when either is set, and passing every rule.
+        /// </summary>
+        internal void ValidateValue()
+        {
+            if (string.IsNullOrEmpty(CurrentValue))
+            {
+                return;
+            }
+            var i = CurrentValueAsInt();
+            if ((Minimum != null || Maximum != null) && (i == null || i < Minimum || i > Maximum))
+            {
+                throw new APIConnectorInvalidParameterException($"Parameter '{Key}' ({Label ?? Key}) must be a whole number" +
+                    (Minimum != null ? $", at least {Minimum}" : "") + (Maximum != null ? $", at most {Maximum}" : "") + ".", Key, this);
+            }
+            _rules.ForEach(rule => rule.Validate(CurrentValue));
+        }
+    }
+
+    public class PossibleParameterValue
+    {
+        public PossibleParameterValue(string value, string friendlyName = null)
+        {
+            Value = value;
+            FriendlyName = friendlyName ?? value;
+        }
+
+        public string Value { get; }
+        public string FriendlyName { get; }
+    }
+
+    /// <summary>
+    /// The OAuth2 access token of a connector's tables, read like any parameter (key access_token).
+    /// It carries the connector's OAuth2 implementation, through which a user signs in and the
+    /// code of the sign-in becomes a token (ConvertCodeToToken).
+    /// </summary>
+    public class ParameterOAuth2Token : ParameterSimple
+    {
+        public ParameterOAuth2Token(IOAuth2Implementation oauth2Implementation) : base("access_token")
+        {
+            OAuth2Implementation = oauth2Implementation;
+            Label = "OAuth2 access token";
+            IsConnectionParam = true;
+        }
+
+        public IOAuth2Implementation OAuth2Implementation { get; }
+
+        public string access_token => CurrentValue;
     }
 
     /// <summary>
@@ -111,13 +232,23 @@ namespace APIConnectorInterfaces.Tables_and_Data.Parameters
         }
 
         public bool Required { get; }
+        /// <summary>
+        /// At least one of the parameters should have a value: user interfaces show the rule, the
+        /// connector checks it.
+        /// </summary>
+        public bool AtLeastOne { get; internal set; }
         public IList<ParameterSimple> Parameters { get; }
 
         /// <summary>
-        /// Throws naming the first required parameter without a value.
+        /// Throws naming the first required parameter without a value, or the first given value
+        /// that its parameter refuses.
         /// </summary>
         public void Validate(string tableName)
         {
+            foreach (var p in Parameters)
+            {
+                p.ValidateValue();
+            }
             var missing = Required ? Parameters.FirstOrDefault(p => string.IsNullOrEmpty(p.CurrentValue)) : null;
             if (missing != null)
             {
@@ -131,5 +262,30 @@ namespace APIConnectorInterfaces.Tables_and_Data.Parameters
         public static ParameterSet Required(params ParameterSimple[] parameters) => new ParameterSet(true, parameters);
 
         public static ParameterSet Optional(params ParameterSimple[] parameters) => new ParameterSet(false, parameters);
+
+        public static ParameterSet AtLeastOneOf(params ParameterSimple[] parameters) => new ParameterSet(false, parameters) { AtLeastOne = true };
+    }
+}
+
+namespace APIConnectorInterfaces.Tables_and_Data.Parameters.ValidationRules
+{
+    /// <summary>
+    /// Checks a given value of a parameter; throws (e.g. APIConnectorInvalidParameterException) to refuse it.
+    /// </summary>
+    public interface IValidationRule
+    {
+        void Validate(string value);
+    }
+
+    public class CustomValidationRule : IValidationRule
+    {
+        private readonly Action<string> _validate;
+
+        public CustomValidationRule(Action<string> validate)
+        {
+            _validate = validate;
+        }
+
+        public void Validate(string value) => _validate(value);
     }
 }

@@ -1,4 +1,7 @@
 using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
 using System.Xml;
 using System.Xml.XPath;
 using APIConnectorInterfaces.Interfaces.Connector_Services;
@@ -44,6 +47,26 @@ namespace APIConnectorInterfaces.Tables_and_Data.Sels
             XPath = xPath ?? name;
         }
 
+        /// <summary>
+        /// Name and XPath set by the initializer; the value is post-processed as given (not at all
+        /// when null).
+        /// </summary>
+        public SelectorXPath(ePostProcessing? postProcessing)
+        {
+            PostProcessing = postProcessing;
+        }
+
+        /// <summary>
+        /// URLEncoded: the value is URL-encoded. The other names are the connectors' own spellings.
+        /// </summary>
+        public enum ePostProcessing
+        {
+            URLEncoded,
+            URL = URLEncoded, UrlEncoded = URLEncoded, MakeURLSafeXMLEncode = URLEncoded,
+        }
+
+        public ePostProcessing? PostProcessing { get; set; }
+
         public string XPath { get; set; }
 
         /// <summary>
@@ -60,7 +83,8 @@ namespace APIConnectorInterfaces.Tables_and_Data.Sels
             try
             {
                 var found = xmlNamespaceManager == null ? node.SelectSingleNode(XPath) : node.SelectSingleNode(XPath, xmlNamespaceManager);
-                return found != null ? found.InnerText : DefaultValue ?? "";
+                var value = found != null ? found.InnerText : DefaultValue ?? "";
+                return PostProcessing == ePostProcessing.URLEncoded ? Uri.EscapeDataString(value) : value;
             }
             catch (XPathException e)
             {
@@ -85,5 +109,45 @@ namespace APIConnectorInterfaces.Tables_and_Data.Sels
         }
 
         public Func<XmlNode, XmlNamespaceManager, object> GetValue { get; set; }
+    }
+
+    public static class SelectorCreator
+    {
+        /// <summary>
+        /// The texts of every node the XPath selects, joined by ", " (e.g. a JSON array's items).
+        /// </summary>
+        public static SelectorFunction CreateConcatenatorSelectorFunction(string name, string xPath, eDataType type)
+        {
+            return new SelectorFunction(name)
+            {
+                Type = type,
+                GetValue = (node, ns) => string.Join(", ", Select(node, xPath, ns).Select(n => n.InnerText)),
+            };
+        }
+
+        /// <summary>
+        /// The Unix time (seconds) the XPath selects as a UTC date and time, e.g. 0 gives
+        /// "1970-01-01 00:00:00"; empty when there is no number.
+        /// </summary>
+        public static SelectorFunction UnixEpochToUtc(string xPath, string name)
+        {
+            return new SelectorFunction(name)
+            {
+                Type = eDataType.DateTime,
+                FormatString = CONSTS.FormatStrings.DATE_TIME_FORMAT_STRING,
+                GetValue = (node, ns) =>
+                {
+                    long seconds;
+                    return long.TryParse(Select(node, xPath, ns).FirstOrDefault()?.InnerText, NumberStyles.Integer, CultureInfo.InvariantCulture, out seconds)
+                        ? DateTimeOffset.FromUnixTimeSeconds(seconds).UtcDateTime.EXT_ToStringInvariant(CONSTS.FormatStrings.DATE_TIME_FORMAT_STRING)
+                        : "";
+                },
+            };
+        }
+
+        private static IEnumerable<XmlNode> Select(XmlNode node, string xPath, XmlNamespaceManager ns)
+        {
+            return (ns == null ? node.SelectNodes(xPath) : node.SelectNodes(xPath, ns)).Cast<XmlNode>();
+        }
     }
 }
