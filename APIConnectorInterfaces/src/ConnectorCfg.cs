@@ -31,6 +31,12 @@ namespace APIConnectorInterfaces
         public IOAuth2AccessTokenCachingService OAuth2AccessTokenCachingService { get; set; }
 
         /// <summary>
+        /// The program's ExternalConfig, handed also to connectors that are only listed or inspected,
+        /// so those that read their credentials from it can be made.
+        /// </summary>
+        public static XmlElement ProgramExternalConfig { get; set; }
+
+        /// <summary>
         /// Services that keep nothing: for connectors that are only listed or inspected.
         /// </summary>
         public static ConnectorCfg DefaultServicesForInMemoryList => Dummy(false);
@@ -44,6 +50,7 @@ namespace APIConnectorInterfaces
             return new ConnectorCfg
             {
                 IsRunningIntegratedInSense = senseIntegrated,
+                ExternalConfig = ProgramExternalConfig,
                 GetLogger = () => new DummyLogger(),
                 GetUserSpecificSettingsStorer = () => new DummySettingsStorer(),
                 GetUserSpecificCache = () => NotACache.Default,

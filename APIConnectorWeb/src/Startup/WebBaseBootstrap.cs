@@ -4,6 +4,7 @@ using APIConnectorEngine.Dalnebex;
 using APIConnectorEngine.Dalnebex.AnalyticsLogging;
 using APIConnectorEngine.Dalnebex.Connector_Services;
 using APIConnectorEngine.Dalnebex.WebServer;
+using APIConnectorInterfaces;
 using APIConnectorInterfaces.Helpers;
 using APIConnectorInterfaces.Interfaces.Connector_Services;
 using APIConnectorInterfaces.Licensing;
@@ -57,6 +58,7 @@ namespace APIConnectorWeb.Startup
             _emailService = new EmailService(_deploy.Email, _globalLogger);
             _emailTemplateService = new EmailTemplateService(_deploy);
 
+            ConnectorCfg.ProgramExternalConfig = _deploy.ExternalConfig;
             DalnebexApp.SetInstalledConnectors(_startupLogger);
             var licenceManager = CreateLicenceManager();
             LicenceChecks(licenceManager);
