@@ -49,11 +49,11 @@ namespace APIConnectorInterfaces.Helpers
             {
                 return null;
             }
-            var address = cfg.proxyAddress.Contains("://") ? cfg.proxyAddress : "http://" + cfg.proxyAddress;
-            var proxy = new WebProxy(address, true);
-            if (!string.IsNullOrEmpty(cfg.proxyUsername))
+            var parts = new ProxyConfigHelper(cfg);
+            var proxy = new WebProxy(parts.Host, parts.Port) { BypassProxyOnLocal = true };
+            if (!string.IsNullOrEmpty(parts.Username))
             {
-                proxy.Credentials = new NetworkCredential(cfg.proxyUsername, cfg.proxyPassword, cfg.proxyDomain);
+                proxy.Credentials = new NetworkCredential(parts.Username, parts.Password, parts.Domain);
             }
             return proxy;
         }
