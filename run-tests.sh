@@ -18,16 +18,19 @@ dotnet build stubs/WebApis -nologo -v quiet -o out/stubs/WebApis
 
 # The web services' stand-in: an HTTP proxy on 127.0.0.1 whose TLS certificates come from a local
 # test CA, trusted by the machine and by Mono. Tests reach it through the program's proxy setting.
-export WEBAPIS_PROXY=127.0.0.1:8877
-dotnet out/stubs/WebApis/WebApis.dll make-ca out/ca >/dev/null
-if ! cmp -s out/ca/ca.crt /usr/local/share/ca-certificates/backend-webapis-test-ca.crt; then
-    cp out/ca/ca.crt /usr/local/share/ca-certificates/backend-webapis-test-ca.crt
+# WEBAPIS_PROXY and WEBAPIS_CA may name another port and CA folder (a second checkout beside this one).
+export WEBAPIS_PROXY=${WEBAPIS_PROXY:-127.0.0.1:8877}
+ca=${WEBAPIS_CA:-out/ca}
+port=${WEBAPIS_PROXY##*:}
+dotnet out/stubs/WebApis/WebApis.dll make-ca "$ca" >/dev/null
+if ! cmp -s "$ca/ca.crt" /usr/local/share/ca-certificates/backend-webapis-test-ca.crt; then
+    cp "$ca/ca.crt" /usr/local/share/ca-certificates/backend-webapis-test-ca.crt
     update-ca-certificates >/dev/null 2>&1
     cert-sync --quiet /etc/ssl/certs/ca-certificates.crt
 fi
-dotnet out/stubs/WebApis/WebApis.dll 8877 out/ca > out/webapis.log 2>&1 &
+dotnet out/stubs/WebApis/WebApis.dll "$port" "$ca" > out/webapis.log 2>&1 &
 webapis=$!
 trap 'kill $webapis 2>/dev/null || true' EXIT
-for _ in $(seq 50); do (exec 3<>/dev/tcp/127.0.0.1/8877) 2>/dev/null && break; sleep 0.2; done
+for _ in $(seq 50); do (exec 3<>/dev/tcp/127.0.0.1/$port) 2>/dev/null && break; sleep 0.2; done
 
-dotnet test tests/Tests.csproj --no-build -nologo
+dotnet test tests/Tests.csproj --no-build -nologo "$@"

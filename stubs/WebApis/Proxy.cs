@@ -38,11 +38,11 @@ sealed record Reply(int Status, string ContentType, string Body)
 
 static class Proxy
 {
-    static readonly Dictionary<string, Func<Req, Reply>> Services = new(StringComparer.OrdinalIgnoreCase)
-    {
-        ["api.aylien.com"] = AylienTextApi.Handle,
-        ["api-ssl.bitly.com"] = Bitly.Handle,
-    };
+    /// <summary>Each class in Services/ names its hosts in a static Hosts field and answers in Handle(Req).</summary>
+    static readonly Dictionary<string, Func<Req, Reply>> Services = typeof(Proxy).Assembly.GetTypes()
+        .Where(t => t.Namespace == typeof(Bitly).Namespace && t.GetField("Hosts") != null)
+        .SelectMany(t => ((string[])t.GetField("Hosts").GetValue(null)).Select(h => (h, t.GetMethod("Handle").CreateDelegate<Func<Req, Reply>>())))
+        .ToDictionary(x => x.h, x => x.Item2, StringComparer.OrdinalIgnoreCase);
     static readonly ConcurrentDictionary<string, X509Certificate2> Certs = new();
 
     public static async Task Run(int port, X509Certificate2 ca)

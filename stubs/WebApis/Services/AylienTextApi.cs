@@ -12,6 +12,7 @@ namespace WebApis.Services;
 
 static class AylienTextApi
 {
+    public static readonly string[] Hosts = { "api.aylien.com" };
     static readonly Dictionary<string, HashSet<string>> Words = File
         .ReadLines(Path.Combine(AppContext.BaseDirectory, "data", "aylien-words.txt"))
         .Where(l => l.Length > 0 && l[0] != '#')

@@ -14,6 +14,7 @@ namespace WebApis.Services;
 
 static class Bitly
 {
+    public static readonly string[] Hosts = { "api-ssl.bitly.com" };
     static readonly JsonNode Data = JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data", "bitly.json")));
     static readonly DateOnly Today = Data["now"] is JsonNode now ? DateOnly.Parse((string)now) : DateOnly.FromDateTime(DateTime.UtcNow);
     static IEnumerable<JsonNode> Links => Data["links"].AsArray();
