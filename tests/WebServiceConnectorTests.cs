@@ -38,25 +38,25 @@ namespace Backend.Tests
             Injected.GlobalSettingsMgr = new FixedGlobalSettings { UseProxy = true, proxyAddress = Environment.GetEnvironmentVariable("WEBAPIS_PROXY") ?? "127.0.0.1:8877" };
         }
 
-        private static IAPIConnector Load(string id, string externalConfig = "<ExternalConfig />")
+        internal static IAPIConnector Load(string id, string externalConfig = "<ExternalConfig />")
         {
             var cfg = ConnectorCfg.DummyServicesStandalone;
             cfg.ExternalConfig = new XmlDocument { InnerXml = externalConfig }.DocumentElement;
             return DalnebexApp.CreateNewAPIConnectorWrapper(id, Connectors, cfg).Connector;
         }
 
-        private static string Run(IAPIConnector conn, string table, string query, eResponseFormat format = eResponseFormat.Json)
+        internal static string Run(IAPIConnector conn, string table, string query, eResponseFormat format = eResponseFormat.Json)
         {
             var resp = new MemoryRequestAndResponse();
             var writer = new WebTableWriter(conn.ConnectorId, table, resp, format, new DummyLogger(), null);
             writer.Start();
-            conn.OnRequestTable(new RequestPackage(table, eEnvironment.DesignTime, false, Web.ParseQueryString(query, false), writer, null,
+            conn.OnRequestTable(new RequestPackage(table, eEnvironment.DesignTime, false, Web.ParseQueryString(query, false), writer, new WebServerProgress(),
                 new AdditionalRequestInfo(null, eRequestType.Sync, "127.0.0.1", false, format)));
             writer.Finish();
             return resp.Text;
         }
 
-        private static string[] Column(IAPIConnector conn, string table, string query, string column)
+        internal static string[] Column(IAPIConnector conn, string table, string query, string column)
         {
             return JArray.Parse(Run(conn, table, query)).Select(row => (string)row[column]).ToArray();
         }

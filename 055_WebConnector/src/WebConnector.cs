@@ -139,6 +139,57 @@ namespace WebConnector
             return ePriceBand.Premium;
         }
 
+        protected override void PopulateTableSet(TableSet ts)
+        {
+            _postResponseTables = HostServices.ConnectorAndUserScopedInMemoryStore.Get("PostReponseTable_WebConnector", () => new PostReponseTables("WebConnector"));
+            _cookieSeriasationService = HostServices.GetConnectorAndUserScopedSerializationServiceCreator("Cookies");
+
+            _pURL = new ParameterSimple("url") { Label = "URL", Type = eInputParameterType.STRING, Notes = "The address to request, or with verb FILE the path of a local file." };
+            _pVerb = new ParameterSimple("verb") { Label = "Verb", Type = eInputParameterType.STRING, UiType = eParameterExUIType.DropDown, DefaultValue = "GET", Notes = "The HTTP method, or FILE to read a local file." }
+                .SetPossibleValues("GET", "POST", "PUT", "PATCH", "DELETE", "HEAD", "FILE");
+            _pEncryptUrl = new ParameterSimple("encryptUrl") { Label = "Encrypt URL", Type = eInputParameterType.BOOL, DefaultValue = "false", Notes = "Keeps the URL encrypted in the request." };
+            _pCacheTimeInHours = new ParameterSimple("cacheTimeInHours") { Label = "Cache time in hours", Type = eInputParameterType.INTEGER, DefaultValue = "0", Minimum = 0, Notes = "0 caches nothing." };
+            _pData = new ParameterSimple("data") { Label = "Request body", Type = eInputParameterType.STRING, UiType = eParameterExUIType.MultiLine, Notes = "Sent with POST, PUT and PATCH." };
+            _pOverwriteIfFileExists = new ParameterSimple("overwriteIfFileExists") { Label = "Overwrite if file exists", Type = eInputParameterType.BOOL, DefaultValue = "false" };
+            _pUserAgent = new ParameterSimple("userAgent") { Label = "User agent", Type = eInputParameterType.STRING };
+            _pContentType = new ParameterSimple("contentType") { Label = "Content type", Type = eInputParameterType.STRING };
+            _pAccept = new ParameterSimple("accept") { Label = "Accept", Type = eInputParameterType.STRING };
+            _pCookie = new ParameterSimple("cookie") { Label = "Cookies", Type = eInputParameterType.STRING, Notes = "name=value pairs separated by commas." };
+            _pHeaders = new ParameterSimple("headers") { Label = "Headers", Type = eInputParameterType.STRING, UiType = eParameterExUIType.MultiLine, Notes = "Name: value, one a line (or split by the headers delimiter)." };
+            _pHeadersDelimeter = new ParameterSimple("headersDelimiter") { Label = "Headers delimiter", Type = eInputParameterType.STRING, DefaultValue = "\n" };
+            _pMinimumTimeBetweenRequests = new ParameterSimple("minimumTimeBetweenRequests") { Label = "Minimum time between requests (ms)", Type = eInputParameterType.INTEGER, DefaultValue = "0", Minimum = 0 };
+            _pXPATH = new ParameterSimple("xpath") { Label = "XPath", Type = eInputParameterType.STRING, Notes = "The nodes that become rows." };
+            _pUserName = new ParameterSimple("userName") { Label = "User name", Type = eInputParameterType.STRING, Notes = "For basic authentication." };
+            _pPwd = new ParameterSimple("pwd") { Label = "Password", Type = eInputParameterType.STRING, UiType = eParameterExUIType.Password, Encrypted = true, Notes = "For basic authentication." };
+            _pFileLocation = new ParameterSimple("fileLocation") { Label = "File location", Type = eInputParameterType.STRING, Notes = "The local path the response is saved to." };
+            _pRequestStampParent = new ParameterSimple("requestStampParent") { Label = "Request stamp", Type = eInputParameterType.STRING, Notes = "Keeps the response headers under this stamp for the ResponseMetaData table." };
+            _pRequestStampChild = new ParameterSimple("requestStampChild") { Label = "Request stamp", Type = eInputParameterType.STRING, Notes = "The stamp a request kept its response headers under." };
+            _pRemoveInvalidChars = new ParameterSimple("removeInvalidChars") { Label = "Remove invalid characters", Type = eInputParameterType.BOOL, DefaultValue = "false" };
+            _pRetryAfterGap = new ParameterSimple("retryAfterGap") { Label = "Retry after gap (ms)", Type = eInputParameterType.INTEGER, Minimum = 0, Notes = "One retry of a failed request after this wait." };
+            _pTimout = new ParameterSimple("timeout") { Label = "Timeout (ms)", Type = eInputParameterType.INTEGER, Minimum = 1 };
+            _pFlattenChildHierarchies = new ParameterSimple("flattenChildHierarchies") { Label = "Flatten child hierarchies", Type = eInputParameterType.BOOL, DefaultValue = "false" };
+            _pIncludeAttributes = new ParameterSimple("includeAttributes") { Label = "Include attributes", Type = eInputParameterType.BOOL, DefaultValue = "false" };
+            _pRegEx = new ParameterSimple("regEx") { Label = "Regular expression", Type = eInputParameterType.STRING, Notes = "Keeps the first match's group 1 of the response text." };
+            _pIsFile = new ParameterSimple("isFile") { Label = "Binary response", Type = eInputParameterType.BOOL, DefaultValue = "false" };
+
+            var request = new[] { _pVerb, _pData, _pUserAgent, _pContentType, _pAccept, _pCookie, _pHeaders, _pHeadersDelimeter, _pMinimumTimeBetweenRequests,
+                _pUserName, _pPwd, _pRequestStampParent, _pRetryAfterGap, _pTimout, _pEncryptUrl };
+            var cached = new[] { _pCacheTimeInHours, _pRegEx, _pIsFile };
+
+            ts.AddTableDefinition("RawResponse").AsRequired(_pURL).AsOptional(request).AsOptional(cached).AsOptional(_pRemoveInvalidChars)
+                .SetIsRaw(TableDefinition.eRawDataType.Text).SetNotes("The response as it comes (bytes when isFile is true).");
+            ts.AddTableDefinition("JsonToXmlRaw").AsRequired(_pURL).AsOptional(request).AsOptional(cached).AsOptional(_pRemoveInvalidChars)
+                .SetIsRaw(TableDefinition.eRawDataType.Xml).SetNotes("A JSON response turned into XML.");
+            ts.AddTableDefinition("JsonToTable").AsRequired(_pURL).AsOptional(request).AsOptional(cached).AsOptional(_pXPATH, _pFlattenChildHierarchies)
+                .SetNotes("A JSON response as a table; xpath picks the nodes that become rows.");
+            ts.AddTableDefinition("RawXmlToTable").AsRequired(_pURL).AsOptional(request).AsOptional(cached).AsOptional(_pXPATH, _pFlattenChildHierarchies, _pIncludeAttributes)
+                .SetNotes("An XML response as a table; xpath picks the nodes that become rows.");
+            ts.AddTableDefinition("SaveToDisk").AsRequired(_pURL, _pFileLocation).AsOptional(request).AsOptional(_pOverwriteIfFileExists)
+                .AddSpecialTableRequirements(eSpecialTableRequirement.NoSense).SetNotes("Saves the response to a local file.");
+            ts.AddTableDefinition("ResponseMetaData").AsRequired(_pRequestStampChild).SetNotes("The response headers of the request made with this requestStampParent.");
+            ts.AddTableDefinition("Cookies").SetNotes("The cookies the last request received.");
+        }
+
         /// <summary>
         /// Encrypts the URL stored in the query string when asked to. For FILE requests it removes
         /// every HTTP-only setting. For verbs other than POST, PUT and PATCH it drops the body.

@@ -134,6 +134,11 @@ namespace APIConnectorInterfaces
         public virtual string GetRevokeAccessURL() => null;
 
         /// <summary>
+        /// The name under which a licence file lists the connector; null when the connector gives none.
+        /// </summary>
+        public virtual string LefAttributeName => null;
+
+        /// <summary>
         /// An HTML link opening in a new window, for table notes.
         /// </summary>
         protected static string buildLink(string url, string text)

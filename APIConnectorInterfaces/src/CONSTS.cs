@@ -152,6 +152,18 @@ namespace APIConnectorInterfaces
         }
 
         /// <summary>
+        /// With replaceExisting, an item already kept under key is dropped first.
+        /// </summary>
+        public AdditionalInfo Add(string key, object value, bool replaceExisting)
+        {
+            if (replaceExisting)
+            {
+                _items.RemoveAll(kv => kv.Key == key);
+            }
+            return Add(key, value);
+        }
+
+        /// <summary>
         /// Pairs are given flat: key, value, key, value...
         /// </summary>
         public static AdditionalInfo FromKeyValuePairArray(params object[] keysAndValues)

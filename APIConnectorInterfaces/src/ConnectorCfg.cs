@@ -56,6 +56,8 @@ namespace APIConnectorInterfaces
                 GetUserSpecificCache = () => NotACache.Default,
                 GetConnectorAndUserScopedInMemoryStore = () => new InMemoryStore(),
                 GetConnectorScopedInMemoryStore = () => new InMemoryStore(),
+                GetConnectorAndUserScopedSerializationServiceCreator = InMemorySerialisationService.CreatorOfOneStore(),
+                GetConnectorScopedSerializationServiceCreator = InMemorySerialisationService.CreatorOfOneStore(),
                 OAuth2AccessTokenCachingService = new InMemoryOAuth2AccessTokenCachingService(),
             };
         }

@@ -44,6 +44,19 @@ namespace APIConnectorInterfaces.HTTP_and_Authorisation
         CookieContainer Cookies { get; }
         string ReadString();
         byte[] ReadBytes();
+
+        /// <summary>
+        /// The same as Cookies.
+        /// </summary>
+        CookieContainer CookieContainer { get; }
+        /// <summary>
+        /// The headers as name and value pairs.
+        /// </summary>
+        IEnumerable<KeyValuePair<string, string>> ResponseHeaders { get; }
+        /// <summary>
+        /// The body read with the given encoding; null takes the response's own charset.
+        /// </summary>
+        string ReadString(Encoding encoding);
     }
 
     /// <summary>
@@ -87,6 +100,12 @@ namespace APIConnectorInterfaces.HTTP_and_Authorisation
         public string ReadString() => _encoding.GetString(_body);
 
         public byte[] ReadBytes() => _body;
+
+        public CookieContainer CookieContainer => Cookies;
+
+        public IEnumerable<KeyValuePair<string, string>> ResponseHeaders => Headers.AllKeys.Select(k => new KeyValuePair<string, string>(k, Headers[k]));
+
+        public string ReadString(Encoding encoding) => (encoding ?? _encoding).GetString(_body);
     }
 
     public class HttpHelperBeforeRequestEventArgs : EventArgs
@@ -101,6 +120,14 @@ namespace APIConnectorInterfaces.HTTP_and_Authorisation
         public HttpWebRequest WebRequest { get; }
         public int AttemptNumber { get; }
         public object State { get; }
+
+        /// <summary>
+        /// Sends the user name and password as a basic Authorization header.
+        /// </summary>
+        public void SetBasicAuthentication(string userName, string password)
+        {
+            WebRequest.Headers[HttpRequestHeader.Authorization] = "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(userName + ":" + password));
+        }
     }
 
     /// <summary>

@@ -137,6 +137,14 @@ namespace APIConnectorInterfaces.Helpers
 
     public static class Parsing
     {
+        /// <summary>
+        /// Parses a number written with a point for decimals, whatever the machine's culture.
+        /// </summary>
+        public static bool TryParseStandardDouble(string s, ref double result)
+        {
+            return double.TryParse(s, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out result);
+        }
+
         public static string FormatToPointDecimal(this double d)
         {
             return d.ToString(System.Globalization.CultureInfo.InvariantCulture);
@@ -189,6 +197,14 @@ namespace APIConnectorInterfaces.Helpers
         public static XmlDocument CreateSafeXmlDocument()
         {
             return new XmlDocument { XmlResolver = null };
+        }
+
+        /// <summary>
+        /// The same, loading text with SanitiseAndLoad; a text that fails to load is logged to logger when one is given.
+        /// </summary>
+        public static XmlDocumentEx CreateSafeXmlDocumentEx(Interfaces.Connector_Services.ILogger logger)
+        {
+            return new XmlDocumentEx(logger) { XmlResolver = null };
         }
     }
 }

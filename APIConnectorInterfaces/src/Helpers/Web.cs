@@ -22,6 +22,20 @@ namespace APIConnectorInterfaces.Helpers
         public static string UrlEncode(string s) => s == null ? null : Uri.EscapeDataString(s);
 
         /// <summary>
+        /// True when the URL's host is this machine (localhost or a loopback address).
+        /// </summary>
+        public static bool IsUriLocalHost(string url)
+        {
+            Uri uri;
+            IPAddress ip;
+            if (!Uri.TryCreate(url, UriKind.Absolute, out uri))
+            {
+                return false;
+            }
+            return uri.IsLoopback || (IPAddress.TryParse(uri.Host.Trim('[', ']'), out ip) && IPAddress.IsLoopback(ip));
+        }
+
+        /// <summary>
         /// Parses "?a=1&amp;b=2"; the values are URL-decoded unless leaveEncoded is set.
         /// </summary>
         public static NameValueCollection ParseQueryString(string query, bool leaveEncoded)

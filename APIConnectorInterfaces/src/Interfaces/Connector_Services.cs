@@ -249,6 +249,10 @@ namespace APIConnectorInterfaces.Interfaces.Connector_Services
         /// </summary>
         string Load(string key);
         void Save(string key, string value);
+
+        SerialisationServiceResult<T> GetObject<T>(string key);
+        void SaveObject<T>(string key, T value);
+        void RemoveObject<T>(string key);
     }
 
     public interface IDataHelper

@@ -356,6 +356,7 @@ namespace APIConnectorInterfaces
         public static class eCommonRawForm
         {
             public const string XML = "text/xml";
+            public const string Xml = XML;
         }
     }
 

@@ -163,6 +163,11 @@ namespace APIConnectorInterfaces.Tables_and_Data.Parameters
         public int CurrentValueAsInt(int defaultValue) => CurrentValueAsInt() ?? defaultValue;
 
         /// <summary>
+        /// True when the value is "true" in any case.
+        /// </summary>
+        public bool CurrentValueAsBool() => "true".Equals(CurrentValue?.Trim(), StringComparison.OrdinalIgnoreCase);
+
+        /// <summary>
         /// Sets CurrentValue from the query: Key, else an old key, else DefaultValue.
         /// </summary>
         internal void ReadValue(NameValueCollection query)

@@ -1,0 +1,51 @@
+using System;
+using System.IO;
+using System.Linq;
+using APIConnectorInterfaces;
+using APIConnectorInterfaces.Exceptions;
+using APIConnectorInterfaces.Helpers;
+using APIConnectorInterfaces.Tables_and_Data;
+using Newtonsoft.Json.Linq;
+using Xunit;
+using static Backend.Tests.WebServiceConnectorTests;
+
+namespace Backend.Tests
+{
+    [Collection(nameof(WebServiceConnectorTests))]
+    public class WebAndCrmConnectorTests
+    {
+        public WebAndCrmConnectorTests()
+        {
+            Injected.GlobalSettingsMgr = new FixedGlobalSettings { UseProxy = true, proxyAddress = Environment.GetEnvironmentVariable("WEBAPIS_PROXY") ?? "127.0.0.1:8877" };
+        }
+
+        [Fact]
+        public void WebConnectorTurnsJsonXmlAndTextPagesIntoTablesAndKeepsTheCookiesItGets()
+        {
+            var web = Load("WebConnector");
+            const string site = "url=https://webpages.test/";
+            Assert.Equal(new[] { "Tulip bulbs", "Lavender" }, Column(web, "JsonToTable", site + "products.json%3Fcategory=plants&xpath=//products", "name"));
+            Assert.Equal(new[] { "24.5", "18.0", "6.25", "9.99", "4.75" }, Column(web, "RawXmlToTable", site + "products.xml&xpath=//product", "price"));
+            Assert.Contains("<name>Compost</name>", Run(web, "JsonToXmlRaw", site + "products.json%3Fcategory=soil", eResponseFormat.Raw));
+            Assert.Equal("18.00", Run(web, "RawResponse", site + "price-list.txt&regEx=Rake: ([0-9.]%2B)", eResponseFormat.Raw));
+            Assert.Equal(new[] { "ann" }, Column(web, "RawXmlToTable", site + "account&userName=ann&pwd=spade-42", "user"));
+
+            // The session cookie that /login sets is kept, listed and sent with the next request.
+            Assert.Equal("Welcome ann", Run(web, "RawResponse", site + "login&verb=POST&contentType=application/x-www-form-urlencoded&data=user%3Dann%26password%3Dspade-42&requestStampParent=s1", eResponseFormat.Raw));
+            Assert.Equal(new[] { "session", "theme" }, Column(web, "Cookies", "", "Name"));
+            Assert.Contains("Set-Cookie", Column(web, "ResponseMetaData", "requestStampChild=s1", "HeaderName"));
+            Assert.Equal(new[] { "ann" }, Column(web, "RawXmlToTable", site + "account", "user"));
+
+            var echo = JArray.Parse(Run(web, "JsonToTable", site + "echo&verb=PUT&data=hello&headers=X-One: 1%0AX-Two: 2"))[0];
+            Assert.Equal(("PUT", "hello"), ((string)echo["verb"], (string)echo["body"]));
+            Assert.Equal(new[] { "2" }, Column(web, "JsonToTable", site + "echo&headers=X-One: 1|X-Two: 2&headersDelimiter=|&xpath=//headers", "X_Two"));
+
+            var file = Path.GetTempFileName();
+            Assert.Equal(new[] { "File written successfully" }, Column(web, "SaveToDisk", site + "price-list.txt&overwriteIfFileExists=true&fileLocation=" + file, "action"));
+            Assert.StartsWith("Garden supplies price list", File.ReadAllText(file));
+            File.Delete(file);
+
+            Assert.Equal("Parameter 'url' (URL) is required for table RawResponse.", Assert.Throws<APIConnectorException>(() => Run(web, "RawResponse", "url=")).Message);
+        }
+    }
+}
