@@ -1,5 +1,5 @@
 using APIConnectorInterfaces;
-using APIConnectorInterfaces.CONSTS;
+using static APIConnectorInterfaces.CONSTS;
 using APIConnectorInterfaces.Exceptions;
 using Microsoft.Win32;
 using Rebex;

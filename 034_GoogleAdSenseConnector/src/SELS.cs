@@ -1,5 +1,5 @@
 using APIConnectorInterfaces;
-using APIConnectorInterfaces.CONSTS;
+using static APIConnectorInterfaces.CONSTS;
 using APIConnectorInterfaces.Helpers;
 using APIConnectorInterfaces.Sod;
 using APIConnectorInterfaces.Tables_and_Data;

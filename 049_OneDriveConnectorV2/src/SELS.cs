@@ -1,4 +1,4 @@
-using APIConnectorInterfaces.CONSTS;
+using static APIConnectorInterfaces.CONSTS;
 using APIConnectorInterfaces.Tables_and_Data;
 using APIConnectorInterfaces.Tables_and_Data.Rendering;
 using APIConnectorInterfaces.Tables_and_Data.Sels;

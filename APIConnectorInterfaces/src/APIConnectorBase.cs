@@ -149,5 +149,15 @@ namespace APIConnectorInterfaces
             IPAddress ip;
             return string.IsNullOrEmpty(userHostAddress) || (IPAddress.TryParse(userHostAddress, out ip) && IPAddress.IsLoopback(ip));
         }
+
+        /// <summary>
+        /// The connector's attribute in the licence file; none by default.
+        /// </summary>
+        public virtual string LefAttributeName => null;
+
+        /// <summary>
+        /// Shared by the requests of one user of the connector.
+        /// </summary>
+        protected IInMemoryStore ConnectorAndUserScopedInMemoryStore => HostServices.ConnectorAndUserScopedInMemoryStore;
     }
 }

@@ -223,7 +223,7 @@ namespace SlackConnector
             do
             {
                 pageNumber++;
-                string content = _httpAPI.RequestWithAccessToken(eHTTPMethod.GET, url, i.access_token, comment: TrackingInfo.TableAndPage(r.TableName, pageNumber)).ReadString();
+                string content = _httpAPI.RequestWithAccessToken(eHTTPMethod.GET, url, i.access_token, trackingInfo: TrackingInfo.TableAndPage(r.TableName, pageNumber)).ReadString();
 
                 // Check for cancel
                 if (r.Progress.Cancelled)
@@ -340,7 +340,7 @@ namespace SlackConnector
             {
                 case "CanAuthenticate":
                     {
-                        string authResponse = _httpAPI.RequestWithAccessToken(eHTTPMethod.GET, API_URL + "auth.test", i.access_token, comment: TrackingInfo.Table(r.TableName)).ReadString();
+                        string authResponse = _httpAPI.RequestWithAccessToken(eHTTPMethod.GET, API_URL + "auth.test", i.access_token, trackingInfo: TrackingInfo.Table(r.TableName)).ReadString();
                         XmlDocument authDoc = DataHelper.ConvertJsonToXml(authResponse);
 
                         DataTable t = DataHelper.CreateEmptyDataTable(new[] { "authenticated", "error_message" });
@@ -458,7 +458,7 @@ namespace SlackConnector
                 subUrl = url.Contains("?") ? $"&limit={pageSize}" : $"?limit={pageSize}";
             }
 
-            string content = _httpAPI.RequestWithAccessToken(eHTTPMethod.GET, $"{url}{subUrl}", i.access_token, comment: TrackingInfo.Table(r.TableName)).ReadString();
+            string content = _httpAPI.RequestWithAccessToken(eHTTPMethod.GET, $"{url}{subUrl}", i.access_token, trackingInfo: TrackingInfo.Table(r.TableName)).ReadString();
 
             XmlDocument doc = DataHelper.ConvertJsonToXml(content);
 

@@ -62,6 +62,13 @@ namespace APIConnectorInterfaces.Exceptions
         }
 
         public string ParameterKey { get; }
+
+        /// <summary>
+        /// The callers pass the same text as message and as userMessage.
+        /// </summary>
+        public APIConnectorInvalidParameterException(string message, string userMessage, string parameterKey, object sender) : this(message, parameterKey, sender)
+        {
+        }
     }
 
     public class FileSystemAccessPreventedAPIConnectorException : APIConnectorException

@@ -12,13 +12,16 @@ namespace APIConnectorInterfaces.HTTP_and_Authorisation
         /// </summary>
         void Wait();
     }
+}
 
+namespace APIConnectorInterfaces
+{
     /// <summary>
     /// Lets calls through no closer together than a minimum time. A throttler kept in a store is
     /// shared by the requests that use it; throttlers made per request share the time of the last
     /// call through a serialisation service, under the key given.
     /// </summary>
-    public class CallThrottler : ICallThrottler
+    public class CallThrottler : HTTP_and_Authorisation.ICallThrottler
     {
         private readonly object _lock = new object();
         private readonly ISerialisationService _store;

@@ -44,6 +44,10 @@ namespace APIConnectorInterfaces.HTTP_and_Authorisation
         CookieContainer Cookies { get; }
         string ReadString();
         byte[] ReadBytes();
+        /// <summary>
+        /// The value of the response header of that name; null when absent.
+        /// </summary>
+        string ResponseHeader(string name);
     }
 
     /// <summary>
@@ -87,6 +91,8 @@ namespace APIConnectorInterfaces.HTTP_and_Authorisation
         public string ReadString() => _encoding.GetString(_body);
 
         public byte[] ReadBytes() => _body;
+
+        public string ResponseHeader(string name) => Headers?[name];
     }
 
     public class HttpHelperBeforeRequestEventArgs : EventArgs
@@ -170,7 +176,8 @@ namespace APIConnectorInterfaces.HTTP_and_Authorisation
         private const string RESPONSE_TEXT_KEY = "WebExceptionDetails.ResponseText";
 
         public WebException WebException { get; private set; }
-        public HttpStatusCode? StatusCode { get; private set; }
+        public int? StatusCode => (int?)HttpStatusCode;
+        public HttpStatusCode? HttpStatusCode { get; private set; }
         public string ContentType { get; private set; }
         public IList<KeyValuePair<string, string>> Headers { get; private set; } = new List<KeyValuePair<string, string>>();
         public string ResponseText { get; private set; }
@@ -194,7 +201,7 @@ namespace APIConnectorInterfaces.HTTP_and_Authorisation
             var response = we.Response as HttpWebResponse;
             if (response != null)
             {
-                d.StatusCode = response.StatusCode;
+                d.HttpStatusCode = response.StatusCode;
                 d.ContentType = response.ContentType;
                 d.Url = response.ResponseUri?.ToString();
                 d.Headers = response.Headers.AllKeys.Select(k => new KeyValuePair<string, string>(k, response.Headers[k])).ToList();
@@ -226,10 +233,18 @@ namespace APIConnectorInterfaces.HTTP_and_Authorisation
         public string GetAsSummaryString(string separator, bool includeResponseText)
         {
             var parts = new List<string> { $"Status={WebException.Status}" };
-            if (StatusCode != null) parts.Add($"StatusCode={(int)StatusCode.Value} ({StatusCode.Value})");
+            if (HttpStatusCode != null) parts.Add($"StatusCode={StatusCode.Value} ({HttpStatusCode.Value})");
             parts.Add($"Message={WebException.Message}");
             if (includeResponseText && !string.IsNullOrEmpty(ResponseText)) parts.Add($"Response={ResponseText}");
             return string.Join(separator, parts);
+        }
+
+        /// <summary>
+        /// The value of the error response's header of that name; null when absent.
+        /// </summary>
+        public string ResponseHeader(string name)
+        {
+            return Headers.Where(h => string.Equals(h.Key, name, StringComparison.OrdinalIgnoreCase)).Select(h => h.Value).FirstOrDefault();
         }
     }
 }

@@ -141,6 +141,19 @@ namespace APIConnectorInterfaces.Helpers
         {
             return d.ToString(System.Globalization.CultureInfo.InvariantCulture);
         }
+
+        /// <summary>
+        /// A number written with a point for decimals, whatever the machine's culture.
+        /// </summary>
+        public static decimal ParseStandardDecimal(string s)
+        {
+            return decimal.Parse(s, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture);
+        }
+
+        public static double ParseStandardDouble(string s)
+        {
+            return double.Parse(s, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture);
+        }
     }
 
     public static class Exceptions

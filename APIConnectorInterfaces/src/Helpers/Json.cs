@@ -19,7 +19,7 @@ namespace APIConnectorInterfaces.Helpers
         /// element and each array item a repeated element, e.g. {"a":[1,2]} gives
         /// &lt;DATA&gt;&lt;a&gt;1&lt;/a&gt;&lt;a&gt;2&lt;/a&gt;&lt;/DATA&gt;. A top-level array becomes repeated "item" elements.
         /// </summary>
-        public static XmlDocument JsonToXml(string json, string rootName, Func<string, string> troublesomeJSONKeyPatcher = null)
+        public static XmlDocument JsonToXml(string json, string rootName = "root", Func<string, string> troublesomeJSONKeyPatcher = null)
         {
             if (troublesomeJSONKeyPatcher != null)
             {

@@ -85,12 +85,13 @@ namespace APIConnectorInterfaces.Helpers
 
         /// <summary>
         /// POSTs postData (UTF-8) as contentType, asking for accept, and returns the body; the request
-        /// is made by HttpWebRequestGet, whose configure step here writes the body.
+        /// is made by HttpWebRequestGet, whose configure step here writes the body after configure.
         /// </summary>
-        public static string HttpWebRequestPost(string url, string postData, string contentType, string accept)
+        public static string HttpWebRequestPost(string url, string postData, string contentType, string accept = null, Action<HttpWebRequest> configure = null)
         {
             return HttpWebRequestGet(url, null, w =>
             {
+                configure?.Invoke(w);
                 var body = Encoding.UTF8.GetBytes(postData);
                 w.Method = "POST";
                 w.ContentType = contentType;
