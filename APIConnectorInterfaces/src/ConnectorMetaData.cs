@@ -43,6 +43,12 @@ namespace APIConnectorInterfaces
             if (!_urls.Contains(url)) _urls.Add(url);
             return this;
         }
+
+        public SimpleRequiredPermissionsList AddIfNotPresent(string[] urls)
+        {
+            foreach (var url in urls) AddIfNotPresent(url);
+            return this;
+        }
     }
 
     /// <summary>

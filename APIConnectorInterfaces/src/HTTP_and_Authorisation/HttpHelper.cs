@@ -33,7 +33,7 @@ namespace APIConnectorInterfaces.HTTP_and_Authorisation
         string Get(string url, object state);
         string Post(string url, string postData);
         string Post(string url, string postData, object state);
-        IHttpHelperBasicResponse MakeRequest(eHTTPMethod method, string url, object enclosedEntityStringOrByteArray, object state);
+        IHttpHelperBasicResponse MakeRequest(eHTTPMethod method, string url, object enclosedEntityStringOrByteArray = null, object state = null);
     }
 
     public interface IHttpHelperBasicResponse
@@ -142,6 +142,7 @@ namespace APIConnectorInterfaces.HTTP_and_Authorisation
     {
         private readonly int[] _waits;
         private readonly int _defaultWait;
+        private readonly Func<WebExceptionDetails, bool> _retryIf;
         private int _index;
 
         public WaitRetryStrategy(int[] waits, int defaultWait)
@@ -150,14 +151,23 @@ namespace APIConnectorInterfaces.HTTP_and_Authorisation
             _defaultWait = defaultWait;
         }
 
+        /// <summary>
+        /// Here retryIf decides for failures with an HTTP response, in place of the status rule.
+        /// </summary>
+        public WaitRetryStrategy(int[] waits, Func<WebExceptionDetails, bool> retryIf) : this(waits, 0)
+        {
+            _retryIf = retryIf;
+        }
+
         public bool ShouldRetry(TimeSpan elapsed, Exception ex)
         {
             if (_index >= _waits.Length)
             {
                 return false;
             }
-            var status = WebExceptionDetails.FindAndParseWebException(ex)?.StatusCode;
-            if (status != null && (int)status.Value < 500 && (int)status.Value != 429)
+            var details = WebExceptionDetails.FindAndParseWebException(ex);
+            var status = details?.StatusCode;
+            if (_retryIf != null && status != null ? !_retryIf(details) : status != null && (int)status.Value < 500 && (int)status.Value != 429)
             {
                 return false;
             }

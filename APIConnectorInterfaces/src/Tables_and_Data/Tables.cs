@@ -114,7 +114,7 @@ namespace APIConnectorInterfaces.Tables_and_Data
     public interface ITableWriter
     {
         void Start();
-        bool WriteTable(DataTable dt, AdditionalWriteTableInfo additionalWriteTableInfo);
+        bool WriteTable(DataTable dt, AdditionalWriteTableInfo additionalWriteTableInfo = null);
         void Finish();
     }
 

@@ -187,6 +187,30 @@ namespace APIConnectorInterfaces.Tables_and_Data.Parameters
             }
             _rules.ForEach(rule => rule.Validate(CurrentValue));
         }
+
+        /// <summary>
+        /// A given value must be one of PossibleValues (in any case).
+        /// </summary>
+        public ParameterSimple SetValidateAgainstPossibleVals()
+        {
+            return AddValidationRule(new CustomValidationRule(value =>
+            {
+                if (!PossibleValues.Any(v => string.Equals(v.Value, value, StringComparison.OrdinalIgnoreCase)))
+                {
+                    throw new APIConnectorInvalidParameterException($"Parameter '{Key}' ({Label ?? Key}) must be one of: {string.Join(", ", PossibleValues.Select(v => v.Value))}.", Key, this);
+                }
+            }));
+        }
+
+        /// <summary>
+        /// The value as a date and time (read as UTC unless it names its zone); null when none is
+        /// given or it is not one.
+        /// </summary>
+        public DateTime? CurrentValueAsDate()
+        {
+            DateTime d;
+            return DateTime.TryParse(CurrentValue, CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal, out d) ? d : (DateTime?)null;
+        }
     }
 
     public class PossibleParameterValue
