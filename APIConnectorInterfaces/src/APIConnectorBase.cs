@@ -134,11 +134,6 @@ namespace APIConnectorInterfaces
         public virtual string GetRevokeAccessURL() => null;
 
         /// <summary>
-        /// The name under which a licence file lists the connector; null when the connector gives none.
-        /// </summary>
-        public virtual string LefAttributeName => null;
-
-        /// <summary>
         /// An HTML link opening in a new window, for table notes.
         /// </summary>
         protected static string buildLink(string url, string text)
@@ -154,5 +149,15 @@ namespace APIConnectorInterfaces
             IPAddress ip;
             return string.IsNullOrEmpty(userHostAddress) || (IPAddress.TryParse(userHostAddress, out ip) && IPAddress.IsLoopback(ip));
         }
+
+        /// <summary>
+        /// The connector's attribute in the licence file; none by default.
+        /// </summary>
+        public virtual string LefAttributeName => null;
+
+        /// <summary>
+        /// Shared by the requests of one user of the connector.
+        /// </summary>
+        protected IInMemoryStore ConnectorAndUserScopedInMemoryStore => HostServices.ConnectorAndUserScopedInMemoryStore;
     }
 }

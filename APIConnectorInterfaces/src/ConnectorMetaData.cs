@@ -38,9 +38,16 @@ namespace APIConnectorInterfaces
 
         public IEnumerable<string> Urls => _urls;
 
-        public void AddIfNotPresent(string url)
+        public SimpleRequiredPermissionsList AddIfNotPresent(string url)
         {
             if (!_urls.Contains(url)) _urls.Add(url);
+            return this;
+        }
+
+        public SimpleRequiredPermissionsList AddIfNotPresent(string[] urls)
+        {
+            foreach (var url in urls) AddIfNotPresent(url);
+            return this;
         }
     }
 

@@ -33,7 +33,7 @@ namespace APIConnectorInterfaces.HTTP_and_Authorisation
         string Get(string url, object state);
         string Post(string url, string postData);
         string Post(string url, string postData, object state);
-        IHttpHelperBasicResponse MakeRequest(eHTTPMethod method, string url, object enclosedEntityStringOrByteArray, object state);
+        IHttpHelperBasicResponse MakeRequest(eHTTPMethod method, string url, object enclosedEntityStringOrByteArray = null, object state = null);
     }
 
     public interface IHttpHelperBasicResponse
@@ -57,6 +57,10 @@ namespace APIConnectorInterfaces.HTTP_and_Authorisation
         /// The body read with the given encoding; null takes the response's own charset.
         /// </summary>
         string ReadString(Encoding encoding);
+        /// <summary>
+        /// The value of the response header of that name; null when absent.
+        /// </summary>
+        string ResponseHeader(string name);
     }
 
     /// <summary>
@@ -106,6 +110,8 @@ namespace APIConnectorInterfaces.HTTP_and_Authorisation
         public IEnumerable<KeyValuePair<string, string>> ResponseHeaders => Headers.AllKeys.Select(k => new KeyValuePair<string, string>(k, Headers[k]));
 
         public string ReadString(Encoding encoding) => (encoding ?? _encoding).GetString(_body);
+
+        public string ResponseHeader(string name) => Headers?[name];
     }
 
     public class HttpHelperBeforeRequestEventArgs : EventArgs
@@ -163,6 +169,7 @@ namespace APIConnectorInterfaces.HTTP_and_Authorisation
     {
         private readonly int[] _waits;
         private readonly int _defaultWait;
+        private readonly Func<WebExceptionDetails, bool> _retryIf;
         private int _index;
 
         public WaitRetryStrategy(int[] waits, int defaultWait)
@@ -171,14 +178,23 @@ namespace APIConnectorInterfaces.HTTP_and_Authorisation
             _defaultWait = defaultWait;
         }
 
+        /// <summary>
+        /// Here retryIf decides for failures with an HTTP response, in place of the status rule.
+        /// </summary>
+        public WaitRetryStrategy(int[] waits, Func<WebExceptionDetails, bool> retryIf) : this(waits, 0)
+        {
+            _retryIf = retryIf;
+        }
+
         public bool ShouldRetry(TimeSpan elapsed, Exception ex)
         {
             if (_index >= _waits.Length)
             {
                 return false;
             }
-            var status = WebExceptionDetails.FindAndParseWebException(ex)?.StatusCode;
-            if (status != null && (int)status.Value < 500 && (int)status.Value != 429)
+            var details = WebExceptionDetails.FindAndParseWebException(ex);
+            var status = details?.StatusCode;
+            if (_retryIf != null && status != null ? !_retryIf(details) : status != null && (int)status.Value < 500 && (int)status.Value != 429)
             {
                 return false;
             }
@@ -197,7 +213,8 @@ namespace APIConnectorInterfaces.HTTP_and_Authorisation
         private const string RESPONSE_TEXT_KEY = "WebExceptionDetails.ResponseText";
 
         public WebException WebException { get; private set; }
-        public HttpStatusCode? StatusCode { get; private set; }
+        public int? StatusCode => (int?)HttpStatusCode;
+        public HttpStatusCode? HttpStatusCode { get; private set; }
         public string ContentType { get; private set; }
         public IList<KeyValuePair<string, string>> Headers { get; private set; } = new List<KeyValuePair<string, string>>();
         public string ResponseText { get; private set; }
@@ -221,7 +238,7 @@ namespace APIConnectorInterfaces.HTTP_and_Authorisation
             var response = we.Response as HttpWebResponse;
             if (response != null)
             {
-                d.StatusCode = response.StatusCode;
+                d.HttpStatusCode = response.StatusCode;
                 d.ContentType = response.ContentType;
                 d.Url = response.ResponseUri?.ToString();
                 d.Headers = response.Headers.AllKeys.Select(k => new KeyValuePair<string, string>(k, response.Headers[k])).ToList();
@@ -253,10 +270,18 @@ namespace APIConnectorInterfaces.HTTP_and_Authorisation
         public string GetAsSummaryString(string separator, bool includeResponseText)
         {
             var parts = new List<string> { $"Status={WebException.Status}" };
-            if (StatusCode != null) parts.Add($"StatusCode={(int)StatusCode.Value} ({StatusCode.Value})");
+            if (HttpStatusCode != null) parts.Add($"StatusCode={StatusCode.Value} ({HttpStatusCode.Value})");
             parts.Add($"Message={WebException.Message}");
             if (includeResponseText && !string.IsNullOrEmpty(ResponseText)) parts.Add($"Response={ResponseText}");
             return string.Join(separator, parts);
+        }
+
+        /// <summary>
+        /// The value of the error response's header of that name; null when absent.
+        /// </summary>
+        public string ResponseHeader(string name)
+        {
+            return Headers.Where(h => string.Equals(h.Key, name, StringComparison.OrdinalIgnoreCase)).Select(h => h.Value).FirstOrDefault();
         }
     }
 }
