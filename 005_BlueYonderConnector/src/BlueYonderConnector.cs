@@ -217,7 +217,7 @@ namespace BlueYonderConnector
         {
             // Invariant culture keeps the query date as e.g. 2024-03-07 regardless of the machine
             // locale.
-            return dt.ToStringInvariant("yyyy-MM-dd");
+            return dt.EXT_ToStringInvariant("yyyy-MM-dd");
         }
 
         private string @get(Inputs i, RequestPackage r)
@@ -241,7 +241,7 @@ namespace BlueYonderConnector
             // Build up cache key.
             string key = url + i.pVersion;
             // If we are not looking for historical data, include the current date in the cache key.
-            if (i.pPredictionDay == null || i.pPredictionDay.Value >= DateTime.Today) { key += DateTime.Today.ToStringInvariant("yyyyMMdd"); } // We include today in our cache key so if they run load script tomorrow, the cache is fresh.
+            if (i.pPredictionDay == null || i.pPredictionDay.Value >= DateTime.Today) { key += DateTime.Today.EXT_ToStringInvariant("yyyyMMdd"); } // We include today in our cache key so if they run load script tomorrow, the cache is fresh.
             // The hashed key is prefixed with CACHE_VERSION, so changing that constant makes every
             // earlier cached entry unreachable.
             string cacheKey = $"{CACHE_VERSION}_{Util.Sha1HashNotSecure(key)}";

@@ -1,4 +1,4 @@
-using APIConnector.Interfaces;
+using APIConnectorInterfaces;
 
 namespace SurveyMonkeyConnector
 {

@@ -149,5 +149,42 @@ namespace APIConnectorInterfaces
             IPAddress ip;
             return string.IsNullOrEmpty(userHostAddress) || (IPAddress.TryParse(userHostAddress, out ip) && IPAddress.IsLoopback(ip));
         }
+
+        /// <summary>
+        /// Labels shown beside the connector, e.g. "Deprecated"; none by default.
+        /// </summary>
+        public virtual IEnumerable<string> Tags => Enumerable.Empty<string>();
+
+        /// <summary>
+        /// The connector's attribute name in the licence file; null when it has none.
+        /// </summary>
+        public virtual string LefAttributeName => null;
+
+        /// <summary>
+        /// The connector's saved settings.
+        /// </summary>
+        protected ISettingsStorer Settings => HostServices.Settings;
+
+        /// <summary>
+        /// Writes the connection check's one row (authenticated, error_message): "true" when check
+        /// returns null, else "false" with the message it returns or the message of what it throws.
+        /// </summary>
+        protected void WriteStandardAuthTable(RequestPackage r, Func<string> check)
+        {
+            string error;
+            try
+            {
+                error = check();
+            }
+            catch (Exception ex)
+            {
+                error = ex.Message;
+            }
+            using (var dt = DataHelper.CreateEmptyDataTable("authenticated", "error_message"))
+            {
+                dt.Rows.Add(error == null ? "true" : "false", error ?? "NA");
+                r.WriteSingle(dt);
+            }
+        }
     }
 }

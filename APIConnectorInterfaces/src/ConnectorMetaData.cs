@@ -7,16 +7,23 @@ namespace APIConnectorInterfaces
     /// </summary>
     public class UsefulLink
     {
-        public UsefulLink(string name, string url)
+        public UsefulLink(string heading, string url)
         {
-            Name = name;
+            Name = heading;
             Url = url;
         }
 
         public string Name { get; }
         public string Url { get; }
 
-        public static IEnumerable<UsefulLink> Single(string name, string url) => new[] { new UsefulLink(name, url) };
+        public static IEnumerable<UsefulLink> Single(string heading, string url) => new[] { new UsefulLink(heading, url) };
+
+        public UsefulLink(string heading, string url, string notes) : this(heading, url)
+        {
+            Notes = notes;
+        }
+
+        public string Notes { get; }
     }
 
     /// <summary>
@@ -31,16 +38,17 @@ namespace APIConnectorInterfaces
     {
         private readonly List<string> _urls;
 
-        public SimpleRequiredPermissionsList(string[] urls)
+        public SimpleRequiredPermissionsList(params string[] urls)
         {
             _urls = new List<string>(urls);
         }
 
         public IEnumerable<string> Urls => _urls;
 
-        public void AddIfNotPresent(string url)
+        public SimpleRequiredPermissionsList AddIfNotPresent(string url)
         {
             if (!_urls.Contains(url)) _urls.Add(url);
+            return this;
         }
     }
 
@@ -51,11 +59,11 @@ namespace APIConnectorInterfaces
     /// </summary>
     public static class GetAdditionalFieldsHelper
     {
-        public static string Timestamp(string expression, string format, string qualifier, string columnName) => Field("Timestamp", expression, format, qualifier, columnName);
+        public static string Timestamp(string formula, string formatS, string qualifier, string fromColumn) => Field("Timestamp", formula, formatS, qualifier, fromColumn);
 
-        public static string Date(string expression, string format, string qualifier, string columnName) => Field("Date", expression, format, qualifier, columnName);
+        public static string Date(string formula, string formatS, string qualifier, string fromColumn) => Field("Date", formula, formatS, qualifier, fromColumn);
 
-        public static string Time(string expression, string format, string qualifier, string columnName) => Field("Time", expression, format, qualifier, columnName);
+        public static string Time(string formula, string formatS, string qualifier, string fromColumn) => Field("Time", formula, formatS, qualifier, fromColumn);
 
         private static string Field(string kind, string expression, string format, string qualifier, string columnName)
         {

@@ -105,5 +105,10 @@ namespace APIConnectorInterfaces
         {
             return dt.ExtendedProperties[RAW_MIME_TYPE_KEY] as string;
         }
+
+        public static bool EXT_HasChildElements(this XmlNode node)
+        {
+            return node.ChildNodes.OfType<XmlElement>().Any();
+        }
     }
 }

@@ -1,9 +1,5 @@
 using APIConnectorInterfaces.Tables_and_Data.Sels;
-using APIConnectorInterfaces.Tools;
 using System.Collections.Generic;
-using CU = APIConnectorInterfaces.Tables_and_Data.Cols;
-using F = APIConnectorInterfaces.Tables_and_Data.Files.CommonFile;
-using Row = APIConnectorInterfaces.Tables_and_Data.Rows.Row;
 using Sels = APIConnectorInterfaces.Tables_and_Data.Sels;
 
 namespace AdobeAnalyticsConnector

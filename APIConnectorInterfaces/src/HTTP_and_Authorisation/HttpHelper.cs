@@ -101,6 +101,14 @@ namespace APIConnectorInterfaces.HTTP_and_Authorisation
         public HttpWebRequest WebRequest { get; }
         public int AttemptNumber { get; }
         public object State { get; }
+
+        /// <summary>
+        /// Sends "Authorization: Basic base64(userName:password)".
+        /// </summary>
+        public void SetBasicAuthentication(string userName, string password)
+        {
+            WebRequest.Headers[HttpRequestHeader.Authorization] = "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(userName + ":" + password));
+        }
     }
 
     /// <summary>

@@ -102,5 +102,7 @@ namespace APIConnectorInterfaces.Helpers
                 }
             });
         }
+
+        public static string HttpWebRequestPost(string url, string postData, string contentType) => HttpWebRequestPost(url, postData, contentType, null);
     }
 }

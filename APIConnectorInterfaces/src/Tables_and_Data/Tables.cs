@@ -288,6 +288,33 @@ namespace APIConnectorInterfaces.Tables_and_Data.Parameters
             DontShowInUIList = true;
             return this;
         }
+
+        /// <summary>
+        /// Labels a user interface groups the tables by, e.g. "Report API".
+        /// </summary>
+        public string[] Tags { get; private set; } = new string[0];
+
+        public TableDefinition SetTags(params string[] tags)
+        {
+            Tags = tags;
+            return this;
+        }
+
+        /// <summary>
+        /// A raw table of text.
+        /// </summary>
+        public TableDefinition SetIsRaw() => SetIsRaw(eRawDataType.Text);
+
+        /// <summary>
+        /// The table that checks a connection, by the host's own test; check may add to the table it writes.
+        /// </summary>
+        public Action<DataTable> ConnectionCheckTest { get; private set; }
+
+        public TableDefinition SetIsConnectionCheckTable(Action<DataTable> check)
+        {
+            ConnectionCheckTest = check;
+            return this;
+        }
     }
 
 }
@@ -349,6 +376,13 @@ namespace APIConnectorInterfaces
                 return TableWriter.WriteTable(dt, AdditionalWriteTableInfo.Empty);
             }
         }
+
+        /// <summary>
+        /// Writes the one value of a raw table with no MIME type (the writer's default).
+        /// </summary>
+        public bool WriteRAW(object data) => WriteRAW(data, null);
+
+        public bool TableNameIsOneOf(params string[] tableNames) => tableNames.Any(t => t.EXT_AreSameLetters(TableName));
 
         /// <summary>
         /// The MIME types of common raw values.

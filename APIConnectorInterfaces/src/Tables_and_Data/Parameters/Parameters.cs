@@ -187,6 +187,35 @@ namespace APIConnectorInterfaces.Tables_and_Data.Parameters
             }
             _rules.ForEach(rule => rule.Validate(CurrentValue));
         }
+
+        /// <summary>
+        /// The height (pixels) of the value's input box in a user interface.
+        /// </summary>
+        public int InputHeight { get; set; }
+
+        public ParameterSimple SetPossibleValues(params PossibleParameterValue[] values)
+        {
+            PossibleValues.Clear();
+            PossibleValues.AddRange(values);
+            return this;
+        }
+
+        /// <summary>
+        /// The value as a date (e.g. 2024-03-07); null when none is given or it is not one.
+        /// </summary>
+        public DateTime? CurrentValueAsDate()
+        {
+            DateTime d;
+            return DateTime.TryParse(CurrentValue, CultureInfo.InvariantCulture, DateTimeStyles.None, out d) ? d : (DateTime?)null;
+        }
+
+        /// <summary>
+        /// True for "true" (any case) or "1".
+        /// </summary>
+        public bool CurrentValueAsBool()
+        {
+            return CurrentValue.EXT_AreSameLetters("true") || CurrentValue == "1";
+        }
     }
 
     public class PossibleParameterValue

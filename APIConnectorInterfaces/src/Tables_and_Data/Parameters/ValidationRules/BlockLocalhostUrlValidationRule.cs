@@ -1,0 +1,30 @@
+using System;
+using System.Net;
+using APIConnectorInterfaces.Exceptions;
+
+namespace APIConnectorInterfaces.Tables_and_Data.Parameters.ValidationRules
+{
+    /// <summary>
+    /// When block is set, refuses a URL to this machine (localhost or a loopback address).
+    /// </summary>
+    public class BlockLocalhostUrlValidationRule : IValidationRule
+    {
+        private readonly bool _block;
+
+        public BlockLocalhostUrlValidationRule(bool block = true)
+        {
+            _block = block;
+        }
+
+        public void Validate(string value)
+        {
+            Uri uri;
+            IPAddress ip;
+            if (_block && Uri.TryCreate(value, UriKind.Absolute, out uri)
+                && (uri.IsLoopback || uri.Host.EXT_AreSameLetters("localhost") || (IPAddress.TryParse(uri.Host.Trim('[', ']'), out ip) && IPAddress.IsLoopback(ip))))
+            {
+                throw new APIConnectorException($"'{value}' is a URL of this machine, which is not allowed here.", this);
+            }
+        }
+    }
+}
