@@ -17,5 +17,14 @@ namespace APIConnectorInterfaces
             var utc = time.Value.Kind == DateTimeKind.Local ? time.Value.ToUniversalTime() : time.Value;
             return utc.ToString("yyyy-MM-dd'T'HH:mm:ss'Z'", CultureInfo.InvariantCulture);
         }
+
+        /// <summary>
+        /// Joins a base URL and a path with one slash between, e.g. "https://a.b/" and "/rest/x" give
+        /// "https://a.b/rest/x".
+        /// </summary>
+        public static string ConcatenateUrls(string baseUrl, string path)
+        {
+            return baseUrl.TrimEnd('/') + "/" + (path ?? "").TrimStart('/');
+        }
     }
 }

@@ -128,7 +128,7 @@ namespace APIConnectorInterfaces.HTTP_and_Authorisation
         public object State { get; }
 
         /// <summary>
-        /// Sends the user name and password as a basic Authorization header.
+        /// Sends "Authorization: Basic base64(userName:password)".
         /// </summary>
         public void SetBasicAuthentication(string userName, string password)
         {

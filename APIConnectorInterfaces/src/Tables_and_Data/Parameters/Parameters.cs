@@ -163,11 +163,6 @@ namespace APIConnectorInterfaces.Tables_and_Data.Parameters
         public int CurrentValueAsInt(int defaultValue) => CurrentValueAsInt() ?? defaultValue;
 
         /// <summary>
-        /// True when the value is "true" in any case.
-        /// </summary>
-        public bool CurrentValueAsBool() => "true".Equals(CurrentValue?.Trim(), StringComparison.OrdinalIgnoreCase);
-
-        /// <summary>
         /// Sets CurrentValue from the query: Key, else an old key, else DefaultValue.
         /// </summary>
         internal void ReadValue(NameValueCollection query)
@@ -208,6 +203,18 @@ namespace APIConnectorInterfaces.Tables_and_Data.Parameters
         }
 
         /// <summary>
+        /// The height (pixels) of the value's input box in a user interface.
+        /// </summary>
+        public int InputHeight { get; set; }
+
+        public ParameterSimple SetPossibleValues(params PossibleParameterValue[] values)
+        {
+            PossibleValues.Clear();
+            PossibleValues.AddRange(values);
+            return this;
+        }
+
+        /// <summary>
         /// The value as a date and time (read as UTC unless it names its zone); null when none is
         /// given or it is not one.
         /// </summary>
@@ -215,6 +222,14 @@ namespace APIConnectorInterfaces.Tables_and_Data.Parameters
         {
             DateTime d;
             return DateTime.TryParse(CurrentValue, CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal, out d) ? d : (DateTime?)null;
+        }
+
+        /// <summary>
+        /// True for "true" (any case) or "1".
+        /// </summary>
+        public bool CurrentValueAsBool()
+        {
+            return CurrentValue.EXT_AreSameLetters("true") || CurrentValue == "1";
         }
     }
 
