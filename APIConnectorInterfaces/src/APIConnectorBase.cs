@@ -149,5 +149,39 @@ namespace APIConnectorInterfaces
             IPAddress ip;
             return string.IsNullOrEmpty(userHostAddress) || (IPAddress.TryParse(userHostAddress, out ip) && IPAddress.IsLoopback(ip));
         }
+
+        /// <summary>
+        /// The licence attribute naming the family a connector belongs to, e.g. "TEXTANALYSER".
+        /// </summary>
+        public virtual string LefAttributeName => null;
+
+        /// <summary>
+        /// Labels shown with the connector, e.g. "Deprecated".
+        /// </summary>
+        public virtual IEnumerable<string> Tags => Enumerable.Empty<string>();
+
+        /// <summary>
+        /// Whether the connector wants an OtherData table beside its own; the framework adds none.
+        /// </summary>
+        public virtual bool AutomaticallyAddOtherDataTable() => false;
+
+        /// <summary>
+        /// Runs an API call and tracks it as started now.
+        /// </summary>
+        protected T TrackAPICall<T>(Func<T> apiCall, TrackingInfo trackingInfo)
+        {
+            var start = DateTime.Now;
+            var result = apiCall();
+            TrackAPICall(start, trackingInfo);
+            return result;
+        }
+
+        /// <summary>
+        /// The answer to a request for data that the connector does not fetch yet.
+        /// </summary>
+        protected string GetContactUsMessage()
+        {
+            return $"{Name} does not fetch this data yet. Please contact us at {CONSTS.SupportLink} if you would like it to.";
+        }
     }
 }

@@ -21,6 +21,11 @@ namespace APIConnectorInterfaces.Exceptions
 
         public object Sender { get; }
         public AdditionalInfo AdditionalInfo { get; }
+
+        /// <summary>
+        /// The service's own code for the error, when the connector sets it.
+        /// </summary>
+        public string APIErrorCode { get; set; }
     }
 
     /// <summary>

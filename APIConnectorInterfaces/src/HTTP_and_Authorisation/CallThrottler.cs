@@ -48,6 +48,11 @@ namespace APIConnectorInterfaces.HTTP_and_Authorisation
             _minimumMilliSecondsBetweenRequests = maxCallsPerMinute > 0 ? 60000 / maxCallsPerMinute : 0;
         }
 
+        public void SetMinimumMilliSecondsBetweenRequests(int minimumMilliSecondsBetweenRequests)
+        {
+            _minimumMilliSecondsBetweenRequests = minimumMilliSecondsBetweenRequests;
+        }
+
         public void Wait()
         {
             lock (_lock)

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.IO;
 using System.Linq;
@@ -117,6 +118,19 @@ namespace APIConnectorInterfaces.Helpers
             {
                 return string.Concat(sha.ComputeHash(Encoding.UTF8.GetBytes(input)).Select(b => b.ToString("x2")));
             }
+        }
+
+        /// <summary>
+        /// The list cut into lists of at most size items, in order, e.g. 2500 items by 1000 give 1000, 1000 and 500.
+        /// </summary>
+        public static List<List<T>> GetSubLists<T>(List<T> list, int size)
+        {
+            var subLists = new List<List<T>>();
+            for (var i = 0; i < list.Count; i += size)
+            {
+                subLists.Add(list.GetRange(i, Math.Min(size, list.Count - i)));
+            }
+            return subLists;
         }
     }
 

@@ -53,5 +53,10 @@ namespace APIConnectorInterfaces.Helpers
         {
             return JsonConvert.SerializeObject(dt, Newtonsoft.Json.Formatting.Indented);
         }
+
+        public static string ToJson(object value, bool indented)
+        {
+            return JsonConvert.SerializeObject(value, indented ? Newtonsoft.Json.Formatting.Indented : Newtonsoft.Json.Formatting.None);
+        }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.IO;
 using System.Net;
@@ -20,6 +21,19 @@ namespace APIConnectorInterfaces.Helpers
         public static string HtmlDecode(string s) => WebUtility.HtmlDecode(s);
 
         public static string UrlEncode(string s) => s == null ? null : Uri.EscapeDataString(s);
+
+        /// <summary>
+        /// A form body from names and values given in turn, e.g. ("a", "1 2", "b", "3") gives "a=1%202&amp;b=3".
+        /// </summary>
+        public static string GetHttpPostString(params string[] namesAndValues)
+        {
+            var pairs = new List<string>();
+            for (var i = 0; i + 1 < namesAndValues.Length; i += 2)
+            {
+                pairs.Add(UrlEncode(namesAndValues[i]) + "=" + UrlEncode(namesAndValues[i + 1] ?? ""));
+            }
+            return string.Join("&", pairs);
+        }
 
         /// <summary>
         /// Parses "?a=1&amp;b=2"; the values are URL-decoded unless leaveEncoded is set.

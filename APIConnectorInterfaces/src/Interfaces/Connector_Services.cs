@@ -199,6 +199,11 @@ namespace APIConnectorInterfaces.Interfaces.Connector_Services
         public IEnumerator<string> GetEnumerator() => _values.GetEnumerator();
 
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+
+        public static TrackingInfo TableAndPage(string tableName, int page, string extraInfo)
+        {
+            return new TrackingInfo(tableName, "page " + page, extraInfo);
+        }
     }
 
     /// <summary>
@@ -262,7 +267,7 @@ namespace APIConnectorInterfaces.Interfaces.Connector_Services
         string ConvertToJsonObject(string json, string jsonProp);
         string EncodeJsString(string s);
         DataTable ConvertJsonToDataTable(string json, Func<string, string> troublesomeJSONKeyPatcher);
-        DataTable ConvertJsonToDataTable(string json, string xPathToTable, Func<string, string> troublesomeJSONKeyPatcher);
+        DataTable ConvertJsonToDataTable(string json, string xPathToTable, Func<string, string> troublesomeJSONKeyPatcher = null);
         DataTable ConvertXmlDocToDataTable(XmlDocument doc);
         DataTable ConvertToDataTable(XmlNodeList nodeList);
         DataTable ConvertToDataTable(IEnumerable<XmlNode> nodes);

@@ -114,7 +114,7 @@ namespace APIConnectorInterfaces.Tables_and_Data
     public interface ITableWriter
     {
         void Start();
-        bool WriteTable(DataTable dt, AdditionalWriteTableInfo additionalWriteTableInfo);
+        bool WriteTable(DataTable dt, AdditionalWriteTableInfo additionalWriteTableInfo = null);
         void Finish();
     }
 
@@ -139,6 +139,14 @@ namespace APIConnectorInterfaces.Tables_and_Data
         /// The rows of the processParams file, for a Batch request.
         /// </summary>
         public List<NameValueCollection> BatchParams { get; }
+
+        /// <summary>
+        /// One argument per row of a Batch request, made by convert from the row's values.
+        /// </summary>
+        public List<T> ConvertBatchedArgsToList<T>(Func<NameValueCollection, T> convert)
+        {
+            return BatchParams.Select(convert).ToList();
+        }
     }
 
     /// <summary>
@@ -288,6 +296,15 @@ namespace APIConnectorInterfaces.Tables_and_Data.Parameters
             DontShowInUIList = true;
             return this;
         }
+
+        /// <summary>
+        /// The rows of a processParams file may come to the connector as one Batch request.
+        /// </summary>
+        public TableDefinition SetSupportBatchRequests()
+        {
+            SupportBatchRequests = true;
+            return this;
+        }
     }
 
 }
@@ -329,9 +346,9 @@ namespace APIConnectorInterfaces
         /// <summary>
         /// Writes the only table of the response.
         /// </summary>
-        public bool WriteSingle(DataTable dt)
+        public void WriteSingle(DataTable dt)
         {
-            return TableWriter.WriteTable(dt, new AdditionalWriteTableInfo { IsOnlyOneTable = true });
+            TableWriter.WriteTable(dt, new AdditionalWriteTableInfo { IsOnlyOneTable = true });
         }
 
         /// <summary>

@@ -187,6 +187,32 @@ namespace APIConnectorInterfaces.Tables_and_Data.Parameters
             }
             _rules.ForEach(rule => rule.Validate(CurrentValue));
         }
+
+        /// <summary>
+        /// The Key, as some connectors name it.
+        /// </summary>
+        public string Name => Key;
+
+        public ParameterSimple SetPossibleValues(params PossibleParameterValue[] values)
+        {
+            PossibleValues.Clear();
+            PossibleValues.AddRange(values);
+            return this;
+        }
+
+        /// <summary>
+        /// A given value must be one of the PossibleValues.
+        /// </summary>
+        public ParameterSimple SetValidateAgainstPossibleVals()
+        {
+            return AddValidationRule(new CustomValidationRule(value =>
+            {
+                if (!PossibleValues.Any(p => p.Value == value))
+                {
+                    throw new APIConnectorInvalidParameterException($"Parameter '{Key}' ({Label ?? Key}) must be one of: {string.Join(", ", PossibleValues.Select(p => p.Value))}.", Key, this);
+                }
+            }));
+        }
     }
 
     public class PossibleParameterValue
