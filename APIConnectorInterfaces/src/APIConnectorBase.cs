@@ -191,5 +191,29 @@ namespace APIConnectorInterfaces
                 r.WriteSingle(dt);
             }
         }
+
+        /// <summary>
+        /// Whether the connector wants an OtherData table beside its own; the framework adds none.
+        /// </summary>
+        public virtual bool AutomaticallyAddOtherDataTable() => false;
+
+        /// <summary>
+        /// Runs an API call and tracks it as started now.
+        /// </summary>
+        protected T TrackAPICall<T>(Func<T> apiCall, TrackingInfo trackingInfo)
+        {
+            var start = DateTime.Now;
+            var result = apiCall();
+            TrackAPICall(start, trackingInfo);
+            return result;
+        }
+
+        /// <summary>
+        /// The answer to a request for data that the connector does not fetch yet.
+        /// </summary>
+        protected string GetContactUsMessage()
+        {
+            return $"{Name} does not fetch this data yet. Please contact us at {CONSTS.SupportLink} if you would like it to.";
+        }
     }
 }

@@ -25,6 +25,11 @@ namespace APIConnectorInterfaces.Exceptions
         public APIConnectorException(string message) : this(message, null)
         {
         }
+
+        /// <summary>
+        /// The service's own code for the error, when the connector sets it.
+        /// </summary>
+        public string APIErrorCode { get; set; }
     }
 
     /// <summary>

@@ -59,6 +59,11 @@ namespace APIConnectorInterfaces
             _minimumMilliSecondsBetweenRequests = maxCallsPerMinute > 0 ? 60000 / maxCallsPerMinute : 0;
         }
 
+        public void SetMinimumMilliSecondsBetweenRequests(int minimumMilliSecondsBetweenRequests)
+        {
+            _minimumMilliSecondsBetweenRequests = minimumMilliSecondsBetweenRequests;
+        }
+
         public void Wait()
         {
             lock (_lock)

@@ -139,6 +139,14 @@ namespace APIConnectorInterfaces.Tables_and_Data
         /// The rows of the processParams file, for a Batch request.
         /// </summary>
         public List<NameValueCollection> BatchParams { get; }
+
+        /// <summary>
+        /// One argument per row of a Batch request, made by convert from the row's values.
+        /// </summary>
+        public List<T> ConvertBatchedArgsToList<T>(Func<NameValueCollection, T> convert)
+        {
+            return BatchParams.Select(convert).ToList();
+        }
     }
 
     /// <summary>
@@ -315,6 +323,15 @@ namespace APIConnectorInterfaces.Tables_and_Data.Parameters
             ConnectionCheckTest = check;
             return this;
         }
+
+        /// <summary>
+        /// The rows of a processParams file may come to the connector as one Batch request.
+        /// </summary>
+        public TableDefinition SetSupportBatchRequests()
+        {
+            SupportBatchRequests = true;
+            return this;
+        }
     }
 
 }
@@ -356,9 +373,9 @@ namespace APIConnectorInterfaces
         /// <summary>
         /// Writes the only table of the response.
         /// </summary>
-        public bool WriteSingle(DataTable dt)
+        public void WriteSingle(DataTable dt)
         {
-            return TableWriter.WriteTable(dt, new AdditionalWriteTableInfo { IsOnlyOneTable = true });
+            TableWriter.WriteTable(dt, new AdditionalWriteTableInfo { IsOnlyOneTable = true });
         }
 
         /// <summary>

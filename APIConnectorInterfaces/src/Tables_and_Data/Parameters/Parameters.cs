@@ -207,6 +207,11 @@ namespace APIConnectorInterfaces.Tables_and_Data.Parameters
         /// </summary>
         public int InputHeight { get; set; }
 
+        /// <summary>
+        /// The Key, as some connectors name it.
+        /// </summary>
+        public string Name => Key;
+
         public ParameterSimple SetPossibleValues(params PossibleParameterValue[] values)
         {
             PossibleValues.Clear();
