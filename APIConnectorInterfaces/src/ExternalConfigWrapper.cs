@@ -25,5 +25,13 @@ namespace APIConnectorInterfaces
         public bool AllowLocalHostAccess => Get("AllowLocalHostAccess").EXT_AreSameLetters("true");
 
         private string Get(string name) => _xml?[name]?.InnerText;
+
+        /// <summary>
+        /// Whether the deployment gives its own OAuth2 client: ClientID, ClientSecret and RedirectUrl.
+        /// </summary>
+        public bool AreAllOAuth2ValuesPresent()
+        {
+            return !string.IsNullOrEmpty(CLIENT_ID) && !string.IsNullOrEmpty(CLIENT_SECRET) && !string.IsNullOrEmpty(REDIRECT_URL);
+        }
     }
 }

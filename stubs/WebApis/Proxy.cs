@@ -38,7 +38,8 @@ sealed record Reply(int Status, string ContentType, string Body)
 
 static class Proxy
 {
-    /// <summary>Each class in Services/ names its hosts in a static Hosts field and answers in Handle(Req).</summary>
+    /// <summary>Each class in Services/ names its hosts in a static Hosts field and answers in Handle(Req). An entry may
+    /// be a host with a path ("www.googleapis.com/calendar/v3"): services that share a host each take their paths.</summary>
     static readonly Dictionary<string, Func<Req, Reply>> Services = typeof(Proxy).Assembly.GetTypes()
         .Where(t => t.Namespace == typeof(Bitly).Namespace && t.GetField("Hosts") != null)
         .SelectMany(t => ((string[])t.GetField("Hosts").GetValue(null)).Select(h => (h, t.GetMethod("Handle").CreateDelegate<Func<Req, Reply>>())))
@@ -108,8 +109,10 @@ static class Proxy
 
     static Reply Dispatch(Req r)
     {
-        if (!Services.TryGetValue(r.Url.Host, out var service))
-            return Reply.Text(502, $"WebApis has no stand-in for {r.Url.Host}\n");
+        var at = r.Url.Host + r.Path + "/";
+        var service = Services.Where(s => at.StartsWith(s.Key + "/", StringComparison.OrdinalIgnoreCase)).OrderByDescending(s => s.Key.Length).Select(s => s.Value).FirstOrDefault();
+        if (service == null)
+            return Reply.Text(502, $"WebApis has no stand-in for {r.Url.Host}{r.Path}\n");
         try
         {
             return service(r);

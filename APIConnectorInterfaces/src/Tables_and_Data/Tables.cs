@@ -288,6 +288,14 @@ namespace APIConnectorInterfaces.Tables_and_Data.Parameters
             DontShowInUIList = true;
             return this;
         }
+
+        /// <summary>
+        /// The check as one value, e.g. an OAuth2 implementation's CheckAuthTable.
+        /// </summary>
+        public TableDefinition SetIsConnectionCheckTable((string Column, string TrueValue, string ErrorMessageColumn) check)
+        {
+            return SetIsConnectionCheckTable(check.Column, check.TrueValue, check.ErrorMessageColumn);
+        }
     }
 
 }

@@ -218,6 +218,11 @@ namespace APIConnectorInterfaces.Tables_and_Data.Parameters
         public IOAuth2Implementation OAuth2Implementation { get; }
 
         public string access_token => CurrentValue;
+
+        /// <summary>
+        /// The value, for implementations whose sign-in gives a refresh token (IOAuth2ImplementationRefreshToken).
+        /// </summary>
+        public string refresh_token => CurrentValue;
     }
 
     /// <summary>
