@@ -38,9 +38,11 @@ namespace APIConnectorInterfaces
 
         public IEnumerable<string> Urls => _urls;
 
-        public void AddIfNotPresent(string url)
+        public SimpleRequiredPermissionsList AddIfNotPresent(params string[] urls)
         {
-            if (!_urls.Contains(url)) _urls.Add(url);
+            foreach (var url in urls)
+                if (!_urls.Contains(url)) _urls.Add(url);
+            return this;
         }
     }
 

@@ -1,0 +1,107 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Xml;
+using APIConnectorEngine.Dalnebex;
+using APIConnectorEngine.Dalnebex.WebServer;
+using APIConnectorInterfaces;
+using APIConnectorInterfaces.Dummy_Implementations;
+using APIConnectorInterfaces.Exceptions;
+using APIConnectorInterfaces.Helpers;
+using APIConnectorInterfaces.HTTP_and_Authorisation.OAuth2;
+using APIConnectorInterfaces.Interfaces;
+using APIConnectorInterfaces.Interfaces.Connector_Interfaces;
+using APIConnectorInterfaces.Tables_and_Data;
+using APIConnectorInterfaces.Tables_and_Data.Parameters;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Backend.Tests
+{
+    /// <summary>
+    /// The Google connectors, signed in through GoogleOAuth2Implementation with the client of
+    /// stubs/WebApis/data/google-oauth.json; their services are the Google stand-ins of stubs/WebApis.
+    /// </summary>
+    [Collection(nameof(WebServiceConnectorTests))]
+    public class GoogleTests
+    {
+        private static readonly string Connectors = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "out", "Connectors"));
+        private const string Client = "<ExternalConfig><ClientID>garvo-test.apps.googleusercontent.com</ClientID><ClientSecret>garvo-secret</ClientSecret>" +
+                                      "<RedirectUrl>http://localhost:5555/oauth2/redirect</RedirectUrl></ExternalConfig>";
+
+        public GoogleTests()
+        {
+            Injected.GlobalSettingsMgr = new FixedGlobalSettings { UseProxy = true, proxyAddress = Environment.GetEnvironmentVariable("WEBAPIS_PROXY") ?? "127.0.0.1:8877" };
+        }
+
+        /// <summary>
+        /// The connector, loaded as DalnebexApp does, and the query part that carries the refresh
+        /// token its own sign-in gave for a code.
+        /// </summary>
+        private static (IAPIConnector conn, string q) SignIn(string id, ConnectorCfg cfg = null)
+        {
+            cfg = cfg ?? ConnectorCfg.DummyServicesStandalone;
+            cfg.ExternalConfig = new XmlDocument { InnerXml = Client }.DocumentElement;
+            var conn = DalnebexApp.CreateNewAPIConnectorWrapper(id, Connectors, cfg).Connector;
+            var token = conn.GetTableSet().Find("CanAuthenticate").ParameterSets.SelectMany(ps => ps.Parameters).OfType<ParameterOAuth2Token>().First()
+                .OAuth2Implementation.ConvertCodeToToken("code-" + id);
+            Assert.Equal("User: ann.garvo@example.com", token.ExtraInfoForUI);
+            return (conn, "access_token=" + Uri.EscapeDataString(token.refresh_token) + "&");
+        }
+
+        private static string Run(IAPIConnector conn, string table, string query)
+        {
+            var resp = new MemoryRequestAndResponse();
+            var writer = new WebTableWriter(conn.ConnectorId, table, resp, eResponseFormat.Json, new DummyLogger(), null);
+            writer.Start();
+            conn.OnRequestTable(new RequestPackage(table, eEnvironment.DesignTime, false, Web.ParseQueryString(query, false), writer, new Progress(),
+                new AdditionalRequestInfo(null, eRequestType.Sync, "127.0.0.1", false, eResponseFormat.Json)));
+            writer.Finish();
+            return resp.Text;
+        }
+
+        private static string[] Column(IAPIConnector conn, string table, string query, string column)
+        {
+            return JArray.Parse(Run(conn, table, query)).Select(row => (string)row[column]).ToArray();
+        }
+
+        /// <summary>
+        /// As the web server's progress: paging connectors report each page and stop when cancelled.
+        /// </summary>
+        private class Progress : IProgress
+        {
+            public void Set(int max, int current, string msg) { }
+            public void Finish() { }
+            public bool Cancelled => false;
+        }
+
+        [Fact]
+        public void CalendarListsCalendarsTheirEventsOverPagesAndAttendees()
+        {
+            var (cal, q) = SignIn("GoogleCalendarConnector");
+            Assert.Equal(new[] { "true" }, Column(cal, "CanAuthenticate", q, "authenticated"));
+            Assert.Equal(new[] { "Ann Garvo", "Holidays in United Kingdom" }, Column(cal, "CalendarList", q, "summary"));
+            Assert.Equal(new[] { "Team meeting", "Dentist", "Year planning" }, Column(cal, "Events", q + "calendarName=ann.garvo@example.com", "summary"));
+            Assert.Equal(new[] { "Christmas Day" }, Column(cal, "Events", q + "calendarName=en.uk%23holiday@group.v.calendar.google.com", "summary"));
+            Assert.Equal(new[] { "accepted", "tentative" }, Column(cal, "EventAttendees", q + "calendarName=primary&eventId=ev1", "responseStatus"));
+
+            Assert.Equal(new[] { "false" }, Column(cal, "CanAuthenticate", "access_token=1/forged&", "authenticated"));
+        }
+
+        [Fact]
+        public void AnExpiredAccessTokenIsRefreshedOnceAndTheTableGoesOn()
+        {
+            var cfg = ConnectorCfg.DummyServicesStandalone;
+            var (cal, q) = SignIn("GoogleCalendarConnector", cfg);
+            var refreshToken = Uri.UnescapeDataString(q.Substring("access_token=".Length).TrimEnd('&'));
+            cfg.OAuth2AccessTokenCachingService.Save(refreshToken, new CachedOAuth2AccessToken { AccessToken = "ya29.expired", Expires = DateTime.Now.AddMinutes(-1) });
+
+            Assert.Equal(2, Column(cal, "CalendarList", q, "id").Length);
+            var refreshed = cfg.OAuth2AccessTokenCachingService.Get(refreshToken);
+            Assert.NotEqual("ya29.expired", refreshed.AccessToken);
+            Assert.True(refreshed.Expires > DateTime.Now.AddMinutes(50));
+            Assert.Equal(3, Column(cal, "Events", q + "calendarName=primary", "id").Length);
+            Assert.Same(refreshed, cfg.OAuth2AccessTokenCachingService.Get(refreshToken));
+        }
+    }
+}
