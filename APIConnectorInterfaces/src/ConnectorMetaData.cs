@@ -51,7 +51,7 @@ namespace APIConnectorInterfaces
             return this;
         }
 
-        public SimpleRequiredPermissionsList AddIfNotPresent(string[] urls)
+        public SimpleRequiredPermissionsList AddIfNotPresent(params string[] urls)
         {
             foreach (var url in urls) AddIfNotPresent(url);
             return this;
