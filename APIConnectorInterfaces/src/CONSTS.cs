@@ -103,12 +103,26 @@ namespace APIConnectorInterfaces
             public const string ensureColumns = "ensureColumns";
             public const string filterColumns = "filterColumns";
             public const string errorResponseFormat = "errorResponseFormat";
+            /// <summary>
+            /// "development" in a preview of the config app asks for made-up values.
+            /// </summary>
+            public const string scriptMode = "scriptMode";
         }
 
         public static class WellKnownSettingsKeys
         {
             public const string OAUTH2_ENCRYPTED_REFRESH_TOKEN = "OAUTH2_ENCRYPTED_REFRESH_TOKEN";
         }
+
+        /// <summary>
+        /// The status column's value for a row that was fetched without error.
+        /// </summary>
+        public const string STATUS_OK = "OK";
+        /// <summary>
+        /// Columns telling whether a row came from the connector's cache, and when it was cached.
+        /// </summary>
+        public const string COL_NAME_DalnebexFromCache = "DalnebexFromCache";
+        public const string COL_NAME_DalnebexCachedAt = "DalnebexCachedAt";
     }
 
     /// <summary>

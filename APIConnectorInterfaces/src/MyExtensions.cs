@@ -105,5 +105,22 @@ namespace APIConnectorInterfaces
         {
             return dt.ExtendedProperties[RAW_MIME_TYPE_KEY] as string;
         }
+
+        /// <summary>
+        /// Null when the text is not a whole number.
+        /// </summary>
+        public static int? EXT_ConvertToInt(this string s)
+        {
+            int i;
+            return int.TryParse(s, NumberStyles.Integer, CultureInfo.InvariantCulture, out i) ? i : (int?)null;
+        }
+
+        /// <summary>
+        /// E.g. 12.5, whatever the machine's culture.
+        /// </summary>
+        public static string EXT_ToPointSeparatedDecimal(this double d)
+        {
+            return d.ToString(CultureInfo.InvariantCulture);
+        }
     }
 }

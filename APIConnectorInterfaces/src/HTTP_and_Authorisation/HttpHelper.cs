@@ -250,6 +250,15 @@ namespace APIConnectorInterfaces.HTTP_and_Authorisation
         }
 
         /// <summary>
+        /// The summary of the WebException within ex (with the response), else ex's message.
+        /// </summary>
+        public static string GetBestErrorString(Exception ex, string separator)
+        {
+            var details = FindAndParseWebException(ex);
+            return details != null ? details.GetAsSummaryString(separator, true) : ex.Message;
+        }
+
+        /// <summary>
         /// The value of the error response's header of that name; null when absent.
         /// </summary>
         public string ResponseHeader(string name)

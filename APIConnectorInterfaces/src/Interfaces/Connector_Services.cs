@@ -191,6 +191,11 @@ namespace APIConnectorInterfaces.Interfaces.Connector_Services
             return new TrackingInfo(operationName);
         }
 
+        public static TrackingInfo Operation(string operationName, string extraInfo)
+        {
+            return new TrackingInfo(operationName, extraInfo ?? "");
+        }
+
         public static TrackingInfo TableAndPage(string tableName, int page)
         {
             return new TrackingInfo(tableName, "page " + page);

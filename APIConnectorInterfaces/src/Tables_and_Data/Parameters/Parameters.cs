@@ -211,6 +211,19 @@ namespace APIConnectorInterfaces.Tables_and_Data.Parameters
             DateTime d;
             return DateTime.TryParse(CurrentValue, CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal, out d) ? d : (DateTime?)null;
         }
+
+        /// <summary>
+        /// True for "true" in any case or "1"; else false.
+        /// </summary>
+        public bool CurrentValueAsBool()
+        {
+            return string.Equals(CurrentValue, "true", StringComparison.OrdinalIgnoreCase) || CurrentValue == "1";
+        }
+
+        /// <summary>
+        /// Whether a user interface puts the parameter into the table URLs it builds.
+        /// </summary>
+        public eIncludeInAdditionalUrlParametersMode AdditionalUrlParameterMode { get; set; }
     }
 
     public class PossibleParameterValue
