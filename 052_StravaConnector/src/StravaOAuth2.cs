@@ -14,7 +14,7 @@ namespace StravaConnector
         private static readonly string _oAuthUrl = "https://www.strava.com/oauth/authorize";
         private static readonly string _oAuthTokenUrl = "https://www.strava.com/oauth/token";
         private static readonly string _oAuthUserDetailsUrl = "https://www.strava.com/api/v3/athlete";
-        private static readonly string _redirectUrl = CONSTS.QLIK_REDIRECT_URL_v2;
+        private static readonly string _redirectUrl = CONSTS.GARVOVEX_REDIRECT_URL_v2;
         private static readonly string _scope = "view_private";
         
         private readonly IAPIUsageTracker _tracker;

@@ -191,6 +191,7 @@ namespace APIConnectorInterfaces.HTTP_and_Authorisation
         public string ContentType { get; private set; }
         public IList<KeyValuePair<string, string>> Headers { get; private set; } = new List<KeyValuePair<string, string>>();
         public string ResponseText { get; private set; }
+        public string ResponseBody => ResponseText;
         public string Url { get; private set; }
 
         /// <summary>

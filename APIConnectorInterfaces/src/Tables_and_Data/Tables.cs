@@ -319,6 +319,14 @@ namespace APIConnectorInterfaces
         public AdditionalRequestInfo AdditionalRequestInfo { get; }
 
         /// <summary>
+        /// The table asked for is one of names (in any case).
+        /// </summary>
+        public bool TableNameIsOneOf(params string[] names)
+        {
+            return names.Any(n => TableName.EXT_AreSameLetters(n));
+        }
+
+        /// <summary>
         /// Writes one of several tables of the response.
         /// </summary>
         public bool Write(DataTable dt)

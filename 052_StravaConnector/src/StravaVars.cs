@@ -1,0 +1,108 @@
+namespace StravaConnector
+{
+    /// <summary>
+    /// The names of the service's JSON fields that the selectors read, and of the columns they fill;
+    /// each constant holds the name after CONST_.
+    /// </summary>
+    internal static class StravaVars
+    {
+        internal const string CONST_achievement_count = "achievement_count";
+        internal const string CONST_activity_id = "activity_id";
+        internal const string CONST_activity_type = "activity_type";
+        internal const string CONST_all_ride_totals = "all_ride_totals";
+        internal const string CONST_all_run_totals = "all_run_totals";
+        internal const string CONST_athlete = "athlete";
+        internal const string CONST_athlete_count = "athlete_count";
+        internal const string CONST_athlete_gender = "athlete_gender";
+        internal const string CONST_athlete_id = "athlete_id";
+        internal const string CONST_athlete_name = "athlete_name";
+        internal const string CONST_average_grade = "average_grade";
+        internal const string CONST_average_hr = "average_hr";
+        internal const string CONST_average_speed = "average_speed";
+        internal const string CONST_average_watts = "average_watts";
+        internal const string CONST_biggest_climb_elevation_gain = "biggest_climb_elevation_gain";
+        internal const string CONST_biggest_ride_distance = "biggest_ride_distance";
+        internal const string CONST_bikes = "bikes";
+        internal const string CONST_bikes_ids = "bikes_ids";
+        internal const string CONST_brand_name = "brand_name";
+        internal const string CONST_city = "city";
+        internal const string CONST_clubs = "clubs";
+        internal const string CONST_clubs_ids = "clubs_ids";
+        internal const string CONST_comment_count = "comment_count";
+        internal const string CONST_commute = "commute";
+        internal const string CONST_count = "count";
+        internal const string CONST_country = "country";
+        internal const string CONST_created_at = "created_at";
+        internal const string CONST_description = "description";
+        internal const string CONST_distance = "distance";
+        internal const string CONST_effort_id = "effort_id";
+        internal const string CONST_elapsed_time = "elapsed_time";
+        internal const string CONST_elev_high = "elev_high";
+        internal const string CONST_elev_low = "elev_low";
+        internal const string CONST_elevation_gain = "elevation_gain";
+        internal const string CONST_email = "email";
+        internal const string CONST_end_latlng = "end_latlng";
+        internal const string CONST_firstname = "firstname";
+        internal const string CONST_flagged = "flagged";
+        internal const string CONST_follower = "follower";
+        internal const string CONST_follower_count = "follower_count";
+        internal const string CONST_friend = "friend";
+        internal const string CONST_friend_count = "friend_count";
+        internal const string CONST_gear_id = "gear_id";
+        internal const string CONST_has_kudoed = "has_kudoed";
+        internal const string CONST_hazardous = "hazardous";
+        internal const string CONST_id = "id";
+        internal const string CONST_kom_id = "kom_id";
+        internal const string CONST_kom_rank = "kom_rank";
+        internal const string CONST_kudos_count = "kudos_count";
+        internal const string CONST_lastname = "lastname";
+        internal const string CONST_manual = "manual";
+        internal const string CONST_map = "map";
+        internal const string CONST_map_id = "map_id";
+        internal const string CONST_max_speed = "max_speed";
+        internal const string CONST_maximum_grade = "maximum_grade";
+        internal const string CONST_model_name = "model_name";
+        internal const string CONST_moving_time = "moving_time";
+        internal const string CONST_mutual_friend_count = "mutual_friend_count";
+        internal const string CONST_name = "name";
+        internal const string CONST_photo_count = "photo_count";
+        internal const string CONST_premium = "premium";
+        internal const string CONST_primary = "primary";
+        internal const string CONST_private = "private";
+        internal const string CONST_rank = "rank";
+        internal const string CONST_recent_ride_totals = "recent_ride_totals";
+        internal const string CONST_recent_run_totals = "recent_run_totals";
+        internal const string CONST_route_id = "route_id";
+        internal const string CONST_segment = "segment";
+        internal const string CONST_segment_activity_type = "segment_activity_type";
+        internal const string CONST_segment_average_grade = "segment_average_grade";
+        internal const string CONST_segment_city = "segment_city";
+        internal const string CONST_segment_country = "segment_country";
+        internal const string CONST_segment_distance = "segment_distance";
+        internal const string CONST_segment_hazardous = "segment_hazardous";
+        internal const string CONST_segment_id = "segment_id";
+        internal const string CONST_segment_ids = "segment_ids";
+        internal const string CONST_segment_maximum_grade = "segment_maximum_grade";
+        internal const string CONST_segment_name = "segment_name";
+        internal const string CONST_segment_state = "segment_state";
+        internal const string CONST_segments = "segments";
+        internal const string CONST_sex = "sex";
+        internal const string CONST_shoes = "shoes";
+        internal const string CONST_shoes_ids = "shoes_ids";
+        internal const string CONST_starred = "starred";
+        internal const string CONST_start_date = "start_date";
+        internal const string CONST_start_date_local = "start_date_local";
+        internal const string CONST_start_latlng = "start_latlng";
+        internal const string CONST_state = "state";
+        internal const string CONST_timezone = "timezone";
+        internal const string CONST_total_elevation_gain = "total_elevation_gain";
+        internal const string CONST_total_photo_count = "total_photo_count";
+        internal const string CONST_trainer = "trainer";
+        internal const string CONST_type = "type";
+        internal const string CONST_updated_at = "updated_at";
+        internal const string CONST_weight = "weight";
+        internal const string CONST_workout_type = "workout_type";
+        internal const string CONST_ytd_ride_totals = "ytd_ride_totals";
+        internal const string CONST_ytd_run_totals = "ytd_run_totals";
+    }
+}
