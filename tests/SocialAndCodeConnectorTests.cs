@@ -1,0 +1,93 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Xml;
+using APIConnectorEngine.Dalnebex;
+using APIConnectorEngine.Dalnebex.WebServer;
+using APIConnectorInterfaces;
+using APIConnectorInterfaces.Dummy_Implementations;
+using APIConnectorInterfaces.Exceptions;
+using APIConnectorInterfaces.Helpers;
+using APIConnectorInterfaces.Interfaces.Connector_Interfaces;
+using APIConnectorInterfaces.Tables_and_Data;
+using APIConnectorInterfaces.Tables_and_Data.Parameters;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Backend.Tests
+{
+    /// <summary>
+    /// Slack, GitHub, Klout and Strava, answered by their stand-ins in stubs/WebApis.
+    /// </summary>
+    [Collection(nameof(WebServiceConnectorTests))]
+    public class SocialAndCodeConnectorTests
+    {
+        private static readonly string Connectors = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "out", "Connectors"));
+        private const string Credentials = "<ExternalConfig><ClientID>client1</ClientID><ClientSecret>secret1</ClientSecret></ExternalConfig>";
+
+        public SocialAndCodeConnectorTests()
+        {
+            Injected.GlobalSettingsMgr = new FixedGlobalSettings { UseProxy = true, proxyAddress = Environment.GetEnvironmentVariable("WEBAPIS_PROXY") ?? "127.0.0.1:8877" };
+        }
+
+        private static IAPIConnector Load(string id, string externalConfig = Credentials)
+        {
+            var cfg = ConnectorCfg.DummyServicesStandalone;
+            cfg.ExternalConfig = new XmlDocument { InnerXml = externalConfig }.DocumentElement;
+            return DalnebexApp.CreateNewAPIConnectorWrapper(id, Connectors, cfg).Connector;
+        }
+
+        /// <summary>
+        /// The token the connector's own sign-in gets for a code, as the query parameter that carries it.
+        /// </summary>
+        private static string SignIn(IAPIConnector conn, string table, string expectedUser)
+        {
+            var token = conn.GetTableSet().Find(table).ParameterSets.SelectMany(ps => ps.Parameters).OfType<ParameterOAuth2Token>().Single()
+                .OAuth2Implementation.ConvertCodeToToken("test");
+            Assert.Equal("User: " + expectedUser, token.ExtraInfoForUI);
+            return "access_token=" + token.access_token + "&";
+        }
+
+        private static JArray Run(IAPIConnector conn, string table, string query)
+        {
+            var resp = new MemoryRequestAndResponse();
+            var writer = new WebTableWriter(conn.ConnectorId, table, resp, eResponseFormat.Json, new DummyLogger(), null);
+            writer.Start();
+            conn.OnRequestTable(new RequestPackage(table, eEnvironment.DesignTime, false, Web.ParseQueryString(query, false), writer, new DummyProgress(),
+                new AdditionalRequestInfo(null, eRequestType.Sync, "127.0.0.1", false, eResponseFormat.Json)));
+            writer.Finish();
+            return JArray.Parse(resp.Text);
+        }
+
+        private static string[] Column(IAPIConnector conn, string table, string query, string column)
+        {
+            return Run(conn, table, query).Select(row => (string)row[column]).ToArray();
+        }
+
+        [Fact]
+        public void SlackTablesComeFromTheStandInsTeamWithATokenFromTheConnectorsSignIn()
+        {
+            var slack = Load("SlackConnector");
+            var q = SignIn(slack, "Channels", "ann");
+            Assert.Equal(new[] { "true" }, Column(slack, "CanAuthenticate", q, "authenticated"));
+            Assert.Equal(new[] { "Ann Lee", "Bob Day", "Cat Moss" }, Column(slack, "AllUsers", q, "Full_Name"));
+            Assert.Equal(new[] { "U01ANN,U02BOB", "" }, Column(slack, "Channels", q, "User_Ids"));
+
+            // Newest first, without the pinned_item; count caps the rows, sinceDate drops the older ones.
+            var messages = Run(slack, "Messages", q + "channelId=C01GEN");
+            Assert.Equal(new[] { "Release on Friday", "Build passed", "Thanks Ann", "Welcome to the team" }, messages.Select(m => (string)m["Message"]));
+            Assert.Equal(new[] { "U01ANN", "B01", "U02BOB", "U01ANN" }, messages.Select(m => (string)m["User_Id"]));
+            Assert.Equal("tada|U02BOB,U03CAT", (string)messages[3]["Reactions_By_Users"]);
+            Assert.Equal("C01GEN_1500000100.000100", (string)messages[2]["Thread_Id"]);
+            Assert.Equal(new[] { "Release on Friday", "Build passed" }, Column(slack, "Messages", q + "channelId=C01GEN&count=2", "Message"));
+            Assert.Equal(new[] { "2017-07-16 02:40:00", "2017-07-15 02:40:00" }, Column(slack, "Messages", q + "channelId=C01GEN&sinceDate=15-07-2017", "Timestamp"));
+
+            Assert.Equal(new[] { "G01LEAD" }, Column(slack, "PrivateGroups", q, "Group_Id"));
+            Assert.Equal(new[] { "Budget is approved" }, Column(slack, "PrivateMessages", q + "groupId=G01LEAD", "Message"));
+            Assert.Equal(new[] { "U02BOB" }, Column(slack, "DirectMessageChannels", q, "User"));
+            Assert.Equal(new[] { "Sure", "Lunch?" }, Column(slack, "DirectMessages", q + "DMId=D01BOB", "Message"));
+
+            Assert.StartsWith("channel_not_found - Please also ensure you enter a public channel ID", Assert.Throws<APIConnectorException>(() => Run(slack, "Messages", q + "channelId=C99")).Message);
+        }
+    }
+}
