@@ -89,5 +89,30 @@ namespace Backend.Tests
 
             Assert.StartsWith("channel_not_found - Please also ensure you enter a public channel ID", Assert.Throws<APIConnectorException>(() => Run(slack, "Messages", q + "channelId=C99")).Message);
         }
+
+        [Fact]
+        public void GitHubTablesFollowTheStandInsPagesOfReposCommitsAndIssues()
+        {
+            var github = Load("GitHubConnector");
+            var q = SignIn(github, "UserRepositories", "ann");
+            var widgets = q + "repoName=ann/widgets&";
+            Assert.Equal(new[] { "true" }, Column(github, "CanAuthenticate", q, "authenticated"));
+            Assert.Equal(new[] { "2", "0" }, Column(github, "UserRepositories", q, "Open_Issues_Count"));
+            // Two a page in data/github.json: these take two pages each.
+            Assert.Equal(new[] { "garvo-org/site", "garvo-org/api", "garvo-org/docs" }, Column(github, "OrganisationRepositories", q + "organizationName=garvo-org", "Full_Name"));
+            Assert.Equal(new[] { "c3e0", "d4f1" }, Column(github, "Branches", widgets, "SHA"));
+            Assert.Equal(new[] { "c3e0", "b2c3", "a1b2" }, Column(github, "Commits", widgets, "SHA"));
+            Assert.Equal(new[] { "b2c3", "a1b2", "" }, Column(github, "Commits", widgets + "branchSha=dev&sinceDate=2017-07-01", "Parent_SHAs"));
+            Assert.Equal(new[] { "Layout breaks on resize", "Add dark theme" }, Column(github, "Issues", widgets + "state=open", "Title"));
+            Assert.Equal(new[] { "3" }, Column(github, "Issues", widgets + "issuesSinceDate=2017-07-15", "Number"));
+            var stats = Run(github, "SingleCommitStats", widgets + "commitSha=b2c3").Single();
+            Assert.Equal(("45", "2", "2"), ((string)stats["File_Additions"], (string)stats["File_Deletions"], (string)stats["File_Count"]));
+            Assert.Equal(new[] { "40", "7" }, Column(github, "FileChanges", widgets + "commitSha=b2c3", "Total_Changes"));
+            Assert.Equal(new[] { "5000" }, Column(github, "RateLimit", q, "Limit"));
+
+            var refused = Run(github, "CanAuthenticate", "access_token=not-a-token").Single();
+            Assert.Equal("false", (string)refused["authenticated"]);
+            Assert.Contains("401", (string)refused["error_message"]);
+        }
     }
 }
