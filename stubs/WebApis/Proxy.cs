@@ -32,7 +32,7 @@ sealed class Req
 
 sealed record Reply(int Status, string ContentType, string Body)
 {
-    /// <summary>More response headers (a name may come more than once, as Set-Cookie does).</summary>
+    /// <summary>More response headers, e.g. a Link to the next page (a name may come more than once, as Set-Cookie does).</summary>
     public List<KeyValuePair<string, string>> Headers { get; init; } = new();
 
     public static Reply Json(object value, int status = 200) => new(status, "application/json; charset=utf-8", JsonSerializer.Serialize(value));

@@ -218,6 +218,7 @@ namespace APIConnectorInterfaces.HTTP_and_Authorisation
         public string ContentType { get; private set; }
         public IList<KeyValuePair<string, string>> Headers { get; private set; } = new List<KeyValuePair<string, string>>();
         public string ResponseText { get; private set; }
+        public string ResponseBody => ResponseText;
         public string Url { get; private set; }
 
         /// <summary>
@@ -274,6 +275,15 @@ namespace APIConnectorInterfaces.HTTP_and_Authorisation
             parts.Add($"Message={WebException.Message}");
             if (includeResponseText && !string.IsNullOrEmpty(ResponseText)) parts.Add($"Response={ResponseText}");
             return string.Join(separator, parts);
+        }
+
+        /// <summary>
+        /// The summary of the WebException within ex (with the response), else ex's message.
+        /// </summary>
+        public static string GetBestErrorString(Exception ex, string separator)
+        {
+            var details = FindAndParseWebException(ex);
+            return details != null ? details.GetAsSummaryString(separator, true) : ex.Message;
         }
 
         /// <summary>

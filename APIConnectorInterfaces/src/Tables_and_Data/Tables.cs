@@ -371,6 +371,14 @@ namespace APIConnectorInterfaces
         public AdditionalRequestInfo AdditionalRequestInfo { get; }
 
         /// <summary>
+        /// The table asked for is one of names (in any case).
+        /// </summary>
+        public bool TableNameIsOneOf(params string[] names)
+        {
+            return names.Any(n => TableName.EXT_AreSameLetters(n));
+        }
+
+        /// <summary>
         /// Writes one of several tables of the response.
         /// </summary>
         public bool Write(DataTable dt)
@@ -406,8 +414,6 @@ namespace APIConnectorInterfaces
         /// Writes the one value of a raw table with no MIME type (the writer's default).
         /// </summary>
         public bool WriteRAW(object data) => WriteRAW(data, null);
-
-        public bool TableNameIsOneOf(params string[] tableNames) => tableNames.Any(t => t.EXT_AreSameLetters(TableName));
 
         /// <summary>
         /// The MIME types of common raw values.

@@ -236,6 +236,11 @@ namespace APIConnectorInterfaces.Tables_and_Data.Parameters
         {
             return CurrentValue.EXT_AreSameLetters("true") || CurrentValue == "1";
         }
+
+        /// <summary>
+        /// Whether a user interface puts the parameter into the table URLs it builds.
+        /// </summary>
+        public eIncludeInAdditionalUrlParametersMode AdditionalUrlParameterMode { get; set; }
     }
 
     public class PossibleParameterValue
