@@ -149,5 +149,22 @@ namespace APIConnectorInterfaces
             IPAddress ip;
             return string.IsNullOrEmpty(userHostAddress) || (IPAddress.TryParse(userHostAddress, out ip) && IPAddress.IsLoopback(ip));
         }
+
+        /// <summary>
+        /// The day the service retires the API version the connector calls; null when none is known.
+        /// </summary>
+        public virtual DateTime? SunsetDate => null;
+
+        /// <summary>
+        /// The connector's attribute name in a licence file.
+        /// </summary>
+        public virtual string LefAttributeName => null;
+
+        /// <summary>
+        /// Kept for this connector and user, e.g. a call throttler per account.
+        /// </summary>
+        protected IInMemoryStore ConnectorAndUserScopedInMemoryStore => HostServices.ConnectorAndUserScopedInMemoryStore;
+
+        protected ISettingsStorer Settings => HostServices.Settings;
     }
 }

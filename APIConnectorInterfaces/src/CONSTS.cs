@@ -75,6 +75,10 @@ namespace APIConnectorInterfaces
             public const string DATE_TIME_FORMAT_STRING_WITH_MS = "yyyy-MM-dd HH:mm:ss.fff";
             public const string UNAMBIGUOUS_DATE_TIME_FORMAT_STRING = "dd MMM yyyy HH:mm:ss";
             public const string UNAMBIGUOUS_DATE_FORMAT_STRING = "dd MMM yyyy";
+            /// <summary>
+            /// The Graph API's times, e.g. 2011-02-14T13:01:55+0000.
+            /// </summary>
+            public const string FB_TIMESTAMP = "yyyy-MM-dd'T'HH:mm:ss+0000";
         }
 
         /// <summary>
@@ -108,6 +112,7 @@ namespace APIConnectorInterfaces
         public static class WellKnownSettingsKeys
         {
             public const string OAUTH2_ENCRYPTED_REFRESH_TOKEN = "OAUTH2_ENCRYPTED_REFRESH_TOKEN";
+            public const string OAUTH2_ENCRYPTED_ACCESS_TOKEN = "OAUTH2_ENCRYPTED_ACCESS_TOKEN";
         }
     }
 

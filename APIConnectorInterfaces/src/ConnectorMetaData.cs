@@ -38,9 +38,10 @@ namespace APIConnectorInterfaces
 
         public IEnumerable<string> Urls => _urls;
 
-        public void AddIfNotPresent(string url)
+        public SimpleRequiredPermissionsList AddIfNotPresent(string url)
         {
             if (!_urls.Contains(url)) _urls.Add(url);
+            return this;
         }
     }
 

@@ -24,6 +24,16 @@ namespace APIConnectorInterfaces
         /// </summary>
         public bool AllowLocalHostAccess => Get("AllowLocalHostAccess").EXT_AreSameLetters("true");
 
+        /// <summary>
+        /// The ExternalConfig element itself, for a connector's own entries; null when there is none.
+        /// </summary>
+        public XmlElement Config => _xml;
+
+        /// <summary>
+        /// The deployment gives the client id, secret and redirect URL of its own OAuth2 app.
+        /// </summary>
+        public bool AreAllOAuth2ValuesPresent() => !string.IsNullOrEmpty(CLIENT_ID) && !string.IsNullOrEmpty(CLIENT_SECRET) && !string.IsNullOrEmpty(REDIRECT_URL);
+
         private string Get(string name) => _xml?[name]?.InnerText;
     }
 }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Data;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Xml;
 using APIConnectorInterfaces.Tables_and_Data;
@@ -86,6 +87,11 @@ namespace APIConnectorInterfaces
             dc.ExtendedProperties[TAG_KEY] = new DataColumnTag { DataType = dataType, DateFormat = dateFormat, Description = description };
         }
 
+        public static void EXT_SetDataColumnTag(this DataColumn dc, eDataType dataType)
+        {
+            dc.EXT_SetDataColumnTag(dataType, null);
+        }
+
         public static DataColumnTag EXT_GetDataColumnTag(this DataColumn dc)
         {
             return dc.ExtendedProperties[TAG_KEY] as DataColumnTag;
@@ -104,6 +110,44 @@ namespace APIConnectorInterfaces
         public static string EXT_GetRawDataMimeType(this DataTable dt)
         {
             return dt.ExtendedProperties[RAW_MIME_TYPE_KEY] as string;
+        }
+    
+        /// <summary>
+        /// E.g. "page" gives "Page".
+        /// </summary>
+        public static string EXT_ToTitleCase(this string s)
+        {
+            return CultureInfo.InvariantCulture.TextInfo.ToTitleCase(s);
+        }
+
+        /// <summary>
+        /// The lines of delimited text, each split plainly at the delimiter (no quoting), header
+        /// line included.
+        /// </summary>
+        public static IEnumerable<string[]> ConvertStreamToEnumerableArraysMonoSafe(this Stream s, string delimiter)
+        {
+            using (var reader = new StreamReader(s))
+            {
+                return reader.ReadToEnd().Split(new[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries)
+                    .Select(line => line.Split(new[] { delimiter }, StringSplitOptions.None)).ToList();
+            }
+        }
+
+        /// <summary>
+        /// One collection per line after the header line, keyed by the header's names.
+        /// </summary>
+        public static IEnumerable<NameValueCollection> ConvertStreamToEnumerableNVCsMonoSafe(this Stream s, char delimiter)
+        {
+            var rows = s.ConvertStreamToEnumerableArraysMonoSafe(delimiter.ToString()).ToList();
+            return rows.Skip(1).Select(row =>
+            {
+                var nvc = new NameValueCollection();
+                for (var c = 0; c < rows[0].Length; c++)
+                {
+                    nvc[rows[0][c].Trim()] = c < row.Length ? row[c] : "";
+                }
+                return nvc;
+            }).ToList();
         }
     }
 }

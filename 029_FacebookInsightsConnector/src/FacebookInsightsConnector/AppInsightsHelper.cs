@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Reflection;
 
-namespace FacebookInsightsConnector {
     internal class AppInsightsHelper {
         static List<AppInsightsMetric> _list;
         internal static string ConvertCSVOfBreakDownsToUrlParams(string csvBreakDowns) {
@@ -70,4 +69,3 @@ namespace FacebookInsightsConnector {
             return _list;
         }
     }
-}

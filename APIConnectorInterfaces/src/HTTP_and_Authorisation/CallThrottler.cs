@@ -11,6 +11,11 @@ namespace APIConnectorInterfaces.HTTP_and_Authorisation
         /// Blocks until the next call may be made, and counts it as made.
         /// </summary>
         void Wait();
+
+        /// <summary>
+        /// 0 or less lets calls through at once.
+        /// </summary>
+        void SetMinimumMilliSecondsBetweenRequests(int minimumMilliSecondsBetweenRequests);
     }
 
     /// <summary>
@@ -62,6 +67,11 @@ namespace APIConnectorInterfaces.HTTP_and_Authorisation
                 _lastCall = DateTime.UtcNow;
                 _store?.Save(_key, _lastCall.Ticks.ToString(CultureInfo.InvariantCulture));
             }
+        }
+    
+        public void SetMinimumMilliSecondsBetweenRequests(int minimumMilliSecondsBetweenRequests)
+        {
+            _minimumMilliSecondsBetweenRequests = minimumMilliSecondsBetweenRequests;
         }
     }
 }

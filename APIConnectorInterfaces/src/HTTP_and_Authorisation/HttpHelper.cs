@@ -43,6 +43,10 @@ namespace APIConnectorInterfaces.HTTP_and_Authorisation
         WebHeaderCollection Headers { get; }
         CookieContainer Cookies { get; }
         string ReadString();
+        /// <summary>
+        /// The body in the encoding named (e.g. "utf-8"); null for the response's own.
+        /// </summary>
+        string ReadString(string encodingName);
         byte[] ReadBytes();
     }
 
@@ -85,6 +89,8 @@ namespace APIConnectorInterfaces.HTTP_and_Authorisation
         public CookieContainer Cookies { get; }
 
         public string ReadString() => _encoding.GetString(_body);
+
+        public string ReadString(string encodingName) => encodingName == null ? ReadString() : Encoding.GetEncoding(encodingName).GetString(_body);
 
         public byte[] ReadBytes() => _body;
     }
@@ -174,6 +180,7 @@ namespace APIConnectorInterfaces.HTTP_and_Authorisation
         public string ContentType { get; private set; }
         public IList<KeyValuePair<string, string>> Headers { get; private set; } = new List<KeyValuePair<string, string>>();
         public string ResponseText { get; private set; }
+        public string ResponseBody => ResponseText;
         public string Url { get; private set; }
 
         /// <summary>
@@ -223,7 +230,7 @@ namespace APIConnectorInterfaces.HTTP_and_Authorisation
             return GetAsSummaryString(" ", true);
         }
 
-        public string GetAsSummaryString(string separator, bool includeResponseText)
+        public string GetAsSummaryString(string separator, bool includeResponseText = true)
         {
             var parts = new List<string> { $"Status={WebException.Status}" };
             if (StatusCode != null) parts.Add($"StatusCode={(int)StatusCode.Value} ({StatusCode.Value})");

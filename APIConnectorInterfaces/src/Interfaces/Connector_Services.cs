@@ -196,6 +196,11 @@ namespace APIConnectorInterfaces.Interfaces.Connector_Services
             return new TrackingInfo(tableName, "page " + page);
         }
 
+        public static TrackingInfo OperationAndPage(string operationName, int page, string extraInfo)
+        {
+            return new TrackingInfo(operationName, "page " + page, extraInfo);
+        }
+
         public IEnumerator<string> GetEnumerator() => _values.GetEnumerator();
 
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
@@ -255,7 +260,7 @@ namespace APIConnectorInterfaces.Interfaces.Connector_Services
     {
         void RemoveColumns(DataTable dt, params string[] colNames);
         void EnsureTableHasColumns(DataTable dt, params string[] colNames);
-        DataTable CreateDataTable(IEnumerable<Selector> sels, bool addDefaultRow);
+        DataTable CreateDataTable(IEnumerable<Selector> sels, bool addDefaultRow = false);
         DataTable CreateEmptyDataTable(params string[] colNames);
         void SetKnownColumnTypes(DataTable dt, Dictionary<string, DataTypeInfo> columnNameToDataTypeInfo);
         XmlDocument ConvertJsonToXml(string json, Func<string, string> troublesomeJSONKeyPatcher = null);

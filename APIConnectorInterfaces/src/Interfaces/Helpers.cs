@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using System.Text.RegularExpressions;
 
 namespace APIConnectorInterfaces.Interfaces
@@ -20,6 +22,21 @@ namespace APIConnectorInterfaces.Interfaces
         public static string EnsureColNameGarvovexCompatible(string columnName)
         {
             return Regex.Replace(columnName, @"[\[\]\.\s""'`]", "_");
+        }
+
+        /// <summary>
+        /// start to end (both included) in pieces of at most maxDays days, each from its first to
+        /// its last day.
+        /// </summary>
+        public static List<Tuple<DateTime, DateTime>> GetDateRanges(DateTime start, DateTime end, int maxDays)
+        {
+            var ranges = new List<Tuple<DateTime, DateTime>>();
+            for (var s = start.Date; s <= end.Date; s = s.AddDays(maxDays))
+            {
+                var e = s.AddDays(maxDays - 1);
+                ranges.Add(Tuple.Create(s, e < end.Date ? e : end.Date));
+            }
+            return ranges;
         }
     }
 }

@@ -288,6 +288,34 @@ namespace APIConnectorInterfaces.Tables_and_Data.Parameters
             DontShowInUIList = true;
             return this;
         }
+
+        /// <summary>
+        /// The name a user interface shows; the table's name when not set.
+        /// </summary>
+        public string Label { get; set; }
+
+        /// <summary>
+        /// Words a user interface groups the tables by.
+        /// </summary>
+        public string[] Tags { get; private set; } = new string[0];
+
+        public TableDefinition SetTags(params string[] tags)
+        {
+            Tags = tags;
+            return this;
+        }
+
+        /// <summary>
+        /// The columns named, as text.
+        /// </summary>
+        public TableDefinition SetColumns(string[] columnNames, eSchemaErrorMode errorMode)
+        {
+            return SetSchema(new TableSchema(columnNames.Select(name => new TableColumn(name)), errorMode, eSchemaColumnMode.Exact));
+        }
+
+        public TableDefinition SetSchemaless() => SetSchemaless(eSchemaErrorMode.Ignore, null);
+
+        public TableDefinition SetIsRaw() => SetIsRaw(eRawDataType.Text);
     }
 
 }
@@ -310,7 +338,10 @@ namespace APIConnectorInterfaces
             AdditionalRequestInfo = additionalRequestInfo;
         }
 
-        public string TableName { get; }
+        /// <summary>
+        /// A connector may point the request at the table an old name stands for.
+        /// </summary>
+        public string TableName { get; set; }
         public eEnvironment Environment { get; }
         public bool IsPreview { get; }
         public NameValueCollection QueryParams { get; }
@@ -351,6 +382,11 @@ namespace APIConnectorInterfaces
         }
 
         /// <summary>
+        /// Writes the one value of a raw table, sent as the web server's default type for it.
+        /// </summary>
+        public bool WriteRAW(object data) => WriteRAW(data, null);
+
+        /// <summary>
         /// The MIME types of common raw values.
         /// </summary>
         public static class eCommonRawForm
@@ -378,6 +414,11 @@ namespace APIConnectorInterfaces
         }
 
         public IEnumerable<TableDefinition> TablesAndLinkedTables => _tables;
+
+        public TableDefinition AddTableDefinition(string name, string label)
+        {
+            return AddTableDefinition(new TableDefinition(name) { Label = label });
+        }
 
         /// <summary>
         /// True when the named table exists and takes the parameter.

@@ -187,6 +187,73 @@ namespace APIConnectorInterfaces.Tables_and_Data.Parameters
             }
             _rules.ForEach(rule => rule.Validate(CurrentValue));
         }
+
+        /// <summary>
+        /// uniqueId tells apart parameters that share a Key (e.g. one "period" per list of periods).
+        /// </summary>
+        public ParameterSimple(string key, string uniqueId) : this(key)
+        {
+            UniqueId = uniqueId;
+        }
+
+        public string UniqueId { get; }
+
+        /// <summary>
+        /// How a user interface puts the value into the URLs it builds for load scripts.
+        /// </summary>
+        public eIncludeInAdditionalUrlParametersMode AdditionalUrlParameterMode { get; set; }
+
+        /// <summary>
+        /// Fills PossibleValues when a user interface asks for them (e.g. from the signed-in account).
+        /// </summary>
+        public Action PopulatePossibleValues { get; set; }
+
+        public ParameterSimple SetPossibleValues(params PossibleParameterValue[] values)
+        {
+            PossibleValues.Clear();
+            PossibleValues.AddRange(values);
+            return this;
+        }
+
+        /// <summary>
+        /// A given value must be one of PossibleValues.
+        /// </summary>
+        public ParameterSimple SetValidateAgainstPossibleVals()
+        {
+            return AddValidationRule(new CustomValidationRule(value =>
+            {
+                if (!PossibleValues.Any(v => v.Value == value))
+                {
+                    throw new APIConnectorInvalidParameterException($"Parameter '{Key}' ({Label ?? Key}) must be one of: {string.Join(", ", PossibleValues.Select(v => v.Value))}.", Key, this);
+                }
+            }));
+        }
+
+        /// <summary>
+        /// The value as a date (invariant culture); null when none is given or it is not one.
+        /// </summary>
+        public DateTime? CurrentValueAsDate()
+        {
+            DateTime d;
+            return DateTime.TryParse(CurrentValue, CultureInfo.InvariantCulture, DateTimeStyles.None, out d) ? d : (DateTime?)null;
+        }
+
+        /// <summary>
+        /// The value as a member of T, in any case; null when none is given.
+        /// </summary>
+        public T? CurrentValueAsEnum<T>() where T : struct
+        {
+            return string.IsNullOrEmpty(CurrentValue) ? (T?)null : (T)Enum.Parse(typeof(T), CurrentValue, true);
+        }
+    }
+
+    /// <summary>
+    /// How a parameter's value goes into a URL built for a load script.
+    /// </summary>
+    public enum eIncludeInAdditionalUrlParametersMode
+    {
+        Value,
+        EncodedValue,
     }
 
     public class PossibleParameterValue
