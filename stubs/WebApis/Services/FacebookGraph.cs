@@ -91,7 +91,7 @@ static class FacebookGraph
     static JsonObject Render(string id, string fields, bool profile = false)
     {
         var obj = Objects[id].AsObject();
-        var type = (string)obj["type"];
+        var type = (string)obj["node"];
         var allowed = profile ? ProfileFields : Data["fields"][type].AsArray().Select(f => (string)f).ToArray();
         var result = new JsonObject { ["id"] = id };
         foreach (var (name, modifiers) in Fields(fields ?? "name"))
@@ -156,7 +156,7 @@ static class FacebookGraph
 
     static IEnumerable<string> Ids(Func<JsonNode, bool> where) => Objects.Where(o => where(o.Value)).Select(o => o.Key);
 
-    static bool Is(JsonNode o, string type) => (string)o["type"] == type;
+    static bool Is(JsonNode o, string node) => (string)o["node"] == node;
 
     static List<string> Likes(JsonNode obj) => (obj["likes"]?.AsArray() ?? []).Select(l => (string)l).ToList();
 
