@@ -156,6 +156,11 @@ namespace APIConnectorInterfaces
         public virtual IEnumerable<string> Tags => Enumerable.Empty<string>();
 
         /// <summary>
+        /// The day the service retires the API version the connector calls; null when none is known.
+        /// </summary>
+        public virtual DateTime? SunsetDate => null;
+
+        /// <summary>
         /// The connector's attribute name in the licence file; null when it has none.
         /// </summary>
         public virtual string LefAttributeName => null;

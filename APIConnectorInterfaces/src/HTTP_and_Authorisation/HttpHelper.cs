@@ -43,6 +43,10 @@ namespace APIConnectorInterfaces.HTTP_and_Authorisation
         WebHeaderCollection Headers { get; }
         CookieContainer Cookies { get; }
         string ReadString();
+        /// <summary>
+        /// The body in the encoding named (e.g. "utf-8"); null for the response's own.
+        /// </summary>
+        string ReadString(string encodingName);
         byte[] ReadBytes();
 
         /// <summary>
@@ -53,10 +57,6 @@ namespace APIConnectorInterfaces.HTTP_and_Authorisation
         /// The headers as name and value pairs.
         /// </summary>
         IEnumerable<KeyValuePair<string, string>> ResponseHeaders { get; }
-        /// <summary>
-        /// The body read with the given encoding; null takes the response's own charset.
-        /// </summary>
-        string ReadString(Encoding encoding);
         /// <summary>
         /// The value of the response header of that name; null when absent.
         /// </summary>
@@ -103,13 +103,14 @@ namespace APIConnectorInterfaces.HTTP_and_Authorisation
 
         public string ReadString() => _encoding.GetString(_body);
 
+        public string ReadString(string encodingName) => encodingName == null ? ReadString() : Encoding.GetEncoding(encodingName).GetString(_body);
+
         public byte[] ReadBytes() => _body;
 
         public CookieContainer CookieContainer => Cookies;
 
         public IEnumerable<KeyValuePair<string, string>> ResponseHeaders => Headers.AllKeys.Select(k => new KeyValuePair<string, string>(k, Headers[k]));
 
-        public string ReadString(Encoding encoding) => (encoding ?? _encoding).GetString(_body);
 
         public string ResponseHeader(string name) => Headers?[name];
     }
@@ -268,7 +269,7 @@ namespace APIConnectorInterfaces.HTTP_and_Authorisation
             return GetAsSummaryString(" ", true);
         }
 
-        public string GetAsSummaryString(string separator, bool includeResponseText)
+        public string GetAsSummaryString(string separator, bool includeResponseText = true)
         {
             var parts = new List<string> { $"Status={WebException.Status}" };
             if (HttpStatusCode != null) parts.Add($"StatusCode={StatusCode.Value} ({HttpStatusCode.Value})");

@@ -298,7 +298,12 @@ namespace APIConnectorInterfaces.Tables_and_Data.Parameters
         }
 
         /// <summary>
-        /// Labels a user interface groups the tables by, e.g. "Report API".
+        /// The name a user interface shows; the table's name when not set.
+        /// </summary>
+        public string Label { get; set; }
+
+        /// <summary>
+        /// Words a user interface groups the tables by.
         /// </summary>
         public string[] Tags { get; private set; } = new string[0];
 
@@ -340,6 +345,16 @@ namespace APIConnectorInterfaces.Tables_and_Data.Parameters
         {
             return SetIsConnectionCheckTable(check.Column, check.TrueValue, check.ErrorMessageColumn);
         }
+
+        /// <summary>
+        /// The columns named, as text.
+        /// </summary>
+        public TableDefinition SetColumns(string[] columnNames, eSchemaErrorMode errorMode)
+        {
+            return SetSchema(new TableSchema(columnNames.Select(name => new TableColumn(name)), errorMode, eSchemaColumnMode.Exact));
+        }
+
+        public TableDefinition SetSchemaless() => SetSchemaless(eSchemaErrorMode.Ignore, null);
     }
 
 }
@@ -362,7 +377,10 @@ namespace APIConnectorInterfaces
             AdditionalRequestInfo = additionalRequestInfo;
         }
 
-        public string TableName { get; }
+        /// <summary>
+        /// A connector may point the request at the table an old name stands for.
+        /// </summary>
+        public string TableName { get; set; }
         public eEnvironment Environment { get; }
         public bool IsPreview { get; }
         public NameValueCollection QueryParams { get; }
@@ -444,6 +462,11 @@ namespace APIConnectorInterfaces
         }
 
         public IEnumerable<TableDefinition> TablesAndLinkedTables => _tables;
+
+        public TableDefinition AddTableDefinition(string name, string label)
+        {
+            return AddTableDefinition(new TableDefinition(name) { Label = label });
+        }
 
         /// <summary>
         /// True when the named table exists and takes the parameter.

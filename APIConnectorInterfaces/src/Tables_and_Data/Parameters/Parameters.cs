@@ -212,6 +212,21 @@ namespace APIConnectorInterfaces.Tables_and_Data.Parameters
         /// </summary>
         public string Name => Key;
 
+        /// <summary>
+        /// uniqueId tells apart parameters that share a Key (e.g. one "period" per list of periods).
+        /// </summary>
+        public ParameterSimple(string key, string uniqueId) : this(key)
+        {
+            UniqueId = uniqueId;
+        }
+
+        public string UniqueId { get; }
+
+        /// <summary>
+        /// Fills PossibleValues when a user interface asks for them (e.g. from the signed-in account).
+        /// </summary>
+        public Action PopulatePossibleValues { get; set; }
+
         public ParameterSimple SetPossibleValues(params PossibleParameterValue[] values)
         {
             PossibleValues.Clear();
@@ -241,6 +256,14 @@ namespace APIConnectorInterfaces.Tables_and_Data.Parameters
         /// Whether a user interface puts the parameter into the table URLs it builds.
         /// </summary>
         public eIncludeInAdditionalUrlParametersMode AdditionalUrlParameterMode { get; set; }
+
+        /// <summary>
+        /// The value as a member of T, in any case; null when none is given.
+        /// </summary>
+        public T? CurrentValueAsEnum<T>() where T : struct
+        {
+            return string.IsNullOrEmpty(CurrentValue) ? (T?)null : (T)Enum.Parse(typeof(T), CurrentValue, true);
+        }
     }
 
     public class PossibleParameterValue
