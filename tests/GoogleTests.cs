@@ -49,13 +49,13 @@ namespace Backend.Tests
             return (conn, "access_token=" + Uri.EscapeDataString(token.refresh_token) + "&");
         }
 
-        private static string Run(IAPIConnector conn, string table, string query)
+        private static string Run(IAPIConnector conn, string table, string query, eResponseFormat format = eResponseFormat.Json)
         {
             var resp = new MemoryRequestAndResponse();
-            var writer = new WebTableWriter(conn.ConnectorId, table, resp, eResponseFormat.Json, new DummyLogger(), null);
+            var writer = new WebTableWriter(conn.ConnectorId, table, resp, format, new DummyLogger(), null);
             writer.Start();
             conn.OnRequestTable(new RequestPackage(table, eEnvironment.DesignTime, false, Web.ParseQueryString(query, false), writer, new Progress(),
-                new AdditionalRequestInfo(null, eRequestType.Sync, "127.0.0.1", false, eResponseFormat.Json)));
+                new AdditionalRequestInfo(null, eRequestType.Sync, "127.0.0.1", false, format)));
             writer.Finish();
             return resp.Text;
         }
@@ -86,6 +86,26 @@ namespace Backend.Tests
             Assert.Equal(new[] { "accepted", "tentative" }, Column(cal, "EventAttendees", q + "calendarName=primary&eventId=ev1", "responseStatus"));
 
             Assert.Equal(new[] { "false" }, Column(cal, "CanAuthenticate", "access_token=1/forged&", "authenticated"));
+        }
+
+        [Fact]
+        public void BigQueryListsProjectsDatasetsAndTablesAndRunsQueriesOverPages()
+        {
+            var (bq, q) = SignIn("GoogleBigQueryConnector");
+            Assert.Equal(new[] { "garvo-analytics", "garvo-sandbox" }, Column(bq, "Projects", q, "id"));
+            q += "projectId=garvo-analytics&";
+            Assert.Equal(new[] { "sales", "web" }, Column(bq, "DataSets", q, "datasetReference_datasetId"));
+            Assert.Equal(new[] { "orders", "customers" }, Column(bq, "Tables", q + "datasetId=sales", "tableReference_tableId"));
+            Assert.Equal(new[] { "INTEGER", "STRING", "STRING", "FLOAT" }, Column(bq, "TableSchema", q + "datasetId=sales&tableId=orders", "type"));
+            Assert.Contains("<name>order_id</name><type>INTEGER</type>", Run(bq, "TableSchemaAsXml", q + "datasetId=sales&tableId=orders", eResponseFormat.Raw));
+
+            // Five rows: a page of three (the stand-in's page limit) and one of two.
+            var sql = "query=" + Uri.EscapeDataString("SELECT customer, amount FROM [garvo-analytics:sales.orders] WHERE amount > 40 ORDER BY amount DESC");
+            Assert.Equal(new[] { "Cy", "Ann", "Fay", "Bo", "Di" }, Column(bq, "SynchronousQuery", q + sql, "customer"));
+            sql = "useLegacySql=false&query=" + Uri.EscapeDataString("SELECT name FROM `sales.customers` LIMIT 2");
+            Assert.Contains("<totalRows>2</totalRows>", Run(bq, "SynchronousQueryAsXML", q + sql, eResponseFormat.Raw));
+
+            Assert.Equal("pageSize should be 1000 or greater.", Assert.Throws<DalnebexException>(() => Run(bq, "SynchronousQuery", q + sql + "&pageSize=10")).Message);
         }
 
         [Fact]

@@ -7,7 +7,6 @@ using System.Web;
 using System.Xml;
 
 using APIConnectorInterfaces;
-using APIConnectorInterfaces.BuildTimeHelpers;
 using APIConnectorInterfaces.Exceptions;
 using APIConnectorInterfaces.Helpers;
 using APIConnectorInterfaces.HTTP_and_Authorisation;

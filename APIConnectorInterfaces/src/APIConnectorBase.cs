@@ -149,5 +149,15 @@ namespace APIConnectorInterfaces
             IPAddress ip;
             return string.IsNullOrEmpty(userHostAddress) || (IPAddress.TryParse(userHostAddress, out ip) && IPAddress.IsLoopback(ip));
         }
+
+        /// <summary>
+        /// The connector's saved settings.
+        /// </summary>
+        protected ISettingsStorer Settings => HostServices.Settings;
+
+        /// <summary>
+        /// The name of the connector's attribute in a licence file; null when it has none.
+        /// </summary>
+        public virtual string LefAttributeName => null;
     }
 }

@@ -7,16 +7,18 @@ namespace APIConnectorInterfaces
     /// </summary>
     public class UsefulLink
     {
-        public UsefulLink(string name, string url)
+        public UsefulLink(string name, string url, string description = null)
         {
             Name = name;
             Url = url;
+            Description = description;
         }
 
         public string Name { get; }
         public string Url { get; }
+        public string Description { get; }
 
-        public static IEnumerable<UsefulLink> Single(string name, string url) => new[] { new UsefulLink(name, url) };
+        public static IEnumerable<UsefulLink> Single(string name, string url, string description = null) => new[] { new UsefulLink(name, url, description) };
     }
 
     /// <summary>

@@ -5,6 +5,7 @@ using System.Data;
 using System.Globalization;
 using System.Linq;
 using System.Xml;
+using APIConnectorInterfaces.Interfaces.Connector_Services;
 using APIConnectorInterfaces.Tables_and_Data;
 using APIConnectorInterfaces.Tables_and_Data.Rendering;
 
@@ -104,6 +105,15 @@ namespace APIConnectorInterfaces
         public static string EXT_GetRawDataMimeType(this DataTable dt)
         {
             return dt.ExtendedProperties[RAW_MIME_TYPE_KEY] as string;
+        }
+
+        /// <summary>
+        /// A value read from settings or a request with each line break (CR LF, LF or CR) replaced,
+        /// e.g. a multi-line query made one line.
+        /// </summary>
+        public static string ReplaceNewlineInRetrievedSetting(this ISettingsReader settings, string value, string replacement)
+        {
+            return value?.Replace("\r\n", replacement).Replace("\n", replacement).Replace("\r", replacement);
         }
     }
 }

@@ -46,6 +46,11 @@ namespace APIConnectorInterfaces.Helpers
             return JsonConvert.DeserializeObject<T>(json);
         }
 
+        public static string ToJson(object value)
+        {
+            return JsonConvert.SerializeObject(value);
+        }
+
         /// <summary>
         /// The rows as a JSON array of objects, one property per column.
         /// </summary>

@@ -187,6 +187,14 @@ namespace APIConnectorInterfaces.Tables_and_Data.Parameters
             }
             _rules.ForEach(rule => rule.Validate(CurrentValue));
         }
+
+        /// <summary>
+        /// The value as a boolean ("true" in any case, or "1"); false when none is given.
+        /// </summary>
+        public bool CurrentValueAsBool()
+        {
+            return string.Equals(CurrentValue, "true", StringComparison.OrdinalIgnoreCase) || CurrentValue == "1";
+        }
     }
 
     public class PossibleParameterValue
