@@ -109,6 +109,35 @@ namespace Backend.Tests
         }
 
         [Fact]
+        public void PredictionTrainsAModelAndPredictsTheNearestLabelOfEachRow()
+        {
+            // The client id and secret are the connector's saved settings, encrypted as the program keeps them.
+            var settings = new DummySettingsStorer();
+            settings.SaveSetting("clientID", DalnebexHelpers.MasterEncrypt("garvo-test.apps.googleusercontent.com"));
+            settings.SaveSetting("clientSecret", DalnebexHelpers.MasterEncrypt("garvo-secret"));
+            var cfg = ConnectorCfg.DummyServicesStandalone;
+            cfg.GetUserSpecificSettingsStorer = () => settings;
+            var (pr, q) = SignIn("GooglePredictionConnector", cfg);
+            q += "clientID=id&clientSecret=secret&projectNumber=318273645012&";
+            var fruit = q + "modelId=fruit_model&";
+
+            Assert.Equal(new[] { "fruit_model" }, Column(pr, "CreateModel", fruit + "storageDataLocation=garvo-ml/fruit.csv", "id"));
+            Assert.Equal(new[] { "language_model", "fruit_model" }, Column(pr, "ListModels", q, "id"));
+            var status = JArray.Parse(Run(pr, "CheckModelStatus", fruit))[0];
+            Assert.Equal(("DONE", "6", "3"), ((string)status["trainingStatus"], (string)status["modelInfo_numberInstances"], (string)status["modelInfo_numberLabels"]));
+            Assert.Contains("<value>apple</value><count>2</count>", Run(pr, "AnalyseModel", fruit, eResponseFormat.Raw));
+
+            var csv = Path.GetTempFileName();
+            File.WriteAllText(csv, "rowKey,weight,look\nr1,160,red round\nr2,1300,green round\nr3,125,yellow long\n");
+            var predicted = JArray.Parse(Run(pr, "Predict", fruit + "csvFile=" + Uri.EscapeDataString(csv))).OrderBy(row => (string)row["rowKey"]);
+            Assert.Equal(new[] { "apple", "melon", "banana" }, predicted.Select(row => (string)row["label"]));
+            Assert.Equal(9, JArray.Parse(Run(pr, "PredictEx", fruit + "csvFile=" + Uri.EscapeDataString(csv))).Count);
+            Assert.Equal(new[] { "OK" }, Column(pr, "DeleteModel", fruit, "status"));
+            Assert.Contains("(404)", Column(pr, "Predict", fruit + "csvFile=" + Uri.EscapeDataString(csv), "status")[0]);
+            File.Delete(csv);
+        }
+
+        [Fact]
         public void AnExpiredAccessTokenIsRefreshedOnceAndTheTableGoesOn()
         {
             var cfg = ConnectorCfg.DummyServicesStandalone;

@@ -159,5 +159,10 @@ namespace APIConnectorInterfaces
         /// The name of the connector's attribute in a licence file; null when it has none.
         /// </summary>
         public virtual string LefAttributeName => null;
+
+        /// <summary>
+        /// Words a user interface shows with the connector, e.g. "Deprecated".
+        /// </summary>
+        public virtual IEnumerable<string> Tags => Enumerable.Empty<string>();
     }
 }

@@ -115,5 +115,16 @@ namespace APIConnectorInterfaces
         {
             return value?.Replace("\r\n", replacement).Replace("\n", replacement).Replace("\r", replacement);
         }
+
+        /// <summary>
+        /// The SHA-1 of the text's UTF-8 bytes in lower-case hex: a key, not a protection.
+        /// </summary>
+        public static string Sha1HashNotSecure(this string text)
+        {
+            using (var sha1 = System.Security.Cryptography.SHA1.Create())
+            {
+                return string.Concat(sha1.ComputeHash(System.Text.Encoding.UTF8.GetBytes(text)).Select(b => b.ToString("x2")));
+            }
+        }
     }
 }

@@ -21,6 +21,10 @@ namespace APIConnectorInterfaces.Exceptions
 
         public object Sender { get; }
         public AdditionalInfo AdditionalInfo { get; }
+
+        public APIConnectorException(string message) : this(message, null)
+        {
+        }
     }
 
     /// <summary>

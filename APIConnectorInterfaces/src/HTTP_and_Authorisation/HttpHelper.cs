@@ -42,6 +42,10 @@ namespace APIConnectorInterfaces.HTTP_and_Authorisation
         string ContentType { get; }
         WebHeaderCollection Headers { get; }
         CookieContainer Cookies { get; }
+        /// <summary>
+        /// The response itself, its body already read.
+        /// </summary>
+        WebResponse Response { get; }
         string ReadString();
         byte[] ReadBytes();
     }
@@ -63,10 +67,12 @@ namespace APIConnectorInterfaces.HTTP_and_Authorisation
             Headers = response.Headers;
             Cookies = cookies;
             var charset = http?.CharacterSet;
-            using (response)
+            Response = response;
+            // Closing the body stream frees the connection and leaves Response's status readable.
+            using (var stream = response.GetResponseStream())
             using (var ms = new MemoryStream())
             {
-                response.GetResponseStream().CopyTo(ms);
+                stream.CopyTo(ms);
                 _body = ms.ToArray();
             }
             try
@@ -83,6 +89,7 @@ namespace APIConnectorInterfaces.HTTP_and_Authorisation
         public string ContentType { get; }
         public WebHeaderCollection Headers { get; }
         public CookieContainer Cookies { get; }
+        public WebResponse Response { get; }
 
         public string ReadString() => _encoding.GetString(_body);
 
@@ -170,7 +177,10 @@ namespace APIConnectorInterfaces.HTTP_and_Authorisation
         private const string RESPONSE_TEXT_KEY = "WebExceptionDetails.ResponseText";
 
         public WebException WebException { get; private set; }
-        public HttpStatusCode? StatusCode { get; private set; }
+        /// <summary>
+        /// The HTTP status as a number, as the connectors compare it (e.g. == 429).
+        /// </summary>
+        public int? StatusCode { get; private set; }
         public string ContentType { get; private set; }
         public IList<KeyValuePair<string, string>> Headers { get; private set; } = new List<KeyValuePair<string, string>>();
         public string ResponseText { get; private set; }
@@ -194,7 +204,7 @@ namespace APIConnectorInterfaces.HTTP_and_Authorisation
             var response = we.Response as HttpWebResponse;
             if (response != null)
             {
-                d.StatusCode = response.StatusCode;
+                d.StatusCode = (int)response.StatusCode;
                 d.ContentType = response.ContentType;
                 d.Url = response.ResponseUri?.ToString();
                 d.Headers = response.Headers.AllKeys.Select(k => new KeyValuePair<string, string>(k, response.Headers[k])).ToList();

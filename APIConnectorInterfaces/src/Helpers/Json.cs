@@ -46,9 +46,9 @@ namespace APIConnectorInterfaces.Helpers
             return JsonConvert.DeserializeObject<T>(json);
         }
 
-        public static string ToJson(object value)
+        public static string ToJson(object value, bool indented = false)
         {
-            return JsonConvert.SerializeObject(value);
+            return JsonConvert.SerializeObject(value, indented ? Newtonsoft.Json.Formatting.Indented : Newtonsoft.Json.Formatting.None);
         }
 
         /// <summary>

@@ -345,9 +345,10 @@ namespace APIConnectorInterfaces
         /// <summary>
         /// Writes the one value of a raw table: a string, a byte[] or an Action&lt;Stream&gt; that
         /// writes to the response, sent with the given MIME type. isFinal marks the last piece of a
-        /// streamed value; the web writer sends every piece as it comes.
+        /// streamed value; the web writer sends every piece as it comes. Without a MIME type the
+        /// response keeps the writer's own.
         /// </summary>
-        public bool WriteRAW(object data, string mimeType, bool isFinal = false)
+        public bool WriteRAW(object data, string mimeType = null, bool isFinal = false)
         {
             using (var dt = new DataTable())
             {

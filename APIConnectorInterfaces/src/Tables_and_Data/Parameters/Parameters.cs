@@ -231,6 +231,11 @@ namespace APIConnectorInterfaces.Tables_and_Data.Parameters
         /// The value, for implementations whose sign-in gives a refresh token (IOAuth2ImplementationRefreshToken).
         /// </summary>
         public string refresh_token => CurrentValue;
+
+        /// <summary>
+        /// Parameters whose values the token was given for (e.g. the client id): the token holds for those values only.
+        /// </summary>
+        public List<ParameterSimple> DependentParameters { get; } = new List<ParameterSimple>();
     }
 
     /// <summary>
