@@ -138,6 +138,31 @@ namespace Backend.Tests
         }
 
         [Fact]
+        public void DfaListsProfilesReportsAndFilesAndReadsAReportFile()
+        {
+            var (dfa, q) = SignIn("GoogleDFAConnector");
+            Assert.Equal(new[] { "ann.garvo", "bo.lind" }, Column(dfa, "UserProfiles", q, "userName"));
+            q += "profileId=2301&";
+            Assert.Equal(new[] { "Clicks by campaign", "Clicks by site", "Conversions by activity" }, Column(dfa, "Reports", q, "name"));
+            Assert.Equal(new[] { "Clicks by campaign", "Clicks by site" }, Column(dfa, "Reports", q + "reportScope=MINE", "name"));
+            q += "reportId=7001&";
+            Assert.Equal(new[] { "9101" }, Column(dfa, "ReportFiles", q, "id"));
+            Assert.Equal(new[] { "REPORT_AVAILABLE" }, Column(dfa, "RunReport", q, "status"));
+            Assert.Equal(new[] { "9101", "9102" }, Column(dfa, "ReportFiles", q, "id"));
+
+            // November's clicks by campaign in data/google-dfa.json, and their total.
+            var rows = JArray.Parse(Run(dfa, "StreamCSVReportFile", q + "fileId=9101"));
+            Assert.Equal(new[] { "Brand:50", "Winter sale:65", "Grand Total::115" }, rows.Select(row => row["Campaign"] + ":" + row["Clicks"]));
+            Assert.StartsWith("Clicks by campaign", Run(dfa, "StreamReportFileRaw", q + "fileId=9102", eResponseFormat.Raw));
+            var target = Path.GetTempFileName();
+            Assert.Equal(new[] { "OK" }, Column(dfa, "DownloadReportFile", q + "fileId=9101&targetPath=" + Uri.EscapeDataString(target), "Status"));
+            Assert.Contains("Winter sale,2000,65", File.ReadAllText(target));
+            File.Delete(target);
+
+            Assert.Equal("Table 'Report' is not supported.", Assert.Throws<APIConnectorUnsupportedTableException>(() => Run(dfa, "Report", q)).Message);
+        }
+
+        [Fact]
         public void AnExpiredAccessTokenIsRefreshedOnceAndTheTableGoesOn()
         {
             var cfg = ConnectorCfg.DummyServicesStandalone;

@@ -11,7 +11,6 @@ using APIConnectorInterfaces.Interfaces.Connector_Interfaces;
 using APIConnectorInterfaces.Interfaces.Connector_Services;
 using APIConnectorInterfaces.Tables_and_Data;
 using APIConnectorInterfaces.Tables_and_Data.Parameters;
-using APIConnectorInterfaces.Tables_and_Data.Parameters.EXT;
 using APIConnectorInterfaces.Tables_and_Data.Sels;
 
 namespace GoogleDFAConnector {

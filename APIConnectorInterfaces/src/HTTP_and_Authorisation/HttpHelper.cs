@@ -51,11 +51,12 @@ namespace APIConnectorInterfaces.HTTP_and_Authorisation
     }
 
     /// <summary>
-    /// A response whose body is read in full when it is made, so the connection is freed at once.
+    /// A response whose body is read in full when first asked for (ReadString, ReadBytes), and the
+    /// connection then freed; a caller may instead read Response's stream itself.
     /// </summary>
     public class HttpHelperBasicResponse : IHttpHelperBasicResponse
     {
-        private readonly byte[] _body;
+        private readonly Lazy<byte[]> _body;
         private readonly Encoding _encoding;
 
         public HttpHelperBasicResponse(WebResponse response, CookieContainer cookies)
@@ -68,13 +69,15 @@ namespace APIConnectorInterfaces.HTTP_and_Authorisation
             Cookies = cookies;
             var charset = http?.CharacterSet;
             Response = response;
-            // Closing the body stream frees the connection and leaves Response's status readable.
-            using (var stream = response.GetResponseStream())
-            using (var ms = new MemoryStream())
+            _body = new Lazy<byte[]>(() =>
             {
-                stream.CopyTo(ms);
-                _body = ms.ToArray();
-            }
+                using (response)
+                using (var ms = new MemoryStream())
+                {
+                    response.GetResponseStream().CopyTo(ms);
+                    return ms.ToArray();
+                }
+            });
             try
             {
                 _encoding = string.IsNullOrEmpty(charset) ? Encoding.UTF8 : Encoding.GetEncoding(charset);
@@ -91,9 +94,9 @@ namespace APIConnectorInterfaces.HTTP_and_Authorisation
         public CookieContainer Cookies { get; }
         public WebResponse Response { get; }
 
-        public string ReadString() => _encoding.GetString(_body);
+        public string ReadString() => _encoding.GetString(_body.Value);
 
-        public byte[] ReadBytes() => _body;
+        public byte[] ReadBytes() => _body.Value;
     }
 
     public class HttpHelperBeforeRequestEventArgs : EventArgs

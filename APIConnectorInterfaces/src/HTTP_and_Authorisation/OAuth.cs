@@ -154,6 +154,9 @@ namespace APIConnectorInterfaces.HTTP_and_Authorisation.OAuth2
         CachedOAuth2AccessToken GetCurrentToken(string refresh_token, bool forceRefresh = false);
         IHttpHelperBasicResponse GetWithRefreshToken(string url, string refresh_token, TrackingInfo trackingInfo);
         IHttpHelperBasicResponse MakeRequestWithRefreshToken(eHTTPMethod method, string url, string refresh_token, TrackingInfo trackingInfo);
-        IHttpHelperBasicResponse MakeRequestWithRefreshToken(eHTTPMethod method, string url, string refresh_token, object enclosedEntity, object state, TrackingInfo trackingInfo);
+        /// <summary>
+        /// additionalHeaders: the state handed to ConfigureRequest, which may set headers from it.
+        /// </summary>
+        IHttpHelperBasicResponse MakeRequestWithRefreshToken(eHTTPMethod method, string url, string refresh_token, object entityBody, object additionalHeaders, TrackingInfo trackingInfo);
     }
 }

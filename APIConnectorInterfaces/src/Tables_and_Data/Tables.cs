@@ -150,6 +150,10 @@ namespace APIConnectorInterfaces.Tables_and_Data
         None,
         NoSense,
         OnlyOnLocalhost,
+        /// <summary>
+        /// The table writes a file to a local path the request names.
+        /// </summary>
+        LocalPathWriteRequired,
     }
 
 }

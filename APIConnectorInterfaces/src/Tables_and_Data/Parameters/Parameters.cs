@@ -195,6 +195,28 @@ namespace APIConnectorInterfaces.Tables_and_Data.Parameters
         {
             return string.Equals(CurrentValue, "true", StringComparison.OrdinalIgnoreCase) || CurrentValue == "1";
         }
+
+        /// <summary>
+        /// The value as a member of T by its name (any case); null when none is given.
+        /// </summary>
+        public T? CurrentValueAsEnum<T>() where T : struct
+        {
+            if (string.IsNullOrEmpty(CurrentValue))
+            {
+                return null;
+            }
+            T value;
+            if (!Enum.TryParse(CurrentValue, true, out value) || !Enum.IsDefined(typeof(T), value))
+            {
+                throw new APIConnectorInvalidParameterException($"Parameter '{Key}' ({Label ?? Key}) must be one of {string.Join(", ", Enum.GetNames(typeof(T)))}.", Key, this);
+            }
+            return value;
+        }
+
+        /// <summary>
+        /// Whether a user interface puts the parameter into a table's request URL.
+        /// </summary>
+        public eIncludeInAdditionalUrlParametersMode AdditionalUrlParameterMode { get; set; }
     }
 
     public class PossibleParameterValue
