@@ -49,13 +49,13 @@ namespace Backend.Tests
             return (conn, "access_token=" + Uri.EscapeDataString(token.refresh_token) + "&");
         }
 
-        private static string Run(IAPIConnector conn, string table, string query)
+        private static string Run(IAPIConnector conn, string table, string query, eResponseFormat format = eResponseFormat.Json)
         {
             var resp = new MemoryRequestAndResponse();
-            var writer = new WebTableWriter(conn.ConnectorId, table, resp, eResponseFormat.Json, new DummyLogger(), null);
+            var writer = new WebTableWriter(conn.ConnectorId, table, resp, format, new DummyLogger(), null);
             writer.Start();
             conn.OnRequestTable(new RequestPackage(table, eEnvironment.DesignTime, false, Web.ParseQueryString(query, false), writer, new Progress(),
-                new AdditionalRequestInfo(null, eRequestType.Sync, "127.0.0.1", false, eResponseFormat.Json)));
+                new AdditionalRequestInfo(null, eRequestType.Sync, "127.0.0.1", false, format)));
             writer.Finish();
             return resp.Text;
         }
@@ -86,6 +86,80 @@ namespace Backend.Tests
             Assert.Equal(new[] { "accepted", "tentative" }, Column(cal, "EventAttendees", q + "calendarName=primary&eventId=ev1", "responseStatus"));
 
             Assert.Equal(new[] { "false" }, Column(cal, "CanAuthenticate", "access_token=1/forged&", "authenticated"));
+        }
+
+        [Fact]
+        public void BigQueryListsProjectsDatasetsAndTablesAndRunsQueriesOverPages()
+        {
+            var (bq, q) = SignIn("GoogleBigQueryConnector");
+            Assert.Equal(new[] { "garvo-analytics", "garvo-sandbox" }, Column(bq, "Projects", q, "id"));
+            q += "projectId=garvo-analytics&";
+            Assert.Equal(new[] { "sales", "web" }, Column(bq, "DataSets", q, "datasetReference_datasetId"));
+            Assert.Equal(new[] { "orders", "customers" }, Column(bq, "Tables", q + "datasetId=sales", "tableReference_tableId"));
+            Assert.Equal(new[] { "INTEGER", "STRING", "STRING", "FLOAT" }, Column(bq, "TableSchema", q + "datasetId=sales&tableId=orders", "type"));
+            Assert.Contains("<name>order_id</name><type>INTEGER</type>", Run(bq, "TableSchemaAsXml", q + "datasetId=sales&tableId=orders", eResponseFormat.Raw));
+
+            // Five rows: a page of three (the stand-in's page limit) and one of two.
+            var sql = "query=" + Uri.EscapeDataString("SELECT customer, amount FROM [garvo-analytics:sales.orders] WHERE amount > 40 ORDER BY amount DESC");
+            Assert.Equal(new[] { "Cy", "Ann", "Fay", "Bo", "Di" }, Column(bq, "SynchronousQuery", q + sql, "customer"));
+            sql = "useLegacySql=false&query=" + Uri.EscapeDataString("SELECT name FROM `sales.customers` LIMIT 2");
+            Assert.Contains("<totalRows>2</totalRows>", Run(bq, "SynchronousQueryAsXML", q + sql, eResponseFormat.Raw));
+
+            Assert.Equal("pageSize should be 1000 or greater.", Assert.Throws<DalnebexException>(() => Run(bq, "SynchronousQuery", q + sql + "&pageSize=10")).Message);
+        }
+
+        [Fact]
+        public void PredictionTrainsAModelAndPredictsTheNearestLabelOfEachRow()
+        {
+            // The client id and secret are the connector's saved settings, encrypted as the program keeps them.
+            var settings = new DummySettingsStorer();
+            settings.SaveSetting("clientID", DalnebexHelpers.MasterEncrypt("garvo-test.apps.googleusercontent.com"));
+            settings.SaveSetting("clientSecret", DalnebexHelpers.MasterEncrypt("garvo-secret"));
+            var cfg = ConnectorCfg.DummyServicesStandalone;
+            cfg.GetUserSpecificSettingsStorer = () => settings;
+            var (pr, q) = SignIn("GooglePredictionConnector", cfg);
+            q += "clientID=id&clientSecret=secret&projectNumber=318273645012&";
+            var fruit = q + "modelId=fruit_model&";
+
+            Assert.Equal(new[] { "fruit_model" }, Column(pr, "CreateModel", fruit + "storageDataLocation=garvo-ml/fruit.csv", "id"));
+            Assert.Equal(new[] { "language_model", "fruit_model" }, Column(pr, "ListModels", q, "id"));
+            var status = JArray.Parse(Run(pr, "CheckModelStatus", fruit))[0];
+            Assert.Equal(("DONE", "6", "3"), ((string)status["trainingStatus"], (string)status["modelInfo_numberInstances"], (string)status["modelInfo_numberLabels"]));
+            Assert.Contains("<value>apple</value><count>2</count>", Run(pr, "AnalyseModel", fruit, eResponseFormat.Raw));
+
+            var csv = Path.GetTempFileName();
+            File.WriteAllText(csv, "rowKey,weight,look\nr1,160,red round\nr2,1300,green round\nr3,125,yellow long\n");
+            var predicted = JArray.Parse(Run(pr, "Predict", fruit + "csvFile=" + Uri.EscapeDataString(csv))).OrderBy(row => (string)row["rowKey"]);
+            Assert.Equal(new[] { "apple", "melon", "banana" }, predicted.Select(row => (string)row["label"]));
+            Assert.Equal(9, JArray.Parse(Run(pr, "PredictEx", fruit + "csvFile=" + Uri.EscapeDataString(csv))).Count);
+            Assert.Equal(new[] { "OK" }, Column(pr, "DeleteModel", fruit, "status"));
+            Assert.Contains("(404)", Column(pr, "Predict", fruit + "csvFile=" + Uri.EscapeDataString(csv), "status")[0]);
+            File.Delete(csv);
+        }
+
+        [Fact]
+        public void DfaListsProfilesReportsAndFilesAndReadsAReportFile()
+        {
+            var (dfa, q) = SignIn("GoogleDFAConnector");
+            Assert.Equal(new[] { "ann.garvo", "bo.lind" }, Column(dfa, "UserProfiles", q, "userName"));
+            q += "profileId=2301&";
+            Assert.Equal(new[] { "Clicks by campaign", "Clicks by site", "Conversions by activity" }, Column(dfa, "Reports", q, "name"));
+            Assert.Equal(new[] { "Clicks by campaign", "Clicks by site" }, Column(dfa, "Reports", q + "reportScope=MINE", "name"));
+            q += "reportId=7001&";
+            Assert.Equal(new[] { "9101" }, Column(dfa, "ReportFiles", q, "id"));
+            Assert.Equal(new[] { "REPORT_AVAILABLE" }, Column(dfa, "RunReport", q, "status"));
+            Assert.Equal(new[] { "9101", "9102" }, Column(dfa, "ReportFiles", q, "id"));
+
+            // November's clicks by campaign in data/google-dfa.json, and their total.
+            var rows = JArray.Parse(Run(dfa, "StreamCSVReportFile", q + "fileId=9101"));
+            Assert.Equal(new[] { "Brand:50", "Winter sale:65", "Grand Total::115" }, rows.Select(row => row["Campaign"] + ":" + row["Clicks"]));
+            Assert.StartsWith("Clicks by campaign", Run(dfa, "StreamReportFileRaw", q + "fileId=9102", eResponseFormat.Raw));
+            var target = Path.GetTempFileName();
+            Assert.Equal(new[] { "OK" }, Column(dfa, "DownloadReportFile", q + "fileId=9101&targetPath=" + Uri.EscapeDataString(target), "Status"));
+            Assert.Contains("Winter sale,2000,65", File.ReadAllText(target));
+            File.Delete(target);
+
+            Assert.Equal("Table 'Report' is not supported.", Assert.Throws<APIConnectorUnsupportedTableException>(() => Run(dfa, "Report", q)).Message);
         }
 
         [Fact]

@@ -7,23 +7,18 @@ namespace APIConnectorInterfaces
     /// </summary>
     public class UsefulLink
     {
-        public UsefulLink(string heading, string url)
+        public UsefulLink(string heading, string url, string description = null)
         {
             Name = heading;
             Url = url;
+            Description = description;
         }
 
         public string Name { get; }
         public string Url { get; }
+        public string Description { get; }
 
-        public static IEnumerable<UsefulLink> Single(string heading, string url) => new[] { new UsefulLink(heading, url) };
-
-        public UsefulLink(string heading, string url, string notes) : this(heading, url)
-        {
-            Notes = notes;
-        }
-
-        public string Notes { get; }
+        public static IEnumerable<UsefulLink> Single(string heading, string url, string description = null) => new[] { new UsefulLink(heading, url, description) };
     }
 
     /// <summary>

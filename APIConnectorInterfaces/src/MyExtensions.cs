@@ -6,6 +6,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Xml;
+using APIConnectorInterfaces.Interfaces.Connector_Services;
 using APIConnectorInterfaces.Tables_and_Data;
 using APIConnectorInterfaces.Tables_and_Data.Rendering;
 
@@ -170,6 +171,26 @@ namespace APIConnectorInterfaces
                 }
                 return nvc;
             }).ToList();
+        }
+
+        /// <summary>
+        /// A value read from settings or a request with each line break (CR LF, LF or CR) replaced,
+        /// e.g. a multi-line query made one line.
+        /// </summary>
+        public static string ReplaceNewlineInRetrievedSetting(this ISettingsReader settings, string value, string replacement)
+        {
+            return value?.Replace("\r\n", replacement).Replace("\n", replacement).Replace("\r", replacement);
+        }
+
+        /// <summary>
+        /// The SHA-1 of the text's UTF-8 bytes in lower-case hex: a key, not a protection.
+        /// </summary>
+        public static string Sha1HashNotSecure(this string text)
+        {
+            using (var sha1 = System.Security.Cryptography.SHA1.Create())
+            {
+                return string.Concat(sha1.ComputeHash(System.Text.Encoding.UTF8.GetBytes(text)).Select(b => b.ToString("x2")));
+            }
         }
     }
 }

@@ -42,6 +42,10 @@ namespace APIConnectorInterfaces.HTTP_and_Authorisation
         string ContentType { get; }
         WebHeaderCollection Headers { get; }
         CookieContainer Cookies { get; }
+        /// <summary>
+        /// The response itself, its body already read.
+        /// </summary>
+        WebResponse Response { get; }
         string ReadString();
         /// <summary>
         /// The body in the encoding named (e.g. "utf-8"); null for the response's own.
@@ -64,11 +68,12 @@ namespace APIConnectorInterfaces.HTTP_and_Authorisation
     }
 
     /// <summary>
-    /// A response whose body is read in full when it is made, so the connection is freed at once.
+    /// A response whose body is read in full when first asked for (ReadString, ReadBytes), and the
+    /// connection then freed; a caller may instead read Response's stream itself.
     /// </summary>
     public class HttpHelperBasicResponse : IHttpHelperBasicResponse
     {
-        private readonly byte[] _body;
+        private readonly Lazy<byte[]> _body;
         private readonly Encoding _encoding;
 
         public HttpHelperBasicResponse(WebResponse response, CookieContainer cookies)
@@ -80,12 +85,16 @@ namespace APIConnectorInterfaces.HTTP_and_Authorisation
             Headers = response.Headers;
             Cookies = cookies;
             var charset = http?.CharacterSet;
-            using (response)
-            using (var ms = new MemoryStream())
+            Response = response;
+            _body = new Lazy<byte[]>(() =>
             {
-                response.GetResponseStream().CopyTo(ms);
-                _body = ms.ToArray();
-            }
+                using (response)
+                using (var ms = new MemoryStream())
+                {
+                    response.GetResponseStream().CopyTo(ms);
+                    return ms.ToArray();
+                }
+            });
             try
             {
                 _encoding = string.IsNullOrEmpty(charset) ? Encoding.UTF8 : Encoding.GetEncoding(charset);
@@ -100,17 +109,17 @@ namespace APIConnectorInterfaces.HTTP_and_Authorisation
         public string ContentType { get; }
         public WebHeaderCollection Headers { get; }
         public CookieContainer Cookies { get; }
+        public WebResponse Response { get; }
 
-        public string ReadString() => _encoding.GetString(_body);
+        public string ReadString() => _encoding.GetString(_body.Value);
 
-        public string ReadString(string encodingName) => encodingName == null ? ReadString() : Encoding.GetEncoding(encodingName).GetString(_body);
+        public string ReadString(string encodingName) => encodingName == null ? ReadString() : Encoding.GetEncoding(encodingName).GetString(_body.Value);
 
-        public byte[] ReadBytes() => _body;
+        public byte[] ReadBytes() => _body.Value;
 
         public CookieContainer CookieContainer => Cookies;
 
         public IEnumerable<KeyValuePair<string, string>> ResponseHeaders => Headers.AllKeys.Select(k => new KeyValuePair<string, string>(k, Headers[k]));
-
 
         public string ResponseHeader(string name) => Headers?[name];
     }

@@ -46,6 +46,11 @@ namespace APIConnectorInterfaces.Helpers
             return JsonConvert.DeserializeObject<T>(json);
         }
 
+        public static string ToJson(object value, bool indented = false)
+        {
+            return JsonConvert.SerializeObject(value, indented ? Newtonsoft.Json.Formatting.Indented : Newtonsoft.Json.Formatting.None);
+        }
+
         /// <summary>
         /// The rows as a JSON array of objects, one property per column.
         /// </summary>

@@ -262,7 +262,16 @@ namespace APIConnectorInterfaces.Tables_and_Data.Parameters
         /// </summary>
         public T? CurrentValueAsEnum<T>() where T : struct
         {
-            return string.IsNullOrEmpty(CurrentValue) ? (T?)null : (T)Enum.Parse(typeof(T), CurrentValue, true);
+            if (string.IsNullOrEmpty(CurrentValue))
+            {
+                return null;
+            }
+            T value;
+            if (!Enum.TryParse(CurrentValue, true, out value) || !Enum.IsDefined(typeof(T), value))
+            {
+                throw new APIConnectorInvalidParameterException($"Parameter '{Key}' ({Label ?? Key}) must be one of {string.Join(", ", Enum.GetNames(typeof(T)))}.", Key, this);
+            }
+            return value;
         }
     }
 
@@ -300,6 +309,11 @@ namespace APIConnectorInterfaces.Tables_and_Data.Parameters
         /// The value, for implementations whose sign-in gives a refresh token (IOAuth2ImplementationRefreshToken).
         /// </summary>
         public string refresh_token => CurrentValue;
+
+        /// <summary>
+        /// Parameters whose values the token was given for (e.g. the client id): the token holds for those values only.
+        /// </summary>
+        public List<ParameterSimple> DependentParameters { get; } = new List<ParameterSimple>();
     }
 
     /// <summary>
