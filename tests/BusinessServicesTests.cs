@@ -8,8 +8,10 @@ using APIConnectorInterfaces;
 using APIConnectorInterfaces.Dummy_Implementations;
 using APIConnectorInterfaces.Exceptions;
 using APIConnectorInterfaces.Helpers;
+using APIConnectorInterfaces.Interfaces;
 using APIConnectorInterfaces.Interfaces.Connector_Interfaces;
 using APIConnectorInterfaces.Tables_and_Data;
+using APIConnectorInterfaces.Tables_and_Data.Parameters;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -40,10 +42,20 @@ namespace Backend.Tests
             var resp = new MemoryRequestAndResponse();
             var writer = new WebTableWriter(conn.ConnectorId, table, resp, format, new DummyLogger(), null);
             writer.Start();
-            conn.OnRequestTable(new RequestPackage(table, eEnvironment.DesignTime, false, Web.ParseQueryString(query, false), writer, null,
+            conn.OnRequestTable(new RequestPackage(table, eEnvironment.DesignTime, false, Web.ParseQueryString(query, false), writer, new Progress(),
                 new AdditionalRequestInfo(null, eRequestType.Sync, "127.0.0.1", true, format)));
             writer.Finish();
             return resp.Text;
+        }
+
+        /// <summary>
+        /// The web server's progress: never cancelled, nothing shown.
+        /// </summary>
+        private class Progress : IProgress
+        {
+            public void Set(int max, int current, string msg) { }
+            public void Finish() { }
+            public bool Cancelled => false;
         }
 
         private static string[] Column(IAPIConnector conn, string table, string query, string column)
@@ -62,6 +74,28 @@ namespace Backend.Tests
 
             var refused = Assert.Throws<APIConnectorException>(() => Run(by, "DemandPredictions", q.Replace("https:", "ftp:")));
             Assert.Equal("'ftp://secure.blue-yonder.com/forward/demand/c03/retrieval' is not an http or https URL.", refused.Message);
+        }
+
+        [Fact]
+        public void SurveyMonkeyTablesTurnResponsesIntoReadableAnswersWithATokenFromTheConnectorsSignIn()
+        {
+            var sm = Load("SurveyMonkeyConnector", "<ExternalConfig><ClientID>client1</ClientID><ClientSecret>secret1</ClientSecret></ExternalConfig>");
+            var token = sm.GetTableSet().Find("GetSurveyList").ParameterSets.SelectMany(ps => ps.Parameters).OfType<ParameterOAuth2Token>().Single()
+                .OAuth2Implementation.ConvertCodeToToken("test");
+            Assert.Equal("User: garvo_test", token.ExtraInfoForUI);
+            var q = "access_token=" + token.access_token + "&";
+            Assert.Equal(new[] { "true" }, Column(sm, "CanAuthenticate", q, "authenticated"));
+            Assert.Equal(new[] { "view_surveys,view_responses" }, Column(sm, "GetUserDetails", q, "scopes_granted"));
+            Assert.Equal(new[] { "Customer satisfaction", "Staff survey", "Event feedback" }, Column(sm, "GetSurveyList", q, "title"));
+            Assert.Equal(new[] { "2", "1" }, Column(sm, "GetCollectorList", q + "surveyId=101", "response_count"));
+            Assert.Equal(new[] { "7003" }, Column(sm, "GetRespondentList", q + "collectorId=902", "respondent_id"));
+            Assert.Contains("<title>Customer satisfaction</title>", Run(sm, "GetSurveyDetailsAsXml", q + "surveyId=101", eResponseFormat.Raw));
+
+            var answers = JArray.Parse(Run(sm, "GetResponses", q + "surveyId=101")).Select(a => $"{a["respondent_id"]} {a["sub_question"]}: {a["answer"]}");
+            Assert.Equal(new[] { "7001 N/A: Very satisfied", "7001 Speed: Good", "7001 Friendliness: Poor", "7001 N/A: Great shop", "7002 N/A: Unhappy",
+                "7003 N/A: Satisfied", "7003 N/A: Faster delivery please" }, answers);
+
+            Assert.Equal(new[] { "false" }, Column(sm, "CanAuthenticate", "access_token=forged.0000", "authenticated"));
         }
     }
 }
