@@ -97,5 +97,28 @@ namespace Backend.Tests
 
             Assert.Equal(new[] { "false" }, Column(sm, "CanAuthenticate", "access_token=forged.0000", "authenticated"));
         }
+
+        [Fact]
+        public void JiraTablesComeFromTheServerGivenWithBasicAuthAndJqlPaging()
+        {
+            var jira = Load("JIRAConnector");
+            const string q = "baseUrl=https://jira.garvo.test&username=ann&passwordEncrypted=pw-ann&";
+            Assert.Equal(new[] { "true" }, Column(jira, "CanAuthenticate", q, "authenticated"));
+            Assert.Equal(new[] { "ACME", "OPS" }, Column(jira, "AllProjects", q, "key"));
+            // Pages of two: ACME's issues created after 2 March, by "project=ACME and created>..." JQL.
+            Assert.Equal(new[] { "ACME-2", "ACME-3", "ACME-4" }, Column(jira, "AllIssues", q + "projectIdOrKey=ACME&createdAfter=2024-03-02", "key"));
+            Assert.Equal(new[] { "ACME-1", "ACME-2", "ACME-3" }, Column(jira, "AllIssues", q + "maxResults=3&baseColumnsOnFirstPageOfResults=false", "key"));
+            Assert.Contains("<key>OPS-1</key>", Run(jira, "IssuesAsRawXml", q + "projectIdOrKey=OPS", eResponseFormat.Raw));
+            Assert.Equal(new[] { "7200", "3600", "1800" }, Column(jira, "Worklog", q + "issueIdOrKey=ACME-1", "timeSpentSeconds"));
+            Assert.Equal(new[] { "Seen on mobile too." }, Column(jira, "Comments", q + "issueIdOrKey=ACME-1", "body"));
+            Assert.Equal(new[] { "In Progress", "Done" }, Column(jira, "History", q + "issueIdOrKey=ACME-1", "items_toString"));
+            var done = Run(jira, "CustomRequest", q + "customRequestUrl=" + Uri.EscapeDataString("/rest/api/2/search?jql=" + Uri.EscapeDataString("project = ACME AND status = Done")), eResponseFormat.Raw);
+            Assert.Contains("<total>2</total>", done);
+            Assert.Contains("<key>ACME-3</key>", done);
+
+            var refused = JArray.Parse(Run(jira, "CanAuthenticate", q.Replace("pw-ann", "wrong")))[0];
+            Assert.Equal("false", (string)refused["authenticated"]);
+            Assert.Contains("(401) Unauthorized", (string)refused["error_message"]);
+        }
     }
 }
