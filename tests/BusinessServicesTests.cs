@@ -120,5 +120,32 @@ namespace Backend.Tests
             Assert.Equal("false", (string)refused["authenticated"]);
             Assert.Contains("(401) Unauthorized", (string)refused["error_message"]);
         }
+
+        [Fact]
+        public void AdobeAnalyticsSignsEachCallAndGetsReportsComputedFromTheDailyFigures()
+        {
+            var adobe = Load("AdobeAnalyticsConnector");
+            const string q = "environment=api.omniture.com&username=ann:Acme&secret=secret-acme&";
+            Assert.Equal(new[] { "true" }, Column(adobe, "CanAuthenticate", q, "authenticated"));
+            Assert.Equal(new[] { "acme-web", "acme-shop" }, Column(adobe, "CompanyGetReportSuites", q, "rsid"));
+            Assert.Equal(new[] { "Return visitors", "Mobile visitors" }, Column(adobe, "ReportSuiteGetSegments", q + "reportSuiteIds=acme-web", "name"));
+            Assert.Equal(new[] { "Campaign", "Search term", "Product" }, Column(adobe, "ReportSuiteGetEVars", q + "reportSuiteIds=acme-web, acme-shop", "name"));
+
+            // Page views and visits of 2 and 3 May in data/adobeanalytics.json.
+            var description = "reportDescription=" + Uri.EscapeDataString(@"{""reportDescription"":{""reportSuiteID"":""acme-web"",""dateFrom"":""2024-05-02"",""dateTo"":""2024-05-03"",""metrics"":[{""id"":""pageviews""},{""id"":""visits""}]}}");
+            Assert.Equal(new[] { "31", "52" }, Column(adobe, "ReportQueueAndWait", q + description, "counts_2"));
+            var reportId = q + "reportId=" + Column(adobe, "ReportQueue", q + description, "reportID")[0];
+            Assert.Contains("(400) Bad Request", Assert.ThrowsAny<Exception>(() => Run(adobe, "ReportGet", reportId)).Message);
+            Assert.Equal(new[] { "95", "143" }, Column(adobe, "ReportGet", reportId, "counts"));
+
+            var requestId = q + "reportSuiteId=acme-web&requestId=" + Column(adobe, "DWRequestReport", q + "reportSuiteId=acme-web&dw" + description, "request_id")[0];
+            Assert.Equal(new[] { "95", "143" }, Column(adobe, "DWGetReportData", requestId, "pageviews"));
+            var dataUrl = Column(adobe, "DWCheckRequest", requestId, "data_url")[0];
+            Assert.Contains("2024-05-03,143,52", Run(adobe, "DWDownloadRaw", q + "dataUrl=" + dataUrl, eResponseFormat.Raw));
+
+            var refused = JArray.Parse(Run(adobe, "CanAuthenticate", q.Replace("secret-acme", "wrong")))[0];
+            Assert.Equal("false", (string)refused["authenticated"]);
+            Assert.Contains("(401) Unauthorized", (string)refused["error_message"]);
+        }
     }
 }
