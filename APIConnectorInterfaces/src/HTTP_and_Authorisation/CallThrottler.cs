@@ -33,6 +33,14 @@ namespace APIConnectorInterfaces.HTTP_and_Authorisation
             _key = key;
         }
 
+        /// <summary>
+        /// At most maxCallsInPeriod calls in each period (a minute when not given), spaced evenly.
+        /// </summary>
+        public CallThrottler(TimeSpan? period = null, int maxCallsInPeriod = 60)
+            : this((int)((period ?? TimeSpan.FromMinutes(1)).TotalMilliseconds / Math.Max(1, maxCallsInPeriod)))
+        {
+        }
+
         public static CallThrottler CreateFromMaxCallsPerMinute(int maxCallsPerMinute)
         {
             var throttler = new CallThrottler(0);
@@ -62,14 +70,6 @@ namespace APIConnectorInterfaces.HTTP_and_Authorisation
                 _lastCall = DateTime.UtcNow;
                 _store?.Save(_key, _lastCall.Ticks.ToString(CultureInfo.InvariantCulture));
             }
-        }
-
-        /// <summary>
-        /// At most maxCallsInPeriod calls in each period (a minute when not given), spaced evenly.
-        /// </summary>
-        public CallThrottler(TimeSpan? period = null, int maxCallsInPeriod = 60)
-            : this((int)((period ?? TimeSpan.FromMinutes(1)).TotalMilliseconds / Math.Max(1, maxCallsInPeriod)))
-        {
         }
     }
 }
