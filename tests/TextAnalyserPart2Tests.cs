@@ -1,0 +1,86 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Xml;
+using APIConnectorEngine.Dalnebex;
+using APIConnectorEngine.Dalnebex.WebServer;
+using APIConnectorInterfaces;
+using APIConnectorInterfaces.Dummy_Implementations;
+using APIConnectorInterfaces.Exceptions;
+using APIConnectorInterfaces.Helpers;
+using APIConnectorInterfaces.Interfaces.Connector_Interfaces;
+using APIConnectorInterfaces.Tables_and_Data;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Backend.Tests
+{
+    /// <summary>
+    /// The MeaningCloud, Saplo and Sentiment140 text analysers, answered by their stand-ins in
+    /// stubs/WebApis through the program's proxy setting.
+    /// </summary>
+    [Collection(nameof(WebServiceConnectorTests))]
+    public class TextAnalyserPart2Tests
+    {
+        private static readonly string Connectors = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "out", "Connectors"));
+
+        public TextAnalyserPart2Tests()
+        {
+            Injected.GlobalSettingsMgr = new FixedGlobalSettings { UseProxy = true, proxyAddress = Environment.GetEnvironmentVariable("WEBAPIS_PROXY") ?? "127.0.0.1:8877" };
+        }
+
+        private static IAPIConnector Load(string id)
+        {
+            var cfg = ConnectorCfg.DummyServicesStandalone;
+            cfg.ExternalConfig = new XmlDocument { InnerXml = "<ExternalConfig />" }.DocumentElement;
+            return DalnebexApp.CreateNewAPIConnectorWrapper(id, Connectors, cfg).Connector;
+        }
+
+        private static JArray Rows(IAPIConnector conn, string table, string query)
+        {
+            var resp = new MemoryRequestAndResponse();
+            var writer = new WebTableWriter(conn.ConnectorId, table, resp, eResponseFormat.Json, new DummyLogger(), null);
+            writer.Start();
+            conn.OnRequestTable(new RequestPackage(table, eEnvironment.DesignTime, false, Web.ParseQueryString(query, false), writer, new Progress(),
+                new AdditionalRequestInfo(null, eRequestType.Sync, "127.0.0.1", false, eResponseFormat.Json)));
+            writer.Finish();
+            return JArray.Parse(resp.Text);
+        }
+
+        private class Progress : APIConnectorInterfaces.Interfaces.IProgress
+        {
+            public void Set(int max, int current, string msg) { }
+            public void Finish() { }
+            public bool Cancelled => false;
+        }
+
+        private static string[] Column(JArray rows, string column) => rows.Select(row => (string)row[column]).ToArray();
+
+        [Fact]
+        public void MeaningCloudScoresTheTextWithTheKeyGiven()
+        {
+            var mc = Load("TextAnalyser_MeaningCloudConnector");
+            Assert.Equal(new[] { "true" }, Column(Rows(mc, "CanAuthenticate", "APIKey=mc-key-1"), "authenticated"));
+            const string text = "I love this great phone, but the battery is bad.";
+            var row = Rows(mc, "Sentiment", "APIKey=mc-key-1&requestsPerSecond=5&text=" + Uri.EscapeDataString(text)).Single();
+            Assert.Equal(new[] { "OK", "general_en", "P", "DISAGREEMENT", "SUBJECTIVE", "50", text.Length.ToString() },
+                new[] { "status", "model", "score_tag", "agreement", "subjectivity", "confidence", "length" }.Select(c => (string)row[c]));
+
+            row = Rows(mc, "Sentiment", "APIKey=not-a-key&text=good").Single();
+            Assert.Equal(("Error", "Error in response: Operation denied (code=100)"), ((string)row["status"], (string)row["status_info"]));
+        }
+
+        [Fact]
+        public void Sentiment140ClassifiesEachTextInItsLanguage()
+        {
+            var s140 = Load("TextAnalyser_Sentiment140Connector");
+            Assert.Equal(new[] { "true" }, Column(Rows(s140, "CanAuthenticate", ""), "authenticated"));
+            var row = Rows(s140, "Sentiment", "text=I love this film&query=film").Single();
+            Assert.Equal(new[] { "OK", "I love this film", "1" }, new[] { "status", "text", "score" }.Select(c => (string)row[c]));
+            Assert.Equal(new[] { "-1" }, Column(Rows(s140, "Sentiment", "Language=auto&text=odio la lluvia"), "score"));
+            Assert.Equal(new[] { "0" }, Column(Rows(s140, "Sentiment", "text=Good Charlotte played tonight&query=good charlotte"), "score"));
+
+            Assert.Equal("text", Assert.Throws<APIConnectorInvalidParameterException>(() => Rows(s140, "Sentiment", "text=" + new string('a', 1001))).ParameterKey);
+        }
+    }
+}
