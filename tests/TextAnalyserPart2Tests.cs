@@ -82,5 +82,38 @@ namespace Backend.Tests
 
             Assert.Equal("text", Assert.Throws<APIConnectorInvalidParameterException>(() => Rows(s140, "Sentiment", "text=" + new string('a', 1001))).ParameterKey);
         }
+
+        [Fact]
+        public void SaploKeepsTheCollectionsTextsAndGroupsItsCallsMake()
+        {
+            var saplo = Load("TextAnalyser_SaploConnector");
+            const string keys = "Saplo_APIKey=saplo-key-1&Saplo_SecretKeyEncrypted=saplo-secret-1&";
+            Func<string, string, string, string> one = (table, query, column) => (string)Rows(saplo, table, keys + query).Single()[column];
+            Assert.Equal("4711", one("Account", "", "account_id"));
+            var c = "Saplo_collection_id=" + one("CreateCollection", "Saplo_Name=News&Saplo_language=en", "collection_id") + "&";
+            Assert.Equal("1", one("AddText", c + "text=Ericsson had a great year in Stockholm. Volvo fell.", "text_id"));
+            Assert.Equal("2", one("AddText", c + "text=Ericsson and Spotify had a strong year in Stockholm.&Saplo_ext_text_id=news-2", "text_id"));
+            Assert.Equal("3", one("AddText", c + "text=Rain fell on Paris.", "text_id"));
+            Assert.Equal("Ericsson and Spotify had a strong year in Stockholm.", one("TextGet", c + "Saplo_ext_text_id=news-2", "headline"));
+            Assert.Equal(new[] { "Ericsson", "Stockholm", "Volvo" }, Column(Rows(saplo, "EntityTags", keys + c + "Saplo_text_id=1"), "tag"));
+
+            var g = "Saplo_group_id=" + one("CreateGroup", "Saplo_Name=Tech&Saplo_language=en", "group_id") + "&";
+            Assert.Equal("true", one("AddTextToGroup", g + c + "Saplo_text_id=1", "success"));
+            Assert.Contains("Tech", Column(Rows(saplo, "ListGroups", keys), "name"));
+            Assert.Equal("0.6", one("TextRelatedGroups", c + "Saplo_text_id=2", "relevance"));
+            Assert.Equal(new[] { "2", "3" }, Column(Rows(saplo, "CollectionRelatedGroups", keys + c + "Saplo_text_id=1"), "text_id"));
+
+            var model = c + "Saplo_model_id=1&";
+            Assert.Equal("negative", one("TextPredict", model + "Saplo_text_id=1&Saplo_target_word=volvo", "value"));
+            Assert.Equal(new[] { "1", "-1" }, Column(Rows(saplo, "CollectionPredict", keys + model + "Saplo_text_id=2"), "value_numeric"));
+
+            Assert.Equal("true", one("DeleteGroup", g, "success"));
+            Assert.Equal("true", one("EmptyCollection", c, "success"));
+            Assert.Contains("News", Column(Rows(saplo, "ListCollections", keys), "name"));
+            Assert.Equal("true", one("DeleteCollection", c, "success"));
+
+            Assert.StartsWith("Error returned when establishing access token", Assert.Throws<APIConnectorException>(() =>
+                Rows(Load("TextAnalyser_SaploConnector"), "Account", "Saplo_APIKey=saplo-key-1&Saplo_SecretKeyEncrypted=wrong")).Message);
+        }
     }
 }

@@ -585,7 +585,7 @@ namespace TextAnalyser_SaploConnector
 
         /// <summary>
         /// Pages through collection.relatedGroups 100 at a time, starting at min_text_id. Each next
-        /// page starts one past the text_id of the first node in the page. The loop stops on cancel
+        /// page starts one past the text_id of the last node in the page. The loop stops on cancel
         /// or on an empty page. min_text_id must parse as an int or int.Parse throws. The reply is
         /// not checked for errors, so an error reply yields zero nodes and ends the loop quietly.
         /// </summary>
@@ -609,23 +609,22 @@ namespace TextAnalyser_SaploConnector
 
                 using(var dt = DataHelper.ConvertToDataTable(nList, SELS.COLLECTION_RELATEDGROUPS))
                     r.TableWriter.WriteTable(dt);
-                // ../text_id reads the text_id beside the first related_groups node, e.g. text_id
+                // ../text_id reads the text_id beside the last related_groups node, e.g. text_id
                 // 41 gives a next min_text_id of 42.
-                min_text = int.Parse(nList[0].SelectSingleNode("../text_id").InnerText) + 1;
+                min_text = int.Parse(nList[nList.Count - 1].SelectSingleNode("../text_id").InnerText) + 1;
             }
         }
 
         /// <summary>
         /// Pages through collection.predict 1000 at a time and tags every row with status OK. The
         /// loop ends on cancel or an empty page, and error replies also end it silently because the
-        /// reply is not checked. The start id is fixed at 1 and the min_text_id argument is not
-        /// read.
+        /// reply is not checked. The first page starts at min_text_id.
         /// </summary>
         private void saplo_collection_predict(string access_token, string min_text_id, string collection_id, string model_id, string target_word, IProgress progress, RequestPackage r)
         {
             int limit = 1000;
             int totalResultsSoFar = 0;
-            int min_text = 1;
+            int min_text = int.Parse(min_text_id);
             while (true)
             {
                 Logger.Trace(this, "About to run collection.predict from id = " + min_text);
@@ -643,9 +642,9 @@ namespace TextAnalyser_SaploConnector
                     DataHelper.SetAllRowValues(dt, "status", "OK");
                     r.TableWriter.WriteTable(dt);
                 }
-                // The next page starts one past the text_id of the first prediction in this page,
+                // The next page starts one past the text_id of the last prediction in this page,
                 // e.g. 17 gives 18.
-                min_text = int.Parse(nList[0]["text_id"].InnerText) + 1;
+                min_text = int.Parse(nList[nList.Count - 1]["text_id"].InnerText) + 1;
             }
         }
 
