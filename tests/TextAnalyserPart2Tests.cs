@@ -36,13 +36,14 @@ namespace Backend.Tests
             return DalnebexApp.CreateNewAPIConnectorWrapper(id, Connectors, cfg).Connector;
         }
 
-        private static JArray Rows(IAPIConnector conn, string table, string query)
+        private static JArray Rows(IAPIConnector conn, string table, string query, params string[] batchRows)
         {
             var resp = new MemoryRequestAndResponse();
             var writer = new WebTableWriter(conn.ConnectorId, table, resp, eResponseFormat.Json, new DummyLogger(), null);
             writer.Start();
             conn.OnRequestTable(new RequestPackage(table, eEnvironment.DesignTime, false, Web.ParseQueryString(query, false), writer, new Progress(),
-                new AdditionalRequestInfo(null, eRequestType.Sync, "127.0.0.1", false, eResponseFormat.Json)));
+                new AdditionalRequestInfo(null, batchRows.Length > 0 ? eRequestType.Batch : eRequestType.Sync, "127.0.0.1", false, eResponseFormat.Json,
+                    batchRows.Select(row => Web.ParseQueryString(row, false)).ToList())));
             writer.Finish();
             return JArray.Parse(resp.Text);
         }
@@ -79,6 +80,8 @@ namespace Backend.Tests
             Assert.Equal(new[] { "OK", "I love this film", "1" }, new[] { "status", "text", "score" }.Select(c => (string)row[c]));
             Assert.Equal(new[] { "-1" }, Column(Rows(s140, "Sentiment", "Language=auto&text=odio la lluvia"), "score"));
             Assert.Equal(new[] { "0" }, Column(Rows(s140, "Sentiment", "text=Good Charlotte played tonight&query=good charlotte"), "score"));
+            var batch = Rows(s140, "Sentiment", "text=rows&Language=es", "rowKey=r1&text=un día genial", "rowKey=r2&text=odio el tráfico&query=tráfico");
+            Assert.Equal(new[] { "r1:1", "r2:-1" }, batch.Select(row => row["rowKey"] + ":" + row["score"]));
 
             Assert.Equal("text", Assert.Throws<APIConnectorInvalidParameterException>(() => Rows(s140, "Sentiment", "text=" + new string('a', 1001))).ParameterKey);
         }
@@ -106,6 +109,9 @@ namespace Backend.Tests
             var model = c + "Saplo_model_id=1&";
             Assert.Equal("negative", one("TextPredict", model + "Saplo_text_id=1&Saplo_target_word=volvo", "value"));
             Assert.Equal(new[] { "1", "-1" }, Column(Rows(saplo, "CollectionPredict", keys + model + "Saplo_text_id=2"), "value_numeric"));
+
+            var added = Rows(saplo, "AddText", keys + c + "text=rows", "rowKey=a&text=Volvo rose.&" + c, "rowKey=b&text=IKEA won.&textId=n5&" + c);
+            Assert.Equal(new[] { "a:4:", "b:5:n5" }, added.Select(row => row["rowKey"] + ":" + row["text_id"] + ":" + row["ext_text_id"]));
 
             Assert.Equal("true", one("DeleteGroup", g, "success"));
             Assert.Equal("true", one("EmptyCollection", c, "success"));
