@@ -48,11 +48,6 @@ namespace APIConnectorInterfaces.HTTP_and_Authorisation
             _minimumMilliSecondsBetweenRequests = maxCallsPerMinute > 0 ? 60000 / maxCallsPerMinute : 0;
         }
 
-        public void SetMinimumMilliSecondsBetweenRequests(int minimumMilliSecondsBetweenRequests)
-        {
-            _minimumMilliSecondsBetweenRequests = minimumMilliSecondsBetweenRequests;
-        }
-
         public void Wait()
         {
             lock (_lock)
@@ -67,6 +62,11 @@ namespace APIConnectorInterfaces.HTTP_and_Authorisation
                 _lastCall = DateTime.UtcNow;
                 _store?.Save(_key, _lastCall.Ticks.ToString(CultureInfo.InvariantCulture));
             }
+        }
+
+        public void SetMinimumMilliSecondsBetweenRequests(int minimumMilliSecondsBetweenRequests)
+        {
+            _minimumMilliSecondsBetweenRequests = minimumMilliSecondsBetweenRequests;
         }
     }
 }

@@ -23,19 +23,6 @@ namespace APIConnectorInterfaces.Helpers
         public static string UrlEncode(string s) => s == null ? null : Uri.EscapeDataString(s);
 
         /// <summary>
-        /// A form body from names and values given in turn, e.g. ("a", "1 2", "b", "3") gives "a=1%202&amp;b=3".
-        /// </summary>
-        public static string GetHttpPostString(params string[] namesAndValues)
-        {
-            var pairs = new List<string>();
-            for (var i = 0; i + 1 < namesAndValues.Length; i += 2)
-            {
-                pairs.Add(UrlEncode(namesAndValues[i]) + "=" + UrlEncode(namesAndValues[i + 1] ?? ""));
-            }
-            return string.Join("&", pairs);
-        }
-
-        /// <summary>
         /// Parses "?a=1&amp;b=2"; the values are URL-decoded unless leaveEncoded is set.
         /// </summary>
         public static NameValueCollection ParseQueryString(string query, bool leaveEncoded)
@@ -115,6 +102,19 @@ namespace APIConnectorInterfaces.Helpers
                     stream.Write(body, 0, body.Length);
                 }
             });
+        }
+
+        /// <summary>
+        /// A form body from names and values given in turn, e.g. ("a", "1 2", "b", "3") gives "a=1%202&amp;b=3".
+        /// </summary>
+        public static string GetHttpPostString(params string[] namesAndValues)
+        {
+            var pairs = new List<string>();
+            for (var i = 0; i + 1 < namesAndValues.Length; i += 2)
+            {
+                pairs.Add(UrlEncode(namesAndValues[i]) + "=" + UrlEncode(namesAndValues[i + 1] ?? ""));
+            }
+            return string.Join("&", pairs);
         }
     }
 }
