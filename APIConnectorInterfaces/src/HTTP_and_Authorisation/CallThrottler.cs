@@ -64,11 +64,6 @@ namespace APIConnectorInterfaces
             _minimumMilliSecondsBetweenRequests = maxCallsPerMinute > 0 ? 60000 / maxCallsPerMinute : 0;
         }
 
-        public void SetMinimumMilliSecondsBetweenRequests(int minimumMilliSecondsBetweenRequests)
-        {
-            _minimumMilliSecondsBetweenRequests = minimumMilliSecondsBetweenRequests;
-        }
-
         public void Wait()
         {
             lock (_lock)
@@ -83,6 +78,11 @@ namespace APIConnectorInterfaces
                 _lastCall = DateTime.UtcNow;
                 _store?.Save(_key, _lastCall.Ticks.ToString(CultureInfo.InvariantCulture));
             }
+        }
+
+        public void SetMinimumMilliSecondsBetweenRequests(int minimumMilliSecondsBetweenRequests)
+        {
+            _minimumMilliSecondsBetweenRequests = minimumMilliSecondsBetweenRequests;
         }
     }
 }
