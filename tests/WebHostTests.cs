@@ -130,7 +130,7 @@ namespace Backend.Tests
 
                 var refused = Assert.Throws<WebException>(() => Web.HttpWebRequestGet($"http://localhost:{port}/web/{id}?table=SimpleMatch&format=csv&text=abc&regEx=(b)"));
                 var details = WebExceptionDetails.FindAndParseWebException(refused);
-                Assert.Equal(HttpStatusCode.InternalServerError, details.StatusCode);
+                Assert.Equal((int)HttpStatusCode.InternalServerError, details.StatusCode);
                 Assert.Contains($"{CONSTS.ProductName} Connector {id} is not licensed.", details.ResponseText);
             }
             finally

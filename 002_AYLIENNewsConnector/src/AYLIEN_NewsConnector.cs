@@ -9,7 +9,6 @@ using APIConnectorInterfaces.HTTP_and_Authorisation;
 using APIConnectorInterfaces.Tables_and_Data;
 using APIConnectorInterfaces.Tables_and_Data.Parameters;
 using APIConnectorInterfaces.Exceptions;
-using APIConnectorInterfaces.Regular_Expressions;
 using APIConnectorInterfaces.Tables_and_Data.Sels;
 using APIConnectorInterfaces.Interfaces;
 using APIConnectorInterfaces.Interfaces.Connector_Interfaces;

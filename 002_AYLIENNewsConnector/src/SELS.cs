@@ -7,7 +7,6 @@ using System.Xml.Serialization;
 using APIConnectorInterfaces.Tables_and_Data.Sels;
 using APIConnectorInterfaces.Tables_and_Data;
 using APIConnectorInterfaces.Tables_and_Data.Rendering;
-using APIConnectorInterfaces.GUI;
 using AYLIEN_NewsConnector;
 
 namespace AYLIEN_NewsConnector

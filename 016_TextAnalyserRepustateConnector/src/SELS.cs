@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using APIConnectorInterfaces.CONSTS;
+using static APIConnectorInterfaces.CONSTS;
 using APIConnectorInterfaces.Tables_and_Data;
 using APIConnectorInterfaces.Tables_and_Data.Sels;
 

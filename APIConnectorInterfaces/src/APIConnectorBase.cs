@@ -7,6 +7,7 @@ using APIConnectorInterfaces.Exceptions;
 using APIConnectorInterfaces.Interfaces.Connector_Interfaces;
 using APIConnectorInterfaces.Interfaces.Connector_Services;
 using APIConnectorInterfaces.Tables_and_Data;
+using APIConnectorInterfaces.Tables_and_Data.Parameters;
 
 namespace APIConnectorInterfaces
 {
@@ -149,5 +150,16 @@ namespace APIConnectorInterfaces
             IPAddress ip;
             return string.IsNullOrEmpty(userHostAddress) || (IPAddress.TryParse(userHostAddress, out ip) && IPAddress.IsLoopback(ip));
         }
+
+        /// <summary>
+        /// The attribute of the licence that names the connector's product group (e.g. "TEXTANALYSER");
+        /// null when the connector names none.
+        /// </summary>
+        public virtual string LefAttributeName => null;
+
+        /// <summary>
+        /// Labels a user interface shows with the connector, e.g. "Deprecated".
+        /// </summary>
+        public virtual IEnumerable<string> Tags => Enumerable.Empty<string>();
     }
 }

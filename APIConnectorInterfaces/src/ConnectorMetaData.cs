@@ -31,7 +31,7 @@ namespace APIConnectorInterfaces
     {
         private readonly List<string> _urls;
 
-        public SimpleRequiredPermissionsList(string[] urls)
+        public SimpleRequiredPermissionsList(params string[] urls)
         {
             _urls = new List<string>(urls);
         }

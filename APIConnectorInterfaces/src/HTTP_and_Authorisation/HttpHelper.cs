@@ -170,7 +170,10 @@ namespace APIConnectorInterfaces.HTTP_and_Authorisation
         private const string RESPONSE_TEXT_KEY = "WebExceptionDetails.ResponseText";
 
         public WebException WebException { get; private set; }
-        public HttpStatusCode? StatusCode { get; private set; }
+        /// <summary>
+        /// The HTTP status as a number, e.g. 404; connectors compare it with numbers.
+        /// </summary>
+        public int? StatusCode { get; private set; }
         public string ContentType { get; private set; }
         public IList<KeyValuePair<string, string>> Headers { get; private set; } = new List<KeyValuePair<string, string>>();
         public string ResponseText { get; private set; }
@@ -194,7 +197,7 @@ namespace APIConnectorInterfaces.HTTP_and_Authorisation
             var response = we.Response as HttpWebResponse;
             if (response != null)
             {
-                d.StatusCode = response.StatusCode;
+                d.StatusCode = (int)response.StatusCode;
                 d.ContentType = response.ContentType;
                 d.Url = response.ResponseUri?.ToString();
                 d.Headers = response.Headers.AllKeys.Select(k => new KeyValuePair<string, string>(k, response.Headers[k])).ToList();
@@ -226,10 +229,23 @@ namespace APIConnectorInterfaces.HTTP_and_Authorisation
         public string GetAsSummaryString(string separator, bool includeResponseText)
         {
             var parts = new List<string> { $"Status={WebException.Status}" };
-            if (StatusCode != null) parts.Add($"StatusCode={(int)StatusCode.Value} ({StatusCode.Value})");
+            if (StatusCode != null) parts.Add($"StatusCode={StatusCode.Value} ({(HttpStatusCode)StatusCode.Value})");
             parts.Add($"Message={WebException.Message}");
             if (includeResponseText && !string.IsNullOrEmpty(ResponseText)) parts.Add($"Response={ResponseText}");
             return string.Join(separator, parts);
+        }
+
+        /// <summary>
+        /// The body of the error response (ResponseText).
+        /// </summary>
+        public string ResponseBody => ResponseText;
+
+        /// <summary>
+        /// The value of a header of the error response; null when it has none.
+        /// </summary>
+        public string ResponseHeader(string name)
+        {
+            return Headers.FirstOrDefault(h => string.Equals(h.Key, name, StringComparison.OrdinalIgnoreCase)).Value;
         }
     }
 }

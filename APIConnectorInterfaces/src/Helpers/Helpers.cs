@@ -118,6 +118,14 @@ namespace APIConnectorInterfaces.Helpers
                 return string.Concat(sha.ComputeHash(Encoding.UTF8.GetBytes(input)).Select(b => b.ToString("x2")));
             }
         }
+
+        /// <summary>
+        /// The items in lists of at most size, in order, e.g. 5 items in size 2 give 2, 2 and 1.
+        /// </summary>
+        public static System.Collections.Generic.List<System.Collections.Generic.List<T>> GetSubLists<T>(System.Collections.Generic.IList<T> items, int size)
+        {
+            return Enumerable.Range(0, (items.Count + size - 1) / size).Select(i => items.Skip(i * size).Take(size).ToList()).ToList();
+        }
     }
 
     public static class Files

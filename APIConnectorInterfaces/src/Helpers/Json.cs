@@ -53,5 +53,13 @@ namespace APIConnectorInterfaces.Helpers
         {
             return JsonConvert.SerializeObject(dt, Newtonsoft.Json.Formatting.Indented);
         }
+
+        /// <summary>
+        /// The object as JSON, its members' names as keys; indented when asked.
+        /// </summary>
+        public static string ToJson(object value, bool indented = false)
+        {
+            return JsonConvert.SerializeObject(value, indented ? Newtonsoft.Json.Formatting.Indented : Newtonsoft.Json.Formatting.None);
+        }
     }
 }

@@ -102,5 +102,19 @@ namespace APIConnectorInterfaces.Helpers
                 }
             });
         }
+
+        /// <summary>
+        /// A form body from names and values given in turn, values URL-encoded, e.g. ("a", "x y",
+        /// "b", "1") gives "a=x%20y&amp;b=1".
+        /// </summary>
+        public static string GetHttpPostString(params string[] namesAndValues)
+        {
+            var pairs = new System.Collections.Generic.List<string>();
+            for (var i = 0; i + 1 < namesAndValues.Length; i += 2)
+            {
+                pairs.Add(namesAndValues[i] + "=" + UrlEncode(namesAndValues[i + 1] ?? ""));
+            }
+            return string.Join("&", pairs);
+        }
     }
 }

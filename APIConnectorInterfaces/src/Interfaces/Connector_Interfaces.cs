@@ -1,5 +1,6 @@
 using APIConnectorInterfaces.Interfaces.Connector_Services;
 using APIConnectorInterfaces.Tables_and_Data;
+using APIConnectorInterfaces.Tables_and_Data.Parameters;
 
 namespace APIConnectorInterfaces.Interfaces.Connector_Interfaces
 {

@@ -139,6 +139,14 @@ namespace APIConnectorInterfaces.Tables_and_Data
         /// The rows of the processParams file, for a Batch request.
         /// </summary>
         public List<NameValueCollection> BatchParams { get; }
+
+        /// <summary>
+        /// The rows of a Batch request, each made into the connector's own request type.
+        /// </summary>
+        public List<T> ConvertBatchedArgsToList<T>(Func<NameValueCollection, T> convert)
+        {
+            return (BatchParams ?? new List<NameValueCollection>()).Select(convert).ToList();
+        }
     }
 
     /// <summary>
@@ -288,6 +296,17 @@ namespace APIConnectorInterfaces.Tables_and_Data.Parameters
             DontShowInUIList = true;
             return this;
         }
+
+        public TableDefinition AsExactlyOneOf(params ParameterSimple[] parameters) => AddParameterSets(ParameterSetCreator.ExactlyOneOf(parameters));
+
+        /// <summary>
+        /// The table takes every row of a processParams file in one request (eRequestType.Batch).
+        /// </summary>
+        public TableDefinition SetSupportBatchRequests()
+        {
+            SupportBatchRequests = true;
+            return this;
+        }
     }
 
 }
@@ -319,11 +338,11 @@ namespace APIConnectorInterfaces
         public AdditionalRequestInfo AdditionalRequestInfo { get; }
 
         /// <summary>
-        /// Writes one of several tables of the response.
+        /// Writes one of several tables of the response (connectors hand it on as an Action&lt;DataTable&gt;).
         /// </summary>
-        public bool Write(DataTable dt)
+        public void Write(DataTable dt)
         {
-            return TableWriter.WriteTable(dt, AdditionalWriteTableInfo.Empty);
+            TableWriter.WriteTable(dt, AdditionalWriteTableInfo.Empty);
         }
 
         /// <summary>
@@ -337,9 +356,10 @@ namespace APIConnectorInterfaces
         /// <summary>
         /// Writes the one value of a raw table: a string, a byte[] or an Action&lt;Stream&gt; that
         /// writes to the response, sent with the given MIME type. isFinal marks the last piece of a
-        /// streamed value; the web writer sends every piece as it comes.
+        /// streamed value; the web writer sends every piece as it comes. Without a MIME type the
+        /// writer sends its default.
         /// </summary>
-        public bool WriteRAW(object data, string mimeType, bool isFinal = false)
+        public bool WriteRAW(object data, string mimeType = null, bool isFinal = false)
         {
             using (var dt = new DataTable())
             {
@@ -358,7 +378,10 @@ namespace APIConnectorInterfaces
             public const string XML = "text/xml";
         }
     }
+}
 
+namespace APIConnectorInterfaces.Tables_and_Data.Parameters
+{
     /// <summary>
     /// The tables of a connector.
     /// </summary>

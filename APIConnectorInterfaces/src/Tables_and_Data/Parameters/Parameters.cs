@@ -185,8 +185,91 @@ namespace APIConnectorInterfaces.Tables_and_Data.Parameters
                 throw new APIConnectorInvalidParameterException($"Parameter '{Key}' ({Label ?? Key}) must be a whole number" +
                     (Minimum != null ? $", at least {Minimum}" : "") + (Maximum != null ? $", at most {Maximum}" : "") + ".", Key, this);
             }
-            _rules.ForEach(rule => rule.Validate(CurrentValue));
+            if (ValidateAgainstPossibleValues && PossibleValues.Count > 0 && !PossibleValues.Any(v => v.Value == CurrentValue))
+            {
+                throw new APIConnectorInvalidParameterException($"Parameter '{Key}' ({Label ?? Key}) must be one of: {string.Join(", ", PossibleValues.Select(v => v.Value))}.", Key, this);
+            }
+            foreach (var rule in _rules)
+            {
+                try
+                {
+                    rule.Validate(CurrentValue);
+                }
+                catch (APIConnectorInvalidParameterException e) when (e.ParameterKey == null)
+                {
+                    throw new APIConnectorInvalidParameterException($"Parameter '{Key}' ({Label ?? Key}): {e.Message}", Key, this);
+                }
+            }
         }
+
+        /// <summary>
+        /// A parameter read from the query by key, told apart from others of the same key by id
+        /// (each table offers one of them).
+        /// </summary>
+        public ParameterSimple(string key, string id) : this(key)
+        {
+            Id = id;
+        }
+
+        /// <summary>
+        /// The parameter's own name where several share a Key; else the Key.
+        /// </summary>
+        public string Id
+        {
+            get { return _id ?? Key; }
+            private set { _id = value; }
+        }
+
+        private string _id;
+
+        /// <summary>
+        /// Whether a load script's URL gets this parameter when the user did not change it.
+        /// </summary>
+        public eIncludeInAdditionalUrlParametersMode AdditionalUrlParameterMode { get; set; }
+
+        /// <summary>
+        /// Set by SetValidateAgainstPossibleVals: a given value must be one of PossibleValues.
+        /// </summary>
+        public bool ValidateAgainstPossibleValues { get; private set; }
+
+        public ParameterSimple SetPossibleValues(params PossibleParameterValue[] values)
+        {
+            PossibleValues.Clear();
+            PossibleValues.AddRange(values);
+            return this;
+        }
+
+        public ParameterSimple SetValidateAgainstPossibleVals()
+        {
+            ValidateAgainstPossibleValues = true;
+            return this;
+        }
+
+        /// <summary>
+        /// "true" (any case) is true; anything else, or no value, false.
+        /// </summary>
+        public bool CurrentValueAsBool()
+        {
+            return CurrentValue.EXT_AreSameLetters("true");
+        }
+
+        /// <summary>
+        /// The value as a date (invariant culture, e.g. "2024-03-01" or "2024-03-01T10:00:00"); null
+        /// when none is given or it is not one.
+        /// </summary>
+        public DateTime? CurrentValueAsDate()
+        {
+            DateTime d;
+            return DateTime.TryParse(CurrentValue, CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal | DateTimeStyles.AssumeUniversal, out d) ? d : (DateTime?)null;
+        }
+    }
+
+    /// <summary>
+    /// UseCurrentValueIfRequired: a required parameter goes into the URL with its current value.
+    /// </summary>
+    public enum eIncludeInAdditionalUrlParametersMode
+    {
+        UseCurrentValueIfRequired,
     }
 
     public class PossibleParameterValue
@@ -237,6 +320,11 @@ namespace APIConnectorInterfaces.Tables_and_Data.Parameters
         /// connector checks it.
         /// </summary>
         public bool AtLeastOne { get; internal set; }
+        /// <summary>
+        /// Exactly one of the parameters should have a value: user interfaces show the rule, the
+        /// connector checks it.
+        /// </summary>
+        public bool ExactlyOne { get; internal set; }
         public IList<ParameterSimple> Parameters { get; }
 
         /// <summary>
@@ -264,6 +352,8 @@ namespace APIConnectorInterfaces.Tables_and_Data.Parameters
         public static ParameterSet Optional(params ParameterSimple[] parameters) => new ParameterSet(false, parameters);
 
         public static ParameterSet AtLeastOneOf(params ParameterSimple[] parameters) => new ParameterSet(false, parameters) { AtLeastOne = true };
+
+        public static ParameterSet ExactlyOneOf(params ParameterSimple[] parameters) => new ParameterSet(false, parameters) { ExactlyOne = true };
     }
 }
 

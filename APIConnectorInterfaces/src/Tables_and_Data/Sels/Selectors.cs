@@ -145,6 +145,14 @@ namespace APIConnectorInterfaces.Tables_and_Data.Sels
             };
         }
 
+        /// <summary>
+        /// The texts of every node the XPath selects, joined by ", " (see CreateConcatenatorSelectorFunction).
+        /// </summary>
+        public static SelectorFunction ConcatenateToCsv(string xPath, string name, eDataType type)
+        {
+            return CreateConcatenatorSelectorFunction(name, xPath, type);
+        }
+
         private static IEnumerable<XmlNode> Select(XmlNode node, string xPath, XmlNamespaceManager ns)
         {
             return (ns == null ? node.SelectNodes(xPath) : node.SelectNodes(xPath, ns)).Cast<XmlNode>();
