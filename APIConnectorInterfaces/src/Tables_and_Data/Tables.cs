@@ -423,14 +423,23 @@ namespace APIConnectorInterfaces.Tables_and_Data.Parameters
         /// sets each one's CurrentValue from the request's query (ParameterSimple.ReadValue), checks
         /// the asked table's parameter sets (throwing the first broken rule) and runs copyValues, in
         /// which the connector copies the values out. An unknown table is left to the connector to answer.
+        /// In a Batch request a parameter that the URL does not give is read from the first row (the
+        /// connector reads each row's own values).
         /// </summary>
         public void ValidateAndUpdateParameterCurrentValuesThreadSafe(RequestPackage r, Action copyValues)
         {
+            var query = r.QueryParams;
+            var firstRow = r.AdditionalRequestInfo?.BatchParams?.FirstOrDefault();
+            if (firstRow != null)
+            {
+                query = new NameValueCollection(firstRow);
+                Helpers.Util.AddAcross(r.QueryParams, query);
+            }
             lock (_tables)
             {
                 foreach (var p in _tables.SelectMany(t => t.ParameterSets).SelectMany(ps => ps.Parameters))
                 {
-                    p.ReadValue(r.QueryParams);
+                    p.ReadValue(query);
                 }
                 var table = Find(r.TableName);
                 table?.ParameterSets.ForEach(ps => ps.Validate(table.Name));

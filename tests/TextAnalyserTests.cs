@@ -1,0 +1,92 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.IO;
+using System.Linq;
+using System.Xml;
+using APIConnectorEngine.Dalnebex;
+using APIConnectorEngine.Dalnebex.WebServer;
+using APIConnectorInterfaces;
+using APIConnectorInterfaces.Dummy_Implementations;
+using APIConnectorInterfaces.Exceptions;
+using APIConnectorInterfaces.Helpers;
+using APIConnectorInterfaces.Interfaces;
+using APIConnectorInterfaces.Interfaces.Connector_Interfaces;
+using APIConnectorInterfaces.Tables_and_Data;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Backend.Tests
+{
+    /// <summary>
+    /// The text-analysis and news connectors, answered by their stand-ins in stubs/WebApis.
+    /// </summary>
+    [Collection(nameof(WebServiceConnectorTests))]
+    public class TextAnalyserTests
+    {
+        private static readonly string Connectors = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "out", "Connectors"));
+
+        public TextAnalyserTests()
+        {
+            Injected.GlobalSettingsMgr = new FixedGlobalSettings { UseProxy = true, proxyAddress = Environment.GetEnvironmentVariable("WEBAPIS_PROXY") ?? "127.0.0.1:8877" };
+        }
+
+        private class Progress : IProgress
+        {
+            public void Set(int max, int current, string msg) { }
+            public void Finish() { }
+            public bool Cancelled => false;
+        }
+
+        private static IAPIConnector Load(string id)
+        {
+            var cfg = ConnectorCfg.DummyServicesStandalone;
+            cfg.ExternalConfig = new XmlDocument { InnerXml = "<ExternalConfig />" }.DocumentElement;
+            return DalnebexApp.CreateNewAPIConnectorWrapper(id, Connectors, cfg).Connector;
+        }
+
+        private static JArray Run(IAPIConnector conn, string table, string query, List<NameValueCollection> batch = null)
+        {
+            var resp = new MemoryRequestAndResponse();
+            var writer = new WebTableWriter(conn.ConnectorId, table, resp, eResponseFormat.Json, new DummyLogger(), null);
+            writer.Start();
+            conn.OnRequestTable(new RequestPackage(table, eEnvironment.DesignTime, false, Web.ParseQueryString(query, false), writer, new Progress(),
+                new AdditionalRequestInfo(null, batch == null ? eRequestType.Sync : eRequestType.Batch, "127.0.0.1", false, eResponseFormat.Json, batch)));
+            writer.Finish();
+            return JArray.Parse(resp.Text);
+        }
+
+        private static string[] Column(IAPIConnector conn, string table, string query, string column)
+        {
+            return Run(conn, table, query).Select(row => (string)row[column]).ToArray();
+        }
+
+        private static string Text(string text) => "text=" + Uri.EscapeDataString(text);
+
+        [Fact]
+        public void RepustateScoresTagsAndCategorisesTextWithTheKeyInThePath()
+        {
+            var repustate = Load("TextAnalyser_RepustateConnector");
+            const string key = "APIKey=repukey1&";
+            Assert.Equal(new[] { "true" }, Column(repustate, "CanAuthenticate", key, "authenticated"));
+            Assert.Equal(new[] { "false" }, Column(repustate, "CanAuthenticate", "APIKey=nokey", "authenticated"));
+            Assert.Equal(new[] { "1000" }, Column(repustate, "Usage", key, "max_calls_allowed"));
+            const string review = "The room was great and the staff were rude. The price was terrible!";
+            Assert.Equal(new[] { "-0.3333" }, Column(repustate, "Sentiment", key + Text(review), "score"));
+            Assert.Equal(new[] { "1", "-1" }, Column(repustate, "SentimentChunked", key + Text("I love the hotel. I hate the bill!"), "score"));
+            Assert.Equal(new[] { "room", "staff", "price" }, Column(repustate, "Categorise", key + "Niche=hotel&" + Text(review), "category"));
+            Assert.Equal(new[] { "ART", "NN", "VB", "ADJ" }, Column(repustate, "PartsOfSpeech", key + Text("The room was great"), "tag"));
+            Assert.Equal(new[] { "company.technology" }, Column(repustate, "Entities", key + Text("Apple sold a phone."), "category"));
+            Assert.Equal(new[] { "technology" }, Column(repustate, "Themes", key + Text("Apple sold a phone."), "theme"));
+            Assert.Equal(new[] { "price:-1:1" }, Run(repustate, "SentimentByTopic", key + "Topics=price&" + Text(review)).Select(row => row["topic"] + ":" + row["score"] + ":" + row["frequency"]).ToArray());
+            Assert.Equal(new[] { "fr" }, Column(repustate, "DetectLanguage", key + Text("Le chat est dans la maison"), "language"));
+
+            // The bulk call: every row of a processParams file in one post, scores matched back to the rows' keys.
+            var rows = new[] { "great", "awful", "grey" }.Select((t, i) => new NameValueCollection { { "text", t }, { "rowKey", "r" + i } }).ToList();
+            var scored = Run(repustate, "Sentiment", key, rows);
+            Assert.Equal(new[] { "r0:1", "r1:-1", "r2:0" }, scored.Select(row => row["rowKey"] + ":" + row["score"]).ToArray());
+
+            Assert.Equal("Niche", Assert.Throws<APIConnectorInvalidParameterException>(() => Run(repustate, "Categorise", key + "Niche=casino&" + Text(review))).ParameterKey);
+        }
+    }
+}
