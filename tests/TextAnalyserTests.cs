@@ -45,20 +45,25 @@ namespace Backend.Tests
             return DalnebexApp.CreateNewAPIConnectorWrapper(id, Connectors, cfg).Connector;
         }
 
-        private static JArray Run(IAPIConnector conn, string table, string query, List<NameValueCollection> batch = null)
+        private static string Run(IAPIConnector conn, string table, string query, eResponseFormat format = eResponseFormat.Json, List<NameValueCollection> batch = null)
         {
             var resp = new MemoryRequestAndResponse();
-            var writer = new WebTableWriter(conn.ConnectorId, table, resp, eResponseFormat.Json, new DummyLogger(), null);
+            var writer = new WebTableWriter(conn.ConnectorId, table, resp, format, new DummyLogger(), null);
             writer.Start();
             conn.OnRequestTable(new RequestPackage(table, eEnvironment.DesignTime, false, Web.ParseQueryString(query, false), writer, new Progress(),
-                new AdditionalRequestInfo(null, batch == null ? eRequestType.Sync : eRequestType.Batch, "127.0.0.1", false, eResponseFormat.Json, batch)));
+                new AdditionalRequestInfo(null, batch == null ? eRequestType.Sync : eRequestType.Batch, "127.0.0.1", false, format, batch)));
             writer.Finish();
-            return JArray.Parse(resp.Text);
+            return resp.Text;
+        }
+
+        private static JArray Rows(IAPIConnector conn, string table, string query, List<NameValueCollection> batch = null)
+        {
+            return JArray.Parse(Run(conn, table, query, eResponseFormat.Json, batch));
         }
 
         private static string[] Column(IAPIConnector conn, string table, string query, string column)
         {
-            return Run(conn, table, query).Select(row => (string)row[column]).ToArray();
+            return Rows(conn, table, query).Select(row => (string)row[column]).ToArray();
         }
 
         private static string Text(string text) => "text=" + Uri.EscapeDataString(text);
@@ -78,15 +83,37 @@ namespace Backend.Tests
             Assert.Equal(new[] { "ART", "NN", "VB", "ADJ" }, Column(repustate, "PartsOfSpeech", key + Text("The room was great"), "tag"));
             Assert.Equal(new[] { "company.technology" }, Column(repustate, "Entities", key + Text("Apple sold a phone."), "category"));
             Assert.Equal(new[] { "technology" }, Column(repustate, "Themes", key + Text("Apple sold a phone."), "theme"));
-            Assert.Equal(new[] { "price:-1:1" }, Run(repustate, "SentimentByTopic", key + "Topics=price&" + Text(review)).Select(row => row["topic"] + ":" + row["score"] + ":" + row["frequency"]).ToArray());
+            Assert.Equal(new[] { "price:-1:1" }, Rows(repustate, "SentimentByTopic", key + "Topics=price&" + Text(review)).Select(row => row["topic"] + ":" + row["score"] + ":" + row["frequency"]).ToArray());
             Assert.Equal(new[] { "fr" }, Column(repustate, "DetectLanguage", key + Text("Le chat est dans la maison"), "language"));
 
             // The bulk call: every row of a processParams file in one post, scores matched back to the rows' keys.
             var rows = new[] { "great", "awful", "grey" }.Select((t, i) => new NameValueCollection { { "text", t }, { "rowKey", "r" + i } }).ToList();
-            var scored = Run(repustate, "Sentiment", key, rows);
+            var scored = Rows(repustate, "Sentiment", key, rows);
             Assert.Equal(new[] { "r0:1", "r1:-1", "r2:0" }, scored.Select(row => row["rowKey"] + ":" + row["score"]).ToArray());
 
             Assert.Equal("Niche", Assert.Throws<APIConnectorInvalidParameterException>(() => Run(repustate, "Categorise", key + "Niche=casino&" + Text(review))).ParameterKey);
+        }
+
+        [Fact]
+        public void AlchemyAnswersInItsXmlWithTheKeyInTheForm()
+        {
+            var alchemy = Load("TextAnalyser_AlchemyConnector");
+            const string key = "Alchemy_APIKey=alchemykey1&";
+            Assert.Equal(new[] { "true" }, Column(alchemy, "CanAuthenticate", key, "authenticated"));
+            Assert.Equal(new[] { "false:ERROR:invalid-api-key" }, Rows(alchemy, "CanAuthenticate", "Alchemy_APIKey=nokey").Select(row => row["authenticated"] + ":" + row["error_message"]).ToArray());
+            Assert.Equal(new[] { "1000" }, Column(alchemy, "Usage", key + "text=x", "dailyTransactionLimit"));
+            const string review = "Apple launched a great phone. The phone screen is excellent but the app is slow.";
+            Assert.Equal(new[] { "OK:0.3333:english:1" }, Rows(alchemy, "Sentiment", key + Text(review)).Select(row => $"{row["status"]}:{row["score"]}:{row["language"]}:{row["mixed"]}").ToArray());
+            Assert.Equal(new[] { "Smartphone" }, Column(alchemy, "RankedConcepts", key + Text(review), "text"));
+            Assert.Equal(new[] { "computer_internet" }, Column(alchemy, "Categories", key + Text(review), "category"));
+            Assert.Equal(new[] { "phone", "apple", "launched" }, Column(alchemy, "Keywords", key + Text(review), "text").Take(3).ToArray());
+            Assert.Equal(new[] { "positive", "positive" }, Column(alchemy, "KeywordsWithSentiment", key + Text(review), "sentiment_type").Take(2).ToArray());
+            Assert.Equal(new[] { "de" }, Column(alchemy, "Language", key + Text("Der Hund und die Katze sind nicht hier"), "iso_639_1"));
+            Assert.Equal(new[] { "1" }, Column(alchemy, "EmotionAnalysis", key + Text("I love it, what fun"), "joy"));
+            Assert.Contains("<subject><text>Apple</text></subject>", Run(alchemy, "Relations", key + Text(review), eResponseFormat.Raw));
+            Assert.Contains("<type>Company</type>", Run(alchemy, "RankedNamedEntities", key + Text(review), eResponseFormat.Raw));
+
+            Assert.Equal("Parameter 'text' (Message) is required for table Sentiment.", Assert.Throws<APIConnectorException>(() => Run(alchemy, "Sentiment", key + "text=")).Message);
         }
     }
 }

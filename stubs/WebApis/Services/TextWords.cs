@@ -1,6 +1,9 @@
 // Shared by the text-analysis stand-ins (Watson, AlchemyApi, Repustate, AylienNewsApi): the word lists
 // of data/aylien-words.txt and what they compute from a text: words, sentences, a sentiment score
-// from -1 to 1, emotion shares, keywords by frequency and the language with most common words.
+// from -1 to 1, emotion shares, keywords by frequency, the language with most common words and
+// each sentence's subject, verb (from the verb lists) and object. data/text-knowledge.json holds the
+// entities, concepts, categories and languages that the Watson and Alchemy stand-ins know.
+using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
 
 namespace WebApis.Services;
@@ -12,6 +15,20 @@ static class TextWords
         .Where(l => l.Length > 0 && l[0] != '#')
         .Select(l => l.Split(' ', StringSplitOptions.RemoveEmptyEntries))
         .ToDictionary(w => w[0], w => w.Skip(1).ToHashSet());
+
+    public static readonly JsonNode Knowledge = JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data", "text-knowledge.json")));
+
+    /// <summary>The known entities the text names (as whole words), with how often.</summary>
+    public static List<(string Text, JsonNode Entity, int Count)> Entities(string text) => Knowledge["entities"].AsObject()
+        .Select(e => (e.Key, e.Value, Regex.Matches(text, $@"\b{Regex.Escape(e.Key)}\b").Count)).Where(e => e.Item3 > 0).ToList();
+
+    /// <summary>The known concepts (or categories) whose words the text has, with their share of the text's hits.</summary>
+    public static List<(string Name, JsonNode Node, double Relevance)> Matches(string text, IEnumerable<(string Name, JsonNode Node)> items)
+    {
+        var words = Tokens(text);
+        var hits = items.Select(i => (i.Name, i.Node, Hits: words.Count(w => i.Node["words"].AsArray().Any(k => (string)k == w)))).Where(i => i.Hits > 0).ToList();
+        return hits.OrderByDescending(i => i.Hits).Select(i => (i.Name, i.Node, Math.Round(i.Hits / (double)hits.Sum(h => h.Hits), 4))).ToList();
+    }
 
     public static readonly string[] EmotionNames = { "anger", "disgust", "fear", "joy", "sadness" };
 
@@ -53,5 +70,23 @@ static class TextWords
         var words = Tokens(text);
         return Lists.Where(l => l.Key.StartsWith("lang-")).Select(l => (Code: l.Key[5..], Hits: words.Count(l.Value.Contains)))
             .OrderByDescending(l => l.Hits).ThenBy(l => l.Code != "en").First().Code;
+    }
+
+    /// <summary>Each sentence with a listed verb: the words before it, the verb and its tense, the words after it.</summary>
+    public static List<(string Sentence, string Subject, string Verb, string Tense, string Object)> Roles(string text)
+    {
+        var roles = new List<(string, string, string, string, string)>();
+        foreach (var sentence in Sentences(text))
+        {
+            var m = Regex.Match(sentence, @"\b[\p{L}']+\b", RegexOptions.None);
+            for (; m.Success; m = m.NextMatch())
+            {
+                var tense = Lists["verb-past"].Contains(m.Value.ToLowerInvariant()) ? "past" : Lists["verb-present"].Contains(m.Value.ToLowerInvariant()) ? "present" : null;
+                if (tense == null) continue;
+                roles.Add((sentence, sentence[..m.Index].Trim(), m.Value, tense, sentence[(m.Index + m.Length)..].Trim().TrimEnd('.', '!', '?')));
+                break;
+            }
+        }
+        return roles;
     }
 }
