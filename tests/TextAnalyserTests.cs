@@ -115,5 +115,24 @@ namespace Backend.Tests
 
             Assert.Equal("Parameter 'text' (Message) is required for table Sentiment.", Assert.Throws<APIConnectorException>(() => Run(alchemy, "Sentiment", key + "text=")).Message);
         }
+
+        [Fact]
+        public void AylienNewsFindsPagesAndCountsTheStandInsStories()
+        {
+            var news = Load("AYLIEN_NewsConnector");
+            const string keys = "appId=newsapp1&appKey=newskey1&apiCallsPerMinute=6000&";
+            Assert.Equal(new[] { "true" }, Column(news, "CanAuthenticate", keys, "authenticated"));
+            Assert.Equal(new[] { "false" }, Column(news, "CanAuthenticate", "appId=newsapp1&appKey=wrong", "authenticated"));
+            Assert.Equal(new[] { "1006", "1001", "1002" }, Column(news, "Search", keys + "text=phone&language=en", "id"));
+            Assert.Equal(new[] { "Apple launches a great new phone:positive:Tech Daily:Apple, phone, launch" },
+                Rows(news, "Search", keys + "authorName=Ann&publishedAfter=2024-05-07").Select(s => $"{s["title"]}:{s["sentiment_title_polarity"]}:{s["source_name"]}:{s["keywords"]}").ToArray());
+            Assert.Equal(new[] { "Hotels in London were full. Owners are happy with the best spring in years." }, Column(news, "Story", keys + "storyId=1003", "body"));
+            Assert.Equal(new[] { "1005", "1006", "1002" }, Column(news, "RelatedSearch", keys + "storyId=1001", "id"));
+            Assert.Equal(new[] { "1002", "1005" }, Column(news, "Coverage", keys + "storyId=1001", "id"));
+            Assert.Equal(new[] { "0", "0", "0", "1", "0", "1", "2" }, Column(news, "TimeSeries", keys, "count"));
+            Assert.Equal("phone:3", Rows(news, "Trends", keys + "field=keywords&language=en").Select(t => t["value"] + ":" + t["count"]).First());
+
+            Assert.Equal("storyId", Assert.Throws<APIConnectorInvalidParameterException>(() => Run(news, "Story", keys + "storyId=abc")).ParameterKey);
+        }
     }
 }
