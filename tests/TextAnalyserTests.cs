@@ -134,5 +134,29 @@ namespace Backend.Tests
 
             Assert.Equal("storyId", Assert.Throws<APIConnectorInvalidParameterException>(() => Run(news, "Story", keys + "storyId=abc")).ParameterKey);
         }
+
+        [Fact]
+        public void WatsonAnalysesTheTextPostedWithBasicAuthentication()
+        {
+            var watson = Load("TextAnalyser_WatsonConnector");
+            const string user = "Username=watson1&Password=w-secret&";
+            Assert.Equal(new[] { "true" }, Column(watson, "CanAuthenticate", user, "authenticated"));
+            Assert.Equal(new[] { "false" }, Column(watson, "CanAuthenticate", "Username=watson1&Password=nope", "authenticated"));
+            var q = user + Text("Apple launched a great phone in London. The phone screen is excellent but the battery is terrible.") + "&";
+            Assert.Equal(new[] { "0.3333:positive" }, Rows(watson, "Sentiment", q).Select(row => row["Score"] + ":" + row["Label"]).ToArray());
+            Assert.Equal(new[] { "Apple:positive", "battery:neutral" }, Rows(watson, "Sentiment", q + "Target=Apple,battery").Select(row => row["Target"] + ":" + row["Label"]).ToArray());
+            Assert.Equal(new[] { "1" }, Column(watson, "Emotions", q, "Joy"));
+            Assert.Equal(new[] { "Company:Brand, SoftwareDeveloper", "Location:City" }, Rows(watson, "Entities", q).Select(row => row["Type"] + ":" + row["Disambiguation_SubType"]).ToArray());
+            Assert.Equal(new[] { "phone", "apple" }, Column(watson, "Keywords", q + "Limit=2", "Text"));
+            Assert.Equal(new[] { "/technology and computing/consumer electronics" }, Column(watson, "Categories", q, "Label"));
+            Assert.Equal(new[] { "Smartphone" }, Column(watson, "Concepts", q, "Text"));
+            Assert.Equal(new[] { "Apple:past", "The phone screen:present" }, Rows(watson, "SemanticRoles", q).Select(row => row["Subject_Text"] + ":" + row["Action_Verb_Tense"]).ToArray());
+            const string page = "<html><head><title>Launch day</title><meta name=\"author\" content=\"Ann Lee, Bob Stone\">" +
+                "<link rel=\"alternate\" type=\"application/rss+xml\" href=\"https://techdaily.example/feed\"></head><body>Apple launched a phone.</body></html>";
+            Assert.Equal(new[] { "Launch day:Ann Lee, Bob Stone:https://techdaily.example/feed" },
+                Rows(watson, "Metadata", user + "HtmlText=" + Uri.EscapeDataString(page)).Select(row => $"{row["Title"]}:{row["Authors"]}:{row["RSS_or_ATOM_Links"]}").ToArray());
+
+            Assert.Equal("Limit", Assert.Throws<APIConnectorInvalidParameterException>(() => Run(watson, "Concepts", q + "Limit=0")).ParameterKey);
+        }
     }
 }
