@@ -7,6 +7,7 @@ using APIConnectorInterfaces.Exceptions;
 using APIConnectorInterfaces.Interfaces.Connector_Interfaces;
 using APIConnectorInterfaces.Interfaces.Connector_Services;
 using APIConnectorInterfaces.Tables_and_Data;
+using APIConnectorInterfaces.Tables_and_Data.Parameters;
 
 namespace APIConnectorInterfaces
 {

@@ -121,16 +121,11 @@ namespace APIConnectorInterfaces.Helpers
         }
 
         /// <summary>
-        /// The list cut into lists of at most size items, in order, e.g. 2500 items by 1000 give 1000, 1000 and 500.
+        /// The items in lists of at most size, in order, e.g. 5 items in size 2 give 2, 2 and 1.
         /// </summary>
-        public static List<List<T>> GetSubLists<T>(List<T> list, int size)
+        public static System.Collections.Generic.List<System.Collections.Generic.List<T>> GetSubLists<T>(System.Collections.Generic.IList<T> items, int size)
         {
-            var subLists = new List<List<T>>();
-            for (var i = 0; i < list.Count; i += size)
-            {
-                subLists.Add(list.GetRange(i, Math.Min(size, list.Count - i)));
-            }
-            return subLists;
+            return Enumerable.Range(0, (items.Count + size - 1) / size).Select(i => items.Skip(i * size).Take(size).ToList()).ToList();
         }
     }
 

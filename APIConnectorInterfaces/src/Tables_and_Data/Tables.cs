@@ -141,11 +141,11 @@ namespace APIConnectorInterfaces.Tables_and_Data
         public List<NameValueCollection> BatchParams { get; }
 
         /// <summary>
-        /// One argument per row of a Batch request, made by convert from the row's values.
+        /// The rows of a Batch request, each made into the connector's own request type.
         /// </summary>
         public List<T> ConvertBatchedArgsToList<T>(Func<NameValueCollection, T> convert)
         {
-            return BatchParams.Select(convert).ToList();
+            return (BatchParams ?? new List<NameValueCollection>()).Select(convert).ToList();
         }
     }
 
@@ -403,9 +403,9 @@ namespace APIConnectorInterfaces
         /// <summary>
         /// Writes one of several tables of the response.
         /// </summary>
-        public bool Write(DataTable dt)
+        public void Write(DataTable dt)
         {
-            return TableWriter.WriteTable(dt, AdditionalWriteTableInfo.Empty);
+            TableWriter.WriteTable(dt, AdditionalWriteTableInfo.Empty);
         }
 
         /// <summary>
@@ -447,7 +447,10 @@ namespace APIConnectorInterfaces
             public const string Xml = XML;
         }
     }
+}
 
+namespace APIConnectorInterfaces.Tables_and_Data.Parameters
+{
     /// <summary>
     /// The tables of a connector.
     /// </summary>
@@ -494,14 +497,23 @@ namespace APIConnectorInterfaces
         /// sets each one's CurrentValue from the request's query (ParameterSimple.ReadValue), checks
         /// the asked table's parameter sets (throwing the first broken rule) and runs copyValues, in
         /// which the connector copies the values out. An unknown table is left to the connector to answer.
+        /// In a Batch request a parameter that the URL does not give is read from the first row (the
+        /// connector reads each row's own values).
         /// </summary>
         public void ValidateAndUpdateParameterCurrentValuesThreadSafe(RequestPackage r, Action copyValues)
         {
+            var query = r.QueryParams;
+            var firstRow = r.AdditionalRequestInfo?.BatchParams?.FirstOrDefault();
+            if (firstRow != null)
+            {
+                query = new NameValueCollection(firstRow);
+                Helpers.Util.AddAcross(r.QueryParams, query);
+            }
             lock (_tables)
             {
                 foreach (var p in _tables.SelectMany(t => t.ParameterSets).SelectMany(ps => ps.Parameters))
                 {
-                    p.ReadValue(r.QueryParams);
+                    p.ReadValue(query);
                 }
                 var table = Find(r.TableName);
                 table?.ParameterSets.ForEach(ps => ps.Validate(table.Name));

@@ -185,7 +185,21 @@ namespace APIConnectorInterfaces.Tables_and_Data.Parameters
                 throw new APIConnectorInvalidParameterException($"Parameter '{Key}' ({Label ?? Key}) must be a whole number" +
                     (Minimum != null ? $", at least {Minimum}" : "") + (Maximum != null ? $", at most {Maximum}" : "") + ".", Key, this);
             }
-            _rules.ForEach(rule => rule.Validate(CurrentValue));
+            if (ValidateAgainstPossibleValues && PossibleValues.Count > 0 && !PossibleValues.Any(v => v.Value == CurrentValue))
+            {
+                throw new APIConnectorInvalidParameterException($"Parameter '{Key}' ({Label ?? Key}) must be one of: {string.Join(", ", PossibleValues.Select(v => v.Value))}.", Key, this);
+            }
+            foreach (var rule in _rules)
+            {
+                try
+                {
+                    rule.Validate(CurrentValue);
+                }
+                catch (APIConnectorInvalidParameterException e) when (e.ParameterKey == null)
+                {
+                    throw new APIConnectorInvalidParameterException($"Parameter '{Key}' ({Label ?? Key}): {e.Message}", Key, this);
+                }
+            }
         }
 
         /// <summary>
@@ -333,6 +347,11 @@ namespace APIConnectorInterfaces.Tables_and_Data.Parameters
         /// connector checks it.
         /// </summary>
         public bool AtLeastOne { get; internal set; }
+        /// <summary>
+        /// Exactly one of the parameters should have a value: user interfaces show the rule, the
+        /// connector checks it.
+        /// </summary>
+        public bool ExactlyOne { get; internal set; }
         public IList<ParameterSimple> Parameters { get; }
 
         /// <summary>
@@ -360,6 +379,8 @@ namespace APIConnectorInterfaces.Tables_and_Data.Parameters
         public static ParameterSet Optional(params ParameterSimple[] parameters) => new ParameterSet(false, parameters);
 
         public static ParameterSet AtLeastOneOf(params ParameterSimple[] parameters) => new ParameterSet(false, parameters) { AtLeastOne = true };
+
+        public static ParameterSet ExactlyOneOf(params ParameterSimple[] parameters) => new ParameterSet(false, parameters) { ExactlyOne = true };
     }
 }
 
