@@ -114,5 +114,29 @@ namespace Backend.Tests
             Assert.Equal("false", (string)refused["authenticated"]);
             Assert.Contains("401", (string)refused["error_message"]);
         }
+
+        [Fact]
+        public void KloutLooksUpIdsAndReadsScoresTopicsAndInfluenceWithTheCodesOwnKey()
+        {
+            var klout = Load("KloutConnector", "<ExternalConfig />");
+            Assert.Equal(new[] { "635263" }, Column(klout, "KloutIDFromTwitterScreenName", "TwitterId=@annlee", "KloutID"));
+            Assert.Equal(new[] { "1001" }, Column(klout, "TwitterIdFromKloutId", "KloutId=635263", "TwitterID"));
+            Assert.Equal(new[] { "777" }, Column(klout, "KloutIDFromGooglePlusId", "GooglePlusId=gp-bob", "KloutID"));
+            Assert.Equal(new[] { "888" }, Column(klout, "KloutIDFromInstagramId", "InstagramId=ig-cat", "KloutID"));
+
+            var score = Run(klout, "UserScoreFromTwitterScreenName", "TwitterId=annlee").Single();
+            Assert.Equal(("OK", "63.42", "60-69", "-1.25"), ((string)score["status"], (string)score["score"], (string)score["score_bucket"], (string)score["weekChange"]));
+            Assert.Equal(new[] { "71.9" }, Column(klout, "UserScoreFromKloutId", "KloutId=888", "score"));
+            Assert.Equal(new[] { "random" }, Column(klout, "UserScoreFromKloutId", "KloutId=888&DevelopmentMode=true", "status"));
+            Assert.Equal(new[] { "Photography", "Cycling" }, Column(klout, "UserTopicsFromTwitterScreenName", "TwitterId=annlee", "displayName"));
+            Assert.Equal(new[] { "cycling" }, Column(klout, "UserTopicsFromKloutId", "KloutId=777", "slug"));
+            // Whom Ann influences (Cat lists her), then who influences her (Bob).
+            Assert.Equal(new[] { "influencee:catmoss", "influencer:bobday" }, Run(klout, "UserInfluenceFromTwitterScreenName", "TwitterId=annlee").Select(x => x["type"] + ":" + x["nick"]));
+            Assert.Equal(new[] { "influencee:annlee", "influencer:catmoss" }, Run(klout, "UserInfluenceFromKloutId", "KloutId=777").Select(x => x["type"] + ":" + x["nick"]));
+
+            var unknown = Run(klout, "KloutIDFromTwitterScreenName", "TwitterId=nobody").Single();
+            Assert.Equal("", (string)unknown["KloutID"]);
+            Assert.Contains("404", (string)unknown["status"]);
+        }
     }
 }

@@ -75,14 +75,14 @@ namespace APIConnectorInterfaces.Tables_and_Data.Sels
         public string DefaultValue { get; set; }
 
         /// <summary>
-        /// The inner text of the first node selected, else DefaultValue or an empty string. A faulty
-        /// XPath is logged and gives an empty string.
+        /// The inner text of the first node selected, else DefaultValue or an empty string; an empty
+        /// XPath selects nothing. A faulty XPath is logged and gives an empty string.
         /// </summary>
         public string GetValue(ILogger logger, XmlNode node, XmlNamespaceManager xmlNamespaceManager)
         {
             try
             {
-                var found = xmlNamespaceManager == null ? node.SelectSingleNode(XPath) : node.SelectSingleNode(XPath, xmlNamespaceManager);
+                var found = string.IsNullOrEmpty(XPath) ? null : xmlNamespaceManager == null ? node.SelectSingleNode(XPath) : node.SelectSingleNode(XPath, xmlNamespaceManager);
                 var value = found != null ? found.InnerText : DefaultValue ?? "";
                 return PostProcessing == ePostProcessing.URLEncoded ? Uri.EscapeDataString(value) : value;
             }
