@@ -138,5 +138,38 @@ namespace Backend.Tests
             Assert.Equal("", (string)unknown["KloutID"]);
             Assert.Contains("404", (string)unknown["status"]);
         }
+
+        [Fact]
+        public void StravaTablesAreComputedFromTheStandInsActivitiesAcrossPages()
+        {
+            var strava = Load("StravaConnector");
+            var q = SignIn(strava, "Athlete", "Ann Lee");
+            Assert.Equal(new[] { "true" }, Column(strava, "CanAuthenticate", q, "authenticated"));
+            var bob = Run(strava, "Athlete", q + "athleteId=102").Single();
+            Assert.Equal(("Bob", "1", "2", "1", "b3001"), ((string)bob["firstname"], (string)bob["follower_count"], (string)bob["friend_count"], (string)bob["mutual_friend_count"], (string)bob["bikes_ids"]));
+            Assert.Equal(new[] { "Bob", "Cat" }, Column(strava, "Friends", q + "athleteId=101", "firstname"));
+            Assert.Equal(new[] { "Ann", "Bob" }, Column(strava, "Followers", q + "athleteId=103", "firstname"));
+
+            // 2 activities and 240 daily commutes: two pages of 200.
+            var activities = Column(strava, "Activities", q, "activity_id");
+            Assert.Equal((242, "5001", "5002", "5003", "5242"), (activities.Length, activities[0], activities[1], activities[2], activities[241]));
+            Assert.Equal(new[] { "Box Hill attempt", "Sprint practice" }, Column(strava, "FriendsActivities", q, "name"));
+
+            // The 28 days to "now" (2017-07-20 12:00) hold the Box Hill loop and 22 commutes; the year so far 195 commutes.
+            var stats = Run(strava, "Stats", q).Single();
+            Assert.Equal(("101", "23", "218000", "196", "241", "1"), ((string)stats["athlete_id"], (string)stats["recent_ride_totals_count"], (string)stats["recent_ride_totals_distance"],
+                (string)stats["ytd_ride_totals_count"], (string)stats["all_ride_totals_count"], (string)stats["all_run_totals_count"]));
+            Assert.Equal(new[] { "Box Hill climb" }, Column(strava, "KOMs", q + "athleteId=101", "segment_name"));
+            Assert.Equal(new[] { "1962000" }, Column(strava, "Gear", q + "gearId=b1001", "distance"));
+            Assert.Equal(new[] { "Surrey hills", "Park loop" }, Column(strava, "ListRoutes", q, "name"));
+            Assert.Equal(new[] { "3001" }, Column(strava, "Route", q + "routeId=8001", "segment_ids"));
+            Assert.Equal(new[] { "Ann L.", "Bob D." }, Column(strava, "SegmentLeaderboards", q + "segmentId=3001&dateRangeType=this_week", "athlete_name"));
+            Assert.Equal(new[] { "Bob D." }, Column(strava, "SegmentLeaderboards", q + "segmentId=3001&gender=M", "athlete_name"));
+            Assert.Equal(new[] { "Ann L." }, Column(strava, "SegmentLeaderboards", q + "segmentId=3002&dateRangeType=this_year", "athlete_name"));
+
+            var refused = Run(strava, "CanAuthenticate", "access_token=not-a-token").Single();
+            Assert.Equal("false", (string)refused["authenticated"]);
+            Assert.Contains("Authorization Error", (string)refused["error_message"]);
+        }
     }
 }
