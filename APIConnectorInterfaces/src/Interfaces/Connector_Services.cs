@@ -206,14 +206,6 @@ namespace APIConnectorInterfaces.Interfaces.Connector_Services
             return new TrackingInfo(operationName, "page " + page, extraInfo);
         }
 
-        /// <summary>
-        /// A page of a table, with more about the call (see ExtraInfo).
-        /// </summary>
-        public static TrackingInfo TableAndPage(string tableName, int page, string extraInfo)
-        {
-            return new TrackingInfo(tableName, "page " + page, extraInfo);
-        }
-
         public IEnumerator<string> GetEnumerator() => _values.GetEnumerator();
 
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();

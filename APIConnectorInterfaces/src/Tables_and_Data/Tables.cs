@@ -245,6 +245,8 @@ namespace APIConnectorInterfaces.Tables_and_Data.Parameters
 
         public TableDefinition AtLeastOneOf(params ParameterSimple[] parameters) => AddParameterSets(ParameterSetCreator.AtLeastOneOf(parameters));
 
+        public TableDefinition AsExactlyOneOf(params ParameterSimple[] parameters) => AddParameterSets(ParameterSetCreator.ExactlyOneOf(parameters));
+
         /// <summary>
         /// tableName names the column that says whether the connection works.
         /// </summary>

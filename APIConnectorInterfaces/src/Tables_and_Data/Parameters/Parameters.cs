@@ -185,10 +185,6 @@ namespace APIConnectorInterfaces.Tables_and_Data.Parameters
                 throw new APIConnectorInvalidParameterException($"Parameter '{Key}' ({Label ?? Key}) must be a whole number" +
                     (Minimum != null ? $", at least {Minimum}" : "") + (Maximum != null ? $", at most {Maximum}" : "") + ".", Key, this);
             }
-            if (ValidateAgainstPossibleValues && PossibleValues.Count > 0 && !PossibleValues.Any(v => v.Value == CurrentValue))
-            {
-                throw new APIConnectorInvalidParameterException($"Parameter '{Key}' ({Label ?? Key}) must be one of: {string.Join(", ", PossibleValues.Select(v => v.Value))}.", Key, this);
-            }
             foreach (var rule in _rules)
             {
                 try
