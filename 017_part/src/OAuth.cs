@@ -1,6 +1,5 @@
 using APIConnectorInterfaces.HTTP_and_Authorisation.OAuth1;
 using APIConnectorInterfaces.HTTP_and_Authorisation;
-using APIConnectorInterfaces.Storage;
 using APIConnectorInterfaces.Interfaces.Connector_Services;
 
 /// <summary>

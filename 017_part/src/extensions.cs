@@ -7,7 +7,7 @@ using System;
 using System.Diagnostics;
 using System.Collections.Generic;
 using System.Linq;
-using TwitterConnector;
+using static TwitterConnector;
 
 /// <summary>
 /// Extension methods for signed requests through the OAuth1 helper.

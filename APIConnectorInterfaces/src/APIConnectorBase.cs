@@ -136,7 +136,7 @@ namespace APIConnectorInterfaces
         /// <summary>
         /// An HTML link opening in a new window, for table notes.
         /// </summary>
-        protected static string buildLink(string url, string text)
+        protected string buildLink(string url, string text)
         {
             return $"<a href='{url}' target='_blank'>{text}</a>";
         }
@@ -149,5 +149,15 @@ namespace APIConnectorInterfaces
             IPAddress ip;
             return string.IsNullOrEmpty(userHostAddress) || (IPAddress.TryParse(userHostAddress, out ip) && IPAddress.IsLoopback(ip));
         }
+
+        /// <summary>
+        /// Kept for one connector and one user, e.g. what a table stored for a later linked table.
+        /// </summary>
+        protected IInMemoryStore ConnectorAndUserScopedInMemoryStore => HostServices.ConnectorAndUserScopedInMemoryStore;
+
+        /// <summary>
+        /// The connector's attribute name in a licence file; null when it has none.
+        /// </summary>
+        public virtual string LefAttributeName => null;
     }
 }

@@ -98,6 +98,10 @@ namespace APIConnectorInterfaces
             public const string maxThreadsForParallelRequest = "maxThreadsForParallelRequest";
             public const string rowKey = "rowKey";
             public const string rowKey1 = "rowKey1";
+            /// <summary>
+            /// Names what a table stores for a linked table asked later with the same stamp.
+            /// </summary>
+            public const string requestStamp = "requestStamp";
             public const string rowKey2 = "rowKey2";
             public const string rowKey3 = "rowKey3";
             public const string ensureColumns = "ensureColumns";

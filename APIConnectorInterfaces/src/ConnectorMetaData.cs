@@ -17,8 +17,18 @@ namespace APIConnectorInterfaces
         public string Url { get; }
 
         public static IEnumerable<UsefulLink> Single(string name, string url) => new[] { new UsefulLink(name, url) };
-    }
 
+        public UsefulLink(string name, string url, string description) : this(name, url)
+        {
+            Description = description;
+        }
+
+        public string Description { get; }
+    }
+}
+
+namespace APIConnectorInterfaces.Interfaces.Connector_Interfaces
+{
     /// <summary>
     /// The addresses a connector needs to reach.
     /// </summary>
@@ -38,11 +48,22 @@ namespace APIConnectorInterfaces
 
         public IEnumerable<string> Urls => _urls;
 
-        public void AddIfNotPresent(string url)
+        public SimpleRequiredPermissionsList AddIfNotPresent(string url)
         {
             if (!_urls.Contains(url)) _urls.Add(url);
+            return this;
+        }
+
+        public SimpleRequiredPermissionsList AddIfNotPresent(string[] urls)
+        {
+            foreach (var url in urls) AddIfNotPresent(url);
+            return this;
         }
     }
+}
+
+namespace APIConnectorInterfaces
+{
 
     /// <summary>
     /// Load-script lines that derive a typed field from a column's text, e.g.

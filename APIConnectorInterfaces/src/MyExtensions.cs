@@ -19,6 +19,14 @@ namespace APIConnectorInterfaces
         private const string RENDERER_KEY = "DataColumnRenderer";
         private const string RAW_MIME_TYPE_KEY = "RawDataMimeType";
 
+        /// <summary>
+        /// s cut to at most maxLength characters, ending in suffix when cut.
+        /// </summary>
+        public static string EXT_CapLength(this string s, int maxLength, string suffix)
+        {
+            return s == null || s.Length <= maxLength ? s : s.Substring(0, maxLength) + suffix;
+        }
+
         public static string EXT_ToStringInvariant(this DateTime dt, string format)
         {
             return dt.ToString(format, CultureInfo.InvariantCulture);

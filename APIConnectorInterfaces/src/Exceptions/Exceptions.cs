@@ -61,6 +61,16 @@ namespace APIConnectorInterfaces.Exceptions
             ParameterKey = parameterKey;
         }
 
+        /// <summary>
+        /// userMessage is the text a user interface shows.
+        /// </summary>
+        public APIConnectorInvalidParameterException(string message, string userMessage, string parameterKey, object sender) : this(message, parameterKey, sender)
+        {
+            UserMessage = userMessage;
+        }
+
+        public string UserMessage { get; }
+
         public string ParameterKey { get; }
     }
 

@@ -44,6 +44,7 @@ namespace APIConnectorInterfaces.HTTP_and_Authorisation
         CookieContainer Cookies { get; }
         string ReadString();
         byte[] ReadBytes();
+        IEnumerable<KeyValuePair<string, string>> ResponseHeaders { get; }
     }
 
     /// <summary>
@@ -87,6 +88,8 @@ namespace APIConnectorInterfaces.HTTP_and_Authorisation
         public string ReadString() => _encoding.GetString(_body);
 
         public byte[] ReadBytes() => _body;
+
+        public IEnumerable<KeyValuePair<string, string>> ResponseHeaders => Headers?.AllKeys.Select(k => new KeyValuePair<string, string>(k, Headers[k]));
     }
 
     public class HttpHelperBeforeRequestEventArgs : EventArgs
@@ -230,6 +233,17 @@ namespace APIConnectorInterfaces.HTTP_and_Authorisation
             parts.Add($"Message={WebException.Message}");
             if (includeResponseText && !string.IsNullOrEmpty(ResponseText)) parts.Add($"Response={ResponseText}");
             return string.Join(separator, parts);
+        }
+
+        public HttpStatusCode? HttpStatusCode => StatusCode;
+
+        /// <summary>
+        /// The same, with the exception's help link (when it has one) unless excludeHelpUrl.
+        /// </summary>
+        public string GetAsSummaryString(string separator, bool excludeHelpUrl, bool includeResponseText = true)
+        {
+            var summary = GetAsSummaryString(separator, includeResponseText);
+            return excludeHelpUrl || string.IsNullOrEmpty(WebException.HelpLink) ? summary : summary + separator + $"HelpUrl={WebException.HelpLink}";
         }
     }
 }

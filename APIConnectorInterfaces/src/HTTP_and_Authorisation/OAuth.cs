@@ -11,6 +11,21 @@ namespace APIConnectorInterfaces.HTTP_and_Authorisation.OAuth1
     public interface IOAuth1Implementation
     {
         HttpWebRequest CreateRequest(string method, string urlWithoutQueryParams, IDictionary<string, string> unencodedUrlParams, object enclosedEntity, string token, string tokenSecret);
+
+        // The sign-in: a request token, the user's approval at GetAuthUri (which shows a verifier),
+        // then the access token and secret the tables are called with.
+        OAuth1MetaData GetMetaData();
+        TokenAndTokenSecret GetTokenAndTokenSecret();
+        string GetAuthUri(TokenAndTokenSecret tokenAndTokenSecret);
+        /// <summary>
+        /// The verifier in the page the service shows after approval; empty when there is none.
+        /// </summary>
+        string ParseVerifierFromHtml(string html);
+        UpgradedTokenAndTokenSecret UpgradeTokenAndTokenSecret(string token, string tokenSecret, string verifier);
+        /// <summary>
+        /// The addresses the sign-in calls.
+        /// </summary>
+        List<string> GetRequiredHTTPEndpoints();
     }
 
     public interface IOAuth1APIHelper

@@ -196,6 +196,11 @@ namespace APIConnectorInterfaces.Interfaces.Connector_Services
             return new TrackingInfo(tableName, "page " + page);
         }
 
+        public static TrackingInfo TablePageAndAttempt(string tableName, int page, string attempt)
+        {
+            return new TrackingInfo(tableName, "page " + page, attempt);
+        }
+
         public IEnumerator<string> GetEnumerator() => _values.GetEnumerator();
 
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
@@ -266,8 +271,8 @@ namespace APIConnectorInterfaces.Interfaces.Connector_Services
         DataTable ConvertXmlDocToDataTable(XmlDocument doc);
         DataTable ConvertToDataTable(XmlNodeList nodeList);
         DataTable ConvertToDataTable(IEnumerable<XmlNode> nodes);
-        DataTable ConvertToDataTable(XmlNodeList nodeList, IEnumerable<Selector> selectors, XmlNamespaceManager xmlNamespaceManager = null);
-        DataTable ConvertToDataTable(IEnumerable<XmlNode> nodes, IEnumerable<Selector> selectors, XmlNamespaceManager xmlNamespaceManager = null);
+        DataTable ConvertToDataTable(XmlNodeList nodeList, IEnumerable<Selector> cols, XmlNamespaceManager xmlNamespaceManager = null);
+        DataTable ConvertToDataTable(IEnumerable<XmlNode> nodes, IEnumerable<Selector> cols, XmlNamespaceManager xmlNamespaceManager = null);
         DataTable FlattenToDataTable(IEnumerable<XmlNode> nodes);
         void SetAllRowValues(DataTable dt, string columnName, object columnValue);
         DataTable ConvertDelimitedFileToDataTable(string contents, string fieldDelimiter, bool includesHeaderRow, bool runMonoSafeSimpleVersion);

@@ -58,5 +58,18 @@ namespace APIConnectorInterfaces.Tables_and_Data
         public eSchemaErrorMode ErrorMode { get; }
         public eSchemaColumnMode ColumnMode { get; }
         public string Description { get; }
+
+        /// <summary>
+        /// An empty table with these columns, each tagged with its type.
+        /// </summary>
+        public System.Data.DataTable CreateDataTable()
+        {
+            var dt = new System.Data.DataTable();
+            foreach (var column in Columns)
+            {
+                dt.Columns.Add(column.Name, typeof(object)).EXT_SetDataColumnTag(column.Type, null);
+            }
+            return dt;
+        }
     }
 }

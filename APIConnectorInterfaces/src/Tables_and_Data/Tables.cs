@@ -150,6 +150,11 @@ namespace APIConnectorInterfaces.Tables_and_Data
         None,
         NoSense,
         OnlyOnLocalhost,
+        /// <summary>
+        /// For user interfaces: a linked table takes its parameter in every parameter set, or the same sets as its parent.
+        /// </summary>
+        MustHaveParameterInAllParameterSets,
+        MustHaveSameParameterSetsAsSelf,
     }
 
 }
@@ -288,6 +293,52 @@ namespace APIConnectorInterfaces.Tables_and_Data.Parameters
             DontShowInUIList = true;
             return this;
         }
+
+        public TableDefinition(string name, string label) : this(name)
+        {
+            Label = label;
+        }
+
+        /// <summary>
+        /// The name a user interface shows; null for Name.
+        /// </summary>
+        public string Label { get; }
+
+        public List<string> Tags { get; } = new List<string>();
+
+        /// <summary>
+        /// Tables linked to this one, e.g. one that reports on a request of this table by its request stamp.
+        /// </summary>
+        public List<TableDefinition> LinkedTables { get; } = new List<TableDefinition>();
+
+        /// <summary>
+        /// The rows' values have the declared columns' types.
+        /// </summary>
+        public bool IsTyped { get; private set; }
+
+        public TableDefinition AsExactlyOneOf(params ParameterSimple[] parameters) => AddParameterSets(ParameterSetCreator.ExactlyOneOf(parameters));
+
+        public TableDefinition SetColumns(IEnumerable<Selector> selectors) => SetColumns(selectors, eSchemaErrorMode.IgnoreExtraData);
+
+        public TableDefinition SetIsConnectionCheckTable(string columnName, bool trueValue, string errorMessageColumnName) => SetIsConnectionCheckTable(columnName, trueValue.ToString(), errorMessageColumnName);
+
+        public TableDefinition SetTags(string[] tags)
+        {
+            Tags.AddRange(tags);
+            return this;
+        }
+
+        public TableDefinition SetAsTyped()
+        {
+            IsTyped = true;
+            return this;
+        }
+
+        public TableDefinition AddLinkedTable(TableDefinition table)
+        {
+            LinkedTables.Add(table);
+            return this;
+        }
     }
 
 }
@@ -356,6 +407,7 @@ namespace APIConnectorInterfaces
         public static class eCommonRawForm
         {
             public const string XML = "text/xml";
+            public const string XMLorJSON = XML;
         }
     }
 
@@ -377,7 +429,7 @@ namespace APIConnectorInterfaces
             return table;
         }
 
-        public IEnumerable<TableDefinition> TablesAndLinkedTables => _tables;
+        public IEnumerable<TableDefinition> TablesAndLinkedTables => _tables.Concat(_tables.SelectMany(t => t.LinkedTables)).Distinct();
 
         /// <summary>
         /// True when the named table exists and takes the parameter.
@@ -392,7 +444,7 @@ namespace APIConnectorInterfaces
         /// </summary>
         public TableDefinition Find(string tableName)
         {
-            return _tables.FirstOrDefault(t => t.Name.EXT_AreSameLetters(tableName));
+            return TablesAndLinkedTables.FirstOrDefault(t => t.Name.EXT_AreSameLetters(tableName));
         }
 
         /// <summary>
@@ -405,7 +457,7 @@ namespace APIConnectorInterfaces
         {
             lock (_tables)
             {
-                foreach (var p in _tables.SelectMany(t => t.ParameterSets).SelectMany(ps => ps.Parameters))
+                foreach (var p in TablesAndLinkedTables.SelectMany(t => t.ParameterSets).SelectMany(ps => ps.Parameters))
                 {
                     p.ReadValue(r.QueryParams);
                 }
@@ -413,6 +465,11 @@ namespace APIConnectorInterfaces
                 table?.ParameterSets.ForEach(ps => ps.Validate(table.Name));
                 copyValues();
             }
+        }
+
+        public TableDefinition AddTableDefinition(string name, string label)
+        {
+            return AddTableDefinition(new TableDefinition(name, label));
         }
     }
 }

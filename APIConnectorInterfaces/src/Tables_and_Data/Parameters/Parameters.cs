@@ -165,7 +165,7 @@ namespace APIConnectorInterfaces.Tables_and_Data.Parameters
         /// <summary>
         /// Sets CurrentValue from the query: Key, else an old key, else DefaultValue.
         /// </summary>
-        internal void ReadValue(NameValueCollection query)
+        internal virtual void ReadValue(NameValueCollection query)
         {
             CurrentValue = query?.EXT_FirstMatch(new[] { Key }.Concat(OldKeys ?? new string[0]).ToArray()) ?? DefaultValue;
         }
@@ -186,6 +186,34 @@ namespace APIConnectorInterfaces.Tables_and_Data.Parameters
                     (Minimum != null ? $", at least {Minimum}" : "") + (Maximum != null ? $", at most {Maximum}" : "") + ".", Key, this);
             }
             _rules.ForEach(rule => rule.Validate(CurrentValue));
+        }
+
+        /// <summary>
+        /// name tells apart, within a connector, parameters that share a key.
+        /// </summary>
+        public ParameterSimple(string key, string name) : this(key)
+        {
+            Name = name;
+        }
+
+        public string Name { get; }
+
+        /// <summary>
+        /// The value as a number (invariant culture); null when none is given or it is not one.
+        /// </summary>
+        public double? CurrentValueAsDouble()
+        {
+            double d;
+            return double.TryParse(CurrentValue, NumberStyles.Float, CultureInfo.InvariantCulture, out d) ? d : (double?)null;
+        }
+
+        /// <summary>
+        /// True when the value is "true" in any case.
+        /// </summary>
+        public bool CurrentValueAsBool()
+        {
+            bool b;
+            return bool.TryParse(CurrentValue, out b) && b;
         }
     }
 
@@ -237,6 +265,7 @@ namespace APIConnectorInterfaces.Tables_and_Data.Parameters
         /// connector checks it.
         /// </summary>
         public bool AtLeastOne { get; internal set; }
+        public bool ExactlyOne { get; internal set; }
         public IList<ParameterSimple> Parameters { get; }
 
         /// <summary>
@@ -264,6 +293,11 @@ namespace APIConnectorInterfaces.Tables_and_Data.Parameters
         public static ParameterSet Optional(params ParameterSimple[] parameters) => new ParameterSet(false, parameters);
 
         public static ParameterSet AtLeastOneOf(params ParameterSimple[] parameters) => new ParameterSet(false, parameters) { AtLeastOne = true };
+
+        /// <summary>
+        /// One of the parameters should have a value: user interfaces show the rule, the connector checks it.
+        /// </summary>
+        public static ParameterSet ExactlyOneOf(params ParameterSimple[] parameters) => new ParameterSet(false, parameters) { ExactlyOne = true };
     }
 }
 
