@@ -1,7 +1,10 @@
 using System;
 using System.Data;
+using System.IO;
+using System.Linq;
 using System.Xml;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 
 namespace APIConnectorInterfaces.Helpers
 {
@@ -23,7 +26,13 @@ namespace APIConnectorInterfaces.Helpers
         {
             if (troublesomeJSONKeyPatcher != null)
             {
-                json = troublesomeJSONKeyPatcher(json);
+                // The patcher takes each property name (e.g. one that is not a valid XML name).
+                var token = JToken.ReadFrom(new JsonTextReader(new StringReader(json)) { DateParseHandling = DateParseHandling.None });
+                foreach (var property in ((token as JContainer)?.Descendants() ?? Enumerable.Empty<JToken>()).OfType<JProperty>().Reverse().ToList())
+                {
+                    property.Replace(new JProperty(troublesomeJSONKeyPatcher(property.Name), property.Value));
+                }
+                json = token.ToString(Newtonsoft.Json.Formatting.None);
             }
             json = json.Trim();
             if (json.StartsWith("["))
