@@ -39,7 +39,7 @@ static class Twitter
         var ck = oauth.GetValueOrDefault("oauth_consumer_key");
         var token = oauth.GetValueOrDefault("oauth_token") ?? "";
         var kind = r.Path == "/oauth/request_token" ? "" : r.Path == "/oauth/access_token" ? "rt" : "at";
-        if (app == null || token != (kind == "" ? "" : Issued(kind, ck, token)) || !long.TryParse(oauth.GetValueOrDefault("oauth_timestamp"), out var ts)
+        if (app == null || token != (kind == "" ? "" : Issued(kind, ck, token)) || oauth.GetValueOrDefault("oauth_signature_method") != "HMAC-SHA1" || !long.TryParse(oauth.GetValueOrDefault("oauth_timestamp"), out var ts)
             || Math.Abs(DateTimeOffset.UtcNow.ToUnixTimeSeconds() - ts) > 300 || oauth.GetValueOrDefault("oauth_signature") != Signature(r, oauth, (string)app["consumer_secret"], Secret(ck, token)))
             return Error(401, 32, "Could not authenticate you.");
         if (kind == "")
