@@ -137,7 +137,7 @@ namespace APIConnectorInterfaces
         /// <summary>
         /// An HTML link opening in a new window, for table notes.
         /// </summary>
-        protected static string buildLink(string url, string text)
+        protected string buildLink(string url, string text)
         {
             return $"<a href='{url}' target='_blank'>{text}</a>";
         }

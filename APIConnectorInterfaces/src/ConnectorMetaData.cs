@@ -20,7 +20,10 @@ namespace APIConnectorInterfaces
 
         public static IEnumerable<UsefulLink> Single(string heading, string url, string description = null) => new[] { new UsefulLink(heading, url, description) };
     }
+}
 
+namespace APIConnectorInterfaces.Interfaces.Connector_Interfaces
+{
     /// <summary>
     /// The addresses a connector needs to reach.
     /// </summary>
@@ -52,6 +55,10 @@ namespace APIConnectorInterfaces
             return this;
         }
     }
+}
+
+namespace APIConnectorInterfaces
+{
 
     /// <summary>
     /// Load-script lines that derive a typed field from a column's text, e.g.

@@ -70,14 +70,17 @@ namespace APIConnectorInterfaces.Exceptions
             ParameterKey = parameterKey;
         }
 
-        public string ParameterKey { get; }
-
         /// <summary>
-        /// The callers pass the same text as message and as userMessage.
+        /// userMessage is the text a user interface shows.
         /// </summary>
         public APIConnectorInvalidParameterException(string message, string userMessage, string parameterKey, object sender) : this(message, parameterKey, sender)
         {
+            UserMessage = userMessage;
         }
+
+        public string UserMessage { get; }
+
+        public string ParameterKey { get; }
     }
 
     public class FileSystemAccessPreventedAPIConnectorException : APIConnectorException

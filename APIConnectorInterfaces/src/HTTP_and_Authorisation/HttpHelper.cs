@@ -303,5 +303,14 @@ namespace APIConnectorInterfaces.HTTP_and_Authorisation
         {
             return Headers.Where(h => string.Equals(h.Key, name, StringComparison.OrdinalIgnoreCase)).Select(h => h.Value).FirstOrDefault();
         }
+
+        /// <summary>
+        /// The same, with the exception's help link (when it has one) unless excludeHelpUrl.
+        /// </summary>
+        public string GetAsSummaryString(string separator, bool excludeHelpUrl, bool includeResponseText = true)
+        {
+            var summary = GetAsSummaryString(separator, includeResponseText);
+            return excludeHelpUrl || string.IsNullOrEmpty(WebException.HelpLink) ? summary : summary + separator + $"HelpUrl={WebException.HelpLink}";
+        }
     }
 }

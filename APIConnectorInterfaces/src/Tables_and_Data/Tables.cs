@@ -162,6 +162,11 @@ namespace APIConnectorInterfaces.Tables_and_Data
         /// The table writes a file to a local path the request names.
         /// </summary>
         LocalPathWriteRequired,
+        /// <summary>
+        /// For user interfaces: a linked table takes its parameter in every parameter set, or the same sets as its parent.
+        /// </summary>
+        MustHaveParameterInAllParameterSets,
+        MustHaveSameParameterSetsAsSelf,
     }
 
 }
@@ -361,6 +366,37 @@ namespace APIConnectorInterfaces.Tables_and_Data.Parameters
         }
 
         public TableDefinition SetSchemaless() => SetSchemaless(eSchemaErrorMode.Ignore, null);
+
+        public TableDefinition(string name, string label) : this(name)
+        {
+            Label = label;
+        }
+
+        /// <summary>
+        /// Tables linked to this one, e.g. one that reports on a request of this table by its request stamp.
+        /// </summary>
+        public List<TableDefinition> LinkedTables { get; } = new List<TableDefinition>();
+
+        /// <summary>
+        /// The rows' values have the declared columns' types.
+        /// </summary>
+        public bool IsTyped { get; private set; }
+
+        public TableDefinition SetColumns(IEnumerable<Selector> selectors) => SetColumns(selectors, eSchemaErrorMode.IgnoreExtraData);
+
+        public TableDefinition SetIsConnectionCheckTable(string columnName, bool trueValue, string errorMessageColumnName) => SetIsConnectionCheckTable(columnName, trueValue.ToString(), errorMessageColumnName);
+
+        public TableDefinition SetAsTyped()
+        {
+            IsTyped = true;
+            return this;
+        }
+
+        public TableDefinition AddLinkedTable(TableDefinition table)
+        {
+            LinkedTables.Add(table);
+            return this;
+        }
     }
 
 }
@@ -447,6 +483,7 @@ namespace APIConnectorInterfaces
         {
             public const string XML = "text/xml";
             public const string Xml = XML;
+            public const string XMLorJSON = XML;
         }
     }
 }
@@ -471,7 +508,7 @@ namespace APIConnectorInterfaces.Tables_and_Data.Parameters
             return table;
         }
 
-        public IEnumerable<TableDefinition> TablesAndLinkedTables => _tables;
+        public IEnumerable<TableDefinition> TablesAndLinkedTables => _tables.Concat(_tables.SelectMany(t => t.LinkedTables)).Distinct();
 
         public TableDefinition AddTableDefinition(string name, string label)
         {
@@ -491,7 +528,7 @@ namespace APIConnectorInterfaces.Tables_and_Data.Parameters
         /// </summary>
         public TableDefinition Find(string tableName)
         {
-            return _tables.FirstOrDefault(t => t.Name.EXT_AreSameLetters(tableName));
+            return TablesAndLinkedTables.FirstOrDefault(t => t.Name.EXT_AreSameLetters(tableName));
         }
 
         /// <summary>
@@ -513,7 +550,7 @@ namespace APIConnectorInterfaces.Tables_and_Data.Parameters
             }
             lock (_tables)
             {
-                foreach (var p in _tables.SelectMany(t => t.ParameterSets).SelectMany(ps => ps.Parameters))
+                foreach (var p in TablesAndLinkedTables.SelectMany(t => t.ParameterSets).SelectMany(ps => ps.Parameters))
                 {
                     p.ReadValue(query);
                 }
@@ -521,6 +558,11 @@ namespace APIConnectorInterfaces.Tables_and_Data.Parameters
                 table?.ParameterSets.ForEach(ps => ps.Validate(table.Name));
                 copyValues();
             }
+        }
+
+        public TableDefinition AddTableDefinition(string name, string label)
+        {
+            return AddTableDefinition(new TableDefinition(name, label));
         }
     }
 }

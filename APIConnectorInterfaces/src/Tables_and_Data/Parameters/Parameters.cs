@@ -165,7 +165,7 @@ namespace APIConnectorInterfaces.Tables_and_Data.Parameters
         /// <summary>
         /// Sets CurrentValue from the query: Key, else an old key, else DefaultValue.
         /// </summary>
-        internal void ReadValue(NameValueCollection query)
+        internal virtual void ReadValue(NameValueCollection query)
         {
             CurrentValue = query?.EXT_FirstMatch(new[] { Key }.Concat(OldKeys ?? new string[0]).ToArray()) ?? DefaultValue;
         }
@@ -218,9 +218,9 @@ namespace APIConnectorInterfaces.Tables_and_Data.Parameters
         public int InputHeight { get; set; }
 
         /// <summary>
-        /// The Key, as some connectors name it.
+        /// The parameter's own name where several share a Key (its uniqueId); else the Key.
         /// </summary>
-        public string Name => Key;
+        public string Name => UniqueId ?? Key;
 
         /// <summary>
         /// uniqueId tells apart parameters that share a Key (e.g. one "period" per list of periods).
@@ -282,6 +282,15 @@ namespace APIConnectorInterfaces.Tables_and_Data.Parameters
                 throw new APIConnectorInvalidParameterException($"Parameter '{Key}' ({Label ?? Key}) must be one of {string.Join(", ", Enum.GetNames(typeof(T)))}.", Key, this);
             }
             return value;
+        }
+
+        /// <summary>
+        /// The value as a number (invariant culture); null when none is given or it is not one.
+        /// </summary>
+        public double? CurrentValueAsDouble()
+        {
+            double d;
+            return double.TryParse(CurrentValue, NumberStyles.Float, CultureInfo.InvariantCulture, out d) ? d : (double?)null;
         }
     }
 
