@@ -559,10 +559,5 @@ namespace APIConnectorInterfaces.Tables_and_Data.Parameters
                 copyValues();
             }
         }
-
-        public TableDefinition AddTableDefinition(string name, string label)
-        {
-            return AddTableDefinition(new TableDefinition(name, label));
-        }
     }
 }
