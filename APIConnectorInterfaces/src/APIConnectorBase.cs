@@ -149,5 +149,31 @@ namespace APIConnectorInterfaces
             IPAddress ip;
             return string.IsNullOrEmpty(userHostAddress) || (IPAddress.TryParse(userHostAddress, out ip) && IPAddress.IsLoopback(ip));
         }
+
+        protected ISettingsStorer Settings => HostServices.Settings;
+
+        /// <summary>
+        /// Writes the connection check's one row (authenticated, error_message): "true" when check
+        /// returns null, else "false" with the text it returned or the message of what it threw.
+        /// </summary>
+        protected void WriteStandardAuthTable(RequestPackage r, Func<string> check)
+        {
+            string error;
+            try
+            {
+                error = check();
+            }
+            catch (Exception ex)
+            {
+                error = ex.Message;
+            }
+            using (var dt = new System.Data.DataTable())
+            {
+                dt.Columns.Add("authenticated");
+                dt.Columns.Add("error_message");
+                dt.Rows.Add(error == null ? "true" : "false", error ?? "NA");
+                r.WriteSingle(dt);
+            }
+        }
     }
 }

@@ -17,6 +17,15 @@ namespace APIConnectorInterfaces
         public string Url { get; }
 
         public static IEnumerable<UsefulLink> Single(string name, string url) => new[] { new UsefulLink(name, url) };
+
+        public UsefulLink(string name, string url, string description) : this(name, url)
+        {
+            Description = description;
+        }
+
+        public string Description { get; }
+
+        public static IEnumerable<UsefulLink> Single(string name, string url, string description) => new[] { new UsefulLink(name, url, description) };
     }
 
     /// <summary>
@@ -38,9 +47,13 @@ namespace APIConnectorInterfaces
 
         public IEnumerable<string> Urls => _urls;
 
-        public void AddIfNotPresent(string url)
+        public SimpleRequiredPermissionsList AddIfNotPresent(params string[] urls)
         {
-            if (!_urls.Contains(url)) _urls.Add(url);
+            foreach (var url in urls)
+            {
+                if (!_urls.Contains(url)) _urls.Add(url);
+            }
+            return this;
         }
     }
 

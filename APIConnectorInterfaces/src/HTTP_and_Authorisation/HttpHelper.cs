@@ -36,7 +36,7 @@ namespace APIConnectorInterfaces.HTTP_and_Authorisation
         IHttpHelperBasicResponse MakeRequest(eHTTPMethod method, string url, object enclosedEntityStringOrByteArray, object state);
     }
 
-    public interface IHttpHelperBasicResponse
+    public interface IHttpHelperBasicResponse : IDisposable
     {
         HttpStatusCode StatusCode { get; }
         string ContentType { get; }
@@ -44,6 +44,18 @@ namespace APIConnectorInterfaces.HTTP_and_Authorisation
         CookieContainer Cookies { get; }
         string ReadString();
         byte[] ReadBytes();
+        /// <summary>
+        /// The body read in the given encoding, or in the response's own when null.
+        /// </summary>
+        string ReadString(Encoding encoding);
+        /// <summary>
+        /// The value of the response header of that name; null when absent.
+        /// </summary>
+        string ResponseHeader(string name);
+        /// <summary>
+        /// The response, whose stream gives the body.
+        /// </summary>
+        WebResponse Response { get; }
     }
 
     /// <summary>
@@ -87,6 +99,37 @@ namespace APIConnectorInterfaces.HTTP_and_Authorisation
         public string ReadString() => _encoding.GetString(_body);
 
         public byte[] ReadBytes() => _body;
+
+        public string ReadString(Encoding encoding) => (encoding ?? _encoding).GetString(_body);
+
+        public string ResponseHeader(string name) => Headers?[name];
+
+        /// <summary>
+        /// The body is read already: the response given is one whose stream reads it from memory.
+        /// </summary>
+        public WebResponse Response => new BufferedWebResponse(this);
+
+        /// <summary>
+        /// Nothing to free: the response was closed once its body was read.
+        /// </summary>
+        public void Dispose()
+        {
+        }
+
+        private class BufferedWebResponse : WebResponse
+        {
+            private readonly HttpHelperBasicResponse _owner;
+
+            public BufferedWebResponse(HttpHelperBasicResponse owner)
+            {
+                _owner = owner;
+            }
+
+            public override Stream GetResponseStream() => new MemoryStream(_owner._body, false);
+            public override string ContentType => _owner.ContentType;
+            public override long ContentLength => _owner._body.Length;
+            public override WebHeaderCollection Headers => _owner.Headers;
+        }
     }
 
     public class HttpHelperBeforeRequestEventArgs : EventArgs

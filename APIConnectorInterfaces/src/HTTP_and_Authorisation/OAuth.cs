@@ -143,7 +143,7 @@ namespace APIConnectorInterfaces.HTTP_and_Authorisation.OAuth2
         IHttpHelper UnderlyingHttpHelper { get; }
         IHttpHelperBasicResponse GetWithAccessToken(string url, string accessToken, TrackingInfo trackingInfo);
         IHttpHelperBasicResponse RequestWithAccessToken(eHTTPMethod method, string url, string accessToken, TrackingInfo trackingInfo);
-        IHttpHelperBasicResponse RequestWithAccessToken(eHTTPMethod method, string url, string accessToken, object enclosedEntity, object state, TrackingInfo trackingInfo);
+        IHttpHelperBasicResponse RequestWithAccessToken(eHTTPMethod method, string url, string accessToken, object enclosedEntity = null, object state = null, TrackingInfo trackingInfo = null);
     }
 
     /// <summary>

@@ -1,3 +1,5 @@
+using System;
+using System.Globalization;
 using System.Linq;
 using APIConnectorInterfaces.Helpers;
 
@@ -18,11 +20,22 @@ namespace APIConnectorInterfaces.HTTP_and_Authorisation
         public string Value { get; }
 
         /// <summary>
+        /// A parameter left out of the query string when omitIfEmpty is set and the value is empty.
+        /// </summary>
+        public Param(string name, object value, bool omitIfEmpty = false) : this(name, value == null ? null : Convert.ToString(value, CultureInfo.InvariantCulture))
+        {
+            OmitIfEmpty = omitIfEmpty;
+        }
+
+        public bool OmitIfEmpty { get; }
+
+        /// <summary>
         /// The query string, values URL-encoded and an empty (or null) value sent empty, e.g.
         /// "?q=a%20b&amp;lang=" for q "a b" and lang null; "" for no parameters.
         /// </summary>
         public static string Get(params Param[] parameters)
         {
+            parameters = parameters.Where(p => !(p.OmitIfEmpty && string.IsNullOrEmpty(p.Value))).ToArray();
             return parameters.Length == 0 ? "" : "?" + string.Join("&", parameters.Select(p => p.Name + "=" + Web.UrlEncode(p.Value ?? "")));
         }
     }

@@ -53,5 +53,18 @@ namespace APIConnectorInterfaces.Helpers
         {
             return JsonConvert.SerializeObject(dt, Newtonsoft.Json.Formatting.Indented);
         }
+
+        public static string ToJson(object value, bool indented)
+        {
+            return JsonConvert.SerializeObject(value, indented ? Newtonsoft.Json.Formatting.Indented : Newtonsoft.Json.Formatting.None);
+        }
+
+        /// <summary>
+        /// The value as a JSON string literal, quotes included, e.g. a"b gives "a\"b"; null gives null.
+        /// </summary>
+        public static string EscapeJsonValue(string value)
+        {
+            return JsonConvert.ToString(value);
+        }
     }
 }

@@ -87,6 +87,27 @@ namespace APIConnectorInterfaces.Helpers
         /// POSTs postData (UTF-8) as contentType, asking for accept, and returns the body; the request
         /// is made by HttpWebRequestGet, whose configure step here writes the body.
         /// </summary>
+        /// <summary>
+        /// POSTs postData (UTF-8; none when null) as contentType, asking for accept (either may be
+        /// null), after configure changed the request, and returns the body.
+        /// </summary>
+        public static string HttpWebRequestPost(string url, string postData, string contentType, string accept, Action<HttpWebRequest> configure)
+        {
+            return HttpWebRequestGet(url, null, w =>
+            {
+                var body = Encoding.UTF8.GetBytes(postData ?? "");
+                w.Method = "POST";
+                w.ContentType = contentType;
+                w.Accept = accept;
+                configure?.Invoke(w);
+                w.ContentLength = body.Length;
+                using (var stream = w.GetRequestStream())
+                {
+                    stream.Write(body, 0, body.Length);
+                }
+            });
+        }
+
         public static string HttpWebRequestPost(string url, string postData, string contentType, string accept)
         {
             return HttpWebRequestGet(url, null, w =>

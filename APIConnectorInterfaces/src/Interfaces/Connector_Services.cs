@@ -191,6 +191,11 @@ namespace APIConnectorInterfaces.Interfaces.Connector_Services
             return new TrackingInfo(operationName);
         }
 
+        public static TrackingInfo Operation(string operationName, string detail)
+        {
+            return new TrackingInfo(operationName, detail ?? "");
+        }
+
         public static TrackingInfo TableAndPage(string tableName, int page)
         {
             return new TrackingInfo(tableName, "page " + page);

@@ -150,6 +150,14 @@ namespace APIConnectorInterfaces.Tables_and_Data
         None,
         NoSense,
         OnlyOnLocalhost,
+        /// <summary>
+        /// Markers the connectors set and the engine does not act on: the table's data comes with
+        /// the request, the table takes no input rows, only neighbouring joined tables are fetched
+        /// with a single fetch.
+        /// </summary>
+        Mandatory_DataDeliveredWithRequest,
+        NoInput,
+        ONLY_GET_NEIGHBOURING_JOINED_TABLES_IF_FETCH_SINGLE,
     }
 
 }
@@ -288,6 +296,23 @@ namespace APIConnectorInterfaces.Tables_and_Data.Parameters
             DontShowInUIList = true;
             return this;
         }
+
+        public TableDefinition AsRequired(params ParameterBase[] parameters) => AsRequired(parameters.Cast<ParameterSimple>().ToArray());
+
+        public TableDefinition AsOptional(params ParameterBase[] parameters) => AsOptional(parameters.Cast<ParameterSimple>().ToArray());
+
+        /// <summary>
+        /// The columns are those named, as text.
+        /// </summary>
+        public TableDefinition SetColumns(IEnumerable<string> columnNames, eSchemaErrorMode errorMode, eSchemaColumnMode columnMode)
+        {
+            return SetSchema(new TableSchema(columnNames.Select(name => new TableColumn(name)), errorMode, columnMode));
+        }
+
+        /// <summary>
+        /// A raw table of text.
+        /// </summary>
+        public TableDefinition SetIsRaw() => SetIsRaw(eRawDataType.Text);
     }
 
 }
@@ -356,6 +381,7 @@ namespace APIConnectorInterfaces
         public static class eCommonRawForm
         {
             public const string XML = "text/xml";
+            public const string Xml = XML;
         }
     }
 

@@ -83,7 +83,7 @@ namespace APIConnectorInterfaces.Tables_and_Data.Parameters
     /// <summary>
     /// One input of a connector's tables, read from the request's query by its Key.
     /// </summary>
-    public class ParameterSimple
+    public class ParameterSimple : ParameterBase
     {
         public ParameterSimple(string key)
         {
@@ -187,6 +187,42 @@ namespace APIConnectorInterfaces.Tables_and_Data.Parameters
             }
             _rules.ForEach(rule => rule.Validate(CurrentValue));
         }
+
+        /// <summary>
+        /// A parameter read from the request under key, told apart from others of the same key by
+        /// internalKey.
+        /// </summary>
+        public ParameterSimple(string key, string internalKey) : this(key)
+        {
+            InternalKey = internalKey;
+        }
+
+        public string InternalKey { get; }
+
+        public ParameterSimple SetPossibleValues(params PossibleParameterValue[] values)
+        {
+            PossibleValues.Clear();
+            PossibleValues.AddRange(values);
+            return this;
+        }
+
+        /// <summary>
+        /// The value as a boolean ("true", "False"...); false when none is given or it is not one.
+        /// </summary>
+        public bool CurrentValueAsBool()
+        {
+            bool b;
+            return bool.TryParse(CurrentValue?.Trim(), out b) && b;
+        }
+
+        /// <summary>
+        /// The value as a date (and time), e.g. "2017-03-05"; null when none is given or it is not one.
+        /// </summary>
+        public DateTime? CurrentValueAsDate()
+        {
+            DateTime d;
+            return DateTime.TryParse(CurrentValue, CultureInfo.InvariantCulture, DateTimeStyles.None, out d) ? d : (DateTime?)null;
+        }
     }
 
     public class PossibleParameterValue
@@ -208,7 +244,7 @@ namespace APIConnectorInterfaces.Tables_and_Data.Parameters
     /// </summary>
     public class ParameterOAuth2Token : ParameterSimple
     {
-        public ParameterOAuth2Token(IOAuth2Implementation oauth2Implementation) : base("access_token")
+        public ParameterOAuth2Token(IOAuth2Implementation oauth2Implementation) : base(oauth2Implementation is IOAuth2ImplementationRefreshToken ? "refresh_token" : "access_token")
         {
             OAuth2Implementation = oauth2Implementation;
             Label = "OAuth2 access token";
@@ -218,6 +254,11 @@ namespace APIConnectorInterfaces.Tables_and_Data.Parameters
         public IOAuth2Implementation OAuth2Implementation { get; }
 
         public string access_token => CurrentValue;
+
+        /// <summary>
+        /// The value of a sign-in that keeps a refresh token, whose key is refresh_token.
+        /// </summary>
+        public string refresh_token => CurrentValue;
     }
 
     /// <summary>
@@ -287,5 +328,40 @@ namespace APIConnectorInterfaces.Tables_and_Data.Parameters.ValidationRules
         }
 
         public void Validate(string value) => _validate(value);
+    }
+
+    /// <summary>
+    /// Refuses a value longer than the maximum length.
+    /// </summary>
+    public class LengthValidationRule : IValidationRule
+    {
+        private readonly int _maxLength;
+
+        public LengthValidationRule(int maxLength)
+        {
+            _maxLength = maxLength;
+        }
+
+        public void Validate(string value)
+        {
+            if (value != null && value.Length > _maxLength)
+            {
+                throw new APIConnectorException($"The value '{value}' is longer than {_maxLength} characters.", this);
+            }
+        }
+    }
+
+    /// <summary>
+    /// Refuses a value that is not made of digits alone.
+    /// </summary>
+    public class NumericValidationRule : IValidationRule
+    {
+        public void Validate(string value)
+        {
+            if (!string.IsNullOrEmpty(value) && !value.All(char.IsDigit))
+            {
+                throw new APIConnectorException($"The value '{value}' must be numeric.", this);
+            }
+        }
     }
 }
