@@ -1,0 +1,85 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Xml;
+using APIConnectorEngine.Dalnebex;
+using APIConnectorEngine.Dalnebex.WebServer;
+using APIConnectorInterfaces;
+using APIConnectorInterfaces.Dummy_Implementations;
+using APIConnectorInterfaces.Exceptions;
+using APIConnectorInterfaces.Helpers;
+using APIConnectorInterfaces.Interfaces.Connector_Interfaces;
+using APIConnectorInterfaces.Tables_and_Data;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Backend.Tests
+{
+    /// <summary>
+    /// File storage connectors (Amazon S3, Dropbox, Box) on their stand-ins in stubs/WebApis, reached
+    /// through the program's proxy setting; their accounts and files are in stubs/WebApis/data.
+    /// </summary>
+    [Collection(nameof(WebServiceConnectorTests))]
+    public class FileStorageConnectorTests
+    {
+        private static readonly string Connectors = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "out", "Connectors"));
+
+        public FileStorageConnectorTests()
+        {
+            Injected.GlobalSettingsMgr = new FixedGlobalSettings { UseProxy = true, proxyAddress = Environment.GetEnvironmentVariable("WEBAPIS_PROXY") ?? "127.0.0.1:8877" };
+        }
+
+        private static IAPIConnector Load(string id, string externalConfig = "<ExternalConfig />")
+        {
+            var cfg = ConnectorCfg.DummyServicesStandalone;
+            cfg.ExternalConfig = new XmlDocument { InnerXml = externalConfig }.DocumentElement;
+            return DalnebexApp.CreateNewAPIConnectorWrapper(id, Connectors, cfg).Connector;
+        }
+
+        private static MemoryRequestAndResponse Request(IAPIConnector conn, string table, string query, eResponseFormat format)
+        {
+            var resp = new MemoryRequestAndResponse();
+            var writer = new WebTableWriter(conn.ConnectorId, table, resp, format, new DummyLogger(), null);
+            writer.Start();
+            conn.OnRequestTable(new RequestPackage(table, eEnvironment.DesignTime, false, Web.ParseQueryString(query, false), writer, new DummyProgress(),
+                new AdditionalRequestInfo(null, eRequestType.Sync, "127.0.0.1", false, format)));
+            writer.Finish();
+            return resp;
+        }
+
+        private static string Raw(IAPIConnector conn, string table, string query) => Request(conn, table, query, eResponseFormat.Raw).Text;
+
+        private static string[] Column(IAPIConnector conn, string table, string query, string column)
+        {
+            return JArray.Parse(Request(conn, table, query, eResponseFormat.Json).Text).Select(row => (string)row[column]).ToArray();
+        }
+
+        [Fact]
+        public void AmazonS3ListsAndReadsTheBucketsOfTheAccountWhoseKeysSignTheRequests()
+        {
+            var s3 = Load("AmazonConnector");
+            var q = "accessKey=AKIAGARVOTEST0000001&secretKeyEncrypted=" + Uri.EscapeDataString("s3cr3t/Garvo+TestKey0000000000000000001") + "&region=eu-west-1&";
+            Assert.Equal(new[] { "true" }, Column(s3, "CanAuthenticate", q, "authenticated"));
+            Assert.Equal(new[] { "garvo-reports", "garvo-logs" }, Column(s3, "ListBuckets", q, "name"));
+            q += "bucketName=garvo-reports&";
+            Assert.Equal(new[] { "2016/sales q1.csv", "2016/sales q2.csv" }, Column(s3, "ListObjects", q + "prefix=2016/s", "key"));
+            Assert.Equal(new[] { "42", "33" }, Column(s3, "ListObjects", q + "prefix=2016/s", "size"));
+            Assert.Equal(new[] { "2016/", "readme.txt" }, Column(s3, "List", q, "key"));
+            Assert.Equal(new[] { "2016/sales q1.csv", "2016/sales q2.csv" }, Column(s3, "List", q + "dir=2016", "key"));
+            Assert.Equal("region,amount" + Environment.NewLine + "north,120", Raw(s3, "GetRawObjectAsText", q + "objectKey=2016/sales q1.csv&maxLines=2"));
+            Assert.Equal("Quarterly sales reports.\n", Raw(s3, "GetRawObject", q + "objectKey=readme.txt"));
+            var file = Path.Combine(Path.GetTempPath(), "s3-readme-" + Guid.NewGuid() + ".txt");
+            Assert.Equal(new[] { "OK" }, Column(s3, "SaveRawObjectToDisk", q + "objectKey=readme.txt&localSaveFile=" + Uri.EscapeDataString(file), "status"));
+            Assert.Equal("Quarterly sales reports.\n", File.ReadAllText(file));
+            File.Delete(file);
+
+            // garvo-logs holds 1203 keys: two pages of at most 1000, the second after the marker day/1000.log.
+            var logs = Column(s3, "ListObjects", q.Replace("eu-west-1", "us-east-1").Replace("garvo-reports", "garvo-logs"), "key");
+            Assert.Equal((1203, "day/1000.log", "day/1203.log"), (logs.Length, logs[999], logs.Last()));
+
+            var wrongSecret = q.Replace("Garvo%2BTestKey", "Garvo%2BTestKez");
+            Assert.StartsWith("SignatureDoesNotMatch: ", Assert.Throws<APIConnectorException>(() => Column(s3, "ListObjects", wrongSecret, "key")).Message);
+        }
+    }
+}
