@@ -11,6 +11,7 @@ using APIConnectorInterfaces.Exceptions;
 using APIConnectorInterfaces.Helpers;
 using APIConnectorInterfaces.Interfaces.Connector_Interfaces;
 using APIConnectorInterfaces.Tables_and_Data;
+using APIConnectorInterfaces.Tables_and_Data.Parameters;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -80,6 +81,36 @@ namespace Backend.Tests
 
             var wrongSecret = q.Replace("Garvo%2BTestKey", "Garvo%2BTestKez");
             Assert.StartsWith("SignatureDoesNotMatch: ", Assert.Throws<APIConnectorException>(() => Column(s3, "ListObjects", wrongSecret, "key")).Message);
+        }
+        [Fact]
+        public void DropboxTablesComeFromTheStandInsFilesWithATokenFromTheConnectorsSignIn()
+        {
+            var dropbox = Load("DropboxConnector", "<ExternalConfig><ClientID>client1</ClientID><ClientSecret>secret1</ClientSecret></ExternalConfig>");
+            var token = ((ParameterOAuth2Token)dropbox.GetTableSet().Find("AccountInfo").ParameterSets[0].Parameters[0]).OAuth2Implementation.ConvertCodeToToken("test");
+            Assert.Equal("User: garvo.test@example.com", token.ExtraInfoForUI);
+            var q = "access_token=" + token.access_token + "&";
+            Assert.Equal(new[] { "true" }, Column(dropbox, "CanAuthenticate", q, "authenticated"));
+            Assert.Equal(new[] { "Garvo Test" }, Column(dropbox, "AccountInfo", q, "name_display_name"));
+            Assert.Equal(new[] { "136" }, Column(dropbox, "Usage", q, "used"));
+            Assert.Equal(new[] { "14" }, Column(dropbox, "Metadata", q + "dropboxPath=/homework/math/prime_numbers.txt", "size"));
+            // Nine entries, three a page in data/dropbox.json: the last two pages come by the cursor.
+            Assert.Equal(new[] { "/Homework", "/Homework/history essay.txt", "/Homework/math", "/Homework/math/Fractions.csv", "/Homework/math/Prime_Numbers.txt",
+                "/Notes.txt", "/Photos", "/Photos/bat cave.txt", "/Photos/batman car.txt" }, Column(dropbox, "List", q + "recursive=true", "path_display"));
+            Assert.Equal(new[] { "/Homework/math", "/Homework/history essay.txt" }, Column(dropbox, "List", q + "dir=/Homework", "path_display").Reverse());
+            Assert.Equal(new[] { "14", "8", "4" }, Column(dropbox, "Revisions", q + "filePath=/Homework/math/Prime_Numbers.txt", "size"));
+            Assert.Equal(new[] { "bat cave.txt" }, Column(dropbox, "Search", q + "searchQuery=bat c", "metadata_name"));
+            Assert.Equal(new[] { "/Photos/batman car.txt" }, Column(dropbox, "Search", q + "searchQuery=car&searchMode=filename_and_content&searchFolderPath=/Photos", "metadata_path_display"));
+            Assert.Equal("Buy milk.\nCall the bank.\n", Raw(dropbox, "GetRawFileAsText", q + "dropboxPath=/Notes.txt"));
+            Assert.Equal("2 3 5 7 11 13\n", Raw(dropbox, "GetRawFileAsBinary", q + "dropboxPath=/Homework/math/Prime_Numbers.txt"));
+
+            var local = Path.GetTempFileName();
+            File.WriteAllText(local, "uploaded text");
+            Assert.Equal(new[] { "/Homework/math/Upload.csv" }, Column(dropbox, "UploadFile", q + "uploadPath=/Homework/math/Upload.csv&localPath=" + local, "path_display"));
+            Assert.Equal(new[] { "13" }, Column(dropbox, "DownloadFile", q + "dropboxPath=/Homework/math/Upload.csv&localDownloadPath=" + local, "size"));
+            Assert.Equal("uploaded text", File.ReadAllText(local));
+            File.Delete(local);
+
+            Assert.Equal("Metadata for the root folder is unsupported.", Assert.Throws<APIConnectorException>(() => Column(dropbox, "Metadata", q, "size")).Message);
         }
     }
 }

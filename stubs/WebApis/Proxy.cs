@@ -34,6 +34,8 @@ sealed record Reply(int Status, string ContentType, string Body)
 {
     public static Reply Json(object value, int status = 200) => new(status, "application/json; charset=utf-8", JsonSerializer.Serialize(value));
     public static Reply Text(int status, string text) => new(status, "text/plain; charset=utf-8", text);
+    /// <summary>More response headers, e.g. a service's metadata beside a file body.</summary>
+    public Dictionary<string, string> Headers { get; init; } = new();
 }
 
 static class Proxy
@@ -95,6 +97,7 @@ static class Proxy
             line += $" -> {reply.Status}";
             var bytes = Encoding.UTF8.GetBytes(reply.Body);
             await Write(s, $"HTTP/1.1 {reply.Status} {Regex.Replace(((HttpStatusCode)reply.Status).ToString(), "(?<=[a-z])(?=[A-Z])", " ")}\r\nContent-Type: {reply.ContentType}\r\n" +
+                           string.Concat(reply.Headers.Select(h => $"{h.Key}: {h.Value}\r\n")) +
                            $"Content-Length: {bytes.Length}\r\nConnection: close\r\n\r\n");
             await s.WriteAsync(bytes);
             await s.FlushAsync();
