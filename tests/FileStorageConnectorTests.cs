@@ -112,5 +112,38 @@ namespace Backend.Tests
 
             Assert.Equal("Metadata for the root folder is unsupported.", Assert.Throws<APIConnectorException>(() => Column(dropbox, "Metadata", q, "size")).Message);
         }
+        [Fact]
+        public void BoxTablesComeFromTheStandInsFoldersWithTheRefreshTokenOfTheConnectorsSignIn()
+        {
+            var box = Load("BoxConnector", "<ExternalConfig><ClientID>client1</ClientID><ClientSecret>secret1</ClientSecret></ExternalConfig>");
+            var token = ((ParameterOAuth2Token)box.GetTableSet().Find("FileInfo").ParameterSets[0].Parameters[0]).OAuth2Implementation.ConvertCodeToToken("test");
+            Assert.Equal("User: garvo.test@example.com", token.ExtraInfoForUI);
+            var q = "refresh_token=" + token.refresh_token + "&";
+            Assert.Equal(new[] { "true" }, Column(box, "CanAuthenticate", q, "authenticated"));
+            // Box gives a new refresh token with each refresh: the engine keeps it, encrypted.
+            Assert.NotEqual("", Column(box, "GetEncryptedRefreshToken", q, "encrypted_refresh_token").Single());
+            Assert.Equal(new[] { "Drafts", "Reports", "logo.png" }, Column(box, "ListFilesAndFolders", q, "name"));
+            Assert.Equal(new[] { "Drafts", "Reports", "logo.png", "plan.txt", "2016", "sales.csv", "q2 summary.txt" }, Column(box, "ListFilesAndFolders", q + "recurseDepth=-1", "name"));
+            Assert.Equal(new[] { "Reports,67" }, Column(box, "FolderInfo", q + "folderId=11111", "name").Zip(Column(box, "FolderInfo", q + "folderId=11111", "size"), (n, z) => n + "," + z));
+            Assert.Equal(new[] { "791293", "791294" }, Column(box, "Collaborations", q + "folderId=11111", "id"));
+            var file = q + "fileId=5000948880&";
+            Assert.Equal(new[] { "sales.csv" }, Column(box, "FileInfo", file, "name"));
+            Assert.Equal(new[] { "26261748" }, Column(box, "FileVersions", file, "id"));
+            Assert.Single(Column(box, "FileComments", file, "total_count"));
+            Assert.Equal(new[] { "1839355,false" }, Column(box, "FileTasks", file, "id").Zip(Column(box, "FileTasks", file, "is_completed"), (i, c) => i + "," + c));
+            Assert.Equal("region,amount\nnorth,120\nsouth,95\n", Raw(box, "GetRawFileAsText", file));
+            Assert.Equal("region,amount\nnorth,120\nsouth,95\n", Raw(box, "GetRawFileAsBinary", file));
+            var local = Path.GetTempFileName();
+            Assert.Equal(new[] { "OK" }, Column(box, "DownloadFile", file + "localPath=" + local, "status"));
+            Assert.Equal(33, new FileInfo(local).Length);
+            File.Delete(local);
+            Assert.Equal(4, Column(box, "UserEvents", q, "chunk_size").Length);
+            Assert.Equal(new[] { "q2 summary.txt" }, Column(box, "EnterpriseEvents", q + "EEType=item_upload, &EECreatedAfter=2016-05-01", "source_name"));
+            Assert.Equal((3, 1), (Column(box, "Search", q + "query=sales", "total_count").Length, Column(box, "Search", q + "query=sales&fileExtensions=csv", "total_count").Length));
+            Assert.Equal((3, 2, 2), (Column(box, "Users", q, "total_count").Length, Column(box, "Groups", q, "total_count").Length, Column(box, "Trash", q, "total_count").Length));
+            Assert.Contains("<name>2016</name>", Raw(box, "CustomRequest", q + "customRequestUrl=folders/22222"));
+
+            Assert.Contains("(404) Not Found", Assert.Throws<APIConnectorException>(() => Column(box, "FileInfo", q + "fileId=5000948889", "name")).Message);
+        }
     }
 }

@@ -107,7 +107,7 @@ namespace APIConnectorInterfaces
 
         public static class WellKnownSettingsKeys
         {
-            public const string OAUTH2_ENCRYPTED_REFRESH_TOKEN = "OAUTH2_ENCRYPTED_REFRESH_TOKEN";
+            public const string OAUTH2_ENCRYPTED_REFRESH_TOKEN = "encrypted_refresh_token";
         }
     }
 
