@@ -51,9 +51,11 @@ namespace Backend.Tests
 
         private static string Raw(IAPIConnector conn, string table, string query) => Request(conn, table, query, eResponseFormat.Raw).Text;
 
+        private static JArray Rows(IAPIConnector conn, string table, string query) => JArray.Parse(Request(conn, table, query, eResponseFormat.Json).Text);
+
         private static string[] Column(IAPIConnector conn, string table, string query, string column)
         {
-            return JArray.Parse(Request(conn, table, query, eResponseFormat.Json).Text).Select(row => (string)row[column]).ToArray();
+            return Rows(conn, table, query).Select(row => (string)row[column]).ToArray();
         }
 
         [Fact]
@@ -82,6 +84,7 @@ namespace Backend.Tests
             var wrongSecret = q.Replace("Garvo%2BTestKey", "Garvo%2BTestKez");
             Assert.StartsWith("SignatureDoesNotMatch: ", Assert.Throws<APIConnectorException>(() => Column(s3, "ListObjects", wrongSecret, "key")).Message);
         }
+
         [Fact]
         public void DropboxTablesComeFromTheStandInsFilesWithATokenFromTheConnectorsSignIn()
         {
@@ -96,7 +99,7 @@ namespace Backend.Tests
             // Nine entries, three a page in data/dropbox.json: the last two pages come by the cursor.
             Assert.Equal(new[] { "/Homework", "/Homework/history essay.txt", "/Homework/math", "/Homework/math/Fractions.csv", "/Homework/math/Prime_Numbers.txt",
                 "/Notes.txt", "/Photos", "/Photos/bat cave.txt", "/Photos/batman car.txt" }, Column(dropbox, "List", q + "recursive=true", "path_display"));
-            Assert.Equal(new[] { "/Homework/math", "/Homework/history essay.txt" }, Column(dropbox, "List", q + "dir=/Homework", "path_display").Reverse());
+            Assert.Equal(new[] { "/Homework/history essay.txt", "/Homework/math" }, Column(dropbox, "List", q + "dir=/Homework", "path_display"));
             Assert.Equal(new[] { "14", "8", "4" }, Column(dropbox, "Revisions", q + "filePath=/Homework/math/Prime_Numbers.txt", "size"));
             Assert.Equal(new[] { "bat cave.txt" }, Column(dropbox, "Search", q + "searchQuery=bat c", "metadata_name"));
             Assert.Equal(new[] { "/Photos/batman car.txt" }, Column(dropbox, "Search", q + "searchQuery=car&searchMode=filename_and_content&searchFolderPath=/Photos", "metadata_path_display"));
@@ -112,6 +115,7 @@ namespace Backend.Tests
 
             Assert.Equal("Metadata for the root folder is unsupported.", Assert.Throws<APIConnectorException>(() => Column(dropbox, "Metadata", q, "size")).Message);
         }
+
         [Fact]
         public void BoxTablesComeFromTheStandInsFoldersWithTheRefreshTokenOfTheConnectorsSignIn()
         {
@@ -124,13 +128,15 @@ namespace Backend.Tests
             Assert.NotEqual("", Column(box, "GetEncryptedRefreshToken", q, "encrypted_refresh_token").Single());
             Assert.Equal(new[] { "Drafts", "Reports", "logo.png" }, Column(box, "ListFilesAndFolders", q, "name"));
             Assert.Equal(new[] { "Drafts", "Reports", "logo.png", "plan.txt", "2016", "sales.csv", "q2 summary.txt" }, Column(box, "ListFilesAndFolders", q + "recurseDepth=-1", "name"));
-            Assert.Equal(new[] { "Reports,67" }, Column(box, "FolderInfo", q + "folderId=11111", "name").Zip(Column(box, "FolderInfo", q + "folderId=11111", "size"), (n, z) => n + "," + z));
+            var reports = (JObject)Rows(box, "FolderInfo", q + "folderId=11111").Single();
+            Assert.Equal(("Reports", "67"), ((string)reports["name"], (string)reports["size"]));
             Assert.Equal(new[] { "791293", "791294" }, Column(box, "Collaborations", q + "folderId=11111", "id"));
             var file = q + "fileId=5000948880&";
             Assert.Equal(new[] { "sales.csv" }, Column(box, "FileInfo", file, "name"));
             Assert.Equal(new[] { "26261748" }, Column(box, "FileVersions", file, "id"));
             Assert.Single(Column(box, "FileComments", file, "total_count"));
-            Assert.Equal(new[] { "1839355,false" }, Column(box, "FileTasks", file, "id").Zip(Column(box, "FileTasks", file, "is_completed"), (i, c) => i + "," + c));
+            var task = (JObject)Rows(box, "FileTasks", file).Single();
+            Assert.Equal(("1839355", "false"), ((string)task["id"], (string)task["is_completed"]));
             Assert.Equal("region,amount\nnorth,120\nsouth,95\n", Raw(box, "GetRawFileAsText", file));
             Assert.Equal("region,amount\nnorth,120\nsouth,95\n", Raw(box, "GetRawFileAsBinary", file));
             var local = Path.GetTempFileName();
