@@ -3,18 +3,28 @@ using System.Globalization;
 
 namespace APIConnectorInterfaces
 {
-    /// <summary>
-    /// Small conversions the connectors share.
-    /// </summary>
     public static class ConnectorHelpers
     {
         /// <summary>
-        /// The date and time in RFC 3339 form with its offset, e.g. "2017-03-05T14:30:00+00:00"
-        /// (a value of unspecified kind counts as local time); null for null.
+        /// E.g. 2020-01-02T03:04:05Z; a time of unspecified kind counts as UTC; null for none.
         /// </summary>
-        public static string ToRFC3339DateTime(DateTime? value)
+        public static string ToRFC3339DateTime(this DateTime? time)
         {
-            return value.HasValue ? new DateTimeOffset(value.Value).ToString("yyyy-MM-dd'T'HH:mm:sszzz", CultureInfo.InvariantCulture) : null;
+            if (time == null)
+            {
+                return null;
+            }
+            var utc = time.Value.Kind == DateTimeKind.Local ? time.Value.ToUniversalTime() : time.Value;
+            return utc.ToString("yyyy-MM-dd'T'HH:mm:ss'Z'", CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>
+        /// Joins a base URL and a path with one slash between, e.g. "https://a.b/" and "/rest/x" give
+        /// "https://a.b/rest/x".
+        /// </summary>
+        public static string ConcatenateUrls(string baseUrl, string path)
+        {
+            return baseUrl.TrimEnd('/') + "/" + (path ?? "").TrimStart('/');
         }
     }
 }

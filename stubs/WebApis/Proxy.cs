@@ -32,15 +32,17 @@ sealed class Req
 
 sealed record Reply(int Status, string ContentType, string Body)
 {
+    /// <summary>More response headers, e.g. a Link to the next page (a name may come more than once, as Set-Cookie does).</summary>
+    public List<KeyValuePair<string, string>> Headers { get; init; } = new();
+
     public static Reply Json(object value, int status = 200) => new(status, "application/json; charset=utf-8", JsonSerializer.Serialize(value));
     public static Reply Text(int status, string text) => new(status, "text/plain; charset=utf-8", text);
-    /// <summary>More response headers, e.g. a service's metadata beside a file body.</summary>
-    public Dictionary<string, string> Headers { get; init; } = new();
 }
 
 static class Proxy
 {
-    /// <summary>Each class in Services/ names its hosts in a static Hosts field and answers in Handle(Req).</summary>
+    /// <summary>Each class in Services/ names its hosts in a static Hosts field and answers in Handle(Req). An entry may
+    /// be a host with a path ("www.googleapis.com/calendar/v3"): services that share a host each take their paths.</summary>
     static readonly Dictionary<string, Func<Req, Reply>> Services = typeof(Proxy).Assembly.GetTypes()
         .Where(t => t.Namespace == typeof(Bitly).Namespace && t.GetField("Hosts") != null)
         .SelectMany(t => ((string[])t.GetField("Hosts").GetValue(null)).Select(h => (h, t.GetMethod("Handle").CreateDelegate<Func<Req, Reply>>())))
@@ -97,8 +99,7 @@ static class Proxy
             line += $" -> {reply.Status}";
             var bytes = Encoding.UTF8.GetBytes(reply.Body);
             await Write(s, $"HTTP/1.1 {reply.Status} {Regex.Replace(((HttpStatusCode)reply.Status).ToString(), "(?<=[a-z])(?=[A-Z])", " ")}\r\nContent-Type: {reply.ContentType}\r\n" +
-                           string.Concat(reply.Headers.Select(h => $"{h.Key}: {h.Value}\r\n")) +
-                           $"Content-Length: {bytes.Length}\r\nConnection: close\r\n\r\n");
+                           string.Concat(reply.Headers.Select(h => $"{h.Key}: {h.Value}\r\n")) + $"Content-Length: {bytes.Length}\r\nConnection: close\r\n\r\n");
             await s.WriteAsync(bytes);
             await s.FlushAsync();
         }
@@ -111,8 +112,10 @@ static class Proxy
 
     static Reply Dispatch(Req r)
     {
-        if (!Services.TryGetValue(r.Url.Host, out var service))
-            return Reply.Text(502, $"WebApis has no stand-in for {r.Url.Host}\n");
+        var at = r.Url.Host + r.Path + "/";
+        var service = Services.Where(s => at.StartsWith(s.Key + "/", StringComparison.OrdinalIgnoreCase)).OrderByDescending(s => s.Key.Length).Select(s => s.Value).FirstOrDefault();
+        if (service == null)
+            return Reply.Text(502, $"WebApis has no stand-in for {r.Url.Host}{r.Path}\n");
         try
         {
             return service(r);

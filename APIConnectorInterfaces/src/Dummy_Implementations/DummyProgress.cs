@@ -3,7 +3,7 @@ using APIConnectorInterfaces.Interfaces;
 namespace APIConnectorInterfaces.Dummy_Implementations
 {
     /// <summary>
-    /// Progress that shows nothing and is never cancelled.
+    /// Shows nothing and is never cancelled.
     /// </summary>
     public class DummyProgress : IProgress
     {

@@ -41,6 +41,14 @@ namespace APIConnectorInterfaces.Helpers
             return XmlConvert.DecodeName(name);
         }
 
+        /// <summary>
+        /// The value as a JSON string literal, quotes included, e.g. a"b gives "a\"b"; null gives null.
+        /// </summary>
+        public static string EscapeJsonValue(string value)
+        {
+            return JsonConvert.ToString(value);
+        }
+
         public static T FromJson<T>(string json)
         {
             return JsonConvert.DeserializeObject<T>(json);
@@ -54,17 +62,9 @@ namespace APIConnectorInterfaces.Helpers
             return JsonConvert.SerializeObject(dt, Newtonsoft.Json.Formatting.Indented);
         }
 
-        public static string ToJson(object value, bool indented)
+        public static string ToJson(object value, bool indented = false)
         {
             return JsonConvert.SerializeObject(value, indented ? Newtonsoft.Json.Formatting.Indented : Newtonsoft.Json.Formatting.None);
-        }
-
-        /// <summary>
-        /// The value as a JSON string literal, quotes included, e.g. a"b gives "a\"b"; null gives null.
-        /// </summary>
-        public static string EscapeJsonValue(string value)
-        {
-            return JsonConvert.ToString(value);
         }
     }
 }

@@ -191,9 +191,9 @@ namespace APIConnectorInterfaces.Interfaces.Connector_Services
             return new TrackingInfo(operationName);
         }
 
-        public static TrackingInfo Operation(string operationName, string detail)
+        public static TrackingInfo Operation(string operationName, string extraInfo)
         {
-            return new TrackingInfo(operationName, detail ?? "");
+            return new TrackingInfo(operationName, extraInfo ?? "");
         }
 
         public static TrackingInfo TableAndPage(string tableName, int page)

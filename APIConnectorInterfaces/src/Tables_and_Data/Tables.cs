@@ -241,6 +241,18 @@ namespace APIConnectorInterfaces.Tables_and_Data.Parameters
 
         public TableDefinition AtLeastOneOf(params ParameterSimple[] parameters) => AddParameterSets(ParameterSetCreator.AtLeastOneOf(parameters));
 
+        public TableDefinition AsRequired(params ParameterBase[] parameters) => AsRequired(parameters.Cast<ParameterSimple>().ToArray());
+
+        public TableDefinition AsOptional(params ParameterBase[] parameters) => AsOptional(parameters.Cast<ParameterSimple>().ToArray());
+
+        /// <summary>
+        /// The columns are those named, as text.
+        /// </summary>
+        public TableDefinition SetColumns(IEnumerable<string> columnNames, eSchemaErrorMode errorMode, eSchemaColumnMode columnMode)
+        {
+            return SetSchema(new TableSchema(columnNames.Select(name => new TableColumn(name)), errorMode, columnMode));
+        }
+
         /// <summary>
         /// tableName names the column that says whether the connection works.
         /// </summary>
@@ -295,18 +307,6 @@ namespace APIConnectorInterfaces.Tables_and_Data.Parameters
         {
             DontShowInUIList = true;
             return this;
-        }
-
-        public TableDefinition AsRequired(params ParameterBase[] parameters) => AsRequired(parameters.Cast<ParameterSimple>().ToArray());
-
-        public TableDefinition AsOptional(params ParameterBase[] parameters) => AsOptional(parameters.Cast<ParameterSimple>().ToArray());
-
-        /// <summary>
-        /// The columns are those named, as text.
-        /// </summary>
-        public TableDefinition SetColumns(IEnumerable<string> columnNames, eSchemaErrorMode errorMode, eSchemaColumnMode columnMode)
-        {
-            return SetSchema(new TableSchema(columnNames.Select(name => new TableColumn(name)), errorMode, columnMode));
         }
 
         /// <summary>

@@ -57,7 +57,7 @@ static class Dropbox
             ("api.dropboxapi.com", "/2/files/list_revisions") => Revisions(arg),
             ("api.dropboxapi.com", "/2/files/search") => Search(arg),
             ("content.dropboxapi.com", "/2/files/download") => Find(arg, out var f) ?? (f.Folder ? Error(409, "path", "not_file")
-                : new Reply(200, "application/octet-stream", f.Content) { Headers = { ["Dropbox-API-Result"] = Metadata(f).ToJsonString() } }),
+                : new Reply(200, "application/octet-stream", f.Content) { Headers = { new("Dropbox-API-Result", Metadata(f).ToJsonString()) } }),
             ("content.dropboxapi.com", "/2/files/upload") => Upload(r, arg),
             _ => Reply.Text(404, "Unknown API function"),
         };

@@ -256,7 +256,7 @@ namespace APIConnectorInterfaces.Tables_and_Data.Parameters
         public string access_token => CurrentValue;
 
         /// <summary>
-        /// The value of a sign-in that keeps a refresh token, whose key is refresh_token.
+        /// The value, for implementations whose sign-in gives a refresh token (IOAuth2ImplementationRefreshToken).
         /// </summary>
         public string refresh_token => CurrentValue;
     }
@@ -328,40 +328,5 @@ namespace APIConnectorInterfaces.Tables_and_Data.Parameters.ValidationRules
         }
 
         public void Validate(string value) => _validate(value);
-    }
-
-    /// <summary>
-    /// Refuses a value longer than the maximum length.
-    /// </summary>
-    public class LengthValidationRule : IValidationRule
-    {
-        private readonly int _maxLength;
-
-        public LengthValidationRule(int maxLength)
-        {
-            _maxLength = maxLength;
-        }
-
-        public void Validate(string value)
-        {
-            if (value != null && value.Length > _maxLength)
-            {
-                throw new APIConnectorException($"The value '{value}' is longer than {_maxLength} characters.", this);
-            }
-        }
-    }
-
-    /// <summary>
-    /// Refuses a value that is not made of digits alone.
-    /// </summary>
-    public class NumericValidationRule : IValidationRule
-    {
-        public void Validate(string value)
-        {
-            if (!string.IsNullOrEmpty(value) && !value.All(char.IsDigit))
-            {
-                throw new APIConnectorException($"The value '{value}' must be numeric.", this);
-            }
-        }
     }
 }
