@@ -94,6 +94,7 @@ namespace Backend.Tests
             var q = "access_token=" + token.access_token + "&";
             Assert.Equal(new[] { "true" }, Column(dropbox, "CanAuthenticate", q, "authenticated"));
             Assert.Equal(new[] { "Garvo Test" }, Column(dropbox, "AccountInfo", q, "name_display_name"));
+            Assert.Contains("<email>garvo.test@example.com</email>", Raw(dropbox, "AccountInfoRawXML", q));
             Assert.Equal(new[] { "136" }, Column(dropbox, "Usage", q, "used"));
             Assert.Equal(new[] { "14" }, Column(dropbox, "Metadata", q + "dropboxPath=/homework/math/prime_numbers.txt", "size"));
             // Nine entries, three a page in data/dropbox.json: the last two pages come by the cursor.
