@@ -123,7 +123,7 @@ namespace Backend.Tests
             var box = Load("BoxConnector", "<ExternalConfig><ClientID>client1</ClientID><ClientSecret>secret1</ClientSecret></ExternalConfig>");
             var token = ((ParameterOAuth2Token)box.GetTableSet().Find("FileInfo").ParameterSets[0].Parameters[0]).OAuth2Implementation.ConvertCodeToToken("test");
             Assert.Equal("User: garvo.test@example.com", token.ExtraInfoForUI);
-            var q = "refresh_token=" + token.refresh_token + "&";
+            var q = "access_token=" + Uri.EscapeDataString(token.refresh_token) + "&";
             Assert.Equal(new[] { "true" }, Column(box, "CanAuthenticate", q, "authenticated"));
             // Box gives a new refresh token with each refresh: the engine keeps it, encrypted.
             Assert.NotEqual("", Column(box, "GetEncryptedRefreshToken", q, "encrypted_refresh_token").Single());

@@ -244,7 +244,7 @@ namespace APIConnectorInterfaces.Tables_and_Data.Parameters
     /// </summary>
     public class ParameterOAuth2Token : ParameterSimple
     {
-        public ParameterOAuth2Token(IOAuth2Implementation oauth2Implementation) : base(oauth2Implementation is IOAuth2ImplementationRefreshToken ? "refresh_token" : "access_token")
+        public ParameterOAuth2Token(IOAuth2Implementation oauth2Implementation) : base("access_token")
         {
             OAuth2Implementation = oauth2Implementation;
             Label = "OAuth2 access token";
