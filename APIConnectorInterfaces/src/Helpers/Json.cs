@@ -19,7 +19,7 @@ namespace APIConnectorInterfaces.Helpers
         /// element and each array item a repeated element, e.g. {"a":[1,2]} gives
         /// &lt;DATA&gt;&lt;a&gt;1&lt;/a&gt;&lt;a&gt;2&lt;/a&gt;&lt;/DATA&gt;. A top-level array becomes repeated "item" elements.
         /// </summary>
-        public static XmlDocument JsonToXml(string json, string rootName, Func<string, string> troublesomeJSONKeyPatcher = null)
+        public static XmlDocument JsonToXml(string json, string rootName = "root", Func<string, string> troublesomeJSONKeyPatcher = null)
         {
             if (troublesomeJSONKeyPatcher != null)
             {
@@ -62,6 +62,9 @@ namespace APIConnectorInterfaces.Helpers
             return JsonConvert.SerializeObject(dt, Newtonsoft.Json.Formatting.Indented);
         }
 
+        /// <summary>
+        /// The object as JSON, its members' names as keys; indented when asked.
+        /// </summary>
         public static string ToJson(object value, bool indented = false)
         {
             return JsonConvert.SerializeObject(value, indented ? Newtonsoft.Json.Formatting.Indented : Newtonsoft.Json.Formatting.None);
