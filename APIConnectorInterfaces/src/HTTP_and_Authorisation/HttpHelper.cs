@@ -36,7 +36,7 @@ namespace APIConnectorInterfaces.HTTP_and_Authorisation
         IHttpHelperBasicResponse MakeRequest(eHTTPMethod method, string url, object enclosedEntityStringOrByteArray = null, object state = null);
     }
 
-    public interface IHttpHelperBasicResponse
+    public interface IHttpHelperBasicResponse : IDisposable
     {
         HttpStatusCode StatusCode { get; }
         string ContentType { get; }
@@ -122,6 +122,11 @@ namespace APIConnectorInterfaces.HTTP_and_Authorisation
         public IEnumerable<KeyValuePair<string, string>> ResponseHeaders => Headers.AllKeys.Select(k => new KeyValuePair<string, string>(k, Headers[k]));
 
         public string ResponseHeader(string name) => Headers?[name];
+
+        /// <summary>
+        /// Frees the connection of a response whose body was not read.
+        /// </summary>
+        public void Dispose() => Response.Dispose();
     }
 
     public class HttpHelperBeforeRequestEventArgs : EventArgs

@@ -50,6 +50,14 @@ namespace APIConnectorInterfaces.Helpers
             return XmlConvert.DecodeName(name);
         }
 
+        /// <summary>
+        /// The value as a JSON string literal, quotes included, e.g. a"b gives "a\"b"; null gives null.
+        /// </summary>
+        public static string EscapeJsonValue(string value)
+        {
+            return JsonConvert.ToString(value);
+        }
+
         public static T FromJson<T>(string json)
         {
             return JsonConvert.DeserializeObject<T>(json);

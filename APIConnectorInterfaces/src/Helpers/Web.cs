@@ -120,7 +120,7 @@ namespace APIConnectorInterfaces.Helpers
             return HttpWebRequestGet(url, null, w =>
             {
                 configure?.Invoke(w);
-                var body = Encoding.UTF8.GetBytes(postData);
+                var body = Encoding.UTF8.GetBytes(postData ?? "");
                 w.Method = "POST";
                 w.ContentType = contentType;
                 w.Accept = accept;

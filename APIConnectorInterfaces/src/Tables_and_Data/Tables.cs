@@ -167,6 +167,14 @@ namespace APIConnectorInterfaces.Tables_and_Data
         /// </summary>
         MustHaveParameterInAllParameterSets,
         MustHaveSameParameterSetsAsSelf,
+        /// <summary>
+        /// Markers the connectors set and the engine does not act on: the table's data comes with
+        /// the request, the table takes no input rows, only neighbouring joined tables are fetched
+        /// with a single fetch.
+        /// </summary>
+        Mandatory_DataDeliveredWithRequest,
+        NoInput,
+        ONLY_GET_NEIGHBOURING_JOINED_TABLES_IF_FETCH_SINGLE,
     }
 
 }
@@ -251,6 +259,17 @@ namespace APIConnectorInterfaces.Tables_and_Data.Parameters
         public TableDefinition AtLeastOneOf(params ParameterSimple[] parameters) => AddParameterSets(ParameterSetCreator.AtLeastOneOf(parameters));
 
         public TableDefinition AsExactlyOneOf(params ParameterSimple[] parameters) => AddParameterSets(ParameterSetCreator.ExactlyOneOf(parameters));
+        public TableDefinition AsRequired(params ParameterBase[] parameters) => AsRequired(parameters.Cast<ParameterSimple>().ToArray());
+
+        public TableDefinition AsOptional(params ParameterBase[] parameters) => AsOptional(parameters.Cast<ParameterSimple>().ToArray());
+
+        /// <summary>
+        /// The columns are those named, as text.
+        /// </summary>
+        public TableDefinition SetColumns(IEnumerable<string> columnNames, eSchemaErrorMode errorMode, eSchemaColumnMode columnMode)
+        {
+            return SetSchema(new TableSchema(columnNames.Select(name => new TableColumn(name)), errorMode, columnMode));
+        }
 
         /// <summary>
         /// tableName names the column that says whether the connection works.
