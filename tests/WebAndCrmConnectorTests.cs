@@ -47,5 +47,27 @@ namespace Backend.Tests
 
             Assert.Equal("Parameter 'url' (URL) is required for table RawResponse.", Assert.Throws<APIConnectorException>(() => Run(web, "RawResponse", "url=")).Message);
         }
+
+        [Fact]
+        public void MailChimpTablesComeFromTheDataCentreOfTheApiKey()
+        {
+            var mailChimp = Load("MailChimpConnectorV2");
+            const string key = "APIKeyEncrypted=5f1c0d2a9b-us7&";
+            Assert.Equal(new[] { "true" }, Column(mailChimp, "CanAuthenticate", key, "authenticated"));
+            Assert.Equal(new[] { "us7" }, Column(mailChimp, "UserInfo", key, "dc"));
+            Assert.Equal(new[] { "Newsletter", "Plant swap" }, Column(mailChimp, "Lists", key, "name"));
+            Assert.Equal(new[] { "ann@example.com", "bob@example.com" }, Column(mailChimp, "List", key + "listId=l1", "Email_Address"));
+            Assert.Equal(new[] { "1", "0" }, Column(mailChimp, "ListGrowthHistory", key + "listId=l1", "optins"));
+
+            // Campaign c1 of data/mailchimp.json: opened 2+1 times by Ann and Bob, its links clicked 3+1 times by them.
+            var report = JArray.Parse(Run(mailChimp, "CampaignReport", key + "campaignId=c1"))[0];
+            Assert.Equal(("3", "2", "4", "3"), ((string)report["open_total"], (string)report["unique_opens"], (string)report["click_total"], (string)report["unique_clicks"]));
+            Assert.Equal(new[] { "3", "1" }, Column(mailChimp, "CampaignClickReport", key + "campaignId=c1", "total_clicks"));
+            Assert.Equal(new[] { "2", "1" }, Column(mailChimp, "CampaignTimeSeriesReport", key + "campaignId=c1", "unique_opens"));
+            Assert.Equal(7, Column(mailChimp, "CampaignEmailActivityReport", key + "campaignId=c1", "email_action").Length);
+            Assert.Equal(new[] { "Gmail" }, Column(mailChimp, "MemberInfo", key + "listId=l1&email=Ann@Example.com", "member_email_client"));
+
+            Assert.Contains("(401) Unauthorized", Column(mailChimp, "CanAuthenticate", "APIKeyEncrypted=0000000000-us7", "error_message")[0]);
+        }
     }
 }

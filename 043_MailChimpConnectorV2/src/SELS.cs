@@ -19,10 +19,10 @@ namespace MailChimpConnectorV2
         /// </summary>
         internal static List<Selector> AUTHED_USER = new List<Selector>
         {
-            new Selector("dc", (node, ns) => node.GetNodeValueSafe("dc")),
-            new Selector("api_endpoint", (node, ns) => node.GetNodeValueSafe("api_endpoint")),
-            new Selector("list_name", (node, ns) => node.GetNodeValueSafe("list_name")),
-            new Selector("total_subscribers", (node, ns) => node.GetNodeValueSafe("total_subscribers"))
+            new SelectorFunction("dc", (node, ns) => node.GetNodeValueSafe("dc")),
+            new SelectorFunction("api_endpoint", (node, ns) => node.GetNodeValueSafe("api_endpoint")),
+            new SelectorFunction("list_name", (node, ns) => node.GetNodeValueSafe("list_name")),
+            new SelectorFunction("total_subscribers", (node, ns) => node.GetNodeValueSafe("total_subscribers"))
         };
 
         /// <summary>
@@ -33,31 +33,31 @@ namespace MailChimpConnectorV2
         /// </summary>
         internal static List<Selector> LISTS = new List<Selector>
         {
-            new Selector("id", (node, ns) => node.GetNodeValueSafe("id")),
-            new Selector("name", (node, ns) => node.GetNodeValueSafe("name")),
-            new Selector("date_created", (node, ns) => node.GetNodeValueSafe("date_created")),
-            new Selector("email_type_option", (node, ns) => node.GetNodeValueSafe("email_type_option")),
-            new Selector("subscribe_url_short", (node, ns) => node.GetNodeValueSafe("subscribe_url_short")),
-            new Selector("subscribe_url_long", (node, ns) => node.GetNodeValueSafe("subscribe_url_long")),
-            new Selector("beamer_address", (node, ns) => node.GetNodeValueSafe("beamer_address")),
-            new Selector("visibility", (node, ns) => node.GetNodeValueSafe("visibility")),
+            new SelectorFunction("id", (node, ns) => node.GetNodeValueSafe("id")),
+            new SelectorFunction("name", (node, ns) => node.GetNodeValueSafe("name")),
+            new SelectorFunction("date_created", (node, ns) => node.GetNodeValueSafe("date_created")),
+            new SelectorFunction("email_type_option", (node, ns) => node.GetNodeValueSafe("email_type_option")),
+            new SelectorFunction("subscribe_url_short", (node, ns) => node.GetNodeValueSafe("subscribe_url_short")),
+            new SelectorFunction("subscribe_url_long", (node, ns) => node.GetNodeValueSafe("subscribe_url_long")),
+            new SelectorFunction("beamer_address", (node, ns) => node.GetNodeValueSafe("beamer_address")),
+            new SelectorFunction("visibility", (node, ns) => node.GetNodeValueSafe("visibility")),
             // from stats...
-            new Selector("member_count", (node, ns) => Convert.ToInt32(node["stats"].GetNodeValueSafe("member_count"))),
-            new Selector("unsubscribe_count", (node, ns) => Convert.ToInt32(node["stats"].GetNodeValueSafe("unsubscribe_count"))),
-            new Selector("cleaned_count", (node, ns) => Convert.ToInt32(node["stats"].GetNodeValueSafe("cleaned_count"))),
-            new Selector("member_count_since_send", (node, ns) => Convert.ToInt32(node["stats"].GetNodeValueSafe("member_count_since_send"))),
-            new Selector("unsubscribe_count_since_send", (node, ns) => Convert.ToInt32(node["stats"].GetNodeValueSafe("unsubscribe_count_since_send"))),
-            new Selector("cleaned_count_since_send", (node, ns) => Convert.ToInt32(node["stats"].GetNodeValueSafe("cleaned_count_since_send"))),
-            new Selector("campaign_count", (node, ns) => Convert.ToInt32(node["stats"].GetNodeValueSafe("campaign_count"))),
-            new Selector("campaign_last_sent", (node, ns) => node["stats"].GetNodeValueSafe("campaign_last_sent")),
-            new Selector("merge_field_count", (node, ns) => Convert.ToInt32(node["stats"].GetNodeValueSafe("merge_field_count"))),
-            new Selector("avg_sub_rate", (node, ns) => Convert.ToInt64(node["stats"].GetNodeValueSafe("avg_sub_rate"))),
-            new Selector("avg_unsub_rate", (node, ns) => Convert.ToInt64(node["stats"].GetNodeValueSafe("avg_unsub_rate"))),
-            new Selector("target_sub_rate", (node, ns) => Convert.ToInt64(node["stats"].GetNodeValueSafe("target_sub_rate"))),
-            new Selector("open_rate", (node, ns) => Convert.ToInt32(node["stats"].GetNodeValueSafe("open_rate"))),
-            new Selector("click_rate", (node, ns) => Convert.ToInt32(node["stats"].GetNodeValueSafe("click_rate"))),
-            new Selector("last_sub_date", (node, ns) => node["stats"].GetNodeValueSafe("last_sub_date")),
-            new Selector("last_unsub_date", (node, ns) => node["stats"].GetNodeValueSafe("last_unsub_date"))
+            new SelectorFunction("member_count", (node, ns) => Convert.ToInt32(node["stats"].GetNodeValueSafe("member_count"))),
+            new SelectorFunction("unsubscribe_count", (node, ns) => Convert.ToInt32(node["stats"].GetNodeValueSafe("unsubscribe_count"))),
+            new SelectorFunction("cleaned_count", (node, ns) => Convert.ToInt32(node["stats"].GetNodeValueSafe("cleaned_count"))),
+            new SelectorFunction("member_count_since_send", (node, ns) => Convert.ToInt32(node["stats"].GetNodeValueSafe("member_count_since_send"))),
+            new SelectorFunction("unsubscribe_count_since_send", (node, ns) => Convert.ToInt32(node["stats"].GetNodeValueSafe("unsubscribe_count_since_send"))),
+            new SelectorFunction("cleaned_count_since_send", (node, ns) => Convert.ToInt32(node["stats"].GetNodeValueSafe("cleaned_count_since_send"))),
+            new SelectorFunction("campaign_count", (node, ns) => Convert.ToInt32(node["stats"].GetNodeValueSafe("campaign_count"))),
+            new SelectorFunction("campaign_last_sent", (node, ns) => node["stats"].GetNodeValueSafe("campaign_last_sent")),
+            new SelectorFunction("merge_field_count", (node, ns) => Convert.ToInt32(node["stats"].GetNodeValueSafe("merge_field_count"))),
+            new SelectorFunction("avg_sub_rate", (node, ns) => Convert.ToInt64(node["stats"].GetNodeValueSafe("avg_sub_rate"))),
+            new SelectorFunction("avg_unsub_rate", (node, ns) => Convert.ToInt64(node["stats"].GetNodeValueSafe("avg_unsub_rate"))),
+            new SelectorFunction("target_sub_rate", (node, ns) => Convert.ToInt64(node["stats"].GetNodeValueSafe("target_sub_rate"))),
+            new SelectorFunction("open_rate", (node, ns) => Convert.ToInt32(node["stats"].GetNodeValueSafe("open_rate"))),
+            new SelectorFunction("click_rate", (node, ns) => Convert.ToInt32(node["stats"].GetNodeValueSafe("click_rate"))),
+            new SelectorFunction("last_sub_date", (node, ns) => node["stats"].GetNodeValueSafe("last_sub_date")),
+            new SelectorFunction("last_unsub_date", (node, ns) => node["stats"].GetNodeValueSafe("last_unsub_date"))
         };
 
         /// <summary>
@@ -67,13 +67,13 @@ namespace MailChimpConnectorV2
         /// </summary>
         internal static List<Selector> LIST_SEGMENTS = new List<Selector>
         {
-            new Selector("id", (node, ns) => Convert.ToInt32(node.GetNodeValueSafe("id"))),
-            new Selector("name", (node, ns) => node.GetNodeValueSafe("name")),
-            new Selector("member_count", (node, ns) => Convert.ToInt32(node.GetNodeValueSafe("member_count"))),
-            new Selector("type", (node, ns) => node.GetNodeValueSafe("type")),
-            new Selector("created_at", (node, ns) => Convert.ToDateTime(node.GetNodeValueSafe("created_at")).ToString(_dateTimeFormat)),
-            new Selector("updated_at", (node, ns) => Convert.ToDateTime(node.GetNodeValueSafe("updated_at")).ToString(_dateTimeFormat)),
-            new Selector("list_id", (node, ns) => node.GetNodeValueSafe("list_id"))
+            new SelectorFunction("id", (node, ns) => Convert.ToInt32(node.GetNodeValueSafe("id"))),
+            new SelectorFunction("name", (node, ns) => node.GetNodeValueSafe("name")),
+            new SelectorFunction("member_count", (node, ns) => Convert.ToInt32(node.GetNodeValueSafe("member_count"))),
+            new SelectorFunction("type", (node, ns) => node.GetNodeValueSafe("type")),
+            new SelectorFunction("created_at", (node, ns) => Convert.ToDateTime(node.GetNodeValueSafe("created_at")).ToString(_dateTimeFormat)),
+            new SelectorFunction("updated_at", (node, ns) => Convert.ToDateTime(node.GetNodeValueSafe("updated_at")).ToString(_dateTimeFormat)),
+            new SelectorFunction("list_id", (node, ns) => node.GetNodeValueSafe("list_id"))
         };
 
         /// <summary>
@@ -84,29 +84,29 @@ namespace MailChimpConnectorV2
         /// </summary>
         internal static List<Selector> CAMPAIGN = new List<Selector>
         {
-            new Selector("id", (node, ns) => node.GetNodeValueSafe("id")),
-            new Selector("type", (node, ns) => node.GetNodeValueSafe("type")),
-            new Selector("create_time", (node, ns) => Convert.ToDateTime(node.GetNodeValueSafe("create_time")).ToString(_dateTimeFormat)),
-            new Selector("archive_url", (node, ns) => node.GetNodeValueSafe("archive_url")),
-            new Selector("long_archive_url", (node, ns) => node.GetNodeValueSafe("long_archive_url")),
-            new Selector("status", (node, ns) => node.GetNodeValueSafe("status")),
-            new Selector("emails_sent", (node, ns) => Convert.ToInt32(node.GetNodeValueSafe("emails_sent"))),
-            new Selector("send_time", (node, ns) => Convert.ToDateTime(node.GetNodeValueSafe("send_time")).ToString(_dateTimeFormat)),
-            new Selector("content_type", (node, ns) => node.GetNodeValueSafe("content_type")),
-            new Selector("needs_block_refresh", (node, ns) => Convert.ToBoolean(node.GetNodeValueSafe("needs_block_refresh"))),
-            new Selector("has_logo_merge_tag", (node, ns) => Convert.ToBoolean(node.GetNodeValueSafe("has_logo_merge_tag"))),
+            new SelectorFunction("id", (node, ns) => node.GetNodeValueSafe("id")),
+            new SelectorFunction("type", (node, ns) => node.GetNodeValueSafe("type")),
+            new SelectorFunction("create_time", (node, ns) => Convert.ToDateTime(node.GetNodeValueSafe("create_time")).ToString(_dateTimeFormat)),
+            new SelectorFunction("archive_url", (node, ns) => node.GetNodeValueSafe("archive_url")),
+            new SelectorFunction("long_archive_url", (node, ns) => node.GetNodeValueSafe("long_archive_url")),
+            new SelectorFunction("status", (node, ns) => node.GetNodeValueSafe("status")),
+            new SelectorFunction("emails_sent", (node, ns) => Convert.ToInt32(node.GetNodeValueSafe("emails_sent"))),
+            new SelectorFunction("send_time", (node, ns) => Convert.ToDateTime(node.GetNodeValueSafe("send_time")).ToString(_dateTimeFormat)),
+            new SelectorFunction("content_type", (node, ns) => node.GetNodeValueSafe("content_type")),
+            new SelectorFunction("needs_block_refresh", (node, ns) => Convert.ToBoolean(node.GetNodeValueSafe("needs_block_refresh"))),
+            new SelectorFunction("has_logo_merge_tag", (node, ns) => Convert.ToBoolean(node.GetNodeValueSafe("has_logo_merge_tag"))),
             // Campaign recipient
-            new Selector("campaign_recipient_list_id", (node, ns) => node["recipients"].GetNodeValueSafe("list_id")),
-            new Selector("campaign_recipient_list_is_active", (node, ns) => node["recipients"].GetNodeValueSafe("list_is_active")),
-            new Selector("campaign_recipient_list_name", (node, ns) => node["recipients"].GetNodeValueSafe("list_name")),
-            new Selector("campaign_recipient_segment_text", (node, ns) => node["recipients"].GetNodeValueSafe("segment_text")),
-            new Selector("campaign_recipient_recipient_count", (node, ns) => Convert.ToInt32(node["recipients"].GetNodeValueSafe("recipient_count"))),
+            new SelectorFunction("campaign_recipient_list_id", (node, ns) => node["recipients"].GetNodeValueSafe("list_id")),
+            new SelectorFunction("campaign_recipient_list_is_active", (node, ns) => node["recipients"].GetNodeValueSafe("list_is_active")),
+            new SelectorFunction("campaign_recipient_list_name", (node, ns) => node["recipients"].GetNodeValueSafe("list_name")),
+            new SelectorFunction("campaign_recipient_segment_text", (node, ns) => node["recipients"].GetNodeValueSafe("segment_text")),
+            new SelectorFunction("campaign_recipient_recipient_count", (node, ns) => Convert.ToInt32(node["recipients"].GetNodeValueSafe("recipient_count"))),
             // settings
-            new Selector("settings_subject_line", (node, ns) => node["settings"].GetNodeValueSafe("subject_line")),
-            new Selector("settings_preview_text", (node, ns) => node["settings"].GetNodeValueSafe("preview_text")),
-            new Selector("settings_title", (node, ns) => node["settings"].GetNodeValueSafe("title")),
-            new Selector("settings_from_name", (node, ns) => node["settings"].GetNodeValueSafe("from_name")),
-            new Selector("settings_reply_to", (node, ns) => node["settings"].GetNodeValueSafe("reply_to"))
+            new SelectorFunction("settings_subject_line", (node, ns) => node["settings"].GetNodeValueSafe("subject_line")),
+            new SelectorFunction("settings_preview_text", (node, ns) => node["settings"].GetNodeValueSafe("preview_text")),
+            new SelectorFunction("settings_title", (node, ns) => node["settings"].GetNodeValueSafe("title")),
+            new SelectorFunction("settings_from_name", (node, ns) => node["settings"].GetNodeValueSafe("from_name")),
+            new SelectorFunction("settings_reply_to", (node, ns) => node["settings"].GetNodeValueSafe("reply_to"))
         };
 
         /// <summary>
@@ -117,32 +117,32 @@ namespace MailChimpConnectorV2
         /// </summary>
         internal static List<Selector> CAMPAIGN_REPORT = new List<Selector>
         {
-            new Selector("id", (node, ns) => node.GetNodeValueSafe("id")),
-            new Selector("campaign_title", (node, ns) => node.GetNodeValueSafe("campaign_title")),
-            new Selector("type", (node, ns) => node.GetNodeValueSafe("type")),
-            new Selector("emails_sent", (node, ns) => Convert.ToInt32(node.GetNodeValueSafe("emails_sent"))),
-            new Selector("abuse_reports", (node, ns) => Convert.ToInt32(node.GetNodeValueSafe("abuse_reports"))),
-            new Selector("unsubscribed", (node, ns) => Convert.ToInt32(node.GetNodeValueSafe("unsubscribed"))),
-            new Selector("send_time", (node, ns) => Convert.ToDateTime(node.GetNodeValueSafe("send_time")).ToString(_dateTimeFormat)),
+            new SelectorFunction("id", (node, ns) => node.GetNodeValueSafe("id")),
+            new SelectorFunction("campaign_title", (node, ns) => node.GetNodeValueSafe("campaign_title")),
+            new SelectorFunction("type", (node, ns) => node.GetNodeValueSafe("type")),
+            new SelectorFunction("emails_sent", (node, ns) => Convert.ToInt32(node.GetNodeValueSafe("emails_sent"))),
+            new SelectorFunction("abuse_reports", (node, ns) => Convert.ToInt32(node.GetNodeValueSafe("abuse_reports"))),
+            new SelectorFunction("unsubscribed", (node, ns) => Convert.ToInt32(node.GetNodeValueSafe("unsubscribed"))),
+            new SelectorFunction("send_time", (node, ns) => Convert.ToDateTime(node.GetNodeValueSafe("send_time")).ToString(_dateTimeFormat)),
             // bounces
-            new Selector("hard_bounces", (node, ns) => node["bounces"]["hard_bounces"].InnerText),
-            new Selector("soft_bounces", (node, ns) => node["bounces"]["soft_bounces"].InnerText),
-            new Selector("syntax_errors", (node, ns) => node["bounces"]["syntax_errors"].InnerText),
+            new SelectorFunction("hard_bounces", (node, ns) => node["bounces"]["hard_bounces"].InnerText),
+            new SelectorFunction("soft_bounces", (node, ns) => node["bounces"]["soft_bounces"].InnerText),
+            new SelectorFunction("syntax_errors", (node, ns) => node["bounces"]["syntax_errors"].InnerText),
             // forwords
-            new Selector("forwards_count", (node, ns) => node["forwards"]["forwards_count"].InnerText),
-            new Selector("forwards_opens", (node, ns) => node["forwards"]["forwards_opens"].InnerText),
+            new SelectorFunction("forwards_count", (node, ns) => node["forwards"]["forwards_count"].InnerText),
+            new SelectorFunction("forwards_opens", (node, ns) => node["forwards"]["forwards_opens"].InnerText),
             // opens
-            new Selector("open_total", (node, ns) => Convert.ToInt32(node.GetNodeValueSafe("opens"))),
-            new Selector("unique_opens", (node, ns) => Convert.ToInt32(node.GetNodeValueSafe("unique_opens"))),
-            new Selector("open_rate", (node, ns) => node.GetNodeValueSafe("open_rate")),
-            new Selector("last_open", (node, ns) => Convert.ToDateTime(node.GetNodeValueSafe("last_open")).ToString(_dateTimeFormat)),
+            new SelectorFunction("open_total", (node, ns) => Convert.ToInt32(node.GetNodeValueSafe("opens"))),
+            new SelectorFunction("unique_opens", (node, ns) => Convert.ToInt32(node.GetNodeValueSafe("unique_opens"))),
+            new SelectorFunction("open_rate", (node, ns) => node.GetNodeValueSafe("open_rate")),
+            new SelectorFunction("last_open", (node, ns) => Convert.ToDateTime(node.GetNodeValueSafe("last_open")).ToString(_dateTimeFormat)),
             // clicks
-            new Selector("click_total", (node, ns) => Convert.ToInt32(node.GetNodeValueSafe("clicks"))),
-            new Selector("unique_clicks", (node, ns) => Convert.ToInt32(node.GetNodeValueSafe("unique_clicks"))),
-            new Selector("click_rate", (node, ns) => node.GetNodeValueSafe("click_rate")),
-            new Selector("last_click", (node, ns) => Convert.ToDateTime(node.GetNodeValueSafe("last_click")).ToString(_dateTimeFormat)),
+            new SelectorFunction("click_total", (node, ns) => Convert.ToInt32(node.GetNodeValueSafe("clicks"))),
+            new SelectorFunction("unique_clicks", (node, ns) => Convert.ToInt32(node.GetNodeValueSafe("unique_clicks"))),
+            new SelectorFunction("click_rate", (node, ns) => node.GetNodeValueSafe("click_rate")),
+            new SelectorFunction("last_click", (node, ns) => Convert.ToDateTime(node.GetNodeValueSafe("last_click")).ToString(_dateTimeFormat)),
             // subscriber_clicks
-            new Selector("unique_subscriber_clicks", (node, ns) => Convert.ToInt32(node.GetNodeValueSafe("unique_subscriber_clicks"))),
+            new SelectorFunction("unique_subscriber_clicks", (node, ns) => Convert.ToInt32(node.GetNodeValueSafe("unique_subscriber_clicks"))),
         };
 
         /// <summary>
@@ -151,11 +151,11 @@ namespace MailChimpConnectorV2
         /// </summary>
         internal static List<Selector> CAMPAIGN_TIME_SERIES = new List<Selector>
         {
-            new Selector("campaign_report_id", (node, ns) => node.ParentNode.GetNodeValueSafe("id")),
-            new Selector("timestamp", (node, ns) => Convert.ToDateTime(node.GetNodeValueSafe("timestamp")).ToString(_dateTimeFormat)),
-            new Selector("emails_sent", (node, ns) => Convert.ToInt32(node.GetNodeValueSafe("emails_sent"))),
-            new Selector("unique_opens", (node, ns) => Convert.ToInt32(node.GetNodeValueSafe("unique_opens"))),
-            new Selector("recipients_clicks", (node, ns) => Convert.ToInt32(node.GetNodeValueSafe("recipients_clicks")))
+            new SelectorFunction("campaign_report_id", (node, ns) => node.ParentNode.GetNodeValueSafe("id")),
+            new SelectorFunction("timestamp", (node, ns) => Convert.ToDateTime(node.GetNodeValueSafe("timestamp")).ToString(_dateTimeFormat)),
+            new SelectorFunction("emails_sent", (node, ns) => Convert.ToInt32(node.GetNodeValueSafe("emails_sent"))),
+            new SelectorFunction("unique_opens", (node, ns) => Convert.ToInt32(node.GetNodeValueSafe("unique_opens"))),
+            new SelectorFunction("recipients_clicks", (node, ns) => Convert.ToInt32(node.GetNodeValueSafe("recipients_clicks")))
         };
 
         /// <summary>
@@ -166,14 +166,14 @@ namespace MailChimpConnectorV2
         /// </summary>
         internal static List<Selector> CAMPAIGN_EMAIL_ACTIVITY = new List<Selector>
         {
-            new Selector("campaign_id", (node, ns) => node.ParentNode.GetNodeValueSafe("campaign_id")),
-            new Selector("list_id", (node, ns) => node.ParentNode.GetNodeValueSafe("list_id")),
-            new Selector("email_address", (node, ns) => node.ParentNode.GetNodeValueSafe("email_address")),
-            new Selector("email_id", (node, ns) => node.ParentNode.GetNodeValueSafe("email_id")),
-            new Selector("email_timestamp", (node, ns) => Convert.ToDateTime(node.GetNodeValueSafe("timestamp"))),
-            new Selector("email_action", (node, ns) => node.GetNodeValueSafe("action")),
-            new Selector("email_type", (node, ns) => node.GetNodeValueSafe("type")),
-            new Selector("email_ip", (node, ns) => node.GetNodeValueSafe("ip"))
+            new SelectorFunction("campaign_id", (node, ns) => node.ParentNode.GetNodeValueSafe("campaign_id")),
+            new SelectorFunction("list_id", (node, ns) => node.ParentNode.GetNodeValueSafe("list_id")),
+            new SelectorFunction("email_address", (node, ns) => node.ParentNode.GetNodeValueSafe("email_address")),
+            new SelectorFunction("email_id", (node, ns) => node.ParentNode.GetNodeValueSafe("email_id")),
+            new SelectorFunction("email_timestamp", (node, ns) => Convert.ToDateTime(node.GetNodeValueSafe("timestamp"))),
+            new SelectorFunction("email_action", (node, ns) => node.GetNodeValueSafe("action")),
+            new SelectorFunction("email_type", (node, ns) => node.GetNodeValueSafe("type")),
+            new SelectorFunction("email_ip", (node, ns) => node.GetNodeValueSafe("ip"))
         };
 
         /// <summary>
@@ -182,12 +182,12 @@ namespace MailChimpConnectorV2
         /// </summary>
         internal static List<Selector> LIST_GROWTH_HISTORY = new List<Selector>
         {
-            new Selector("list_id", (node, ns) => node.ParentNode.GetNodeValueSafe("list_id")),
-            new Selector("month", (node, ns) => node.GetNodeValueSafe("month")),
-            new Selector("existing", (node, ns) => Convert.ToInt32(node.GetNodeValueSafe("existing"))),
-            new Selector("imports", (node, ns) => Convert.ToInt32(node.GetNodeValueSafe("imports"))),
-            new Selector("optins", (node, ns) => Convert.ToInt32(node.GetNodeValueSafe("optins"))),
-            new Selector("unsubscribes", (node, ns) => Convert.ToInt32(node.GetNodeValueSafe("unsubscribes")))
+            new SelectorFunction("list_id", (node, ns) => node.ParentNode.GetNodeValueSafe("list_id")),
+            new SelectorFunction("month", (node, ns) => node.GetNodeValueSafe("month")),
+            new SelectorFunction("existing", (node, ns) => Convert.ToInt32(node.GetNodeValueSafe("existing"))),
+            new SelectorFunction("imports", (node, ns) => Convert.ToInt32(node.GetNodeValueSafe("imports"))),
+            new SelectorFunction("optins", (node, ns) => Convert.ToInt32(node.GetNodeValueSafe("optins"))),
+            new SelectorFunction("unsubscribes", (node, ns) => Convert.ToInt32(node.GetNodeValueSafe("unsubscribes")))
         };
 
         /// <summary>
@@ -196,11 +196,11 @@ namespace MailChimpConnectorV2
         /// </summary>
         internal static List<Selector> CAMPAIGN_CLICKS = new List<Selector>
         {
-            new Selector("campaign_report_id", (node, ns) => node.ParentNode.GetNodeValueSafe("id")),
-            new Selector("unique_clicks", (node, ns) => Convert.ToInt32(node.GetNodeValueSafe("unique_clicks"))),
-            new Selector("total_clicks", (node, ns) => Convert.ToInt32(node.GetNodeValueSafe("total_clicks"))),
-            new Selector("url", (node, ns) => node.GetNodeValueSafe("url")),
-            new Selector("last_click", (node, ns) => Convert.ToDateTime(node.GetNodeValueSafe("last_click")).ToString(_dateTimeFormat))
+            new SelectorFunction("campaign_report_id", (node, ns) => node.ParentNode.GetNodeValueSafe("id")),
+            new SelectorFunction("unique_clicks", (node, ns) => Convert.ToInt32(node.GetNodeValueSafe("unique_clicks"))),
+            new SelectorFunction("total_clicks", (node, ns) => Convert.ToInt32(node.GetNodeValueSafe("total_clicks"))),
+            new SelectorFunction("url", (node, ns) => node.GetNodeValueSafe("url")),
+            new SelectorFunction("last_click", (node, ns) => Convert.ToDateTime(node.GetNodeValueSafe("last_click")).ToString(_dateTimeFormat))
         };
 
         /// <summary>
@@ -211,16 +211,16 @@ namespace MailChimpConnectorV2
         /// </summary>
         internal static List<Selector> MEMBER_INFO = new List<Selector>
         {
-            new Selector("campaign_id", (node, ns) => node.ParentNode.GetNodeValueSafe("campaign_id")),
-            new Selector("list_id", (node, ns) => node.ParentNode.GetNodeValueSafe("list_id")),
-            new Selector("member_email_address", (node, ns) => node.GetNodeValueSafe("email_address")),
-            new Selector("member_id", (node, ns) => node.GetNodeValueSafe("id")),
-            new Selector("member_vip", (node, ns) => node.GetNodeValueSafe("vip")),
-            new Selector("member_status", (node, ns) => node.GetNodeValueSafe("status")),
-            new Selector("member_timestamp", (node, ns) => Convert.ToDateTime(node.GetNodeValueSafe("timestamp"))),
-            new Selector("member_email_client", (node, ns) => node.GetNodeValueSafe("email_client")),
-            new Selector("unsubscribe_reason", (node, ns) => node.GetNodeValueSafe("unsubscribe_reason")),
-            new Selector("abuse_report", (node, ns) => node.GetNodeValueSafe("abuse_report"))
+            new SelectorFunction("campaign_id", (node, ns) => node.ParentNode.GetNodeValueSafe("campaign_id")),
+            new SelectorFunction("list_id", (node, ns) => node.ParentNode.GetNodeValueSafe("list_id")),
+            new SelectorFunction("member_email_address", (node, ns) => node.GetNodeValueSafe("email_address")),
+            new SelectorFunction("member_id", (node, ns) => node.GetNodeValueSafe("id")),
+            new SelectorFunction("member_vip", (node, ns) => node.GetNodeValueSafe("vip")),
+            new SelectorFunction("member_status", (node, ns) => node.GetNodeValueSafe("status")),
+            new SelectorFunction("member_timestamp", (node, ns) => Convert.ToDateTime(node.GetNodeValueSafe("timestamp"))),
+            new SelectorFunction("member_email_client", (node, ns) => node.GetNodeValueSafe("email_client")),
+            new SelectorFunction("unsubscribe_reason", (node, ns) => node.GetNodeValueSafe("unsubscribe_reason")),
+            new SelectorFunction("abuse_report", (node, ns) => node.GetNodeValueSafe("abuse_report"))
         };
     }
 }

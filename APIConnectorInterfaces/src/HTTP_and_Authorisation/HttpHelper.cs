@@ -267,7 +267,7 @@ namespace APIConnectorInterfaces.HTTP_and_Authorisation
             return GetAsSummaryString(" ", true);
         }
 
-        public string GetAsSummaryString(string separator, bool includeResponseText)
+        public string GetAsSummaryString(string separator, bool includeResponseText = true)
         {
             var parts = new List<string> { $"Status={WebException.Status}" };
             if (HttpStatusCode != null) parts.Add($"StatusCode={StatusCode.Value} ({HttpStatusCode.Value})");

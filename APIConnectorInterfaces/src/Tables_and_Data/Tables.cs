@@ -265,9 +265,17 @@ namespace APIConnectorInterfaces.Tables_and_Data.Parameters
         }
 
         /// <summary>
+        /// Text columns of these names.
+        /// </summary>
+        public TableDefinition SetColumns(IEnumerable<string> columnNames, eSchemaErrorMode errorMode, eSchemaColumnMode columnMode)
+        {
+            return SetSchema(new TableSchema(columnNames.Select(name => new TableColumn(name)), errorMode, columnMode));
+        }
+
+        /// <summary>
         /// The columns come with the rows (e.g. a raw table's one value).
         /// </summary>
-        public TableDefinition SetSchemaless(eSchemaErrorMode errorMode, string description)
+        public TableDefinition SetSchemaless(eSchemaErrorMode errorMode, string description = null)
         {
             return SetSchema(new TableSchema(new TableColumn[0], errorMode, eSchemaColumnMode.AddIfNotPresent, description));
         }

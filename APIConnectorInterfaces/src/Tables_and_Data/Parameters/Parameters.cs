@@ -331,6 +331,22 @@ namespace APIConnectorInterfaces.Tables_and_Data.Parameters.ValidationRules
         void Validate(string value);
     }
 
+    /// <summary>
+    /// A given value must look like an email address (name@domain.tld).
+    /// </summary>
+    public class EmailValidationRule : IValidationRule
+    {
+        private static readonly System.Text.RegularExpressions.Regex EMAIL = new System.Text.RegularExpressions.Regex(@"^[^@\s]+@[^@\s]+\.[^@\s]+$");
+
+        public void Validate(string value)
+        {
+            if (!EMAIL.IsMatch(value))
+            {
+                throw new APIConnectorInvalidParameterException($"'{value}' is not an email address.", null, this);
+            }
+        }
+    }
+
     public class CustomValidationRule : IValidationRule
     {
         private readonly Action<string> _validate;

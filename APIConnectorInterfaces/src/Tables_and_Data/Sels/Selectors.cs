@@ -108,6 +108,12 @@ namespace APIConnectorInterfaces.Tables_and_Data.Sels
             Name = name;
         }
 
+        public SelectorFunction(string name, Func<XmlNode, XmlNamespaceManager, object> getValue)
+        {
+            Name = name;
+            GetValue = getValue;
+        }
+
         public Func<XmlNode, XmlNamespaceManager, object> GetValue { get; set; }
     }
 
