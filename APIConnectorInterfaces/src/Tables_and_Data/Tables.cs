@@ -295,14 +295,6 @@ namespace APIConnectorInterfaces.Tables_and_Data.Parameters
         }
 
         /// <summary>
-        /// Text columns of these names.
-        /// </summary>
-        public TableDefinition SetColumns(IEnumerable<string> columnNames, eSchemaErrorMode errorMode, eSchemaColumnMode columnMode)
-        {
-            return SetSchema(new TableSchema(columnNames.Select(name => new TableColumn(name)), errorMode, columnMode));
-        }
-
-        /// <summary>
         /// The columns come with the rows (e.g. a raw table's one value).
         /// </summary>
         public TableDefinition SetSchemaless(eSchemaErrorMode errorMode, string description = null)
