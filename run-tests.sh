@@ -33,4 +33,13 @@ webapis=$!
 trap 'kill $webapis 2>/dev/null || true' EXIT
 for _ in $(seq 50); do (exec 3<>/dev/tcp/127.0.0.1/$port) 2>/dev/null && break; sleep 0.2; done
 
+# The MongoDB stand-in (stubs/MongoServer): a MongoDB wire-protocol server on 127.0.0.1 over its own
+# data file. MONGOSERVER may name another port; the tests read it. Its stop joins the exit trap above.
+export MONGOSERVER=${MONGOSERVER:-127.0.0.1:27821}
+dotnet build stubs/MongoServer -nologo -v quiet -o out/stubs/MongoServer
+dotnet out/stubs/MongoServer/MongoServer.dll "${MONGOSERVER##*:}" > out/mongoserver.log 2>&1 &
+mongoserver=$!
+trap "kill $mongoserver 2>/dev/null || true; $(trap -p EXIT | sed "s/^trap -- '\(.*\)' EXIT$/\1/")" EXIT
+for _ in $(seq 50); do (exec 3<>/dev/tcp/127.0.0.1/${MONGOSERVER##*:}) 2>/dev/null && break; sleep 0.2; done
+
 dotnet test tests/Tests.csproj --no-build -nologo "$@"

@@ -7,6 +7,7 @@ using APIConnectorInterfaces;
 using System.Data;
 using APIConnectorInterfaces.Helpers;
 using System.Text.RegularExpressions;
+using Inputs = MongoDBConnector.MongoDBConnector.Inputs;
 
 namespace MongoDBConnector
 {

@@ -114,6 +114,16 @@ namespace MongoDBConnector
                     "Lists all the documents for the database and collection specified." +
                     "<br /><br />" +
                     "Note however that it is only able to extract the top level values from the document. You can use the 'Sub Document' inputs to extract deeper structures from your MongoDB documents.");
+
+            // Left out of the table list: reached when the caller asks for it by name.
+            tableSet.AddTableDefinition("DocumentAsXML")
+                .SetDontShowInUIList()
+                .AddParameterSets(
+                    ParameterSetCreator.Required(pServerOrConnectionString),
+                    ParameterSetCreator.Optional(pPort),
+                    ParameterSetCreator.Required(pDBName, pCollection, pId),
+                    ParameterSetCreator.Optional(pUserName, pPassword)
+                );
         }
 
         public override void onRequestTable(RequestPackage r)
@@ -178,8 +188,7 @@ namespace MongoDBConnector
                     mdb.LoadCollection(r, inputs.DBName, r.TableName.EndsWith("AsXML"), inputs.bufferSize);
                     break;
                 // The document is fetched as JSON by its _id and converted to XML before being
-                // written raw. No table definition above declares this name, so it is reached only
-                // if the caller asks for it by name.
+                // written raw.
                 case "DocumentAsXML":
                     string s = mdb.GetDocumentAsXML(inputs._id);
                     r.WriteRAW(DataHelper.ConvertJsonToXml(s).OuterXml);

@@ -359,6 +359,11 @@ namespace APIConnectorInterfaces.Tables_and_Data.Parameters
         }
 
         public TableDefinition SetSchemaless() => SetSchemaless(eSchemaErrorMode.Ignore, null);
+
+        /// <summary>
+        /// The table checks a connection by running without an error.
+        /// </summary>
+        public TableDefinition SetIsConnectionCheckTable() => SetIsConnectionCheckTable(dt => { });
     }
 
 }

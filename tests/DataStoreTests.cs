@@ -1,0 +1,57 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using APIConnectorInterfaces.Exceptions;
+using APIConnectorInterfaces.Tables_and_Data;
+using Newtonsoft.Json.Linq;
+using Xunit;
+using static Backend.Tests.WebServiceConnectorTests;
+
+namespace Backend.Tests
+{
+    /// <summary>
+    /// Connectors to data stores: MongoDB on the stand-in server of stubs/MongoServer, which
+    /// run-tests.sh starts on 127.0.0.1 (MONGOSERVER names its port).
+    /// </summary>
+    [Collection(nameof(WebServiceConnectorTests))]
+    public class DataStoreTests
+    {
+        private const string AllowLocalHost = "<ExternalConfig><AllowLocalHostAccess>true</AllowLocalHostAccess></ExternalConfig>";
+        /// <summary>
+        /// As the program does once it has listed its connectors: a connector's own libraries are
+        /// found in its DLLs folder.
+        /// </summary>
+        static DataStoreTests()
+        {
+            var connectors = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "out", "Connectors"));
+            AppDomain.CurrentDomain.AssemblyResolve += (s, e) =>
+            {
+                var file = Directory.GetDirectories(connectors).Select(d => Path.Combine(d, "DLLs", e.Name.Split(',')[0] + ".dll")).FirstOrDefault(File.Exists);
+                return file == null ? null : Assembly.LoadFile(file);
+            };
+        }
+
+        private static readonly string Mongo = "server=127.0.0.1&port=" + (Environment.GetEnvironmentVariable("MONGOSERVER") ?? "127.0.0.1:27821").Split(':')[1] + "&";
+
+        [Fact]
+        public void MongoDBTablesComeFromTheServersCollections()
+        {
+            var mongo = Load("MongoDBConnector", AllowLocalHost);
+            Assert.Equal(new[] { "orders", "customers" }, Column(mongo, "Collections", Mongo + "database=shop", "Name"));
+            var shop = Mongo + "database=shop&collection=orders&";
+            Assert.Equal(new[] { "A-100", "A-102" }, Column(mongo, "Collection", shop + "jsonQuery=" + Uri.EscapeDataString("{\"total\": {$gt: 100}}"), "orderNo"));
+            var items = JArray.Parse(Run(mongo, "Collection", shop + "subDocumentKeyPath=orderNo&subDocumentPath=items"));
+            Assert.Equal(new[] { "tulip", "rake", "spade", "tulip", "compost", "gloves" }, items.Select(i => (string)i["sku"]));
+            Assert.Equal("A-102", (string)items[5]["linking_id"]);
+            Assert.Contains("<orderNo>A-101</orderNo>", Run(mongo, "DocumentAsXML", shop + "_id=5416f68f63141569f692b8b6", eResponseFormat.Raw));
+
+            // 130 readings: past the server's first batch of 101, in tables of 50 rows.
+            var readings = Column(mongo, "Collection", Mongo + "database=plant&collection=readings&maxRows=120&tableBufferSize=50", "value");
+            Assert.Equal(120, readings.Length);
+            Assert.Equal(new[] { "37", "40" }, new[] { readings[0], readings[119] });
+
+            Assert.Equal("server", Assert.Throws<APIConnectorInvalidParameterException>(() => Run(Load("MongoDBConnector"), "Collections", Mongo + "database=shop")).ParameterKey);
+        }
+    }
+}
