@@ -53,5 +53,27 @@ namespace Backend.Tests
 
             Assert.Equal("server", Assert.Throws<APIConnectorInvalidParameterException>(() => Run(Load("MongoDBConnector"), "Collections", Mongo + "database=shop")).ParameterKey);
         }
+
+        [Fact]
+        public void MSCRMTablesComeFromTheOrganisationsRecordsPageByPage()
+        {
+            var crm = Load("MSCRMConnector");
+            Func<string, string> signIn = password => "connectionString=" + Uri.EscapeDataString("AuthType=Office365;Url=https://garvo.crm.test;UserName=ann@garvo.test;Password=" + password) + "&";
+            var auth = JArray.Parse(Run(crm, "CanAuthenticate", signIn("tulip-42")))[0];
+            Assert.Equal(("OK", "5e3b2a10-7c4d-4e8f-b1a2-93c4d5e6f701", "9.0.2.60"), ((string)auth["Status"], (string)auth["UserID"], (string)auth["Version"]));
+            Assert.Contains("password is incorrect", Column(crm, "CanAuthenticate", signIn("rose"), "Error")[0]);
+
+            const string fetch = "<fetch><entity name='account'><attribute name='name'/><attribute name='revenue'/><attribute name='statuscode'/><attribute name='primarycontactid'/>"
+                + "<order attribute='revenue' descending='true'/><filter><condition attribute='revenue' operator='gt' value='10000'/></filter></entity></fetch>";
+            var rows = JArray.Parse(Run(crm, "FetchXML", signIn("tulip-42") + "pageSize=2&fetchXML=" + Uri.EscapeDataString(fetch)));
+            Assert.Equal(new[] { "Acre Farms", "Garvo Gardens", "Leeds Seeds" }, rows.Select(r => (string)r["name"]));
+            Assert.Equal(("310000", "Ann Lee", "Inactive"), ((string)rows[0]["revenue"], (string)rows[1]["primarycontactid_Name"], (string)rows[2]["statuscode_Formatted"]));
+            var file = Path.GetTempFileName();
+            File.WriteAllText(file, fetch.Replace("gt", "lt"));
+            Assert.Equal(new[] { "Kim Tools" }, Column(crm, "FetchXMLFromFile", signIn("tulip-42") + "fetchXMLFile=" + file, "name"));
+            File.Delete(file);
+
+            Assert.Equal("The connection string cannot contain 'Timeout'", Assert.Throws<APIConnectorInvalidParameterException>(() => Run(crm, "CanAuthenticate", signIn("tulip-42;Timeout=5"))).Message);
+        }
     }
 }

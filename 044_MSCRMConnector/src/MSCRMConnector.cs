@@ -14,7 +14,6 @@ using Microsoft.Crm;
 using Microsoft.Xrm.Sdk.Messages;
 using APIConnectorInterfaces;
 using APIConnectorInterfaces.Tables_and_Data;
-using APIConnectorInterfaces.TestingAndValidation;
 using APIConnectorInterfaces.Tables_and_Data.Parameters;
 using APIConnectorInterfaces.Helpers;
 using Microsoft.Xrm.Sdk.Query;
@@ -25,7 +24,6 @@ using APIConnectorInterfaces.Interfaces.Connector_Services;
 using APIConnectorInterfaces.Tables_and_Data.Parameters.ValidationRules;
 using System.Linq.Expressions;
 using System.IO;
-using APIConnectorInterfaces.Exceptions.ConnectorExceptions;
 
 namespace MSCRMConnector
 {

@@ -162,6 +162,10 @@ namespace APIConnectorInterfaces.Tables_and_Data
         /// The table writes a file to a local path the request names.
         /// </summary>
         LocalPathWriteRequired,
+        /// <summary>
+        /// The table reads a local file the request names.
+        /// </summary>
+        FileHandlingIsApplicable,
     }
 
 }
@@ -364,6 +368,13 @@ namespace APIConnectorInterfaces.Tables_and_Data.Parameters
         /// The table checks a connection by running without an error.
         /// </summary>
         public TableDefinition SetIsConnectionCheckTable() => SetIsConnectionCheckTable(dt => { });
+
+        public TableDefinition SetColumns(string[] columnNames, eSchemaErrorMode errorMode, eSchemaColumnMode columnMode)
+        {
+            return SetSchema(new TableSchema(columnNames.Select(name => new TableColumn(name)), errorMode, columnMode));
+        }
+
+        public TableDefinition SetSchemaless(eSchemaErrorMode errorMode) => SetSchemaless(errorMode, null);
     }
 
 }
