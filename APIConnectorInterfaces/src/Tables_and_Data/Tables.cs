@@ -175,6 +175,10 @@ namespace APIConnectorInterfaces.Tables_and_Data
         Mandatory_DataDeliveredWithRequest,
         NoInput,
         ONLY_GET_NEIGHBOURING_JOINED_TABLES_IF_FETCH_SINGLE,
+        /// <summary>
+        /// The table reads a local file the request names.
+        /// </summary>
+        FileHandlingIsApplicable,
     }
 
 }
@@ -416,6 +420,11 @@ namespace APIConnectorInterfaces.Tables_and_Data.Parameters
             LinkedTables.Add(table);
             return this;
         }
+
+        /// <summary>
+        /// The table checks a connection by running without an error.
+        /// </summary>
+        public TableDefinition SetIsConnectionCheckTable() => SetIsConnectionCheckTable(dt => { });
     }
 
 }
