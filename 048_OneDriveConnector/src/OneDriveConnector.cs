@@ -3,7 +3,7 @@ using APIConnectorInterfaces.Exceptions;
 using APIConnectorInterfaces.Interfaces.Connector_Interfaces;
 using APIConnectorInterfaces.Tables_and_Data;
 using APIConnectorInterfaces.Tables_and_Data.Parameters;
-using APIConnectorInterfaces.Tables_and_Data.Parameters.Enums;
+using APIConnectorInterfaces.Interfaces.Connector_Services;
 using APIConnectorInterfaces.Tables_and_Data.Sels;
 using System;
 using System.Collections.Generic;
@@ -11,7 +11,7 @@ using System.Data;
 using System.IO;
 using System.Linq;
 using System.Xml;
-using APIConnectorInterfaces.Implementations;
+using APIConnectorInterfaces.HTTP_and_Authorisation.OAuth2;
 
 // ReSharper disable InconsistentNaming
 

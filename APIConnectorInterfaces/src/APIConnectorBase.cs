@@ -220,5 +220,10 @@ namespace APIConnectorInterfaces
         {
             return $"{Name} does not fetch this data yet. Please contact us at {CONSTS.SupportLink} if you would like it to.";
         }
+
+        /// <summary>
+        /// A line about the connector shown beside its name; none by default.
+        /// </summary>
+        public virtual string Description => "";
     }
 }

@@ -79,6 +79,10 @@ namespace APIConnectorInterfaces
             /// The Graph API's times, e.g. 2011-02-14T13:01:55+0000.
             /// </summary>
             public const string FB_TIMESTAMP = "yyyy-MM-dd'T'HH:mm:ss+0000";
+            /// <summary>
+            /// ISO 8601 in UTC, e.g. 2017-06-12T19:48:20Z.
+            /// </summary>
+            public const string DATE_TIME_FORMAT_STRING_WITH_ZULU = "yyyy-MM-ddTHH:mm:ssZ";
         }
 
         /// <summary>
@@ -128,6 +132,11 @@ namespace APIConnectorInterfaces
         /// </summary>
         public const string COL_NAME_DalnebexFromCache = "DalnebexFromCache";
         public const string COL_NAME_DalnebexCachedAt = "DalnebexCachedAt";
+
+        /// <summary>
+        /// The connection check table's name.
+        /// </summary>
+        public const string CAN_AUTH_TABLE_NAME = "CanAuthenticate";
     }
 
     /// <summary>

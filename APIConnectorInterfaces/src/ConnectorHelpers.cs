@@ -1,5 +1,6 @@
 using System;
 using System.Globalization;
+using System.Linq;
 
 namespace APIConnectorInterfaces
 {
@@ -25,6 +26,38 @@ namespace APIConnectorInterfaces
         public static string ConcatenateUrls(string baseUrl, string path)
         {
             return baseUrl.TrimEnd('/') + "/" + (path ?? "").TrimStart('/');
+        }
+
+        /// <summary>
+        /// Separates the name=value pairs of a parameter that holds several, e.g. "$top=5|$orderby=Name".
+        /// </summary>
+        public const string ParameterDelimiter = "|";
+
+        /// <summary>
+        /// A URL as a user typed it: trimmed, and without a trailing slash unless keepTrailingSlash.
+        /// </summary>
+        public static string CleanupUrl(string url, bool keepTrailingSlash)
+        {
+            url = (url ?? "").Trim();
+            return keepTrailingSlash ? url : url.TrimEnd('/');
+        }
+
+        /// <summary>
+        /// "?a=1&amp;b=x%20y" from "a=1|b=x y" (pairs split by ParameterDelimiter, values URL-encoded);
+        /// "" for none.
+        /// </summary>
+        public static string BuildParameterString(string delimitedPairs)
+        {
+            if (string.IsNullOrWhiteSpace(delimitedPairs))
+            {
+                return "";
+            }
+            var pairs = delimitedPairs.Split(new[] { ParameterDelimiter }, StringSplitOptions.RemoveEmptyEntries).Select(pair =>
+            {
+                var eq = pair.IndexOf('=');
+                return eq < 0 ? pair.Trim() : pair.Substring(0, eq).Trim() + "=" + Uri.EscapeDataString(pair.Substring(eq + 1).Trim());
+            });
+            return "?" + string.Join("&", pairs);
         }
     }
 }

@@ -192,5 +192,10 @@ namespace APIConnectorInterfaces
                 return string.Concat(sha1.ComputeHash(System.Text.Encoding.UTF8.GetBytes(text)).Select(b => b.ToString("x2")));
             }
         }
+
+        public static string EXT_Join(this IEnumerable<string> values, string separator)
+        {
+            return string.Join(separator, values);
+        }
     }
 }

@@ -27,7 +27,7 @@ namespace Office365Connector
         /// <summary>
         /// Overwritten by the constructor, so this initial value never survives construction.
         /// </summary>
-        private readonly string redirectUrl = CONSTS.QLIK_REDIRECT_URL_v2;
+        private readonly string redirectUrl = CONSTS.GARVOVEX_REDIRECT_URL_v2;
         private static readonly string _scope = "user_impersonation";
 
         public Office365OAuth2(IAPIUsageTracker tracker, string clientId, string clientSecret, string redirectUrl, Func<ClientDetails> getClientDetailsFunc, ILogger logger)

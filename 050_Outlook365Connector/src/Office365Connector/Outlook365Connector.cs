@@ -1,7 +1,5 @@
 using APIConnectorInterfaces;
-using APIConnectorInterfaces.Data;
 using APIConnectorInterfaces.Exceptions;
-using APIConnectorInterfaces.HTTP_and_Authorisation.Authorization;
 using APIConnectorInterfaces.HTTP_and_Authorisation.OAuth2;
 using APIConnectorInterfaces.Tables_and_Data;
 using APIConnectorInterfaces.Tables_and_Data.Parameters;
@@ -56,7 +54,7 @@ namespace Office365Connector
         private APIConnectorInterfaces.HTTP_and_Authorisation.OAuth2.IOAuth2ImplementationRefreshToken _oauth2;
         private APIConnectorInterfaces.HTTP_and_Authorisation.OAuth2.IOAuth2WithRefreshTokenAPIHelper _httpAPI;
 
-        protected override void PopulateTableSet(APIConnectorInterfaces.Tables_and_Data.Parameters.TableSet ts)
+        protected override void PopulateTableSet(APIConnectorInterfaces.TableSet ts)
         {
             #region oauth2 Handler shenanigans
             string oauth_secret = "";
@@ -490,11 +488,11 @@ namespace Office365Connector
             }
         }
 
-        public override APIConnectorInterfaces.Interfaces.Connector_Interfaces.IRequiredPermissions GetRequiredPermissions()
+        public override APIConnectorInterfaces.IRequiredPermissions GetRequiredPermissions()
         {
             // Permission URLs are the OAuth endpoints, without duplicates, plus the Graph root
             // that all data calls use.
-            return new APIConnectorInterfaces.Interfaces.Connector_Interfaces.SimpleRequiredPermissionsList(_oauth2.GetOAuthUrls().Distinct().ToArray())
+            return new APIConnectorInterfaces.SimpleRequiredPermissionsList(_oauth2.GetOAuthUrls().Distinct().ToArray())
                 .AddIfNotPresent(API_URL_ROOT);
         }
 

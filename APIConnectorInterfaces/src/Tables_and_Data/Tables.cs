@@ -162,6 +162,15 @@ namespace APIConnectorInterfaces.Tables_and_Data
         /// The table writes a file to a local path the request names.
         /// </summary>
         LocalPathWriteRequired,
+        /// <summary>
+        /// The table cannot be asked for a subset of its columns (e.g. OData tables, whose columns follow the feed).
+        /// </summary>
+        DoesNotSupportSelect,
+        /// <summary>
+        /// The table's columns are not declared in advance.
+        /// </summary>
+        doesNotRequireSchema,
+        EnableFileSystemAccess = LocalPathWriteRequired,
     }
 
 }
@@ -359,6 +368,11 @@ namespace APIConnectorInterfaces.Tables_and_Data.Parameters
         }
 
         public TableDefinition SetSchemaless() => SetSchemaless(eSchemaErrorMode.Ignore, null);
+
+        public TableDefinition SetColumns(string[] columnNames, eSchemaErrorMode errorMode, eSchemaColumnMode columnMode)
+        {
+            return SetSchema(new TableSchema(columnNames.Select(name => new TableColumn(name)), errorMode, columnMode));
+        }
     }
 
 }

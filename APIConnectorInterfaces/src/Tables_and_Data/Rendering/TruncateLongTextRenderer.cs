@@ -10,6 +10,7 @@ namespace APIConnectorInterfaces.Tables_and_Data.Rendering
     public class TruncateLongTextRenderer : CustomColumnRenderer
     {
         public static readonly TruncateLongTextRenderer Global_Max100 = new TruncateLongTextRenderer(100);
+        public static readonly TruncateLongTextRenderer Global_Max200 = new TruncateLongTextRenderer(200);
 
         public TruncateLongTextRenderer(int maxLength) : base(value =>
         {
