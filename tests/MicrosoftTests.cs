@@ -1,0 +1,95 @@
+using System;
+using System.IO;
+using System.Linq;
+using APIConnectorInterfaces;
+using APIConnectorInterfaces.Exceptions;
+using APIConnectorInterfaces.Helpers;
+using APIConnectorInterfaces.Interfaces.Connector_Interfaces;
+using APIConnectorInterfaces.Tables_and_Data;
+using APIConnectorInterfaces.Tables_and_Data.Parameters;
+using Newtonsoft.Json.Linq;
+using Xunit;
+using static Backend.Tests.WebServiceConnectorTests;
+
+namespace Backend.Tests
+{
+    /// <summary>
+    /// The Microsoft connectors (OneDrive, OneDrive v2, Outlook 365, Office 365 SharePoint) and the
+    /// OData connector. The Microsoft ones sign in with the client of
+    /// stubs/WebApis/data/microsoft-login.json; their services are the stand-ins of stubs/WebApis.
+    /// </summary>
+    [Collection(nameof(WebServiceConnectorTests))]
+    public class MicrosoftTests
+    {
+        private const string Client = "<ExternalConfig><ClientID>garvo-ms-client</ClientID><ClientSecret>garvo-ms-secret</ClientSecret></ExternalConfig>";
+
+        public MicrosoftTests()
+        {
+            Injected.GlobalSettingsMgr = new FixedGlobalSettings { UseProxy = true, proxyAddress = Environment.GetEnvironmentVariable("WEBAPIS_PROXY") ?? "127.0.0.1:8877" };
+        }
+
+        /// <summary>
+        /// The connector and the query part carrying the refresh token its own sign-in gave for a code.
+        /// </summary>
+        private static (IAPIConnector conn, string q) SignIn(string id, string user)
+        {
+            var conn = Load(id, Client);
+            var token = conn.GetTableSet().Find("CanAuthenticate").ParameterSets.SelectMany(ps => ps.Parameters).OfType<ParameterOAuth2Token>().Single()
+                .OAuth2Implementation.ConvertCodeToToken("code-" + id);
+            Assert.Equal("User: " + user, token.ExtraInfoForUI);
+            var q = "access_token=" + Uri.EscapeDataString(token.refresh_token) + "&";
+            Assert.Equal(new[] { "true" }, Column(conn, "CanAuthenticate", q, "authenticated"));
+            return (conn, q);
+        }
+
+        [Fact]
+        public void OneDriveListsDrivesFolderItemsAndFileContents()
+        {
+            var (od, q) = SignIn("OneDriveConnector", "Ann Garvo");
+            Assert.Equal(new[] { "b!Ann1", "b!Team2" }, Column(od, "Drives", q, "id"));
+            Assert.Equal(new[] { "107", "33" }, Column(od, "Drives", q, "quota_used"));
+            Assert.Equal(new[] { "folder:Documents", "file:sales.csv", "file:notes.txt" }, JArray.Parse(Run(od, "Items", q)).Select(i => i["type"] + ":" + i["name"]));
+            Assert.Equal(new[] { "plan.txt" }, Column(od, "Items", q + "folderId=01DOCS", "name"));
+            Assert.Equal(new[] { "prices.csv" }, Column(od, "Items", q + "driveId=b!Team2", "name"));
+            Assert.Equal("Order more bread before the sale.", Run(od, "GetRawFileAsText", q + "fileId=01NOTES", eResponseFormat.Raw));
+            var path = Path.GetTempFileName();
+            Assert.Equal(new[] { "OK" }, Column(od, "DownloadFile", q + "fileId=01SALES&localPath=" + Uri.EscapeDataString(path), "status"));
+            Assert.Equal("region,amount\nNorth,120\nSouth,80\n", File.ReadAllText(path));
+            File.Delete(path);
+
+            Assert.Equal(new[] { "false" }, Column(od, "CanAuthenticate", "access_token=M.R3.forged&", "authenticated"));
+        }
+
+        [Fact]
+        public void OneDriveV2ReadsDrivesItemsSearchRecentAndSharedFilesFromGraph()
+        {
+            var (od, q) = SignIn("OneDriveConnectorV2", "ann@garvo.onmicrosoft.com");
+            Assert.Equal(new[] { "OneDrive", "Team Documents" }, Column(od, "Drives", q, "name"));
+            Assert.Equal(new[] { "Documents", "sales.csv" }, Column(od, "Items", q + "maxResults=2", "name"));
+            Assert.Equal(new[] { "/drive/root:/Documents" }, Column(od, "Items", q + "folderId=01DOCS", "parentReference_path"));
+            Assert.Equal(new[] { "notes.txt", "plan.txt" }, Column(od, "SearchFiles", q + "searchItem=bread", "name"));
+            Assert.Equal(new[] { "sales.csv", "notes.txt" }, Column(od, "RecentFiles", q, "name"));
+            Assert.Equal(new[] { "b!Team2" }, Column(od, "SharedFiles", q, "remoteItem_parentReference_driveId"));
+            Assert.Equal("Spring sale plan: bread, rolls and cakes.", Run(od, "GetRawFileAsText", q + "fileId=01PLAN", eResponseFormat.Raw));
+
+            Assert.Contains("(404)", Assert.ThrowsAny<Exception>(() => Run(od, "GetRawFileAsText", q + "fileId=nothing", eResponseFormat.Raw)).Message);
+        }
+
+        [Fact]
+        public void Outlook365ReadsProfileMailFoldersMessagesAttachmentsEventsContactsAndUsers()
+        {
+            var (ol, q) = SignIn("Outlook365Connector", "ann@garvo.onmicrosoft.com");
+            Assert.Equal(new[] { "Buyer" }, Column(ol, "MyProfile", q, "jobTitle"));
+            Assert.Equal(new[] { "Inbox", "Sent Items", "Drafts" }, Column(ol, "MailFolders", q, "displayName"));
+            Assert.Equal(new[] { "Orders" }, Column(ol, "MailFolders", q + "folderID=Inbox", "displayName"));
+            Assert.Equal(new[] { "Re: Bread order for Friday", "Bread order for Friday", "Invoice 1042" }, Column(ol, "Mail", q + "maxResults=3", "subject"));
+            Assert.Equal(new[] { "bob@bakers.example" }, Column(ol, "Mail", q + "folderID=Inbox&query=loaves", "from"));
+            Assert.Equal(new[] { "invoice-1042.pdf", "logo.png" }, Column(ol, "Attachments", q + "messageID=AAMsg2", "name"));
+            Assert.Equal(new[] { "Supplier call", "Spring sale planning", "Team lunch" }, Column(ol, "Calendar", q, "subject"));
+            Assert.Equal(new[] { "Bob Baker", "Flo Miller" }, Column(ol, "Contacts", q, "displayName"));
+            Assert.Equal(new[] { "cy@garvo.onmicrosoft.com", "dee@garvo.onmicrosoft.com" }, Column(ol, "Users", q, "mail"));
+
+            Assert.Throws<APIConnectorUnsupportedTableException>(() => Run(ol, "OtherData", q));
+        }
+    }
+}
