@@ -1,7 +1,11 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Xml;
+using APIConnectorEngine.Dalnebex;
 using APIConnectorInterfaces;
+using APIConnectorInterfaces.Dummy_Implementations;
+using APIConnectorInterfaces.Interfaces.Connector_Services;
 using APIConnectorInterfaces.Exceptions;
 using APIConnectorInterfaces.Helpers;
 using APIConnectorInterfaces.Interfaces.Connector_Interfaces;
@@ -21,6 +25,7 @@ namespace Backend.Tests
     [Collection(nameof(WebServiceConnectorTests))]
     public class MicrosoftTests
     {
+        private static readonly string Connectors = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "out", "Connectors"));
         private const string Client = "<ExternalConfig><ClientID>garvo-ms-client</ClientID><ClientSecret>garvo-ms-secret</ClientSecret></ExternalConfig>";
 
         public MicrosoftTests()
@@ -31,13 +36,16 @@ namespace Backend.Tests
         /// <summary>
         /// The connector and the query part carrying the refresh token its own sign-in gave for a code.
         /// </summary>
-        private static (IAPIConnector conn, string q) SignIn(string id, string user)
+        private static (IAPIConnector conn, string q) SignIn(string id, string user, ISettingsStorer settings = null, string site = "")
         {
-            var conn = Load(id, Client);
+            var cfg = ConnectorCfg.DummyServicesStandalone;
+            cfg.ExternalConfig = new XmlDocument { InnerXml = Client }.DocumentElement;
+            cfg.GetUserSpecificSettingsStorer = () => settings ?? new DummySettingsStorer();
+            var conn = DalnebexApp.CreateNewAPIConnectorWrapper(id, Connectors, cfg).Connector;
             var token = conn.GetTableSet().Find("CanAuthenticate").ParameterSets.SelectMany(ps => ps.Parameters).OfType<ParameterOAuth2Token>().Single()
                 .OAuth2Implementation.ConvertCodeToToken("code-" + id);
             Assert.Equal("User: " + user, token.ExtraInfoForUI);
-            var q = "access_token=" + Uri.EscapeDataString(token.refresh_token) + "&";
+            var q = site + "access_token=" + Uri.EscapeDataString(token.refresh_token) + "&";
             Assert.Equal(new[] { "true" }, Column(conn, "CanAuthenticate", q, "authenticated"));
             return (conn, q);
         }
@@ -90,6 +98,29 @@ namespace Backend.Tests
             Assert.Equal(new[] { "cy@garvo.onmicrosoft.com", "dee@garvo.onmicrosoft.com" }, Column(ol, "Users", q, "mail"));
 
             Assert.Throws<APIConnectorUnsupportedTableException>(() => Run(ol, "OtherData", q));
+        }
+
+        [Fact]
+        public void Office365ReadsSitesListsItemsFoldersAndFilesOverODataWithATokenForTheSite()
+        {
+            var settings = new DummySettingsStorer();
+            settings.SaveSetting("baseUrl", "https://garvo.sharepoint.com");
+            var (sp, q) = SignIn("Office365Connector", "ann@garvo.onmicrosoft.com", settings, "baseUrl=https://garvo.sharepoint.com&");
+            Assert.Equal(new[] { "Sales" }, Column(sp, "SubSites", q, "Title"));
+            Assert.Equal(new[] { "Orders", "Tasks" }, Column(sp, "Lists", q, "Title"));
+            Assert.Equal(new[] { "Leads" }, Column(sp, "Lists", q + "subSite=sales", "Title"));
+            var orders = "Web/Lists(guid'4a1b2c3d-0000-4000-8000-000000000001')/Items";
+            Assert.Equal(new[] { orders, "Web/Lists(guid'4a1b2c3d-0000-4000-8000-000000000002')/Items" }, Column(sp, "Lists", q, "Items_Feed"));
+            Assert.Equal(new[] { "40", "120", "20" }, Column(sp, "ListItemsFromID", q + "listId=4a1b2c3d-0000-4000-8000-000000000001", "Quantity"));
+            // Pages of two: the feed's next link is followed until maxResults.
+            Assert.Equal(new[] { "Bread", "Rolls", "Flour" }, Column(sp, "GetDataFeed", q + "dataFeed=" + Uri.EscapeDataString(orders + "?$top=2"), "Title"));
+            Assert.Equal(new[] { "Bread", "Rolls" }, Column(sp, "GetDataFeed", q + "maxResults=2&dataFeed=" + Uri.EscapeDataString(orders + "?$top=1"), "Title"));
+            Assert.Equal(new[] { "Shared Documents", "SitePages" }, Column(sp, "ListFolders", q, "Name"));
+            Assert.Equal(new[] { "/Shared Documents/Reports" }, Column(sp, "ListFolders", q + "folder=Shared%20Documents", "ServerRelativeUrl"));
+            Assert.Equal(new[] { "9aee9951-ea6b-4c37-8b8d-4e2d3fb1745e", "9aee9951-ea6b-4c37-8b8d-4e2d3fb1745f" }, Column(sp, "ListFiles", q + "folder=Shared%20Documents", "UniqueId"));
+            Assert.Equal("Welcome to the Garvo team site.", Run(sp, "GetFile", q + "fileId=9aee9951-ea6b-4c37-8b8d-4e2d3fb1745f", eResponseFormat.Raw));
+
+            Assert.Contains("AADSTS70000", Column(sp, "CanAuthenticate", "baseUrl=https://garvo.sharepoint.com&access_token=M.R3.forged", "error_message")[0]);
         }
     }
 }
