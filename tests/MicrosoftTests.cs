@@ -122,5 +122,24 @@ namespace Backend.Tests
 
             Assert.Contains("AADSTS70000", Column(sp, "CanAuthenticate", "baseUrl=https://garvo.sharepoint.com&access_token=M.R3.forged", "error_message")[0]);
         }
+
+        [Fact]
+        public void ODataListsResourcesAndReadsAnEntitySetOverPagesWithQueryOptions()
+        {
+            var od = Load("ODataConnector");
+            const string q = "oDataServiceRoot=http://odata.garvo.test/svc&authType=Basic&username=ann&passwordEncrypted=pa55&";
+            Assert.Equal(new[] { "true" }, Column(od, "CanAuthenticate", q, "authenticated"));
+            Assert.Equal(new[] { "Products", "Categories" }, Column(od, "ListResources", q, "Resource"));
+            // Pages of two (the service's page size), filtered, ordered and cut as the options ask.
+            var options = "oDataQueryOptions=" + Uri.EscapeDataString("$filter=Price gt 1|$orderby=Price desc|$select=Name,Price") + "&";
+            Assert.Equal(new[] { "Cake", "Cheese", "Bread", "Rolls" }, Column(od, "GetData", q + options + "oDataResourcePath=Products", "Name"));
+            Assert.Equal(new[] { "Cake", "Cheese", "Bread" }, Column(od, "GetData", q + options + "oDataResourcePath=Products&maxResults=3", "Name"));
+            Assert.Equal(new[] { "Categories(2)/Products" }, Column(od, "GetData", q + "oDataResourcePath=Categories&oDataQueryOptions=$filter=Name eq 'Dairy'", "Products_Feed"));
+            Assert.Equal(new[] { "Milk", "Cheese" }, Column(od, "GetData", q + "oDataResourcePath=Categories(2)/Products", "Name"));
+            Assert.Contains("<EntityType Name=\"Product\">", Run(od, "RawAsXml", q + "rawUrl=http://odata.garvo.test/svc/$metadata", eResponseFormat.Raw));
+            Assert.Contains("<Name>Bakery</Name>", Run(od, "GetDataAsXml", q + "oDataResourcePath=Products(1)/Category&acceptContentType=application/json", eResponseFormat.Raw));
+
+            Assert.Contains("(401)", Column(od, "CanAuthenticate", q.Replace("pa55", "wrong"), "error_message")[0]);
+        }
     }
 }
