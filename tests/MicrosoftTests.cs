@@ -80,7 +80,7 @@ namespace Backend.Tests
             Assert.Equal(new[] { "b!Team2" }, Column(od, "SharedFiles", q, "remoteItem_parentReference_driveId"));
             Assert.Equal("Spring sale plan: bread, rolls and cakes.", Run(od, "GetRawFileAsText", q + "fileId=01PLAN", eResponseFormat.Raw));
 
-            Assert.Contains("(404)", Assert.ThrowsAny<Exception>(() => Run(od, "GetRawFileAsText", q + "fileId=nothing", eResponseFormat.Raw)).Message);
+            Assert.Contains("(404)", Assert.Throws<APIConnectorException>(() => Run(od, "GetRawFileAsText", q + "fileId=nothing", eResponseFormat.Raw)).Message);
         }
 
         [Fact]
