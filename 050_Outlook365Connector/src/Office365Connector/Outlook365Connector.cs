@@ -1,7 +1,5 @@
 using APIConnectorInterfaces;
-using APIConnectorInterfaces.Data;
 using APIConnectorInterfaces.Exceptions;
-using APIConnectorInterfaces.HTTP_and_Authorisation.Authorization;
 using APIConnectorInterfaces.HTTP_and_Authorisation.OAuth2;
 using APIConnectorInterfaces.Tables_and_Data;
 using APIConnectorInterfaces.Tables_and_Data.Parameters;
@@ -56,7 +54,7 @@ namespace Office365Connector
         private APIConnectorInterfaces.HTTP_and_Authorisation.OAuth2.IOAuth2ImplementationRefreshToken _oauth2;
         private APIConnectorInterfaces.HTTP_and_Authorisation.OAuth2.IOAuth2WithRefreshTokenAPIHelper _httpAPI;
 
-        protected override void PopulateTableSet(APIConnectorInterfaces.Tables_and_Data.Parameters.TableSet ts)
+        protected override void PopulateTableSet(TableSet ts)
         {
             #region oauth2 Handler shenanigans
             string oauth_secret = "";

@@ -179,6 +179,15 @@ namespace APIConnectorInterfaces.Tables_and_Data
         /// The table reads a local file the request names.
         /// </summary>
         FileHandlingIsApplicable,
+        /// <summary>
+        /// The table cannot be asked for a subset of its columns (e.g. OData tables, whose columns follow the feed).
+        /// </summary>
+        DoesNotSupportSelect,
+        /// <summary>
+        /// The table's columns are not declared in advance.
+        /// </summary>
+        doesNotRequireSchema,
+        EnableFileSystemAccess = LocalPathWriteRequired,
     }
 
 }
