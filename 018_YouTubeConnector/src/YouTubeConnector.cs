@@ -12,8 +12,10 @@ using APIConnectorInterfaces.Interfaces.Connector_Interfaces;
 using APIConnectorInterfaces.Interfaces.Connector_Services;
 using APIConnectorInterfaces.Tables_and_Data;
 using APIConnectorInterfaces.Tables_and_Data.Parameters;
+using APIConnectorInterfaces.Tables_and_Data.Parameters.Tables;
 using APIConnectorInterfaces.Tables_and_Data.Parameters.ValidationRules;
 using APIConnectorInterfaces.Tables_and_Data.Sels;
+using OAuth2Implementations = APIConnectorInterfaces.HTTP_and_Authorisation.OAuth2.OAuth2Implementations;
 
 namespace YouTubeConnector
 {

@@ -18,7 +18,6 @@ using System.Xml;
 using APIConnectorInterfaces.HTTP_and_Authorisation;
 using APIConnectorInterfaces.HTTP_and_Authorisation.OAuth2;
 using APIConnectorInterfaces.HTTP_and_Authorisation.OAuth2.OAuth2Implementations;
-using APIConnectorInterfaces.Logging;
 
 namespace GoogleDriveConnector
 {

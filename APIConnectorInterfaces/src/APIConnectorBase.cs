@@ -220,5 +220,16 @@ namespace APIConnectorInterfaces
         {
             return $"{Name} does not fetch this data yet. Please contact us at {CONSTS.SupportLink} if you would like it to.";
         }
+
+        /// <summary>
+        /// In a preview inside Sense, the smaller of maxResults and the preview row limit (the limit
+        /// when maxResults is null); elsewhere maxResults as it is.
+        /// </summary>
+        protected int? GetMinIfRunningInSensePreview(eEnvironment environment, int? maxResults)
+        {
+            if (environment != eEnvironment.SensePreview || !HostServices.Environment.IsRunningIntegratedInSense)
+                return maxResults;
+            return maxResults == null ? CONSTS.SENSE_PREVIEW_ROW_LIMIT : Math.Min(CONSTS.SENSE_PREVIEW_ROW_LIMIT, maxResults.Value);
+        }
     }
 }

@@ -128,6 +128,15 @@ namespace APIConnectorInterfaces
         /// </summary>
         public const string COL_NAME_DalnebexFromCache = "DalnebexFromCache";
         public const string COL_NAME_DalnebexCachedAt = "DalnebexCachedAt";
+
+        /// <summary>
+        /// The kinds of input a host integrated in Sense may show for a parameter instead of its own.
+        /// </summary>
+        public static class CustomSensePropertyTypes
+        {
+            /// <summary>A box that searches the connector's items as the user types.</summary>
+            public const string dalnebexSearchControl = "dalnebexSearchControl";
+        }
     }
 
     /// <summary>

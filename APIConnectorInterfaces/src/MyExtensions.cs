@@ -192,5 +192,13 @@ namespace APIConnectorInterfaces
                 return string.Concat(sha1.ComputeHash(System.Text.Encoding.UTF8.GetBytes(text)).Select(b => b.ToString("x2")));
             }
         }
+
+        /// <summary>
+        /// The text without any white space, e.g. "views, likes" gives "views,likes".
+        /// </summary>
+        public static string RemoveAllWhiteSpaceString(this string s)
+        {
+            return new string(s.Where(c => !char.IsWhiteSpace(c)).ToArray());
+        }
     }
 }

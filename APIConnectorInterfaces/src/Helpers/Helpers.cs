@@ -147,6 +147,19 @@ namespace APIConnectorInterfaces.Helpers
                 return sr.ReadToEnd();
             }
         }
+
+        /// <summary>
+        /// Reads a file's bytes while another process may still have it open for writing.
+        /// </summary>
+        public static byte[] ReadFileEvenIfOpen(string path)
+        {
+            using (var fs = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete))
+            using (var ms = new MemoryStream())
+            {
+                fs.CopyTo(ms);
+                return ms.ToArray();
+            }
+        }
     }
 
     public static class Parsing

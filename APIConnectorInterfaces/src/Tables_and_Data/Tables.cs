@@ -162,6 +162,14 @@ namespace APIConnectorInterfaces.Tables_and_Data
         /// The table writes a file to a local path the request names.
         /// </summary>
         LocalPathWriteRequired,
+        /// <summary>
+        /// The table acts (e.g. uploads a file) and is asked for no rows of data.
+        /// </summary>
+        RequestsZeroRows,
+        /// <summary>
+        /// The table's result is an action's status, not data from the service.
+        /// </summary>
+        DoesNotRequestData,
     }
 
 }
@@ -301,6 +309,10 @@ namespace APIConnectorInterfaces.Tables_and_Data.Parameters
             return this;
         }
 
+        public TableDefinition AsRequired(params ParameterBase[] parameters) => AsRequired(parameters.Cast<ParameterSimple>().ToArray());
+
+        public TableDefinition AsOptional(params ParameterBase[] parameters) => AsOptional(parameters.Cast<ParameterSimple>().ToArray());
+
         /// <summary>
         /// The name a user interface shows; the table's name when not set.
         /// </summary>
@@ -359,6 +371,17 @@ namespace APIConnectorInterfaces.Tables_and_Data.Parameters
         }
 
         public TableDefinition SetSchemaless() => SetSchemaless(eSchemaErrorMode.Ignore, null);
+
+        /// <summary>
+        /// By parameter key, the input a host integrated in Sense shows for it (CONSTS.CustomSensePropertyTypes).
+        /// </summary>
+        public Dictionary<string, string> SenseParameterTypeOverrides { get; } = new Dictionary<string, string>();
+
+        public TableDefinition SetSenseParameterTypeOverride(string parameterKey, string senseType)
+        {
+            SenseParameterTypeOverrides[parameterKey] = senseType;
+            return this;
+        }
     }
 
 }

@@ -83,7 +83,7 @@ namespace APIConnectorInterfaces.Tables_and_Data.Parameters
     /// <summary>
     /// One input of a connector's tables, read from the request's query by its Key.
     /// </summary>
-    public class ParameterSimple
+    public class ParameterSimple : ParameterBase
     {
         public ParameterSimple(string key)
         {

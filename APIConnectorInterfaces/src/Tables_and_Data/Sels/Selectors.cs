@@ -2,10 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Xml;
 using System.Xml.XPath;
 using APIConnectorInterfaces.Interfaces.Connector_Services;
 using APIConnectorInterfaces.Tables_and_Data.Rendering;
+using APIConnectorInterfaces.Tables_and_Data.Sels.Converters;
 
 namespace APIConnectorInterfaces.Tables_and_Data.Sels
 {
@@ -84,6 +86,7 @@ namespace APIConnectorInterfaces.Tables_and_Data.Sels
             {
                 var found = xmlNamespaceManager == null ? node.SelectSingleNode(XPath) : node.SelectSingleNode(XPath, xmlNamespaceManager);
                 var value = found != null ? found.InnerText : DefaultValue ?? "";
+                if (RegEx != null) value = Regex.Match(value, RegEx).Groups[1].Value;
                 return PostProcessing == ePostProcessing.URLEncoded ? Uri.EscapeDataString(value) : value;
             }
             catch (XPathException e)
@@ -92,6 +95,11 @@ namespace APIConnectorInterfaces.Tables_and_Data.Sels
                 return "";
             }
         }
+
+        /// <summary>
+        /// When set, the value is the first group this regular expression captures in the text.
+        /// </summary>
+        public string RegEx { get; set; }
     }
 
     /// <summary>
@@ -148,6 +156,31 @@ namespace APIConnectorInterfaces.Tables_and_Data.Sels
         private static IEnumerable<XmlNode> Select(XmlNode node, string xPath, XmlNamespaceManager ns)
         {
             return (ns == null ? node.SelectNodes(xPath) : node.SelectNodes(xPath, ns)).Cast<XmlNode>();
+        }
+
+        /// <summary>
+        /// The ISO 8601 duration the XPath selects as a TimeSpan's text ([-][d.]hh:mm:ss), e.g.
+        /// "PT1H2M3S" gives "01:02:03"; empty when it is no duration.
+        /// </summary>
+        public static SelectorFunction ConvertFromISO8601(string xPath, string name, eDataType type)
+        {
+            return new SelectorFunction(name)
+            {
+                Type = type,
+                GetValue = (node, ns) => ISO8601Duration.ToTimeSpan(Select(node, xPath, ns).FirstOrDefault()?.InnerText)?.ToString("c", CultureInfo.InvariantCulture) ?? "",
+            };
+        }
+
+        /// <summary>
+        /// The ISO 8601 duration the XPath selects in whole seconds, e.g. "PT1H2M3S" gives 3723.
+        /// </summary>
+        public static SelectorFunction ConvertFromISO8601ToSeconds(string xPath, string name, eDataType type)
+        {
+            return new SelectorFunction(name)
+            {
+                Type = type,
+                GetValue = (node, ns) => ((long?)ISO8601Duration.ToTimeSpan(Select(node, xPath, ns).FirstOrDefault()?.InnerText)?.TotalSeconds)?.ToString(CultureInfo.InvariantCulture) ?? "",
+            };
         }
     }
 }
