@@ -1,0 +1,69 @@
+using System;
+using System.IO;
+using System.Linq;
+using APIConnectorInterfaces;
+using APIConnectorInterfaces.Exceptions;
+using APIConnectorInterfaces.Helpers;
+using APIConnectorInterfaces.Interfaces.Connector_Interfaces;
+using APIConnectorInterfaces.Tables_and_Data.Parameters;
+using Newtonsoft.Json.Linq;
+using Xunit;
+using static Backend.Tests.WebServiceConnectorTests;
+
+namespace Backend.Tests
+{
+    /// <summary>
+    /// YouTube, YouTube Analytics and Google Drive, signed in through GoogleOAuth2Implementation with
+    /// the client of stubs/WebApis/data/google-oauth.json, on the stand-ins YouTubeData.cs,
+    /// YouTubeAnalytics.cs and GoogleDrive.cs.
+    /// </summary>
+    [Collection(nameof(WebServiceConnectorTests))]
+    public class GoogleMediaAndDriveTests
+    {
+        private const string Client = "<ExternalConfig><ClientID>garvo-test.apps.googleusercontent.com</ClientID><ClientSecret>garvo-secret</ClientSecret>" +
+                                      "<RedirectUrl>http://localhost:5555/oauth2/redirect</RedirectUrl></ExternalConfig>";
+
+        public GoogleMediaAndDriveTests()
+        {
+            Injected.GlobalSettingsMgr = new FixedGlobalSettings { UseProxy = true, proxyAddress = Environment.GetEnvironmentVariable("WEBAPIS_PROXY") ?? "127.0.0.1:8877" };
+        }
+
+        /// <summary>
+        /// The connector and the query part carrying the refresh token its own sign-in gave for a code.
+        /// </summary>
+        private static (IAPIConnector conn, string q) SignIn(string id)
+        {
+            var conn = Load(id, Client);
+            var token = conn.GetTableSet().Find("CanAuthenticate").ParameterSets.SelectMany(ps => ps.Parameters).OfType<ParameterOAuth2Token>().First()
+                .OAuth2Implementation.ConvertCodeToToken("code-" + id);
+            return (conn, "access_token=" + Uri.EscapeDataString(token.refresh_token) + "&");
+        }
+
+        [Fact]
+        public void YouTubeSearchesVideosAndChannelsAndReadsStatisticsActivitiesAndComments()
+        {
+            var (yt, q) = SignIn("YouTubeConnector");
+            Assert.Equal(new[] { "true" }, Column(yt, "CanAuthenticate", q, "authenticated"));
+            // Three videos over two pages of the stand-in's two.
+            Assert.Equal(new[] { "vidBread01", "vidFlat003", "vidTrain04" }, Column(yt, "VideoSearch", q + "query=bread", "videoId"));
+            Assert.Equal(new[] { "vidBread01" }, Column(yt, "VideoSearch", q + "query=bread&publishedBefore=2024-02-01", "videoId"));
+            Assert.Equal(new[] { "vidBread01", "vidFlat003" }, Column(yt, "UserVideos", q + "query=bread", "videoId"));
+            Assert.Equal(new[] { "UCgarvoBo" }, Column(yt, "ChannelSearch", q + "query=train", "channelId"));
+
+            var stats = JArray.Parse(Run(yt, "VideoStatistics", q + "videoIds=vidFlat003,vidSoup002,vidFlat003&includeContentDetails=true&includeStatus=true"));
+            Assert.Equal(new[] { "vidSoup002:1500:480:public", "vidFlat003:600:3723:unlisted" },
+                stats.Select(row => $"{row["id"]}:{row["viewCount"]}:{row["duration_total_seconds"]}:{row["privacyStatus"]}"));
+            Assert.Equal(new[] { "310", "45" }, Column(yt, "ChannelStatistics", q + "channelIds=UCgarvoAnn,UCgarvoBo", "subscriberCount"));
+
+            Assert.Equal(new[] { "act1", "act2", "act3" }, Column(yt, "MyActivities", q, "activityId"));
+            Assert.Equal(new[] { "vidTrain04" }, Column(yt, "MyActivities", q + "publishedAfter=2024-02-15", "likeResourceVideoId"));
+            Assert.Equal(new[] { "vidTrain04" }, Column(yt, "HomePageActivities", q, "uploadVideoId"));
+            Assert.Equal(new[] { "thr2" }, Column(yt, "VideoComments", q + "videoId=vidBread01&commentSearchTerms=rise", "id"));
+            Assert.Equal(new[] { "2", "0", "0" }, Column(yt, "ChannelComments", q + "channelId=UCgarvoAnn", "totalReplyCount"));
+            Assert.Equal(new[] { "Glad it worked!", "Mine too" }, Column(yt, "CommentResponses", q + "commentId=thr1", "textDisplay"));
+
+            Assert.Equal("Please enter a valid 2 letter ISO 3166-1 alpha-2 code.",
+                Assert.Throws<APIConnectorInvalidParameterException>(() => Run(yt, "VideoSearch", q + "query=bread&regionCode=GBR")).Message);
+        }
+    }
+}
