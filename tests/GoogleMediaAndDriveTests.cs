@@ -65,5 +65,19 @@ namespace Backend.Tests
             Assert.Equal("Please enter a valid 2 letter ISO 3166-1 alpha-2 code.",
                 Assert.Throws<APIConnectorInvalidParameterException>(() => Run(yt, "VideoSearch", q + "query=bread&regionCode=GBR")).Message);
         }
+        [Fact]
+        public void YouTubeAnalyticsSumsTheDailyFiguresPerDimensionForTheDatesAsked()
+        {
+            var (ya, q) = SignIn("YouTubeAnalyticsConnector");
+            Assert.Equal(new[] { "Ann Garvo" }, Column(ya, "MyChannel", q, "snippet_title"));
+            q += "ids=channel==MINE&startDate=2024-03-01&endDate=2024-03-31&";
+            var days = JArray.Parse(Run(ya, "Report", q + "metrics=views, likes&dimensions=day"));
+            Assert.Equal(new[] { "2024-03-01:195:9", "2024-03-02:105:4", "2024-03-03:60:3" }, days.Select(row => $"{row["dim_day"]}:{row["metric_views"]}:{row["metric_likes"]}"));
+            var videos = JArray.Parse(Run(ya, "Report", q + "metrics=estimatedMinutesWatched,views&dimensions=video&filters=country==GB&sort=-views&maxResults=1"));
+            Assert.Equal(new[] { "vidBread01:1600:210" }, videos.Select(row => $"{row["dim_video"]}:{row["metric_estimatedMinutesWatched"]}:{row["metric_views"]}"));
+
+            Assert.Equal("The following ids are not valid: channel=MINE",
+                Assert.Throws<APIConnectorInvalidParameterException>(() => Run(ya, "Report", q.Replace("==MINE", "=MINE") + "metrics=views")).Message);
+        }
     }
 }
