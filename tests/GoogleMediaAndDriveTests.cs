@@ -5,6 +5,7 @@ using APIConnectorInterfaces;
 using APIConnectorInterfaces.Exceptions;
 using APIConnectorInterfaces.Helpers;
 using APIConnectorInterfaces.Interfaces.Connector_Interfaces;
+using APIConnectorInterfaces.Tables_and_Data;
 using APIConnectorInterfaces.Tables_and_Data.Parameters;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -78,6 +79,39 @@ namespace Backend.Tests
 
             Assert.Equal("The following ids are not valid: channel=MINE",
                 Assert.Throws<APIConnectorInvalidParameterException>(() => Run(ya, "Report", q.Replace("==MINE", "=MINE") + "metrics=views")).Message);
+        }
+        [Fact]
+        public void DriveListsFilesSpreadsheetsAndSheetsReadsFilesAndUploadsSpreadsheets()
+        {
+            var (drive, q) = SignIn("GoogleDriveConnector");
+            // Five files over three pages of the stand-in's two.
+            Assert.Equal(new[] { "Reports", "Sales 2024", "Budget", "notes.txt", "stock.csv" }, Column(drive, "ListFiles", q, "title"));
+            Assert.Equal(new[] { "Sales 2024", "stock.csv" }, Column(drive, "ListFiles", q + "query=" + Uri.EscapeDataString("'fldReports' in parents"), "title"));
+            Assert.Equal(new[] { "901", "902" }, Column(drive, "ListFileRevisions", q + "fileId=0txtNotes", "id"));
+            Assert.Equal(new[] { "1ssSales2024", "1ssBudget01" }, Column(drive, "ListSpreadsheets", q, "key"));
+            Assert.Equal(new[] { "1ssSales2024:_0", "1ssSales2024:_1520731" }, Column(drive, "ListWorksheets", q + "spreadsheetKey=1ssSales2024", "worksheetKey"));
+            Assert.Equal(new[] { "South", "West" }, Column(drive, "GetWorksheet", q + "worksheetKey=1ssSales2024:_1520731&skipRows=1", "Region"));
+            Assert.Equal(new[] { "140", "90", "20" }, Column(drive, "GetWorksheet", q + "worksheetKey=1ssSales2024:1", "Apr"));
+
+            var notes = "https://www.googleapis.com/drive/v2/files/0txtNotes?alt=media";
+            Assert.Equal("Buy flour\nCall Bo about the train\n", Run(drive, "GetRawFileByIdAsText", q + "fileId=0txtNotes", eResponseFormat.Raw));
+            Assert.StartsWith("Buy flour", Run(drive, "GetRawFileAsText", q + "exportPath=" + Uri.EscapeDataString(notes), eResponseFormat.Raw));
+            Assert.StartsWith("Buy flour", Run(drive, "GetRawFileAsBinary", q + "exportPath=" + Uri.EscapeDataString(notes), eResponseFormat.Raw));
+            var target = Path.GetTempFileName();
+            Assert.Equal(new[] { "OK" }, Column(drive, "DownloadRawFile", q + "exportPath=" + Uri.EscapeDataString(notes) + "&targetPath=" + Uri.EscapeDataString(target), "status"));
+            Assert.Contains("Call Bo", File.ReadAllText(target));
+
+            File.WriteAllText(target, "item,count\nflour,2\n");
+            var made = JArray.Parse(Run(drive, "CreateGoogleSpreadSheet", q + "fileName=Stock take&folderId=fldReports&filePath=" + Uri.EscapeDataString(target)))[0];
+            Assert.Equal(("Stock take", "fldReports", "application/vnd.google-apps.spreadsheet"), ((string)made["title"], (string)made["parents_id"], (string)made["mimeType"]));
+            File.WriteAllText(target, "item,count\nflour,5\nsalt,1\n");
+            q += "fileId=" + made["id"] + "&";
+            Assert.Equal(new[] { "Stock take" }, Column(drive, "UpdateGoogleSpreadSheet", q + "filePath=" + Uri.EscapeDataString(target), "title"));
+            var sheet = Column(drive, "ListWorksheets", q + "spreadsheetKey=" + made["id"], "worksheetKey").Single();
+            Assert.Equal(new[] { "5", "1" }, Column(drive, "GetWorksheet", q + "worksheetKey=" + sheet, "count"));
+            File.Delete(target);
+
+            Assert.StartsWith("No gid parameter found.", Assert.Throws<APIConnectorException>(() => Run(drive, "GetWorksheet", q + "worksheetKey=1ssSales2024")).Message);
         }
     }
 }
