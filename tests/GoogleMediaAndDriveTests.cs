@@ -52,7 +52,7 @@ namespace Backend.Tests
             Assert.Equal(new[] { "UCgarvoBo" }, Column(yt, "ChannelSearch", q + "query=train", "channelId"));
 
             var stats = JArray.Parse(Run(yt, "VideoStatistics", q + "videoIds=vidFlat003,vidSoup002,vidFlat003&includeContentDetails=true&includeStatus=true"));
-            Assert.Equal(new[] { "vidSoup002:1500:480:public", "vidFlat003:600:3723:unlisted" },
+            Assert.Equal(new[] { "vidFlat003:600:3723:unlisted", "vidSoup002:1500:480:public" },
                 stats.Select(row => $"{row["id"]}:{row["viewCount"]}:{row["duration_total_seconds"]}:{row["privacyStatus"]}"));
             Assert.Equal(new[] { "310", "45" }, Column(yt, "ChannelStatistics", q + "channelIds=UCgarvoAnn,UCgarvoBo", "subscriberCount"));
 

@@ -1,6 +1,7 @@
 // Stand-in for the YouTube Data API v3 endpoints that 018_YouTubeConnector and
 // 022_YouTubeAnalyticsConnector call on www.googleapis.com/youtube/v3: search (videos or channels
-// by the words of q, forMine, publishedAfter/Before), videos and channels (by id, or mine=true),
+// by the words of q, forMine, publishedAfter/Before), videos (in the order of the ids asked, each
+// time it is asked) and channels (by id, or mine=true),
 // activities (home: the subscribed channels', mine, or a channelId's) and commentThreads (by
 // videoId or channelId, filtered by searchTerms; by id with part=replies for the replies). Lists
 // are paged by maxResults, capped at the data's pageSize, and pageToken; each item carries the parts
@@ -37,7 +38,7 @@ static class YouTubeData
                 return Page(r, All("videos").Where(v => Matches(v) && (Arg(r, "forMine") != "true" || (string)v["channelId"] == mine)),
                     v => Search(v, "video", Channel((string)v["channelId"])));
             case "videos":
-                return Page(r, All("videos").Where(v => ids?.Contains((string)v["id"]) == true), v => Video(v, parts));
+                return Page(r, (ids ?? new string[0]).Select(id => All("videos").FirstOrDefault(v => (string)v["id"] == id)).Where(v => v != null), v => Video(v, parts));
             case "channels":
                 return Page(r, All("channels").Where(c => Arg(r, "mine") == "true" ? (string)c["id"] == mine : ids?.Contains((string)c["id"]) == true), c => ChannelItem(c, parts));
             case "activities":
