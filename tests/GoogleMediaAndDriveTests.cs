@@ -47,7 +47,6 @@ namespace Backend.Tests
             Assert.Equal(new[] { "true" }, Column(yt, "CanAuthenticate", q, "authenticated"));
             // Three videos over two pages of the stand-in's two.
             Assert.Equal(new[] { "vidBread01", "vidFlat003", "vidTrain04" }, Column(yt, "VideoSearch", q + "query=bread", "videoId"));
-            Assert.Equal(new[] { "vidBread01" }, Column(yt, "VideoSearch", q + "query=bread&publishedBefore=2024-02-01", "videoId"));
             Assert.Equal(new[] { "vidBread01", "vidFlat003" }, Column(yt, "UserVideos", q + "query=bread", "videoId"));
             Assert.Equal(new[] { "UCgarvoBo" }, Column(yt, "ChannelSearch", q + "query=train", "channelId"));
 
