@@ -226,5 +226,16 @@ namespace APIConnectorInterfaces
         /// A line about the connector shown beside its name; none by default.
         /// </summary>
         public virtual string Description => "";
+
+        /// <summary>
+        /// In a preview inside Sense, the smaller of maxResults and the preview row limit (the limit
+        /// when maxResults is null); elsewhere maxResults as it is.
+        /// </summary>
+        protected int? GetMinIfRunningInSensePreview(eEnvironment environment, int? maxResults)
+        {
+            if (environment != eEnvironment.SensePreview || !HostServices.Environment.IsRunningIntegratedInSense)
+                return maxResults;
+            return maxResults == null ? CONSTS.SENSE_PREVIEW_ROW_LIMIT : Math.Min(CONSTS.SENSE_PREVIEW_ROW_LIMIT, maxResults.Value);
+        }
     }
 }

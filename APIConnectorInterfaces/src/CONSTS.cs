@@ -141,6 +141,15 @@ namespace APIConnectorInterfaces
         /// The connection check table's name.
         /// </summary>
         public const string CAN_AUTH_TABLE_NAME = "CanAuthenticate";
+
+        /// <summary>
+        /// The kinds of input a host integrated in Sense may show for a parameter instead of its own.
+        /// </summary>
+        public static class CustomSensePropertyTypes
+        {
+            /// <summary>A box that searches the connector's items as the user types.</summary>
+            public const string dalnebexSearchControl = "dalnebexSearchControl";
+        }
     }
 
     /// <summary>

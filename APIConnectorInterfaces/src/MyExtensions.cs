@@ -205,5 +205,13 @@ namespace APIConnectorInterfaces
         {
             return string.Join(separator, values);
         }
+
+        /// <summary>
+        /// The text without any white space, e.g. "views, likes" gives "views,likes".
+        /// </summary>
+        public static string RemoveAllWhiteSpaceString(this string s)
+        {
+            return new string(s.Where(c => !char.IsWhiteSpace(c)).ToArray());
+        }
     }
 }

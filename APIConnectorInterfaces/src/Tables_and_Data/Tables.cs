@@ -188,6 +188,14 @@ namespace APIConnectorInterfaces.Tables_and_Data
         /// </summary>
         doesNotRequireSchema,
         EnableFileSystemAccess = LocalPathWriteRequired,
+        /// <summary>
+        /// The table acts (e.g. uploads a file) and is asked for no rows of data.
+        /// </summary>
+        RequestsZeroRows,
+        /// <summary>
+        /// The table's result is an action's status, not data from the service.
+        /// </summary>
+        DoesNotRequestData,
     }
 
 }
@@ -434,6 +442,17 @@ namespace APIConnectorInterfaces.Tables_and_Data.Parameters
         /// The table checks a connection by running without an error.
         /// </summary>
         public TableDefinition SetIsConnectionCheckTable() => SetIsConnectionCheckTable(dt => { });
+
+        /// <summary>
+        /// By parameter key, the input a host integrated in Sense shows for it (CONSTS.CustomSensePropertyTypes).
+        /// </summary>
+        public Dictionary<string, string> SenseParameterTypeOverrides { get; } = new Dictionary<string, string>();
+
+        public TableDefinition SetSenseParameterTypeOverride(string parameterKey, string senseType)
+        {
+            SenseParameterTypeOverrides[parameterKey] = senseType;
+            return this;
+        }
     }
 
 }
