@@ -4,6 +4,8 @@ using System.Linq;
 using APIConnectorInterfaces;
 using APIConnectorInterfaces.Exceptions;
 using APIConnectorInterfaces.Helpers;
+using APIConnectorInterfaces.HTTP_and_Authorisation.OAuth2;
+using APIConnectorEngine.Dalnebex;
 using APIConnectorInterfaces.Tables_and_Data;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -68,6 +70,26 @@ namespace Backend.Tests
             Assert.Equal(new[] { "Gmail" }, Column(mailChimp, "MemberInfo", key + "listId=l1&email=Ann@Example.com", "member_email_client"));
 
             Assert.Contains("(401) Unauthorized", Column(mailChimp, "CanAuthenticate", "APIKeyEncrypted=0000000000-us7", "error_message")[0]);
+        }
+
+        [Fact]
+        public void SugarCrmPagesAModulesRecordsAndSignsInAgainWhenItsCachedTokenIsRefused()
+        {
+            var cfg = ConnectorCfg.DummyServicesStandalone;
+            var sugar = DalnebexApp.CreateNewAPIConnectorWrapper("SugarCRMConnector", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "out", "Connectors"), cfg).Connector;
+            const string baseUrl = "https://sugarcrm.garvo.test/";
+            const string login = "userName=ann&passwordEncrypted=sugar-42&baseUrl=" + baseUrl + "&";
+            // A token of another server, cached until tomorrow: refused once, then the connector signs in again.
+            cfg.OAuth2AccessTokenCachingService.Save("ann_sugar-42_" + baseUrl, new CachedOAuth2AccessToken { AccessToken = "ann.0.forged", Expires = DateTime.Now.AddDays(1) });
+
+            Assert.Equal(new[] { "c1", "c2", "c3", "c4", "c5" }, Column(sugar, "Contacts", login, "id"));
+            Assert.Equal(new[] { "Green Fingers Ltd", "Bloom & Co", "Acorn Nurseries" }, Column(sugar, "Accounts", login + "order_by=account_type:ASC,name:DESC", "name"));
+            Assert.Equal(new[] { "o1", "o2" }, Column(sugar, "CustomModule", login + "moduleName=Opportunities", "id"));
+            Assert.Equal(new[] { "Acorn Nurseries", "Bloom & Co" }, Column(sugar, "CustomRequest", login + "customRequest=Accounts%3Forder_by=name&max_num=2", "name"));
+            Assert.Contains("<record_count>5</record_count>", Run(sugar, "CustomRequestAsXml", login + "customRequest=Contacts/count", eResponseFormat.Raw));
+            Assert.Equal(new[] { "OK" }, Column(sugar, "CanAuthenticate", login, "Status"));
+
+            Assert.Contains("(401) Unauthorized", Column(sugar, "CanAuthenticate", "userName=ann&passwordEncrypted=wrong&baseUrl=" + baseUrl, "Status")[0]);
         }
     }
 }

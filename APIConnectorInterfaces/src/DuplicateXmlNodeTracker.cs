@@ -27,5 +27,12 @@ namespace APIConnectorInterfaces
             DuplicateCount += nodes.Count() - uniques.Count;
             return uniques;
         }
+
+        /// <summary>
+        /// True when the node was seen before (and is counted as a duplicate).
+        /// </summary>
+        public bool Track(XmlNode node) => GetUniques(new[] { node }).Count == 0;
+
+        public int UniqueCount => _seen.Count;
     }
 }

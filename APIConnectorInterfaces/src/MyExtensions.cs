@@ -35,6 +35,13 @@ namespace APIConnectorInterfaces
         }
 
         /// <summary>
+        /// E.g. "2024-03-07 14:05:09" (CONSTS.FormatStrings.DATE_TIME_FORMAT_STRING).
+        /// </summary>
+        public static string EXT_ToStringInvariant(this DateTime dt) => dt.EXT_ToStringInvariant(CONSTS.FormatStrings.DATE_TIME_FORMAT_STRING);
+
+        public static T FromJson<T>(this string json) => Helpers.Json.FromJson<T>(json);
+
+        /// <summary>
         /// Compares two strings letter by letter; null equals only null.
         /// </summary>
         public static bool EXT_AreSameLetters(this string a, string b, bool ignoreCase = true)
