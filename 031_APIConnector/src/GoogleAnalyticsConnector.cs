@@ -18,6 +18,7 @@ using System.Linq;
 using System.Net;
 using System.Text.RegularExpressions;
 using System.Xml;
+using APIConnector;
 
 // ReSharper disable once CheckNamespace
 public class GoogleAnalyticsConnector : APIConnectorInterfaces.APIConnectorBase, 

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Xml;
 using APIConnectorInterfaces;
 using APIConnectorInterfaces.HTTP_and_Authorisation;
+using APIConnectorInterfaces.Interfaces;
 using APIConnectorInterfaces.HTTP_and_Authorisation.OAuth2;
 using APIConnectorInterfaces.HTTP_and_Authorisation.OAuth2.OAuth2Implementations;
 using APIConnectorInterfaces.Interfaces.Connector_Interfaces;

@@ -220,5 +220,18 @@ namespace APIConnectorInterfaces
         {
             return $"{Name} does not fetch this data yet. Please contact us at {CONSTS.SupportLink} if you would like it to.";
         }
+
+        /// <summary>
+        /// An HTML link for table notes, opening in a new window when newWindow is set.
+        /// </summary>
+        protected static string buildLink(string url, string text, bool newWindow)
+        {
+            return newWindow ? buildLink(url, text) : $"<a href='{url}'>{text}</a>";
+        }
+
+        /// <summary>
+        /// The service's limits on calls; null when the connector states none.
+        /// </summary>
+        public virtual APIQuotaInfo GetAPIQuotaInfo() => null;
     }
 }

@@ -1,6 +1,6 @@
 using APIConnectorInterfaces.Tables_and_Data.Parameters;
 
-namespace GoogleAnalyticsConnector
+namespace APIConnector
 {
   class GoogleTable : TableDefinition
   {

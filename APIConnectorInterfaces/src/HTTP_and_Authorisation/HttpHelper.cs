@@ -212,6 +212,17 @@ namespace APIConnectorInterfaces.HTTP_and_Authorisation
             Thread.Sleep(wait >= 0 ? wait : _defaultWait);
             return true;
         }
+
+        /// <summary>
+        /// Google's exponential back-off (1, 2, 4, 8 and 16 s, each with up to a second more at
+        /// random): network errors, 5xx and 429 are retried, and the failures retryAlsoIf accepts.
+        /// </summary>
+        public static IRetryWebRequestStrategy GetGoogleExponentialStrategy(Func<WebExceptionDetails, bool> retryAlsoIf)
+        {
+            var random = new Random();
+            var waits = new[] { 1000, 2000, 4000, 8000, 16000 }.Select(w => w + random.Next(1000)).ToArray();
+            return new WaitRetryStrategy(waits, d => d.StatusCode >= 500 || d.StatusCode == 429 || retryAlsoIf(d));
+        }
     }
 
     /// <summary>

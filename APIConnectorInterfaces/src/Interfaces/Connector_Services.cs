@@ -214,6 +214,14 @@ namespace APIConnectorInterfaces.Interfaces.Connector_Services
         {
             return new TrackingInfo(tableName, "page " + page, extraInfo);
         }
+
+        /// <summary>
+        /// These values and the page, for one call of a paged table or operation.
+        /// </summary>
+        public TrackingInfo AddPage(int page)
+        {
+            return new TrackingInfo(_values.Concat(new[] { "page " + page }).ToArray());
+        }
     }
 
     /// <summary>

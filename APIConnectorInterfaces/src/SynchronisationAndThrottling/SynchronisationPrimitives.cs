@@ -1,3 +1,4 @@
+using System;
 using System.Threading;
 
 namespace APIConnectorInterfaces.SynchronisationAndThrottling
@@ -14,7 +15,7 @@ namespace APIConnectorInterfaces.SynchronisationAndThrottling
     /// <summary>
     /// A named semaphore: every instance made with the same name shares the same count of places.
     /// </summary>
-    public class SemaphoreSynchronisationPrimitive : ISynchronisationPrimitive
+    public class SemaphoreSynchronisationPrimitive : ISynchronisationPrimitive, IDisposable
     {
         private readonly Semaphore _semaphore;
 
@@ -26,5 +27,7 @@ namespace APIConnectorInterfaces.SynchronisationAndThrottling
         public void Wait() => _semaphore.WaitOne();
 
         public void Release() => _semaphore.Release();
+
+        public void Dispose() => _semaphore.Dispose();
     }
 }

@@ -359,6 +359,17 @@ namespace APIConnectorInterfaces.Tables_and_Data.Parameters
         }
 
         public TableDefinition SetSchemaless() => SetSchemaless(eSchemaErrorMode.Ignore, null);
+
+        /// <summary>
+        /// The connector types the table's columns itself (EXT_SetDataColumnTag on the rows it writes).
+        /// </summary>
+        public bool IsTyped { get; private set; }
+
+        public TableDefinition SetAsTyped()
+        {
+            IsTyped = true;
+            return this;
+        }
     }
 
 }
@@ -508,5 +519,10 @@ namespace APIConnectorInterfaces
                 copyValues();
             }
         }
+
+        /// <summary>
+        /// Find, as some connectors name it: TablesAndLinkedTables holds every table.
+        /// </summary>
+        public TableDefinition FindInTopLevelOrLinked(string tableName) => Find(tableName);
     }
 }

@@ -273,6 +273,17 @@ namespace APIConnectorInterfaces.Tables_and_Data.Parameters
             }
             return value;
         }
+
+        /// <summary>
+        /// Where PossibleValues come from: LIVE ones from the service, by PopulatePossibleValues.
+        /// </summary>
+        public enum ePossibleValueSource
+        {
+            STATIC,
+            LIVE,
+        }
+
+        public ePossibleValueSource PossibleValueSource { get; set; }
     }
 
     public class PossibleParameterValue
