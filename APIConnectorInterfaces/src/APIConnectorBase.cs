@@ -224,7 +224,7 @@ namespace APIConnectorInterfaces
         /// <summary>
         /// An HTML link for table notes, opening in a new window when newWindow is set.
         /// </summary>
-        protected static string buildLink(string url, string text, bool newWindow)
+        protected string buildLink(string url, string text, bool newWindow)
         {
             return newWindow ? buildLink(url, text) : $"<a href='{url}'>{text}</a>";
         }

@@ -361,7 +361,7 @@ namespace APIConnectorInterfaces.Tables_and_Data.Parameters
         public TableDefinition SetSchemaless() => SetSchemaless(eSchemaErrorMode.Ignore, null);
 
         /// <summary>
-        /// The connector types the table's columns itself (EXT_SetDataColumnTag on the rows it writes).
+        /// The rows' values have the declared columns' types.
         /// </summary>
         public bool IsTyped { get; private set; }
 
