@@ -237,5 +237,18 @@ namespace APIConnectorInterfaces
                 return maxResults;
             return maxResults == null ? CONSTS.SENSE_PREVIEW_ROW_LIMIT : Math.Min(CONSTS.SENSE_PREVIEW_ROW_LIMIT, maxResults.Value);
         }
+
+        /// <summary>
+        /// An HTML link for table notes, opening in a new window when newWindow is set.
+        /// </summary>
+        protected string buildLink(string url, string text, bool newWindow)
+        {
+            return newWindow ? buildLink(url, text) : $"<a href='{url}'>{text}</a>";
+        }
+
+        /// <summary>
+        /// The service's limits on calls; null when the connector states none.
+        /// </summary>
+        public virtual APIQuotaInfo GetAPIQuotaInfo() => null;
     }
 }

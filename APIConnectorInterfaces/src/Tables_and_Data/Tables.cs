@@ -615,5 +615,10 @@ namespace APIConnectorInterfaces.Tables_and_Data.Parameters
                 copyValues();
             }
         }
+
+        /// <summary>
+        /// Find, as some connectors name it: TablesAndLinkedTables holds every table.
+        /// </summary>
+        public TableDefinition FindInTopLevelOrLinked(string tableName) => Find(tableName);
     }
 }

@@ -292,6 +292,17 @@ namespace APIConnectorInterfaces.Tables_and_Data.Parameters
             double d;
             return double.TryParse(CurrentValue, NumberStyles.Float, CultureInfo.InvariantCulture, out d) ? d : (double?)null;
         }
+
+        /// <summary>
+        /// Where PossibleValues come from: LIVE ones from the service, by PopulatePossibleValues.
+        /// </summary>
+        public enum ePossibleValueSource
+        {
+            STATIC,
+            LIVE,
+        }
+
+        public ePossibleValueSource PossibleValueSource { get; set; }
     }
 
     public class PossibleParameterValue
