@@ -4,7 +4,6 @@ namespace MailboxIMAPConnector
     using APIConnectorInterfaces.Exceptions;
     using APIConnectorInterfaces.Helpers;
     using APIConnectorInterfaces.Interfaces.Connector_Interfaces;
-    using APIConnectorInterfaces.Interfaces.Environment;
     using APIConnectorInterfaces.Tables_and_Data.Parameters;
     using APIConnectorInterfaces.Tables_and_Data.Parameters.ValidationRules;
     using Rebex;

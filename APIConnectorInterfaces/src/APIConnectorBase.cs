@@ -220,5 +220,15 @@ namespace APIConnectorInterfaces
         {
             return $"{Name} does not fetch this data yet. Please contact us at {CONSTS.SupportLink} if you would like it to.";
         }
+
+        /// <summary>
+        /// Runs an API call that returns nothing and tracks it as started now.
+        /// </summary>
+        protected void TrackAPICall(Action apiCall, TrackingInfo trackingInfo)
+        {
+            var start = DateTime.Now;
+            apiCall();
+            TrackAPICall(start, trackingInfo);
+        }
     }
 }

@@ -79,6 +79,7 @@ namespace APIConnectorInterfaces
             /// The Graph API's times, e.g. 2011-02-14T13:01:55+0000.
             /// </summary>
             public const string FB_TIMESTAMP = "yyyy-MM-dd'T'HH:mm:ss+0000";
+            public const string TIME_24_HOUR = "HH:mm:ss";
         }
 
         /// <summary>

@@ -106,6 +106,11 @@ namespace APIConnectorInterfaces.Tables_and_Data
         /// </summary>
         public bool IsOnlyOneTable;
         public int? TotalNumberOfRows;
+
+        /// <summary>
+        /// The table written is the only one of the response.
+        /// </summary>
+        public static AdditionalWriteTableInfo SingleTable => new AdditionalWriteTableInfo { IsOnlyOneTable = true };
     }
 
     /// <summary>
@@ -113,9 +118,7 @@ namespace APIConnectorInterfaces.Tables_and_Data
     /// </summary>
     public interface ITableWriter
     {
-        void Start();
         bool WriteTable(DataTable dt, AdditionalWriteTableInfo additionalWriteTableInfo = null);
-        void Finish();
     }
 
     public class AdditionalRequestInfo
@@ -162,6 +165,27 @@ namespace APIConnectorInterfaces.Tables_and_Data
         /// The table writes a file to a local path the request names.
         /// </summary>
         LocalPathWriteRequired,
+        /// <summary>
+        /// The table writes a file to a local path the request names, as Sense's environment sees it.
+        /// </summary>
+        AffectsSenseEnvironmentFilesWriteAccess = LocalPathWriteRequired,
+        /// <summary>
+        /// The table is offered in the connector's list of tables (and for on-demand apps).
+        /// </summary>
+        MustBeListed,
+        MustBeListedForOnDemand,
+        /// <summary>
+        /// The table sends the request's data to the service (an upload, an e-mail).
+        /// </summary>
+        SendsData,
+        /// <summary>
+        /// The table runs only in a synchronous request.
+        /// </summary>
+        Sync,
+        /// <summary>
+        /// A request may ask for some of the table's columns only.
+        /// </summary>
+        CanHaveSubsetColumns,
     }
 
 }
@@ -359,6 +383,27 @@ namespace APIConnectorInterfaces.Tables_and_Data.Parameters
         }
 
         public TableDefinition SetSchemaless() => SetSchemaless(eSchemaErrorMode.Ignore, null);
+
+        /// <summary>
+        /// The columns given, exactly.
+        /// </summary>
+        public TableDefinition SetColumns(IEnumerable<TableColumn> columns)
+        {
+            return SetSchema(new TableSchema(columns, eSchemaErrorMode.Error, eSchemaColumnMode.Exact));
+        }
+
+        /// <summary>
+        /// The columns named, as text, exactly.
+        /// </summary>
+        public TableDefinition SetColumns(string[] columnNames) => SetColumns(columnNames, eSchemaErrorMode.Error);
+
+        /// <summary>
+        /// The columns named, as text, with the column mode given.
+        /// </summary>
+        public TableDefinition SetColumns(string[] columnNames, eSchemaErrorMode errorMode, eSchemaColumnMode columnMode)
+        {
+            return SetSchema(new TableSchema(columnNames.Select(name => new TableColumn(name)), errorMode, columnMode));
+        }
     }
 
 }
@@ -437,6 +482,11 @@ namespace APIConnectorInterfaces
         /// Writes the one value of a raw table with no MIME type (the writer's default).
         /// </summary>
         public bool WriteRAW(object data) => WriteRAW(data, null);
+
+        /// <summary>
+        /// Writes the one value of a raw table by handing the response stream to write.
+        /// </summary>
+        public bool WriteRAW(Action<System.IO.Stream> write, string mimeType = null, bool isFinal = false) => WriteRAW((object)write, mimeType, isFinal);
 
         /// <summary>
         /// The MIME types of common raw values.

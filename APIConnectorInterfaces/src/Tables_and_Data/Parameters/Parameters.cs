@@ -273,6 +273,20 @@ namespace APIConnectorInterfaces.Tables_and_Data.Parameters
             }
             return value;
         }
+
+        /// <summary>
+        /// A parameter with its label, notes, default, mode, type and minimum given by name.
+        /// </summary>
+        public ParameterSimple(string key, string label = null, string notes = null, string defaultValue = null,
+            eInputParameterMode parameterMode = default(eInputParameterMode), eInputParameterType type = default(eInputParameterType), int? minimum = null) : this(key)
+        {
+            Label = label;
+            Notes = notes;
+            DefaultValue = defaultValue;
+            ParameterMode = parameterMode;
+            Type = type;
+            Minimum = minimum;
+        }
     }
 
     public class PossibleParameterValue
