@@ -79,6 +79,7 @@ namespace Backend.Tests
             Assert.Equal(new[] { "notes.txt", "text/plain" }, new[] { "FileName", "MimeType" }.Select(c => (string)Row(imap, "MessageAttachments", q)[c]));
             Assert.Contains(subject, Column(imap, "MessageHeaders", q, "HeaderValue"));
             Assert.Equal("Reload finished at 06:00.", Run(imap, "MessageGetAttachmentAsText", q + "AttachmentFileName=notes.txt", eResponseFormat.Raw));
+            Assert.Equal("Reload finished at 06:00.", Run(imap, "MessageGetAttachmentAsBinary", q + "AttachmentFileName=notes.txt", eResponseFormat.Raw));
             var saved = Path.Combine(_dir, "saved.txt");
             Assert.Equal(new[] { "OK" }, Column(imap, "MessageDownloadAttachment", q + "AttachmentFileName=notes.txt&TargetPath=" + saved, "Status"));
             Assert.Equal("Reload finished at 06:00.", File.ReadAllText(saved));

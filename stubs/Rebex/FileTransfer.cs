@@ -250,8 +250,6 @@ namespace Rebex.Net
                 _ftp = Proxy.ProxyType == ProxyType.HttpConnect && !string.IsNullOrEmpty(Proxy.Host)
                     ? new FtpClientHttp11Proxy(new FtpProxyProfile { ProxyHost = Proxy.Host, ProxyPort = Proxy.Port, ProxyCredentials = Proxy.Credentials, FtpHost = _host, FtpPort = _port, FtpCredentials = credentials })
                     : new FtpClient(_host, credentials, _port);
-                if (_ftp is FtpClientHttp11Proxy)
-                    _ftp.Credentials = credentials;
                 _ftp.Config = config;
                 _ftp.LegacyLogger = (level, message) => Log(message);
                 _ftp.Connect();
