@@ -49,7 +49,6 @@ namespace Rebex.IO
             _items = items.ToList();
         }
 
-        public int Count => _items.Count;
         public IEnumerator<FileSystemItem> GetEnumerator() => _items.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
@@ -156,7 +155,7 @@ namespace Rebex.Net
 
         /// <summary>
         /// Downloads the files of one folder whose names match the last part of the path (wildcards
-        /// * and ?) into the local folder; a path without wildcards must name a file.
+        /// * and ?) into the local folder, overwriting; a path without wildcards must name a file.
         /// </summary>
         public void Download(string remotePath, string localDirectoryPath, TraversalMode traversalMode, TransferMethod transferMethod, ActionOnExistingFiles actionOnExistingFiles)
         {
@@ -172,16 +171,12 @@ namespace Rebex.Net
             {
                 var file = files[i];
                 var local = Path.Combine(localDirectoryPath, file.Name);
-                if (actionOnExistingFiles == ActionOnExistingFiles.SkipAll && File.Exists(local))
-                    continue;
                 Log("Downloading " + file.Path + " to " + local + ".");
                 using (var output = File.Create(local))
                 using (var input = GetDownloadStream(file.Path))
                     input.CopyTo(output);
                 done += file.Length;
                 TransferProgressChanged?.Invoke(this, new TransferProgressChangedEventArgs(file, done, total, i + 1, files.Count));
-                if (transferMethod == TransferMethod.Move)
-                    Delete(file.Path);
             }
         }
 
@@ -236,7 +231,7 @@ namespace Rebex.Net
                 if (password != null)
                     methods.Add(new PasswordAuthenticationMethod(userName, password));
                 var proxy = Proxy.ProxyType == ProxyType.None || string.IsNullOrEmpty(Proxy.Host) ? ProxyTypes.None
-                    : Proxy.ProxyType == ProxyType.HttpConnect ? ProxyTypes.Http : Proxy.ProxyType == ProxyType.Socks5 ? ProxyTypes.Socks5 : ProxyTypes.Socks4;
+                    : Proxy.ProxyType == ProxyType.HttpConnect ? ProxyTypes.Http : ProxyTypes.Socks4;
                 _sftp = new SftpClient(new ConnectionInfo(_host, _port, userName, proxy, Proxy.Host, Proxy.Port, Proxy.UserName, Proxy.Password, methods.ToArray()));
                 _sftp.Connect();
             }
@@ -254,14 +249,6 @@ namespace Rebex.Net
                 _ftp.LegacyLogger = (level, message) => Log(message);
                 _ftp.Connect();
             }
-        }
-
-        private void Delete(string path)
-        {
-            if (_sftp != null)
-                _sftp.DeleteFile(path);
-            else
-                _ftp.DeleteFile(path);
         }
 
         private void Log(string message)

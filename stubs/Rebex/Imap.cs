@@ -13,12 +13,11 @@ using Rebex.Mime.Headers;
 
 namespace Rebex.Net
 {
-    public enum ImapFolderListMode { All, Subscribed }
+    public enum ImapFolderListMode { All }
 
     [Flags]
     public enum ImapListFields
     {
-        UniqueId = 0,
         Envelope = 1,
         FullHeaders = 2,
         MessageStructure = 4
@@ -36,7 +35,7 @@ namespace Rebex.Net
         Recent = 32
     }
 
-    public enum ImapResponseCode { Ok, No, Bad }
+    public enum ImapResponseCode { Ok, Bad }
 
     public class ImapException : Exception
     {
@@ -68,7 +67,7 @@ namespace Rebex.Net
         public ImapFolderCollection GetFolderList(string folderName, ImapFolderListMode mode, bool recursive)
         {
             var root = string.IsNullOrEmpty(folderName) ? _client.GetFolder(_client.PersonalNamespaces[0]) : Folder(folderName);
-            var folders = root.GetSubfolders(mode == ImapFolderListMode.Subscribed).ToList();
+            var folders = root.GetSubfolders(false).ToList();
             if (string.IsNullOrEmpty(folderName) && !folders.Any(f => f.FullName == _client.Inbox.FullName))
                 folders.Insert(0, _client.Inbox);
             var all = new List<IMailFolder>();
@@ -77,7 +76,7 @@ namespace Rebex.Net
             {
                 all.Add(f);
                 if (recursive && (f.Attributes & FolderAttributes.HasNoChildren) == 0 && f != _client.Inbox)
-                    foreach (var sub in f.GetSubfolders(mode == ImapFolderListMode.Subscribed))
+                    foreach (var sub in f.GetSubfolders(false))
                         add(sub);
             };
             folders.ForEach(add);

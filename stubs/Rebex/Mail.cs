@@ -30,7 +30,6 @@ namespace Rebex.Mail
             Subject = message.Subject;
             Date = message.Headers.Contains(HeaderId.Date) ? new MailDateTime(message.Date) : null;
             InReplyTo = new MessageIdCollection(message.InReplyTo);
-            MessageId = string.IsNullOrEmpty(message.MessageId) ? null : new MessageId(message.MessageId);
             BodyText = message.TextBody;
             BodyHtml = message.HtmlBody;
             foreach (var part in message.Attachments.OfType<MimePart>())
@@ -44,7 +43,6 @@ namespace Rebex.Mail
         public string Subject { get; set; }
         public MailDateTime Date { get; set; }
         public MessageIdCollection InReplyTo { get; } = new MessageIdCollection(null);
-        public MessageId MessageId { get; }
         public string BodyText { get; set; }
         public string BodyHtml { get; set; }
         public bool HasBodyText => BodyText != null;
@@ -150,7 +148,7 @@ namespace Rebex.Mime.Headers
             Address = address.Address;
         }
 
-        public string DisplayName { get; }
+        internal string DisplayName { get; }
         public string Address { get; }
 
         public override string ToString() => string.IsNullOrEmpty(DisplayName) ? Address : new MailboxAddress(DisplayName, Address).ToString();
@@ -216,19 +214,20 @@ namespace Rebex.Mime.Headers
 
     public class MessageId
     {
+        private readonly string _id;
+
         internal MessageId(string id)
         {
-            Id = id;
+            _id = id;
         }
 
-        public string Id { get; }
-        public override string ToString() => "<" + Id + ">";
+        public override string ToString() => "<" + _id + ">";
     }
 
     /// <summary>
     /// The message id of the In-Reply-To header (MimeKit reads one); empty when there is none.
     /// </summary>
-    public class MessageIdCollection : IEnumerable<MessageId>
+    public class MessageIdCollection
     {
         private readonly List<MessageId> _items = new List<MessageId>();
 
@@ -238,9 +237,6 @@ namespace Rebex.Mime.Headers
                 _items.Add(new MessageId(ids.Trim('<', '>')));
         }
 
-        public int Count => _items.Count;
-        public IEnumerator<MessageId> GetEnumerator() => _items.GetEnumerator();
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
         public override string ToString() => string.Join(" ", _items);
     }
 }

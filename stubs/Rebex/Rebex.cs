@@ -16,11 +16,8 @@ namespace Rebex
 {
     public enum LogLevel
     {
-        Verbose = 0,
         Debug = 10000,
-        Info = 20000,
-        Error = 30000,
-        Off = 40000
+        Info = 20000
     }
 
     /// <summary>
@@ -67,11 +64,14 @@ namespace Rebex
 
 namespace Rebex.IO
 {
-    public enum TraversalMode { Recursive, NonRecursive, Shallow = NonRecursive, MatchFilesShallow }
+    /// <summary>
+    /// Shallow: the matching files of the one folder named.
+    /// </summary>
+    public enum TraversalMode { Shallow }
 
-    public enum TransferMethod { Copy, Move }
+    public enum TransferMethod { Copy }
 
-    public enum ActionOnExistingFiles { ThrowException, OverwriteAll, SkipAll, OverwriteOlder, OverwriteDifferentSize, Rename, ResumeIfPossibleElseOverwrite }
+    public enum ActionOnExistingFiles { OverwriteAll }
 }
 
 namespace Rebex.Security.Certificates
@@ -80,11 +80,7 @@ namespace Rebex.Security.Certificates
     public enum ValidationStatus
     {
         TimeNotValid = 0x1,
-        Revoked = 0x4,
-        SignatureNotValid = 0x8,
-        UsageNotValid = 0x10,
         RootNotTrusted = 0x20,
-        IncompleteChain = 0x10000,
         UnknownCA = 0x40000000,
         CnNotMatch = 0x20000000,
         UnknownError = 0x10000000
@@ -93,9 +89,7 @@ namespace Rebex.Security.Certificates
     [Flags]
     public enum ValidationOptions
     {
-        None = 0,
-        AllowUnknownCa = 0x100,
-        IgnoreCnNotMatch = 0x1000
+        AllowUnknownCa = 0x100
     }
 
     public class ValidationResult
@@ -125,7 +119,7 @@ namespace Rebex.Security.Certificates
 
         /// <summary>
         /// Checks the chain and that the certificate names the server; options may lift an unknown
-        /// authority or a name mismatch.
+        /// authority.
         /// </summary>
         public ValidationResult Validate(string serverName, ValidationOptions options)
         {
@@ -151,8 +145,6 @@ namespace Rebex.Security.Certificates
                 status |= ValidationStatus.CnNotMatch;
             if ((options & ValidationOptions.AllowUnknownCa) != 0)
                 status &= ~(ValidationStatus.RootNotTrusted | ValidationStatus.UnknownCA);
-            if ((options & ValidationOptions.IgnoreCnNotMatch) != 0)
-                status &= ~ValidationStatus.CnNotMatch;
             return new ValidationResult(status);
         }
 
@@ -169,7 +161,7 @@ namespace Rebex.Net
 {
     public enum SslMode { None, Implicit, Explicit }
 
-    public enum ProxyType { None, Socks4, Socks4a, Socks5, HttpConnect }
+    public enum ProxyType { None, Socks4a, HttpConnect }
 
     /// <summary>
     /// The proxy a client connects through.
@@ -192,13 +184,9 @@ namespace Rebex.Net
         {
             if (ProxyType == ProxyType.None || string.IsNullOrEmpty(Host))
                 return null;
-            switch (ProxyType)
-            {
-                case ProxyType.HttpConnect: return Credentials == null ? new HttpProxyClient(Host, Port) : new HttpProxyClient(Host, Port, Credentials);
-                case ProxyType.Socks4: return Credentials == null ? new Socks4Client(Host, Port) : new Socks4Client(Host, Port, Credentials);
-                case ProxyType.Socks4a: return Credentials == null ? new Socks4aClient(Host, Port) : new Socks4aClient(Host, Port, Credentials);
-                default: return Credentials == null ? new Socks5Client(Host, Port) : new Socks5Client(Host, Port, Credentials);
-            }
+            if (ProxyType == ProxyType.Socks4a)
+                return Credentials == null ? new Socks4aClient(Host, Port) : new Socks4aClient(Host, Port, Credentials);
+            return Credentials == null ? new HttpProxyClient(Host, Port) : new HttpProxyClient(Host, Port, Credentials);
         }
     }
 
