@@ -250,5 +250,15 @@ namespace APIConnectorInterfaces
         /// The service's limits on calls; null when the connector states none.
         /// </summary>
         public virtual APIQuotaInfo GetAPIQuotaInfo() => null;
+
+        /// <summary>
+        /// Runs an API call that returns nothing and tracks it as started now.
+        /// </summary>
+        protected void TrackAPICall(Action apiCall, TrackingInfo trackingInfo)
+        {
+            var start = DateTime.Now;
+            apiCall();
+            TrackAPICall(start, trackingInfo);
+        }
     }
 }

@@ -83,6 +83,7 @@ namespace APIConnectorInterfaces
             /// ISO 8601 in UTC, e.g. 2017-06-12T19:48:20Z.
             /// </summary>
             public const string DATE_TIME_FORMAT_STRING_WITH_ZULU = "yyyy-MM-ddTHH:mm:ssZ";
+            public const string TIME_24_HOUR = "HH:mm:ss";
         }
 
         /// <summary>

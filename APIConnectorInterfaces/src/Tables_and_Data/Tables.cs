@@ -106,6 +106,11 @@ namespace APIConnectorInterfaces.Tables_and_Data
         /// </summary>
         public bool IsOnlyOneTable;
         public int? TotalNumberOfRows;
+
+        /// <summary>
+        /// The table written is the only one of the response.
+        /// </summary>
+        public static AdditionalWriteTableInfo SingleTable => new AdditionalWriteTableInfo { IsOnlyOneTable = true };
     }
 
     /// <summary>
@@ -113,9 +118,7 @@ namespace APIConnectorInterfaces.Tables_and_Data
     /// </summary>
     public interface ITableWriter
     {
-        void Start();
         bool WriteTable(DataTable dt, AdditionalWriteTableInfo additionalWriteTableInfo = null);
-        void Finish();
     }
 
     public class AdditionalRequestInfo
@@ -196,6 +199,27 @@ namespace APIConnectorInterfaces.Tables_and_Data
         /// The table's result is an action's status, not data from the service.
         /// </summary>
         DoesNotRequestData,
+        /// <summary>
+        /// The table writes a file to a local path the request names, as Sense's environment sees it.
+        /// </summary>
+        AffectsSenseEnvironmentFilesWriteAccess = LocalPathWriteRequired,
+        /// <summary>
+        /// The table is offered in the connector's list of tables (and for on-demand apps).
+        /// </summary>
+        MustBeListed,
+        MustBeListedForOnDemand,
+        /// <summary>
+        /// The table sends the request's data to the service (an upload, an e-mail).
+        /// </summary>
+        SendsData,
+        /// <summary>
+        /// The table runs only in a synchronous request.
+        /// </summary>
+        Sync,
+        /// <summary>
+        /// A request may ask for some of the table's columns only.
+        /// </summary>
+        CanHaveSubsetColumns,
     }
 
 }
@@ -453,6 +477,19 @@ namespace APIConnectorInterfaces.Tables_and_Data.Parameters
             SenseParameterTypeOverrides[parameterKey] = senseType;
             return this;
         }
+
+        /// <summary>
+        /// The columns given, exactly.
+        /// </summary>
+        public TableDefinition SetColumns(IEnumerable<TableColumn> columns)
+        {
+            return SetSchema(new TableSchema(columns, eSchemaErrorMode.Error, eSchemaColumnMode.Exact));
+        }
+
+        /// <summary>
+        /// The columns named, as text, exactly.
+        /// </summary>
+        public TableDefinition SetColumns(string[] columnNames) => SetColumns(columnNames, eSchemaErrorMode.Error);
     }
 
 }
@@ -531,6 +568,11 @@ namespace APIConnectorInterfaces
         /// Writes the one value of a raw table with no MIME type (the writer's default).
         /// </summary>
         public bool WriteRAW(object data) => WriteRAW(data, null);
+
+        /// <summary>
+        /// Writes the one value of a raw table by handing the response stream to write.
+        /// </summary>
+        public bool WriteRAW(Action<System.IO.Stream> write, string mimeType = null, bool isFinal = false) => WriteRAW((object)write, mimeType, isFinal);
 
         /// <summary>
         /// The MIME types of common raw values.
