@@ -1,7 +1,6 @@
 using APIConnectorInterfaces;
 using static APIConnectorInterfaces.CONSTS;
 using APIConnectorInterfaces.Helpers;
-using APIConnectorInterfaces.Sod;
 using APIConnectorInterfaces.Tables_and_Data;
 using APIConnectorInterfaces.Tables_and_Data.Sels;
 using System;

@@ -125,7 +125,8 @@ namespace Connector
                     (HostServices.APICallTracker, CLIENT_ID, CLIENT_SECRET, "email profile https://www.googleapis.com/auth/adwords");
             }
 
-            ADWORDS_DEVELOPER_TOKEN =
+            // A deployment's ExternalConfig may give its own developer token, as it gives its own client.
+            ADWORDS_DEVELOPER_TOKEN = wrapper.Config?["DeveloperToken"]?.InnerText ??
                 Encryptor.Decrypt(
                     "Ov2RHL4CWJG/e5ZdLWT4ew==:/YOLxm0Jl74pPZ7MZZNIlJDcKywwfEdH28QhajE2LaQ=");
 

@@ -317,5 +317,23 @@ namespace APIConnectorInterfaces.HTTP_and_Authorisation
             var summary = GetAsSummaryString(separator, includeResponseText);
             return excludeHelpUrl || string.IsNullOrEmpty(WebException.HelpLink) ? summary : summary + separator + $"HelpUrl={WebException.HelpLink}";
         }
+
+        private WebExceptionDetails()
+        {
+        }
+
+        /// <summary>
+        /// The details of webException, read as FindAndParseWebException reads them.
+        /// </summary>
+        public WebExceptionDetails(WebException webException)
+        {
+            var d = FindAndParseWebException(webException);
+            WebException = d.WebException;
+            HttpStatusCode = d.HttpStatusCode;
+            ContentType = d.ContentType;
+            Headers = d.Headers;
+            ResponseText = d.ResponseText;
+            Url = d.Url;
+        }
     }
 }

@@ -94,7 +94,10 @@ namespace APIConnectorInterfaces.Tables_and_Data
         public string DateFormat;
         public string Description;
 
-        public bool IsValueNull(string value) => string.IsNullOrEmpty(value);
+        /// <summary>
+        /// Whether a value of the column stands for null; a connector may set its own test.
+        /// </summary>
+        public Func<string, bool> IsValueNull = string.IsNullOrEmpty;
     }
 
     public class AdditionalWriteTableInfo
