@@ -20,6 +20,8 @@ namespace GoogleAdWordsConnector.ReportDefinitionService_201710 {
     [DebuggerStepThroughAttribute()]
     [DesignerCategoryAttribute("code")]
     [XmlTypeAttribute(Namespace="https://adwords.google.com/api/adwords/cm/v201710")]
+    // A data contract too: Mono's WCF client writes message headers with the DataContractSerializer.
+    [System.Runtime.Serialization.DataContractAttribute(Namespace="https://adwords.google.com/api/adwords/cm/v201710")]
     public class SoapHeader : INotifyPropertyChanged {
         
         private string clientCustomerIdField;
@@ -27,6 +29,7 @@ namespace GoogleAdWordsConnector.ReportDefinitionService_201710 {
         private string developerTokenField;
         
         [XmlElementAttribute(Order=0)]
+        [System.Runtime.Serialization.DataMemberAttribute(Order=0, EmitDefaultValue=false)]
         public string clientCustomerId {
             get {
                 return this.clientCustomerIdField;
@@ -38,6 +41,7 @@ namespace GoogleAdWordsConnector.ReportDefinitionService_201710 {
         }
         
         [XmlElementAttribute(Order=1)]
+        [System.Runtime.Serialization.DataMemberAttribute(Order=1, EmitDefaultValue=false)]
         public string developerToken {
             get {
                 return this.developerTokenField;
