@@ -1,6 +1,5 @@
 using APIConnectorInterfaces;
-using APIConnectorInterfaces.GenericImplementations;
-using APIConnectorInterfaces.GenericImplementations.Summaries.Summarise.Models;
+using APIConnectorInterfaces.Exceptions;
 using APIConnectorInterfaces.HTTP_and_Authorisation.OAuth2;
 using APIConnectorInterfaces.HTTP_and_Authorisation.OAuth2.OAuth2Implementations;
 using APIConnectorInterfaces.HTTP_and_Authorisation.SOAP;

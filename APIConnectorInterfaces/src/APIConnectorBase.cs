@@ -72,6 +72,7 @@ namespace APIConnectorInterfaces
         {
             HostServices = services;
             tableSet = new TableSet();
+            OnInit();
             PopulateTableSet(tableSet);
         }
 
@@ -220,6 +221,13 @@ namespace APIConnectorInterfaces
         protected string GetContactUsMessage()
         {
             return $"{Name} does not fetch this data yet. Please contact us at {CONSTS.SupportLink} if you would like it to.";
+        }
+
+        /// <summary>
+        /// Sets up the connector's own state once, when it is initialised, before its tables are made.
+        /// </summary>
+        protected virtual void OnInit()
+        {
         }
     }
 }

@@ -4,6 +4,7 @@ using System.Collections.Specialized;
 using System.Data;
 using System.IO;
 using System.Linq;
+using APIConnectorInterfaces.Interfaces.Connector_Services;
 using Microsoft.VisualBasic.FileIO;
 
 namespace APIConnectorInterfaces.Helpers
@@ -94,6 +95,14 @@ namespace APIConnectorInterfaces.Helpers
                 }
                 yield return nvc;
             }
+        }
+
+        /// <summary>
+        /// The data helper's table of delimited text, by the names delimiter and firstRowAreHeader.
+        /// </summary>
+        public static DataTable ConvertDelimitedFileToDataTable(this IDataHelper dataHelper, string contents, string delimiter, bool firstRowAreHeader)
+        {
+            return dataHelper.ConvertDelimitedFileToDataTable(contents, delimiter, firstRowAreHeader, false);
         }
     }
 }

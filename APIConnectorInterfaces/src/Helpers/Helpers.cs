@@ -184,6 +184,15 @@ namespace APIConnectorInterfaces.Helpers
         {
             return double.Parse(s, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture);
         }
+
+        /// <summary>
+        /// A date (and time) as parameters give it, e.g. 2017-06-30, whatever the machine's culture;
+        /// read as UTC unless it names its zone.
+        /// </summary>
+        public static DateTime ParseStandardDateString(string s)
+        {
+            return DateTime.Parse(s, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.AssumeUniversal | System.Globalization.DateTimeStyles.AdjustToUniversal);
+        }
     }
 
     public static class Exceptions

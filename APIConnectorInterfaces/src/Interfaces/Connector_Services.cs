@@ -219,6 +219,14 @@ namespace APIConnectorInterfaces.Interfaces.Connector_Services
         {
             return new TrackingInfo(tableName, "page " + page, extraInfo);
         }
+
+        /// <summary>
+        /// A copy of these values with the attempt after them, e.g. "Attempt 2" of a retried call.
+        /// </summary>
+        public TrackingInfo AddAttempt(string attempt)
+        {
+            return new TrackingInfo(_values.Concat(new[] { attempt }).ToArray());
+        }
     }
 
     /// <summary>

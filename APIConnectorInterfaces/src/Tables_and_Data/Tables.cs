@@ -512,6 +512,7 @@ namespace APIConnectorInterfaces
             public const string XML = "text/xml";
             public const string Xml = XML;
             public const string XMLorJSON = XML;
+            public const string SOAPResponse = XML;
         }
     }
 }

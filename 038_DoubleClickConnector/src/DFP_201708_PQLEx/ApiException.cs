@@ -1,0 +1,301 @@
+using System;
+using System.CodeDom.Compiler;
+using System.ComponentModel;
+using System.Diagnostics;
+using System.Xml.Serialization;
+
+namespace DoubleClickConnector.DFP_201708_PQLEx
+{
+    /// <remarks />
+    [GeneratedCode("System.Xml", "4.7.2102.0")]
+    [Serializable]
+    [DebuggerStepThrough]
+    [DesignerCategory("code")]
+    [XmlType(Namespace = "https://www.google.com/apis/ads/publisher/v201708")]
+    public class SoapRequestHeader : INotifyPropertyChanged
+    {
+        /// <remarks />
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        private string networkCodeField;
+
+        private string applicationNameField;
+
+        /// <remarks />
+        [XmlElement(Order = 0)]
+        public string networkCode
+        {
+            get
+            {
+                return networkCodeField;
+            }
+            set
+            {
+                networkCodeField = value;
+                RaisePropertyChanged("networkCode");
+            }
+        }
+
+        /// <remarks />
+        [XmlElement(Order = 1)]
+        public string applicationName
+        {
+            get
+            {
+                return applicationNameField;
+            }
+            set
+            {
+                applicationNameField = value;
+                RaisePropertyChanged("applicationName");
+            }
+        }
+
+        protected void RaisePropertyChanged(string propertyName)
+        {
+            var propertyChanged = PropertyChanged;
+            if (propertyChanged != null)
+            {
+                propertyChanged(this, new PropertyChangedEventArgs(propertyName));
+            }
+        }
+    }
+
+    /// <remarks />
+    [GeneratedCode("System.Xml", "4.7.2102.0")]
+    [Serializable]
+    [DebuggerStepThrough]
+    [DesignerCategory("code")]
+    [XmlType(Namespace = "https://www.google.com/apis/ads/publisher/v201708")]
+    public class SoapResponseHeader : INotifyPropertyChanged
+    {
+        /// <remarks />
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        private string requestIdField;
+
+        private long responseTimeField;
+
+        private bool responseTimeFieldSpecified;
+
+        /// <remarks />
+        [XmlElement(Order = 0)]
+        public string requestId
+        {
+            get
+            {
+                return requestIdField;
+            }
+            set
+            {
+                requestIdField = value;
+                RaisePropertyChanged("requestId");
+            }
+        }
+
+        /// <remarks />
+        [XmlElement(Order = 1)]
+        public long responseTime
+        {
+            get
+            {
+                return responseTimeField;
+            }
+            set
+            {
+                responseTimeField = value;
+                RaisePropertyChanged("responseTime");
+            }
+        }
+
+        /// <remarks />
+        [XmlIgnore]
+        public bool responseTimeSpecified
+        {
+            get
+            {
+                return responseTimeFieldSpecified;
+            }
+            set
+            {
+                responseTimeFieldSpecified = value;
+                RaisePropertyChanged("responseTimeSpecified");
+            }
+        }
+
+        protected void RaisePropertyChanged(string propertyName)
+        {
+            var propertyChanged = PropertyChanged;
+            if (propertyChanged != null)
+            {
+                propertyChanged(this, new PropertyChangedEventArgs(propertyName));
+            }
+        }
+    }
+
+    /// <remarks />
+    [XmlInclude(typeof(ApiException))]
+    [GeneratedCode("System.Xml", "4.7.2102.0")]
+    [Serializable]
+    [DebuggerStepThrough]
+    [DesignerCategory("code")]
+    [XmlType(Namespace = "https://www.google.com/apis/ads/publisher/v201708")]
+    public class ApplicationException : INotifyPropertyChanged
+    {
+        /// <remarks />
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        private string messageField;
+
+        /// <remarks />
+        [XmlElement(Order = 0)]
+        public string message
+        {
+            get
+            {
+                return messageField;
+            }
+            set
+            {
+                messageField = value;
+                RaisePropertyChanged("message");
+            }
+        }
+
+        protected void RaisePropertyChanged(string propertyName)
+        {
+            var propertyChanged = PropertyChanged;
+            if (propertyChanged != null)
+            {
+                propertyChanged(this, new PropertyChangedEventArgs(propertyName));
+            }
+        }
+    }
+
+    /// <remarks />
+    [GeneratedCode("System.Xml", "4.7.2102.0")]
+    [Serializable]
+    [DebuggerStepThrough]
+    [DesignerCategory("code")]
+    [XmlType(Namespace = "https://www.google.com/apis/ads/publisher/v201708")]
+    public class ApiException : ApplicationException
+    {
+        private ApiError[] errorsField;
+
+        /// <remarks />
+        [XmlElement("errors", Order = 0)]
+        public ApiError[] errors
+        {
+            get
+            {
+                return errorsField;
+            }
+            set
+            {
+                errorsField = value;
+                RaisePropertyChanged("errors");
+            }
+        }
+    }
+
+    /// <remarks />
+    [XmlInclude(typeof(UniqueError))]
+    [XmlInclude(typeof(TypeError))]
+    [XmlInclude(typeof(StringLengthError))]
+    [XmlInclude(typeof(StatementError))]
+    [XmlInclude(typeof(ServerError))]
+    [XmlInclude(typeof(AudienceSegmentError))]
+    [XmlInclude(typeof(ReservationDetailsError))]
+    [XmlInclude(typeof(RequiredSizeError))]
+    [XmlInclude(typeof(RequiredNumberError))]
+    [XmlInclude(typeof(RequiredError))]
+    [XmlInclude(typeof(RequiredCollectionError))]
+    [XmlInclude(typeof(RegExError))]
+    [XmlInclude(typeof(RangeError))]
+    [XmlInclude(typeof(QuotaError))]
+    [XmlInclude(typeof(PublisherQueryLanguageSyntaxError))]
+    [XmlInclude(typeof(PublisherQueryLanguageContextError))]
+    [XmlInclude(typeof(PermissionError))]
+    [XmlInclude(typeof(ParseError))]
+    [XmlInclude(typeof(OrderError))]
+    [XmlInclude(typeof(OrderActionError))]
+    [XmlInclude(typeof(NullError))]
+    [XmlInclude(typeof(NotNullError))]
+    [XmlInclude(typeof(LineItemOperationError))]
+    [XmlInclude(typeof(LineItemFlightDateError))]
+    [XmlInclude(typeof(InventoryUnitError))]
+    [XmlInclude(typeof(InventoryTargetingError))]
+    [XmlInclude(typeof(InvalidUrlError))]
+    [XmlInclude(typeof(InvalidEmailError))]
+    [XmlInclude(typeof(InternalApiError))]
+    [GeneratedCode("System.Xml", "4.7.2102.0")]
+    [Serializable]
+    [DebuggerStepThrough]
+    [DesignerCategory("code")]
+    [XmlType(Namespace = "https://www.google.com/apis/ads/publisher/v201708")]
+    public abstract class ApiError : INotifyPropertyChanged
+    {
+        /// <remarks />
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        private string fieldPathField;
+
+        private string triggerField;
+
+        private string errorStringField;
+
+        /// <remarks />
+        [XmlElement(Order = 0)]
+        public string fieldPath
+        {
+            get
+            {
+                return fieldPathField;
+            }
+            set
+            {
+                fieldPathField = value;
+                RaisePropertyChanged("fieldPath");
+            }
+        }
+
+        /// <remarks />
+        [XmlElement(Order = 1)]
+        public string trigger
+        {
+            get
+            {
+                return triggerField;
+            }
+            set
+            {
+                triggerField = value;
+                RaisePropertyChanged("trigger");
+            }
+        }
+
+        /// <remarks />
+        [XmlElement(Order = 2)]
+        public string errorString
+        {
+            get
+            {
+                return errorStringField;
+            }
+            set
+            {
+                errorStringField = value;
+                RaisePropertyChanged("errorString");
+            }
+        }
+
+        protected void RaisePropertyChanged(string propertyName)
+        {
+            var propertyChanged = PropertyChanged;
+            if (propertyChanged != null)
+            {
+                propertyChanged(this, new PropertyChangedEventArgs(propertyName));
+            }
+        }
+    }
+}
