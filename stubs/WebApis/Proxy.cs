@@ -34,6 +34,8 @@ sealed record Reply(int Status, string ContentType, string Body)
 {
     /// <summary>More response headers, e.g. a Link to the next page (a name may come more than once, as Set-Cookie does).</summary>
     public List<KeyValuePair<string, string>> Headers { get; init; } = new();
+    /// <summary>A binary body (e.g. a gzipped file), sent instead of Body when set.</summary>
+    public byte[] Bytes { get; init; }
 
     public static Reply Json(object value, int status = 200) => new(status, "application/json; charset=utf-8", JsonSerializer.Serialize(value));
     public static Reply Text(int status, string text) => new(status, "text/plain; charset=utf-8", text);
@@ -97,7 +99,7 @@ static class Proxy
             line = $"{r.Method} {r.Url}";
             var reply = Dispatch(r);
             line += $" -> {reply.Status}";
-            var bytes = Encoding.UTF8.GetBytes(reply.Body);
+            var bytes = reply.Bytes ?? Encoding.UTF8.GetBytes(reply.Body);
             await Write(s, $"HTTP/1.1 {reply.Status} {Regex.Replace(((HttpStatusCode)reply.Status).ToString(), "(?<=[a-z])(?=[A-Z])", " ")}\r\nContent-Type: {reply.ContentType}\r\n" +
                            string.Concat(reply.Headers.Select(h => $"{h.Key}: {h.Value}\r\n")) + $"Content-Length: {bytes.Length}\r\nConnection: close\r\n\r\n");
             await s.WriteAsync(bytes);

@@ -2,16 +2,20 @@ using System;
 using System.CodeDom.Compiler;
 using System.ComponentModel;
 using System.Diagnostics;
+using System.Runtime.Serialization;
 using System.Xml.Serialization;
 
 namespace DoubleClickConnector.DFP_201708_PQLEx
 {
+    // Also a data contract: Mono's WCF writes and reads message headers with the DataContractSerializer,
+    // even under XmlSerializerFormat; the contract gives the same elements the XmlSerializer does.
     /// <remarks />
     [GeneratedCode("System.Xml", "4.7.2102.0")]
     [Serializable]
     [DebuggerStepThrough]
     [DesignerCategory("code")]
     [XmlType(Namespace = "https://www.google.com/apis/ads/publisher/v201708")]
+    [DataContract(Name = "SoapRequestHeader", Namespace = "https://www.google.com/apis/ads/publisher/v201708")]
     public class SoapRequestHeader : INotifyPropertyChanged
     {
         /// <remarks />
@@ -23,6 +27,7 @@ namespace DoubleClickConnector.DFP_201708_PQLEx
 
         /// <remarks />
         [XmlElement(Order = 0)]
+        [DataMember(Order = 0, EmitDefaultValue = false)]
         public string networkCode
         {
             get
@@ -38,6 +43,7 @@ namespace DoubleClickConnector.DFP_201708_PQLEx
 
         /// <remarks />
         [XmlElement(Order = 1)]
+        [DataMember(Order = 1, EmitDefaultValue = false)]
         public string applicationName
         {
             get
@@ -61,12 +67,15 @@ namespace DoubleClickConnector.DFP_201708_PQLEx
         }
     }
 
+    // Also a data contract: Mono's WCF writes and reads message headers with the DataContractSerializer,
+    // even under XmlSerializerFormat; the contract gives the same elements the XmlSerializer does.
     /// <remarks />
     [GeneratedCode("System.Xml", "4.7.2102.0")]
     [Serializable]
     [DebuggerStepThrough]
     [DesignerCategory("code")]
     [XmlType(Namespace = "https://www.google.com/apis/ads/publisher/v201708")]
+    [DataContract(Name = "SoapResponseHeader", Namespace = "https://www.google.com/apis/ads/publisher/v201708")]
     public class SoapResponseHeader : INotifyPropertyChanged
     {
         /// <remarks />
@@ -80,6 +89,7 @@ namespace DoubleClickConnector.DFP_201708_PQLEx
 
         /// <remarks />
         [XmlElement(Order = 0)]
+        [DataMember(Order = 0, EmitDefaultValue = false)]
         public string requestId
         {
             get
@@ -95,6 +105,7 @@ namespace DoubleClickConnector.DFP_201708_PQLEx
 
         /// <remarks />
         [XmlElement(Order = 1)]
+        [DataMember(Order = 1, EmitDefaultValue = false)]
         public long responseTime
         {
             get
