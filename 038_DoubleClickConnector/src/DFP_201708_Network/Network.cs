@@ -2,6 +2,7 @@ using System;
 using System.CodeDom.Compiler;
 using System.ComponentModel;
 using System.Diagnostics;
+using System.Runtime.Serialization;
 using System.Xml.Serialization;
 
 namespace DoubleClickConnector.DFP_201708_Network
@@ -13,6 +14,7 @@ namespace DoubleClickConnector.DFP_201708_Network
     [DebuggerStepThrough]
     [DesignerCategory("code")]
     [XmlType(Namespace = "https://www.google.com/apis/ads/publisher/v201708")]
+    [DataContract(Name = "ApplicationException", Namespace = "https://www.google.com/apis/ads/publisher/v201708")]
     public class ApplicationException : INotifyPropertyChanged
     {
         /// <remarks />
@@ -22,6 +24,7 @@ namespace DoubleClickConnector.DFP_201708_Network
 
         /// <remarks />
         [XmlElement(Order = 0)]
+        [DataMember(Order = 0, EmitDefaultValue = false)]
         public string message
         {
             get
@@ -45,12 +48,15 @@ namespace DoubleClickConnector.DFP_201708_Network
         }
     }
 
+    // Also a data contract named as the fault's detail element: Mono's WCF reads fault details with the
+    // DataContractSerializer alone, so FaultException<ApiException> is thrown there too (with the message).
     /// <remarks />
     [GeneratedCode("System.Xml", "4.7.2102.0")]
     [Serializable]
     [DebuggerStepThrough]
     [DesignerCategory("code")]
     [XmlType(Namespace = "https://www.google.com/apis/ads/publisher/v201708")]
+    [DataContract(Name = "ApiExceptionFault", Namespace = "https://www.google.com/apis/ads/publisher/v201708")]
     public class ApiException : ApplicationException
     {
         private ApiError[] errorsField;

@@ -151,6 +151,7 @@ namespace DoubleClickConnector.DFP_201708_PQLEx
     [DebuggerStepThrough]
     [DesignerCategory("code")]
     [XmlType(Namespace = "https://www.google.com/apis/ads/publisher/v201708")]
+    [DataContract(Name = "ApplicationException", Namespace = "https://www.google.com/apis/ads/publisher/v201708")]
     public class ApplicationException : INotifyPropertyChanged
     {
         /// <remarks />
@@ -160,6 +161,7 @@ namespace DoubleClickConnector.DFP_201708_PQLEx
 
         /// <remarks />
         [XmlElement(Order = 0)]
+        [DataMember(Order = 0, EmitDefaultValue = false)]
         public string message
         {
             get
@@ -183,12 +185,15 @@ namespace DoubleClickConnector.DFP_201708_PQLEx
         }
     }
 
+    // Also a data contract named as the fault's detail element: Mono's WCF reads fault details with the
+    // DataContractSerializer alone, so FaultException<ApiException> is thrown there too (with the message).
     /// <remarks />
     [GeneratedCode("System.Xml", "4.7.2102.0")]
     [Serializable]
     [DebuggerStepThrough]
     [DesignerCategory("code")]
     [XmlType(Namespace = "https://www.google.com/apis/ads/publisher/v201708")]
+    [DataContract(Name = "ApiExceptionFault", Namespace = "https://www.google.com/apis/ads/publisher/v201708")]
     public class ApiException : ApplicationException
     {
         private ApiError[] errorsField;
