@@ -201,6 +201,14 @@ namespace APIConnectorInterfaces.Interfaces.Connector_Services
             return new TrackingInfo(tableName, "page " + page);
         }
 
+        /// <summary>
+        /// The same call, told apart as the given attempt (e.g. "Attempt 2").
+        /// </summary>
+        public TrackingInfo AddAttempt(string attempt)
+        {
+            return new TrackingInfo(_values.Concat(new[] { attempt }).ToArray());
+        }
+
         public static TrackingInfo OperationAndPage(string operationName, int page, string extraInfo)
         {
             return new TrackingInfo(operationName, "page " + page, extraInfo);
@@ -218,14 +226,6 @@ namespace APIConnectorInterfaces.Interfaces.Connector_Services
         public static TrackingInfo TableAndPage(string tableName, int page, string extraInfo)
         {
             return new TrackingInfo(tableName, "page " + page, extraInfo);
-        }
-
-        /// <summary>
-        /// A copy of these values with the attempt after them, e.g. "Attempt 2" of a retried call.
-        /// </summary>
-        public TrackingInfo AddAttempt(string attempt)
-        {
-            return new TrackingInfo(_values.Concat(new[] { attempt }).ToArray());
         }
     }
 
