@@ -216,18 +216,18 @@ namespace APIConnectorInterfaces
         }
 
         /// <summary>
+        /// Sets up the connector's own state once, when it is initialised, before its tables are made.
+        /// </summary>
+        protected virtual void OnInit()
+        {
+        }
+
+        /// <summary>
         /// The answer to a request for data that the connector does not fetch yet.
         /// </summary>
         protected string GetContactUsMessage()
         {
             return $"{Name} does not fetch this data yet. Please contact us at {CONSTS.SupportLink} if you would like it to.";
-        }
-
-        /// <summary>
-        /// Sets up the connector's own state once, when it is initialised, before its tables are made.
-        /// </summary>
-        protected virtual void OnInit()
-        {
         }
     }
 }

@@ -191,6 +191,14 @@ namespace APIConnectorInterfaces
         }
 
         /// <summary>
+        /// The whole numbers of a comma-separated list, e.g. "12, 34" -> { 12, 34 }.
+        /// </summary>
+        public static long[] EXT_FromCSV(this string s)
+        {
+            return s.Split(',').Select(v => long.Parse(v.Trim(), NumberStyles.Integer, CultureInfo.InvariantCulture)).ToArray();
+        }
+
+        /// <summary>
         /// The SHA-1 of the text's UTF-8 bytes in lower-case hex: a key, not a protection.
         /// </summary>
         public static string Sha1HashNotSecure(this string text)
@@ -199,14 +207,6 @@ namespace APIConnectorInterfaces
             {
                 return string.Concat(sha1.ComputeHash(System.Text.Encoding.UTF8.GetBytes(text)).Select(b => b.ToString("x2")));
             }
-        }
-
-        /// <summary>
-        /// The whole numbers of a comma-separated list, e.g. "12, 34" -> { 12, 34 }.
-        /// </summary>
-        public static long[] EXT_FromCSV(this string s)
-        {
-            return s.Split(',').Select(v => long.Parse(v.Trim(), NumberStyles.Integer, CultureInfo.InvariantCulture)).ToArray();
         }
     }
 }
