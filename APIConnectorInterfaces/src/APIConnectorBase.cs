@@ -72,6 +72,7 @@ namespace APIConnectorInterfaces
         {
             HostServices = services;
             tableSet = new TableSet();
+            OnInit();
             PopulateTableSet(tableSet);
         }
 
@@ -212,6 +213,13 @@ namespace APIConnectorInterfaces
             var result = apiCall();
             TrackAPICall(start, trackingInfo);
             return result;
+        }
+
+        /// <summary>
+        /// Sets up the connector's own state once, when it is initialised, before its tables are made.
+        /// </summary>
+        protected virtual void OnInit()
+        {
         }
 
         /// <summary>
