@@ -2,7 +2,7 @@
 // own, sugarcrm.garvo.test: the password sign-in (POST /rest/v10/oauth2/token, JSON body) gives an
 // access token for an hour, which every other call must carry in the OAuth-Token header (401
 // otherwise, as for an expired or unknown token); /rest/v10/<Module> lists a module's records of
-// data/sugarcrm.json paged by offset and max_num (next_offset -1 on the last page), sorted by
+// data/sugarcrm.json paged by offset and max_num, at most 2 a page (next_offset -1 on the last page), sorted by
 // order_by ("field:DESC,field2:ASC"); /rest/v10/<Module>/count and /rest/v10/ping answer as SugarCRM does.
 using System.Security.Cryptography;
 using System.Text;
@@ -65,7 +65,8 @@ static class SugarCrm
             var (field, desc) = (order.Split(':')[0], order.EndsWith(":DESC", StringComparison.OrdinalIgnoreCase));
             rows = desc ? rows.OrderByDescending(x => (string)x[field], StringComparer.Ordinal) : rows.OrderBy(x => (string)x[field], StringComparer.Ordinal);
         }
-        int offset = int.TryParse(r.Query["offset"], out var o) ? o : 0, max = int.TryParse(r.Query["max_num"], out var m) ? m : 20;
+        // At most 2 records a page, as a server set to small pages, so that the small data set pages.
+        int offset = int.TryParse(r.Query["offset"], out var o) ? o : 0, max = Math.Min(int.TryParse(r.Query["max_num"], out var m) ? m : 20, 2);
         var page = rows.Skip(offset).Take(max).Select(x => x.DeepClone()).ToArray();
         return Reply.Json(new { next_offset = offset + page.Length < records.Count ? offset + page.Length : -1, records = page });
     }
