@@ -1,6 +1,6 @@
 #!/usr/bin/env bash
-# Installs what is missing (Debian's Mono, Xvfb), builds every project, starts the stand-ins and
-# runs every test.
+# Installs what is missing (Debian's Mono, Xvfb, the mail and file-transfer servers), builds every
+# project, starts the stand-ins and servers and runs every test.
 set -euo pipefail
 cd "$(dirname "$0")"
 
@@ -34,12 +34,12 @@ trap 'kill $webapis 2>/dev/null || true' EXIT
 for _ in $(seq 50); do (exec 3<>/dev/tcp/127.0.0.1/$port) 2>/dev/null && break; sleep 0.2; done
 
 # The MongoDB stand-in (stubs/MongoServer): a MongoDB wire-protocol server on 127.0.0.1 over its own
-# data file. MONGOSERVER may name another port; the tests read it. Its stop joins the exit trap above.
+# data file. MONGOSERVER may name another port; the tests read it. It stops with the WebApis stand-in.
 export MONGOSERVER=${MONGOSERVER:-127.0.0.1:27821}
 dotnet build stubs/MongoServer -nologo -v quiet -o out/stubs/MongoServer
 dotnet out/stubs/MongoServer/MongoServer.dll "${MONGOSERVER##*:}" > out/mongoserver.log 2>&1 &
 mongoserver=$!
-trap "kill $mongoserver 2>/dev/null || true; $(trap -p EXIT | sed "s/^trap -- '\(.*\)' EXIT$/\1/")" EXIT
+trap 'kill $webapis $mongoserver 2>/dev/null || true' EXIT
 for _ in $(seq 50); do (exec 3<>/dev/tcp/127.0.0.1/${MONGOSERVER##*:}) 2>/dev/null && break; sleep 0.2; done
 
 # ---- Mail and file-transfer servers (for the IMAP, POP3, Notification and FTP/SFTP connectors) ----
