@@ -14,6 +14,7 @@ using APIConnectorInterfaces.Tables_and_Data;
 using APIConnectorInterfaces.Tables_and_Data.Parameters;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using static Backend.Tests.WebServiceConnectorTests;
 
 namespace Backend.Tests
 {
@@ -23,44 +24,9 @@ namespace Backend.Tests
     [Collection(nameof(WebServiceConnectorTests))]
     public class BusinessServicesTests
     {
-        private static readonly string Connectors = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "out", "Connectors"));
-
         public BusinessServicesTests()
         {
             Injected.GlobalSettingsMgr = new FixedGlobalSettings { UseProxy = true, proxyAddress = Environment.GetEnvironmentVariable("WEBAPIS_PROXY") ?? "127.0.0.1:8877" };
-        }
-
-        private static IAPIConnector Load(string id, string externalConfig = "<ExternalConfig />")
-        {
-            var cfg = ConnectorCfg.DummyServicesStandalone;
-            cfg.ExternalConfig = new XmlDocument { InnerXml = externalConfig }.DocumentElement;
-            return DalnebexApp.CreateNewAPIConnectorWrapper(id, Connectors, cfg).Connector;
-        }
-
-        private static string Run(IAPIConnector conn, string table, string query, eResponseFormat format = eResponseFormat.Json)
-        {
-            var resp = new MemoryRequestAndResponse();
-            var writer = new WebTableWriter(conn.ConnectorId, table, resp, format, new DummyLogger(), null);
-            writer.Start();
-            conn.OnRequestTable(new RequestPackage(table, eEnvironment.DesignTime, false, Web.ParseQueryString(query, false), writer, new Progress(),
-                new AdditionalRequestInfo(null, eRequestType.Sync, "127.0.0.1", true, format)));
-            writer.Finish();
-            return resp.Text;
-        }
-
-        /// <summary>
-        /// The web server's progress: never cancelled, nothing shown.
-        /// </summary>
-        private class Progress : IProgress
-        {
-            public void Set(int max, int current, string msg) { }
-            public void Finish() { }
-            public bool Cancelled => false;
-        }
-
-        private static string[] Column(IAPIConnector conn, string table, string query, string column)
-        {
-            return JArray.Parse(Run(conn, table, query)).Select(row => (string)row[column]).ToArray();
         }
 
         [Fact]

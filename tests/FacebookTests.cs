@@ -15,6 +15,7 @@ using APIConnectorInterfaces.Tables_and_Data.Parameters;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using static Backend.Tests.WebServiceConnectorTests;
 
 namespace Backend.Tests
 {
@@ -23,13 +24,8 @@ namespace Backend.Tests
     /// (stubs/WebApis/Services/FacebookGraph.cs), with a token from the framework's Facebook sign-in.
     /// </summary>
     [Collection(nameof(WebServiceConnectorTests))]
-    public class FacebookTests : IProgress
+    public class FacebookTests
     {
-        void IProgress.Set(int max, int current, string msg) { }
-        void IProgress.Finish() { }
-        bool IProgress.Cancelled => false;
-
-        private static readonly string Connectors = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "out", "Connectors"));
         private const string App = "<ExternalConfig><ClientID>fbapp1</ClientID><ClientSecret>fbsecret1</ClientSecret><RedirectUrl>http://localhost:5555/oauth2/redirect</RedirectUrl></ExternalConfig>";
 
         public FacebookTests()
@@ -37,12 +33,7 @@ namespace Backend.Tests
             Injected.GlobalSettingsMgr = new FixedGlobalSettings { UseProxy = true, proxyAddress = Environment.GetEnvironmentVariable("WEBAPIS_PROXY") ?? "127.0.0.1:8877" };
         }
 
-        private static IAPIConnector Load(string id)
-        {
-            var cfg = ConnectorCfg.DummyServicesStandalone;
-            cfg.ExternalConfig = new XmlDocument { InnerXml = App }.DocumentElement;
-            return DalnebexApp.CreateNewAPIConnectorWrapper(id, Connectors, cfg).Connector;
-        }
+        private static IAPIConnector Load(string id) => WebServiceConnectorTests.Load(id, App);
 
         /// <summary>access_token=... from the connector's own sign-in, for a code.</summary>
         private static string SignIn(IAPIConnector conn, string expectUser = "User: Ann Garvo")
@@ -51,17 +42,6 @@ namespace Backend.Tests
                 .OAuth2Implementation.ConvertCodeToToken("code1");
             Assert.Equal(expectUser, token.ExtraInfoForUI);
             return "access_token=" + token.access_token + "&";
-        }
-
-        private string Run(IAPIConnector conn, string table, string query, eResponseFormat format = eResponseFormat.Json)
-        {
-            var resp = new MemoryRequestAndResponse();
-            var writer = new WebTableWriter(conn.ConnectorId, table, resp, format, new DummyLogger(), null);
-            writer.Start();
-            conn.OnRequestTable(new RequestPackage(table, eEnvironment.DesignTime, false, Web.ParseQueryString(query, false), writer, this,
-                new AdditionalRequestInfo(null, eRequestType.Sync, "127.0.0.1", false, format)));
-            writer.Finish();
-            return resp.Text;
         }
 
         /// <summary>The rows, times left as the connector wrote them.</summary>

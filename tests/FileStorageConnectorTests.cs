@@ -14,6 +14,7 @@ using APIConnectorInterfaces.Tables_and_Data;
 using APIConnectorInterfaces.Tables_and_Data.Parameters;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using static Backend.Tests.WebServiceConnectorTests;
 
 namespace Backend.Tests
 {
@@ -24,39 +25,14 @@ namespace Backend.Tests
     [Collection(nameof(WebServiceConnectorTests))]
     public class FileStorageConnectorTests
     {
-        private static readonly string Connectors = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "out", "Connectors"));
-
         public FileStorageConnectorTests()
         {
             Injected.GlobalSettingsMgr = new FixedGlobalSettings { UseProxy = true, proxyAddress = Environment.GetEnvironmentVariable("WEBAPIS_PROXY") ?? "127.0.0.1:8877" };
         }
 
-        private static IAPIConnector Load(string id, string externalConfig = "<ExternalConfig />")
-        {
-            var cfg = ConnectorCfg.DummyServicesStandalone;
-            cfg.ExternalConfig = new XmlDocument { InnerXml = externalConfig }.DocumentElement;
-            return DalnebexApp.CreateNewAPIConnectorWrapper(id, Connectors, cfg).Connector;
-        }
+        private static string Raw(IAPIConnector conn, string table, string query) => Run(conn, table, query, eResponseFormat.Raw);
 
-        private static MemoryRequestAndResponse Request(IAPIConnector conn, string table, string query, eResponseFormat format)
-        {
-            var resp = new MemoryRequestAndResponse();
-            var writer = new WebTableWriter(conn.ConnectorId, table, resp, format, new DummyLogger(), null);
-            writer.Start();
-            conn.OnRequestTable(new RequestPackage(table, eEnvironment.DesignTime, false, Web.ParseQueryString(query, false), writer, new DummyProgress(),
-                new AdditionalRequestInfo(null, eRequestType.Sync, "127.0.0.1", false, format)));
-            writer.Finish();
-            return resp;
-        }
-
-        private static string Raw(IAPIConnector conn, string table, string query) => Request(conn, table, query, eResponseFormat.Raw).Text;
-
-        private static JArray Rows(IAPIConnector conn, string table, string query) => JArray.Parse(Request(conn, table, query, eResponseFormat.Json).Text);
-
-        private static string[] Column(IAPIConnector conn, string table, string query, string column)
-        {
-            return Rows(conn, table, query).Select(row => (string)row[column]).ToArray();
-        }
+        private static JArray Rows(IAPIConnector conn, string table, string query) => JArray.Parse(Run(conn, table, query));
 
         [Fact]
         public void AmazonS3ListsAndReadsTheBucketsOfTheAccountWhoseKeysSignTheRequests()

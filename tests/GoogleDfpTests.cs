@@ -42,7 +42,7 @@ namespace Backend.Tests
             cfg.GetUserSpecificSettingsStorer = () => settings;
             cfg.ExternalConfig = new XmlDocument { InnerXml = "<ExternalConfig><ClientID>garvo-test.apps.googleusercontent.com</ClientID><ClientSecret>garvo-secret</ClientSecret>" +
                                                              "<RedirectUrl>http://localhost:5555/oauth2/redirect</RedirectUrl></ExternalConfig>" }.DocumentElement;
-            var dfp = DalnebexApp.CreateNewAPIConnectorWrapper("GoogleDFPConnector", Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "out", "Connectors")), cfg).Connector;
+            var dfp = DalnebexApp.CreateNewAPIConnectorWrapper("GoogleDFPConnector", Connectors, cfg).Connector;
             var token = dfp.GetTableSet().Find("CanAuthenticate").ParameterSets.SelectMany(ps => ps.Parameters).OfType<ParameterOAuth2Token>().First()
                 .OAuth2Implementation.ConvertCodeToToken("code-dfp");
             var q = "access_token=" + Uri.EscapeDataString(token.refresh_token) + "&";

@@ -9,6 +9,7 @@ using APIConnectorInterfaces.Tables_and_Data;
 using APIConnectorInterfaces.Tables_and_Data.Parameters;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using static Backend.Tests.GoogleTests;
 using static Backend.Tests.WebServiceConnectorTests;
 
 namespace Backend.Tests
@@ -21,23 +22,9 @@ namespace Backend.Tests
     [Collection(nameof(WebServiceConnectorTests))]
     public class GoogleMediaAndDriveTests
     {
-        private const string Client = "<ExternalConfig><ClientID>garvo-test.apps.googleusercontent.com</ClientID><ClientSecret>garvo-secret</ClientSecret>" +
-                                      "<RedirectUrl>http://localhost:5555/oauth2/redirect</RedirectUrl></ExternalConfig>";
-
         public GoogleMediaAndDriveTests()
         {
             Injected.GlobalSettingsMgr = new FixedGlobalSettings { UseProxy = true, proxyAddress = Environment.GetEnvironmentVariable("WEBAPIS_PROXY") ?? "127.0.0.1:8877" };
-        }
-
-        /// <summary>
-        /// The connector and the query part carrying the refresh token its own sign-in gave for a code.
-        /// </summary>
-        private static (IAPIConnector conn, string q) SignIn(string id)
-        {
-            var conn = Load(id, Client);
-            var token = conn.GetTableSet().Find("CanAuthenticate").ParameterSets.SelectMany(ps => ps.Parameters).OfType<ParameterOAuth2Token>().First()
-                .OAuth2Implementation.ConvertCodeToToken("code-" + id);
-            return (conn, "access_token=" + Uri.EscapeDataString(token.refresh_token) + "&");
         }
 
         [Fact]

@@ -6,6 +6,7 @@ using APIConnectorInterfaces.Interfaces.Connector_Interfaces;
 using APIConnectorInterfaces.Tables_and_Data.Parameters;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using static Backend.Tests.GoogleTests;
 using static Backend.Tests.WebServiceConnectorTests;
 
 namespace Backend.Tests
@@ -18,23 +19,9 @@ namespace Backend.Tests
     [Collection(nameof(WebServiceConnectorTests))]
     public class GoogleReportingTests
     {
-        private const string Client = "<ExternalConfig><ClientID>garvo-test.apps.googleusercontent.com</ClientID><ClientSecret>garvo-secret</ClientSecret>" +
-                                      "<RedirectUrl>http://localhost:5555/oauth2/redirect</RedirectUrl></ExternalConfig>";
-
         public GoogleReportingTests()
         {
             Injected.GlobalSettingsMgr = new FixedGlobalSettings { UseProxy = true, proxyAddress = Environment.GetEnvironmentVariable("WEBAPIS_PROXY") ?? "127.0.0.1:8877" };
-        }
-
-        /// <summary>
-        /// The connector, loaded as DalnebexApp does, and the query part with the refresh token its own sign-in gave for a code.
-        /// </summary>
-        private static (IAPIConnector conn, string q) SignIn(string id)
-        {
-            var conn = Load(id, Client);
-            var token = conn.GetTableSet().Find("CanAuthenticate").ParameterSets.SelectMany(ps => ps.Parameters).OfType<ParameterOAuth2Token>().First()
-                .OAuth2Implementation.ConvertCodeToToken("code-" + id);
-            return (conn, "access_token=" + Uri.EscapeDataString(token.refresh_token) + "&");
         }
 
         private static string[] Rows(IAPIConnector conn, string table, string query, params string[] columns)

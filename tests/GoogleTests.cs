@@ -15,6 +15,7 @@ using APIConnectorInterfaces.Tables_and_Data;
 using APIConnectorInterfaces.Tables_and_Data.Parameters;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using static Backend.Tests.WebServiceConnectorTests;
 
 namespace Backend.Tests
 {
@@ -25,8 +26,7 @@ namespace Backend.Tests
     [Collection(nameof(WebServiceConnectorTests))]
     public class GoogleTests
     {
-        private static readonly string Connectors = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "out", "Connectors"));
-        private const string Client = "<ExternalConfig><ClientID>garvo-test.apps.googleusercontent.com</ClientID><ClientSecret>garvo-secret</ClientSecret>" +
+        internal const string Client = "<ExternalConfig><ClientID>garvo-test.apps.googleusercontent.com</ClientID><ClientSecret>garvo-secret</ClientSecret>" +
                                       "<RedirectUrl>http://localhost:5555/oauth2/redirect</RedirectUrl></ExternalConfig>";
 
         public GoogleTests()
@@ -38,41 +38,15 @@ namespace Backend.Tests
         /// The connector, loaded as DalnebexApp does, and the query part that carries the refresh
         /// token its own sign-in gave for a code.
         /// </summary>
-        private static (IAPIConnector conn, string q) SignIn(string id, ConnectorCfg cfg = null)
+        internal static (IAPIConnector conn, string q) SignIn(string id, ConnectorCfg cfg = null)
         {
             cfg = cfg ?? ConnectorCfg.DummyServicesStandalone;
             cfg.ExternalConfig = new XmlDocument { InnerXml = Client }.DocumentElement;
-            var conn = DalnebexApp.CreateNewAPIConnectorWrapper(id, Connectors, cfg).Connector;
+            var conn = DalnebexApp.CreateNewAPIConnectorWrapper(id, WebServiceConnectorTests.Connectors, cfg).Connector;
             var token = conn.GetTableSet().Find("CanAuthenticate").ParameterSets.SelectMany(ps => ps.Parameters).OfType<ParameterOAuth2Token>().First()
                 .OAuth2Implementation.ConvertCodeToToken("code-" + id);
             Assert.Equal("User: ann.garvo@example.com", token.ExtraInfoForUI);
             return (conn, "access_token=" + Uri.EscapeDataString(token.refresh_token) + "&");
-        }
-
-        private static string Run(IAPIConnector conn, string table, string query, eResponseFormat format = eResponseFormat.Json)
-        {
-            var resp = new MemoryRequestAndResponse();
-            var writer = new WebTableWriter(conn.ConnectorId, table, resp, format, new DummyLogger(), null);
-            writer.Start();
-            conn.OnRequestTable(new RequestPackage(table, eEnvironment.DesignTime, false, Web.ParseQueryString(query, false), writer, new Progress(),
-                new AdditionalRequestInfo(null, eRequestType.Sync, "127.0.0.1", false, format)));
-            writer.Finish();
-            return resp.Text;
-        }
-
-        private static string[] Column(IAPIConnector conn, string table, string query, string column)
-        {
-            return JArray.Parse(Run(conn, table, query)).Select(row => (string)row[column]).ToArray();
-        }
-
-        /// <summary>
-        /// As the web server's progress: paging connectors report each page and stop when cancelled.
-        /// </summary>
-        private class Progress : IProgress
-        {
-            public void Set(int max, int current, string msg) { }
-            public void Finish() { }
-            public bool Cancelled => false;
         }
 
         [Fact]

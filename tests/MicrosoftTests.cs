@@ -25,7 +25,6 @@ namespace Backend.Tests
     [Collection(nameof(WebServiceConnectorTests))]
     public class MicrosoftTests
     {
-        private static readonly string Connectors = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "out", "Connectors"));
         private const string Client = "<ExternalConfig><ClientID>garvo-ms-client</ClientID><ClientSecret>garvo-ms-secret</ClientSecret></ExternalConfig>";
 
         public MicrosoftTests()

@@ -13,6 +13,7 @@ using APIConnectorInterfaces.Tables_and_Data;
 using APIConnectorInterfaces.Tables_and_Data.Parameters;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using static Backend.Tests.WebServiceConnectorTests;
 
 namespace Backend.Tests
 {
@@ -22,7 +23,6 @@ namespace Backend.Tests
     [Collection(nameof(WebServiceConnectorTests))]
     public class SocialAndCodeConnectorTests
     {
-        private static readonly string Connectors = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "out", "Connectors"));
         private const string Credentials = "<ExternalConfig><ClientID>client1</ClientID><ClientSecret>secret1</ClientSecret></ExternalConfig>";
 
         public SocialAndCodeConnectorTests()
@@ -30,12 +30,7 @@ namespace Backend.Tests
             Injected.GlobalSettingsMgr = new FixedGlobalSettings { UseProxy = true, proxyAddress = Environment.GetEnvironmentVariable("WEBAPIS_PROXY") ?? "127.0.0.1:8877" };
         }
 
-        private static IAPIConnector Load(string id, string externalConfig = Credentials)
-        {
-            var cfg = ConnectorCfg.DummyServicesStandalone;
-            cfg.ExternalConfig = new XmlDocument { InnerXml = externalConfig }.DocumentElement;
-            return DalnebexApp.CreateNewAPIConnectorWrapper(id, Connectors, cfg).Connector;
-        }
+        private static IAPIConnector Load(string id) => WebServiceConnectorTests.Load(id, Credentials);
 
         /// <summary>
         /// The token the connector's own sign-in gets for a code, as the query parameter that carries it.
@@ -48,21 +43,7 @@ namespace Backend.Tests
             return "access_token=" + token.access_token + "&";
         }
 
-        private static JArray Run(IAPIConnector conn, string table, string query)
-        {
-            var resp = new MemoryRequestAndResponse();
-            var writer = new WebTableWriter(conn.ConnectorId, table, resp, eResponseFormat.Json, new DummyLogger(), null);
-            writer.Start();
-            conn.OnRequestTable(new RequestPackage(table, eEnvironment.DesignTime, false, Web.ParseQueryString(query, false), writer, new DummyProgress(),
-                new AdditionalRequestInfo(null, eRequestType.Sync, "127.0.0.1", false, eResponseFormat.Json)));
-            writer.Finish();
-            return JArray.Parse(resp.Text);
-        }
-
-        private static string[] Column(IAPIConnector conn, string table, string query, string column)
-        {
-            return Run(conn, table, query).Select(row => (string)row[column]).ToArray();
-        }
+        private static JArray Rows(IAPIConnector conn, string table, string query) => JArray.Parse(Run(conn, table, query));
 
         [Fact]
         public void SlackTablesComeFromTheStandInsTeamWithATokenFromTheConnectorsSignIn()
@@ -74,7 +55,7 @@ namespace Backend.Tests
             Assert.Equal(new[] { "U01ANN,U02BOB", "" }, Column(slack, "Channels", q, "User_Ids"));
 
             // Newest first, without the pinned_item; count caps the rows, sinceDate drops the older ones.
-            var messages = Run(slack, "Messages", q + "channelId=C01GEN");
+            var messages = Rows(slack, "Messages", q + "channelId=C01GEN");
             Assert.Equal(new[] { "Release on Friday", "Build passed", "Thanks Ann", "Welcome to the team" }, messages.Select(m => (string)m["Message"]));
             Assert.Equal(new[] { "U01ANN", "B01", "U02BOB", "U01ANN" }, messages.Select(m => (string)m["User_Id"]));
             Assert.Equal("tada|U02BOB,U03CAT", (string)messages[3]["Reactions_By_Users"]);
@@ -87,7 +68,7 @@ namespace Backend.Tests
             Assert.Equal(new[] { "U02BOB" }, Column(slack, "DirectMessageChannels", q, "User"));
             Assert.Equal(new[] { "Sure", "Lunch?" }, Column(slack, "DirectMessages", q + "DMId=D01BOB", "Message"));
 
-            Assert.StartsWith("channel_not_found - Please also ensure you enter a public channel ID", Assert.Throws<APIConnectorException>(() => Run(slack, "Messages", q + "channelId=C99")).Message);
+            Assert.StartsWith("channel_not_found - Please also ensure you enter a public channel ID", Assert.Throws<APIConnectorException>(() => Rows(slack, "Messages", q + "channelId=C99")).Message);
         }
 
         [Fact]
@@ -105,12 +86,12 @@ namespace Backend.Tests
             Assert.Equal(new[] { "b2c3", "a1b2", "" }, Column(github, "Commits", widgets + "branchSha=dev&sinceDate=2017-07-01", "Parent_SHAs"));
             Assert.Equal(new[] { "Layout breaks on resize", "Add dark theme" }, Column(github, "Issues", widgets + "state=open", "Title"));
             Assert.Equal(new[] { "3" }, Column(github, "Issues", widgets + "issuesSinceDate=2017-07-15", "Number"));
-            var stats = Run(github, "SingleCommitStats", widgets + "commitSha=b2c3").Single();
+            var stats = Rows(github, "SingleCommitStats", widgets + "commitSha=b2c3").Single();
             Assert.Equal(("45", "2", "2"), ((string)stats["File_Additions"], (string)stats["File_Deletions"], (string)stats["File_Count"]));
             Assert.Equal(new[] { "40", "7" }, Column(github, "FileChanges", widgets + "commitSha=b2c3", "Total_Changes"));
             Assert.Equal(new[] { "5000" }, Column(github, "RateLimit", q, "Limit"));
 
-            var refused = Run(github, "CanAuthenticate", "access_token=not-a-token").Single();
+            var refused = Rows(github, "CanAuthenticate", "access_token=not-a-token").Single();
             Assert.Equal("false", (string)refused["authenticated"]);
             Assert.Contains("401", (string)refused["error_message"]);
         }
@@ -118,23 +99,23 @@ namespace Backend.Tests
         [Fact]
         public void KloutLooksUpIdsAndReadsScoresTopicsAndInfluenceWithTheCodesOwnKey()
         {
-            var klout = Load("KloutConnector", "<ExternalConfig />");
+            var klout = WebServiceConnectorTests.Load("KloutConnector");
             Assert.Equal(new[] { "635263" }, Column(klout, "KloutIDFromTwitterScreenName", "TwitterId=@annlee", "KloutID"));
             Assert.Equal(new[] { "1001" }, Column(klout, "TwitterIdFromKloutId", "KloutId=635263", "TwitterID"));
             Assert.Equal(new[] { "777" }, Column(klout, "KloutIDFromGooglePlusId", "GooglePlusId=gp-bob", "KloutID"));
             Assert.Equal(new[] { "888" }, Column(klout, "KloutIDFromInstagramId", "InstagramId=ig-cat", "KloutID"));
 
-            var score = Run(klout, "UserScoreFromTwitterScreenName", "TwitterId=annlee").Single();
+            var score = Rows(klout, "UserScoreFromTwitterScreenName", "TwitterId=annlee").Single();
             Assert.Equal(("OK", "63.42", "60-69", "-1.25"), ((string)score["status"], (string)score["score"], (string)score["score_bucket"], (string)score["weekChange"]));
             Assert.Equal(new[] { "71.9" }, Column(klout, "UserScoreFromKloutId", "KloutId=888", "score"));
             Assert.Equal(new[] { "random" }, Column(klout, "UserScoreFromKloutId", "KloutId=888&DevelopmentMode=true", "status"));
             Assert.Equal(new[] { "Photography", "Cycling" }, Column(klout, "UserTopicsFromTwitterScreenName", "TwitterId=annlee", "displayName"));
             Assert.Equal(new[] { "cycling" }, Column(klout, "UserTopicsFromKloutId", "KloutId=777", "slug"));
             // Whom Ann influences (Cat lists her), then who influences her (Bob).
-            Assert.Equal(new[] { "influencee:catmoss", "influencer:bobday" }, Run(klout, "UserInfluenceFromTwitterScreenName", "TwitterId=annlee").Select(x => x["type"] + ":" + x["nick"]));
-            Assert.Equal(new[] { "influencee:annlee", "influencer:catmoss" }, Run(klout, "UserInfluenceFromKloutId", "KloutId=777").Select(x => x["type"] + ":" + x["nick"]));
+            Assert.Equal(new[] { "influencee:catmoss", "influencer:bobday" }, Rows(klout, "UserInfluenceFromTwitterScreenName", "TwitterId=annlee").Select(x => x["type"] + ":" + x["nick"]));
+            Assert.Equal(new[] { "influencee:annlee", "influencer:catmoss" }, Rows(klout, "UserInfluenceFromKloutId", "KloutId=777").Select(x => x["type"] + ":" + x["nick"]));
 
-            var unknown = Run(klout, "KloutIDFromTwitterScreenName", "TwitterId=nobody").Single();
+            var unknown = Rows(klout, "KloutIDFromTwitterScreenName", "TwitterId=nobody").Single();
             Assert.Equal("", (string)unknown["KloutID"]);
             Assert.Contains("404", (string)unknown["status"]);
         }
@@ -145,7 +126,7 @@ namespace Backend.Tests
             var strava = Load("StravaConnector");
             var q = SignIn(strava, "Athlete", "Ann Lee");
             Assert.Equal(new[] { "true" }, Column(strava, "CanAuthenticate", q, "authenticated"));
-            var bob = Run(strava, "Athlete", q + "athleteId=102").Single();
+            var bob = Rows(strava, "Athlete", q + "athleteId=102").Single();
             Assert.Equal(("Bob", "1", "2", "1", "b3001"), ((string)bob["firstname"], (string)bob["follower_count"], (string)bob["friend_count"], (string)bob["mutual_friend_count"], (string)bob["bikes_ids"]));
             Assert.Equal(new[] { "Bob", "Cat" }, Column(strava, "Friends", q + "athleteId=101", "firstname"));
             Assert.Equal(new[] { "Ann", "Bob" }, Column(strava, "Followers", q + "athleteId=103", "firstname"));
@@ -156,7 +137,7 @@ namespace Backend.Tests
             Assert.Equal(new[] { "Box Hill attempt", "Sprint practice" }, Column(strava, "FriendsActivities", q, "name"));
 
             // The 28 days to "now" (2017-07-20 12:00) hold the Box Hill loop and 22 commutes; the year so far 195 commutes.
-            var stats = Run(strava, "Stats", q).Single();
+            var stats = Rows(strava, "Stats", q).Single();
             Assert.Equal(("101", "23", "218000", "196", "241", "1"), ((string)stats["athlete_id"], (string)stats["recent_ride_totals_count"], (string)stats["recent_ride_totals_distance"],
                 (string)stats["ytd_ride_totals_count"], (string)stats["all_ride_totals_count"], (string)stats["all_run_totals_count"]));
             Assert.Equal(new[] { "Box Hill climb" }, Column(strava, "KOMs", q + "athleteId=101", "segment_name"));
@@ -167,7 +148,7 @@ namespace Backend.Tests
             Assert.Equal(new[] { "Bob D." }, Column(strava, "SegmentLeaderboards", q + "segmentId=3001&gender=M", "athlete_name"));
             Assert.Equal(new[] { "Ann L." }, Column(strava, "SegmentLeaderboards", q + "segmentId=3002&dateRangeType=this_year", "athlete_name"));
 
-            var refused = Run(strava, "CanAuthenticate", "access_token=not-a-token").Single();
+            var refused = Rows(strava, "CanAuthenticate", "access_token=not-a-token").Single();
             Assert.Equal("false", (string)refused["authenticated"]);
             Assert.Contains("Authorization Error", (string)refused["error_message"]);
         }

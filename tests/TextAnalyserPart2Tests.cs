@@ -12,6 +12,7 @@ using APIConnectorInterfaces.Interfaces.Connector_Interfaces;
 using APIConnectorInterfaces.Tables_and_Data;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using static Backend.Tests.WebServiceConnectorTests;
 
 namespace Backend.Tests
 {
@@ -22,37 +23,14 @@ namespace Backend.Tests
     [Collection(nameof(WebServiceConnectorTests))]
     public class TextAnalyserPart2Tests
     {
-        private static readonly string Connectors = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "out", "Connectors"));
-
         public TextAnalyserPart2Tests()
         {
             Injected.GlobalSettingsMgr = new FixedGlobalSettings { UseProxy = true, proxyAddress = Environment.GetEnvironmentVariable("WEBAPIS_PROXY") ?? "127.0.0.1:8877" };
         }
 
-        private static IAPIConnector Load(string id)
-        {
-            var cfg = ConnectorCfg.DummyServicesStandalone;
-            cfg.ExternalConfig = new XmlDocument { InnerXml = "<ExternalConfig />" }.DocumentElement;
-            return DalnebexApp.CreateNewAPIConnectorWrapper(id, Connectors, cfg).Connector;
-        }
-
         private static JArray Rows(IAPIConnector conn, string table, string query, params string[] batchRows)
         {
-            var resp = new MemoryRequestAndResponse();
-            var writer = new WebTableWriter(conn.ConnectorId, table, resp, eResponseFormat.Json, new DummyLogger(), null);
-            writer.Start();
-            conn.OnRequestTable(new RequestPackage(table, eEnvironment.DesignTime, false, Web.ParseQueryString(query, false), writer, new Progress(),
-                new AdditionalRequestInfo(null, batchRows.Length > 0 ? eRequestType.Batch : eRequestType.Sync, "127.0.0.1", false, eResponseFormat.Json,
-                    batchRows.Select(row => Web.ParseQueryString(row, false)).ToList())));
-            writer.Finish();
-            return JArray.Parse(resp.Text);
-        }
-
-        private class Progress : APIConnectorInterfaces.Interfaces.IProgress
-        {
-            public void Set(int max, int current, string msg) { }
-            public void Finish() { }
-            public bool Cancelled => false;
+            return JArray.Parse(Run(conn, table, query, eResponseFormat.Json, batchRows.Length > 0 ? batchRows.Select(row => Web.ParseQueryString(row, false)).ToList() : null));
         }
 
         private static string[] Column(JArray rows, string column) => rows.Select(row => (string)row[column]).ToArray();

@@ -15,6 +15,7 @@ using APIConnectorInterfaces.Interfaces.Connector_Interfaces;
 using APIConnectorInterfaces.Tables_and_Data;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using static Backend.Tests.WebServiceConnectorTests;
 
 namespace Backend.Tests
 {
@@ -24,46 +25,14 @@ namespace Backend.Tests
     [Collection(nameof(WebServiceConnectorTests))]
     public class TextAnalyserTests
     {
-        private static readonly string Connectors = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "out", "Connectors"));
-
         public TextAnalyserTests()
         {
             Injected.GlobalSettingsMgr = new FixedGlobalSettings { UseProxy = true, proxyAddress = Environment.GetEnvironmentVariable("WEBAPIS_PROXY") ?? "127.0.0.1:8877" };
         }
 
-        private class Progress : IProgress
-        {
-            public void Set(int max, int current, string msg) { }
-            public void Finish() { }
-            public bool Cancelled => false;
-        }
-
-        private static IAPIConnector Load(string id)
-        {
-            var cfg = ConnectorCfg.DummyServicesStandalone;
-            cfg.ExternalConfig = new XmlDocument { InnerXml = "<ExternalConfig />" }.DocumentElement;
-            return DalnebexApp.CreateNewAPIConnectorWrapper(id, Connectors, cfg).Connector;
-        }
-
-        private static string Run(IAPIConnector conn, string table, string query, eResponseFormat format = eResponseFormat.Json, List<NameValueCollection> batch = null)
-        {
-            var resp = new MemoryRequestAndResponse();
-            var writer = new WebTableWriter(conn.ConnectorId, table, resp, format, new DummyLogger(), null);
-            writer.Start();
-            conn.OnRequestTable(new RequestPackage(table, eEnvironment.DesignTime, false, Web.ParseQueryString(query, false), writer, new Progress(),
-                new AdditionalRequestInfo(null, batch == null ? eRequestType.Sync : eRequestType.Batch, "127.0.0.1", false, format, batch)));
-            writer.Finish();
-            return resp.Text;
-        }
-
         private static JArray Rows(IAPIConnector conn, string table, string query, List<NameValueCollection> batch = null)
         {
             return JArray.Parse(Run(conn, table, query, eResponseFormat.Json, batch));
-        }
-
-        private static string[] Column(IAPIConnector conn, string table, string query, string column)
-        {
-            return Rows(conn, table, query).Select(row => (string)row[column]).ToArray();
         }
 
         private static string Text(string text) => "text=" + Uri.EscapeDataString(text);

@@ -14,46 +14,19 @@ using APIConnectorInterfaces.Tables_and_Data;
 using APIConnectorInterfaces.Tables_and_Data.Parameters;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using static Backend.Tests.WebServiceConnectorTests;
 
 namespace Backend.Tests
 {
     [Collection(nameof(WebServiceConnectorTests))]
     public class TwitterTests
     {
-        private static readonly string Connectors = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "out", "Connectors"));
-
         public TwitterTests()
         {
             Injected.GlobalSettingsMgr = new FixedGlobalSettings { UseProxy = true, proxyAddress = Environment.GetEnvironmentVariable("WEBAPIS_PROXY") ?? "127.0.0.1:8877" };
         }
 
-        private static IAPIConnector Load()
-        {
-            var cfg = ConnectorCfg.DummyServicesStandalone;
-            cfg.ExternalConfig = new XmlDocument { InnerXml = "<ExternalConfig><ConsumerKey>garvo-ck</ConsumerKey><ConsumerSecret>garvo-cs</ConsumerSecret></ExternalConfig>" }.DocumentElement;
-            return DalnebexApp.CreateNewAPIConnectorWrapper("TwitterConnector", Connectors, cfg).Connector;
-        }
-
-        /// <summary>
-        /// The web server's own progress of a request (the connector reports paging and checks cancellation there).
-        /// </summary>
-        private static IProgress Progress => (IProgress)Activator.CreateInstance(typeof(WebTableWriter).Assembly.GetType("APIConnectorEngine.Dalnebex.WebServer.WebServerProgress"), true);
-
-        private static string Run(IAPIConnector conn, string table, string query, eResponseFormat format = eResponseFormat.Json)
-        {
-            var resp = new MemoryRequestAndResponse();
-            var writer = new WebTableWriter(conn.ConnectorId, table, resp, format, new DummyLogger(), null);
-            writer.Start();
-            conn.OnRequestTable(new RequestPackage(table, eEnvironment.DesignTime, false, Web.ParseQueryString(query, false), writer, Progress,
-                new AdditionalRequestInfo(null, eRequestType.Sync, "127.0.0.1", false, format)));
-            writer.Finish();
-            return resp.Text;
-        }
-
-        private static string[] Column(IAPIConnector conn, string table, string query, string column)
-        {
-            return JArray.Parse(Run(conn, table, query)).Select(row => (string)row[column]).ToArray();
-        }
+        private static IAPIConnector Load() => WebServiceConnectorTests.Load("TwitterConnector", "<ExternalConfig><ConsumerKey>garvo-ck</ConsumerKey><ConsumerSecret>garvo-cs</ConsumerSecret></ExternalConfig>");
 
         /// <summary>
         /// The connector's OAuth1 sign-in: request token, the approval page's PIN, access token.

@@ -76,7 +76,7 @@ namespace Backend.Tests
         public void SugarCrmPagesAModulesRecordsAndSignsInAgainWhenItsCachedTokenIsRefused()
         {
             var cfg = ConnectorCfg.DummyServicesStandalone;
-            var sugar = DalnebexApp.CreateNewAPIConnectorWrapper("SugarCRMConnector", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "out", "Connectors"), cfg).Connector;
+            var sugar = DalnebexApp.CreateNewAPIConnectorWrapper("SugarCRMConnector", Connectors, cfg).Connector;
             const string baseUrl = "https://sugarcrm.garvo.test/";
             const string login = "userName=ann&passwordEncrypted=sugar-42&baseUrl=" + baseUrl + "&";
             // A token of another server, cached until tomorrow: refused once, then the connector signs in again.

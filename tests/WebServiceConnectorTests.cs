@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.IO;
 using System.Linq;
 using System.Xml;
@@ -31,7 +33,7 @@ namespace Backend.Tests
     [Collection(nameof(WebServiceConnectorTests))]
     public class WebServiceConnectorTests
     {
-        private static readonly string Connectors = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "out", "Connectors"));
+        internal static readonly string Connectors = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "out", "Connectors"));
 
         public WebServiceConnectorTests()
         {
@@ -45,13 +47,16 @@ namespace Backend.Tests
             return DalnebexApp.CreateNewAPIConnectorWrapper(id, Connectors, cfg).Connector;
         }
 
-        internal static string Run(IAPIConnector conn, string table, string query, eResponseFormat format = eResponseFormat.Json)
+        /// <summary>
+        /// The table as the web server writes it; with batch, one Batch request of those rows.
+        /// </summary>
+        internal static string Run(IAPIConnector conn, string table, string query, eResponseFormat format = eResponseFormat.Json, List<NameValueCollection> batch = null)
         {
             var resp = new MemoryRequestAndResponse();
             var writer = new WebTableWriter(conn.ConnectorId, table, resp, format, new DummyLogger(), null);
             writer.Start();
             conn.OnRequestTable(new RequestPackage(table, eEnvironment.DesignTime, false, Web.ParseQueryString(query, false), writer, new WebServerProgress(),
-                new AdditionalRequestInfo(null, eRequestType.Sync, "127.0.0.1", false, format)));
+                new AdditionalRequestInfo(null, batch == null ? eRequestType.Sync : eRequestType.Batch, "127.0.0.1", false, format, batch)));
             writer.Finish();
             return resp.Text;
         }

@@ -208,13 +208,7 @@ namespace APIConnectorInterfaces
         /// <summary>
         /// The SHA-1 of the text's UTF-8 bytes in lower-case hex: a key, not a protection.
         /// </summary>
-        public static string Sha1HashNotSecure(this string text)
-        {
-            using (var sha1 = System.Security.Cryptography.SHA1.Create())
-            {
-                return string.Concat(sha1.ComputeHash(System.Text.Encoding.UTF8.GetBytes(text)).Select(b => b.ToString("x2")));
-            }
-        }
+        public static string Sha1HashNotSecure(this string text) => Helpers.Util.Sha1HashNotSecure(text);
 
         public static string EXT_Join(this IEnumerable<string> values, string separator)
         {

@@ -110,19 +110,6 @@ namespace APIConnectorInterfaces.Helpers
         }
 
         /// <summary>
-        /// The items in lists of at most size items, in order: 250 items by 100 give 100, 100 and 50.
-        /// </summary>
-        public static System.Collections.Generic.List<System.Collections.Generic.List<T>> GetSubLists<T>(System.Collections.Generic.List<T> items, int size)
-        {
-            var lists = new System.Collections.Generic.List<System.Collections.Generic.List<T>>();
-            for (int i = 0; i < items.Count; i += size)
-            {
-                lists.Add(items.GetRange(i, Math.Min(size, items.Count - i)));
-            }
-            return lists;
-        }
-
-        /// <summary>
         /// A hex SHA-1 of the UTF-8 text, for cache keys (not for security).
         /// </summary>
         public static string Sha1HashNotSecure(string input)

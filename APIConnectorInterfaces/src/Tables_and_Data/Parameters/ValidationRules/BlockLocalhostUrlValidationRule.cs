@@ -1,5 +1,3 @@
-using System;
-using System.Net;
 using APIConnectorInterfaces.Exceptions;
 
 namespace APIConnectorInterfaces.Tables_and_Data.Parameters.ValidationRules
@@ -18,10 +16,7 @@ namespace APIConnectorInterfaces.Tables_and_Data.Parameters.ValidationRules
 
         public void Validate(string value)
         {
-            Uri uri;
-            IPAddress ip;
-            if (_block && Uri.TryCreate(value, UriKind.Absolute, out uri)
-                && (uri.IsLoopback || uri.Host.EXT_AreSameLetters("localhost") || (IPAddress.TryParse(uri.Host.Trim('[', ']'), out ip) && IPAddress.IsLoopback(ip))))
+            if (_block && Helpers.Web.IsUriLocalHost(value))
             {
                 throw new APIConnectorException($"'{value}' is a URL of this machine, which is not allowed here.", this);
             }
