@@ -35,11 +35,7 @@ namespace Backend.Tests
         [Fact]
         public void DfpListsNetworksAndSavedQueriesRunsReportJobsAndPqlSelects()
         {
-            // The date range type the report tables keep their dates for is the saved setting.
-            var settings = new DummySettingsStorer();
-            settings.SaveSetting("dateRangeType", "CUSTOM_DATE");
             var cfg = ConnectorCfg.DummyServicesStandalone;
-            cfg.GetUserSpecificSettingsStorer = () => settings;
             cfg.ExternalConfig = new XmlDocument { InnerXml = "<ExternalConfig><ClientID>garvo-test.apps.googleusercontent.com</ClientID><ClientSecret>garvo-secret</ClientSecret>" +
                                                              "<RedirectUrl>http://localhost:5555/oauth2/redirect</RedirectUrl></ExternalConfig>" }.DocumentElement;
             var dfp = DalnebexApp.CreateNewAPIConnectorWrapper("GoogleDFPConnector", Connectors, cfg).Connector;

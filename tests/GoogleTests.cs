@@ -36,13 +36,15 @@ namespace Backend.Tests
 
         /// <summary>
         /// The connector, loaded as DalnebexApp does, and the query part that carries the refresh
-        /// token its own sign-in gave for a code.
+        /// token its own sign-in gave for a code; a connection query is run once before the sign-in.
         /// </summary>
-        internal static (IAPIConnector conn, string q) SignIn(string id, ConnectorCfg cfg = null)
+        internal static (IAPIConnector conn, string q) SignIn(string id, ConnectorCfg cfg = null, string connection = null)
         {
             cfg = cfg ?? ConnectorCfg.DummyServicesStandalone;
             cfg.ExternalConfig = new XmlDocument { InnerXml = Client }.DocumentElement;
             var conn = DalnebexApp.CreateNewAPIConnectorWrapper(id, WebServiceConnectorTests.Connectors, cfg).Connector;
+            if (connection != null)
+                Assert.Equal(new[] { "false" }, Column(conn, "CanAuthenticate", connection, "authenticated"));
             var token = conn.GetTableSet().Find("CanAuthenticate").ParameterSets.SelectMany(ps => ps.Parameters).OfType<ParameterOAuth2Token>().First()
                 .OAuth2Implementation.ConvertCodeToToken("code-" + id);
             Assert.Equal("User: ann.garvo@example.com", token.ExtraInfoForUI);
@@ -85,14 +87,10 @@ namespace Backend.Tests
         [Fact]
         public void PredictionTrainsAModelAndPredictsTheNearestLabelOfEachRow()
         {
-            // The client id and secret are the connector's saved settings, encrypted as the program keeps them.
-            var settings = new DummySettingsStorer();
-            settings.SaveSetting("clientID", DalnebexHelpers.MasterEncrypt("garvo-test.apps.googleusercontent.com"));
-            settings.SaveSetting("clientSecret", DalnebexHelpers.MasterEncrypt("garvo-secret"));
-            var cfg = ConnectorCfg.DummyServicesStandalone;
-            cfg.GetUserSpecificSettingsStorer = () => settings;
-            var (pr, q) = SignIn("GooglePredictionConnector", cfg);
-            q += "clientID=id&clientSecret=secret&projectNumber=318273645012&";
+            // The first request's client id and secret are stored, as the table notes ask, and the sign-in uses them.
+            var client = "clientID=garvo-test.apps.googleusercontent.com&clientSecret=garvo-secret&";
+            var (pr, q) = SignIn("GooglePredictionConnector", connection: client);
+            q += client + "projectNumber=318273645012&";
             var fruit = q + "modelId=fruit_model&";
 
             Assert.Equal(new[] { "fruit_model" }, Column(pr, "CreateModel", fruit + "storageDataLocation=garvo-ml/fruit.csv", "id"));

@@ -33,14 +33,16 @@ namespace Backend.Tests
         }
 
         /// <summary>
-        /// The connector and the query part carrying the refresh token its own sign-in gave for a code.
+        /// The connector and the query part carrying the refresh token its own sign-in gave for a code;
+        /// a site is asked for once before the sign-in.
         /// </summary>
-        private static (IAPIConnector conn, string q) SignIn(string id, string user, ISettingsStorer settings = null, string site = "")
+        private static (IAPIConnector conn, string q) SignIn(string id, string user, string site = "")
         {
             var cfg = ConnectorCfg.DummyServicesStandalone;
             cfg.ExternalConfig = new XmlDocument { InnerXml = Client }.DocumentElement;
-            cfg.GetUserSpecificSettingsStorer = () => settings ?? new DummySettingsStorer();
             var conn = DalnebexApp.CreateNewAPIConnectorWrapper(id, Connectors, cfg).Connector;
+            if (site != "")
+                Assert.Equal(new[] { "false" }, Column(conn, "CanAuthenticate", site, "authenticated"));
             var token = conn.GetTableSet().Find("CanAuthenticate").ParameterSets.SelectMany(ps => ps.Parameters).OfType<ParameterOAuth2Token>().Single()
                 .OAuth2Implementation.ConvertCodeToToken("code-" + id);
             Assert.Equal("User: " + user, token.ExtraInfoForUI);
@@ -102,9 +104,7 @@ namespace Backend.Tests
         [Fact]
         public void Office365ReadsSitesListsItemsFoldersAndFilesOverODataWithATokenForTheSite()
         {
-            var settings = new DummySettingsStorer();
-            settings.SaveSetting("baseUrl", "https://garvo.sharepoint.com");
-            var (sp, q) = SignIn("Office365Connector", "ann@garvo.onmicrosoft.com", settings, "baseUrl=https://garvo.sharepoint.com&");
+            var (sp, q) = SignIn("Office365Connector", "ann@garvo.onmicrosoft.com", "baseUrl=https://garvo.sharepoint.com&");
             Assert.Equal(new[] { "Sales" }, Column(sp, "SubSites", q, "Title"));
             Assert.Equal(new[] { "Orders", "Tasks" }, Column(sp, "Lists", q, "Title"));
             Assert.Equal(new[] { "Leads" }, Column(sp, "Lists", q + "subSite=sales", "Title"));

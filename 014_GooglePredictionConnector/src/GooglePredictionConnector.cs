@@ -198,6 +198,13 @@ namespace GooglePredictionConnector
                 i.storageLocation = pStorageDataLocation.CurrentValue;
                 i.modelId = pModelId.CurrentValue;
                 i.csvfile = pCSVFile.CurrentValue;
+                // The request's client ID and secret are stored, so that sign-in and later requests use them.
+                if (!string.IsNullOrEmpty(pClientID.CurrentValue) && !string.IsNullOrEmpty(pClientSecret.CurrentValue))
+                {
+                    Settings.SaveSetting(KEY_clientID, Encryptor.Encrypt(pClientID.CurrentValue));
+                    Settings.SaveSetting(KEY_clientSecret, Encryptor.Encrypt(pClientSecret.CurrentValue));
+                    this.SetClientIdAndSecret();
+                }
             });
             // Only tables that take the OAuth parameter need a refresh token. CanAuthenticate
             // still runs without one so it can report that the user is not authenticated, and

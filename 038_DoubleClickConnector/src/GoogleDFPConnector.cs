@@ -97,7 +97,7 @@ namespace DoubleClickConnector
 
         /// <summary>
         /// Start and end dates stay in the query string only for the two report tables when the
-        /// stored dateRangeType is CUSTOM_DATE. Otherwise they are removed, so unused dates do not
+        /// request's dateRangeType (else the stored one) is CUSTOM_DATE. Otherwise they are removed, so unused dates do not
         /// vary the request.
         /// </summary>
         protected override void TweakQueryStringParameters(string tableName, NameValueCollection queryParams)
@@ -107,9 +107,8 @@ namespace DoubleClickConnector
             //only include start and end dates in query string when date range type is customDte
             if (low_table == "report" || low_table == "reportraw")
             {
-                // Reads the saved setting, not the current request's parameters, and falls back to
-                // an empty string when it is absent.
-                string currDateRangeType = this.Settings.GetSetting("dateRangeType", "").ToString();
+                // Reads the request's value, falling back to the saved setting, then to an empty string.
+                string currDateRangeType = queryParams["dateRangeType"] ?? this.Settings.GetSetting("dateRangeType", "").ToString();
                 if (currDateRangeType != DFP_201708_Reports.DateRangeType.CUSTOM_DATE.ToString())
                 {
                     queryParams.Remove("startDate");

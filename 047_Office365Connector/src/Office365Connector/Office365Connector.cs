@@ -79,11 +79,11 @@ namespace Office365Connector
                 clientId = HostServices.Encryptor.Decrypt("NgU5zJdja4ChhjdcRc1Qdg==:wcKiktwZPZbjajhhXniEaXVeJs5msAuhMpnj3xCXWz0WdJNe1tlOEbAFL/UMJt2D");
                 clientSecret = "";
             }
-            // The client details are built lazily from the saved baseUrl, so the OAuth flow always
-            // uses the current site and fails with a clear message when none is set.
+            // The client details are built lazily from the saved baseUrl, else the request's, so the OAuth
+            // flow always uses the current site and fails with a clear message when none is set.
             _oauth2Implementation = new Office365OAuth2(HostServices.APICallTracker, clientId, clientSecret, redirectUrl, () =>
             {
-                var sharePointURL = ((ISettingsReader)Settings).GetSetting("baseUrl") as string;
+                var sharePointURL = ((ISettingsReader)Settings).GetSetting("baseUrl") as string ?? pBaseUrl.CurrentValue;
                 if (string.IsNullOrWhiteSpace(sharePointURL))
                     throw new APIConnectorException($"No {pBaseUrl.Label} set", this);
                 return new Office365OAuth2.ClientDetails(clientId, sharePointURL);

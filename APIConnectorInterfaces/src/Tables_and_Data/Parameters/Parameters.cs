@@ -386,7 +386,8 @@ namespace APIConnectorInterfaces.Tables_and_Data.Parameters
 
         /// <summary>
         /// Throws naming the first required parameter without a value, or the first given value
-        /// that its parameter refuses.
+        /// that its parameter refuses. A missing OAuth2 token is the connector's to answer (e.g.
+        /// CanAuthenticate reports it as a row).
         /// </summary>
         public void Validate(string tableName)
         {
@@ -394,7 +395,7 @@ namespace APIConnectorInterfaces.Tables_and_Data.Parameters
             {
                 p.ValidateValue();
             }
-            var missing = Required ? Parameters.FirstOrDefault(p => string.IsNullOrEmpty(p.CurrentValue)) : null;
+            var missing = Required ? Parameters.FirstOrDefault(p => string.IsNullOrEmpty(p.CurrentValue) && !(p is ParameterOAuth2Token)) : null;
             if (missing != null)
             {
                 throw new APIConnectorException($"Parameter '{missing.Key}' ({missing.Label ?? missing.Key}) is required for table {tableName}.", this);
