@@ -26,7 +26,7 @@ namespace Backend.Tests
     [Collection(nameof(WebServiceConnectorTests))]
     public class FacebookTests
     {
-        private const string App = "<ExternalConfig><ClientID>fbapp1</ClientID><ClientSecret>fbsecret1</ClientSecret><RedirectUrl>http://localhost:5555/oauth2/redirect</RedirectUrl></ExternalConfig>";
+        private const string App = "<ExternalConfig><ClientID>client1</ClientID><ClientSecret>secret1</ClientSecret><RedirectUrl>http://localhost:5555/oauth2/redirect</RedirectUrl></ExternalConfig>";
 
         public FacebookTests()
         {

@@ -36,28 +36,31 @@ namespace Backend.Tests
         private static JObject Row(IAPIConnector conn, string table, string query) => (JObject)JArray.Parse(Run(conn, table, query)).Single();
 
         /// <summary>
-        /// Mails the test user a message with notes.txt attached, through the Notification connector.
+        /// Mails the test user a message with notes.txt (and what query attaches) through the Notification connector.
         /// </summary>
-        private string Send(string subject, string query = "")
+        private string Send(string subject, string query = "", string attached = "1")
         {
             var notes = Path.Combine(_dir, "notes.txt");
             File.WriteAllText(notes, "Reload finished at 06:00.");
             var row = Row(Load("NotificationConnector", LocalServers), "SendEmail", $"UserName=alerts@garvo.test&SMTPServer={Host}&Port={Env("SMTP")}&SSLmode=None" +
                 $"&to={User}@garvo.test; ops@garvo.test&subject={subject}&message=<b>Reload</b> done&fromName=Garvo Alerts&fileAttachment1={notes}" + query);
-            Assert.Equal(new[] { "ok", "email sent", "1" }, new[] { (string)row["status"], (string)row["result"], (string)row["filesattached"] });
+            Assert.Equal(new[] { "ok", "email sent", attached }, new[] { (string)row["status"], (string)row["result"], (string)row["filesattached"] });
             return subject;
         }
 
         [Fact]
         public void NotificationSendsTheRequestsEmailToTheSmtpServer()
         {
-            var subject = Send("Nightly reload " + Guid.NewGuid().ToString("N"), "&cc=boss@garvo.test");
+            var totals = Path.Combine(_dir, "totals.csv");
+            File.WriteAllText(totals, "rows,120");
+            var subject = Send("Nightly reload " + Guid.NewGuid().ToString("N"), "&cc=boss@garvo.test&fileAttachment3=" + totals, "2");
             var mail = Directory.GetFiles(Env("MAILDIR"), "*", SearchOption.AllDirectories).Select(File.ReadAllText).Single(m => m.Contains(subject));
             Assert.Contains("From: Garvo Alerts <alerts@garvo.test>", mail);
             Assert.Contains($"To: {User}@garvo.test, ops@garvo.test", mail);
             Assert.Contains("Cc: boss@garvo.test", mail);
             Assert.Contains("Content-Type: text/html", mail);
             Assert.Contains("filename=notes.txt", mail);
+            Assert.Contains("filename=totals.csv", mail);
 
             var refused = Row(Load("NotificationConnector", LocalServers), "SendEmail", $"UserName=alerts@garvo.test&Password=secret&SMTPServer={Host}&Port={Env("SMTP")}&SSLmode=None&to=a@garvo.test&subject=s&message=m");
             Assert.Equal("failure", (string)refused["status"]);

@@ -94,7 +94,11 @@ namespace Backend.Tests
             Assert.Equal(new[] { "Re: Bread order for Friday", "Bread order for Friday", "Invoice 1042" }, Column(ol, "Mail", q + "maxResults=3", "subject"));
             Assert.Equal(new[] { "bob@bakers.example" }, Column(ol, "Mail", q + "folderID=Inbox&query=loaves", "from"));
             Assert.Equal(new[] { "invoice-1042.pdf", "logo.png" }, Column(ol, "Attachments", q + "messageID=AAMsg2", "name"));
-            Assert.Equal(new[] { "Supplier call", "Spring sale planning", "Team lunch" }, Column(ol, "Calendar", q, "subject"));
+            var events = JArray.Parse(Run(ol, "Calendar", q));
+            Assert.Equal(new[] { "Supplier call", "Spring sale planning", "Team lunch" }, events.Select(e => (string)e["subject"]));
+            // The supplier call is a weekly series; the others are single events.
+            Assert.StartsWith("<pattern><type>weekly</type><interval>1</interval>", (string)events[0]["recurrence"]);
+            Assert.Equal(new[] { "", "" }, events.Skip(1).Select(e => (string)e["recurrence"]));
             Assert.Equal(new[] { "Bob Baker", "Flo Miller" }, Column(ol, "Contacts", q, "displayName"));
             Assert.Equal(new[] { "cy@garvo.onmicrosoft.com", "dee@garvo.onmicrosoft.com" }, Column(ol, "Users", q, "mail"));
 

@@ -47,16 +47,17 @@ namespace APIConnectorInterfaces.Tables_and_Data
 
     /// <summary>
     /// Where a request comes from: DesignTime is a table asked for over HTTP (the web server, a
-    /// load script), Preview a look at a few rows in a user interface. The other names are the
-    /// connectors' own spellings of the two.
+    /// load script), Preview a look at a few rows in a user interface, CLOUD a request on the cloud
+    /// host. The other names are the connectors' own spellings of the first two.
     /// </summary>
     public enum eEnvironment
     {
         DesignTime,
         Preview,
+        CLOUD,
         RuntimeServer = DesignTime, Server = DesignTime, Production = DesignTime, PROD = DesignTime,
         DataLoad = DesignTime, Script = DesignTime, GarvovexScript = DesignTime, DesigntimeReloadScript = DesignTime,
-        Standard = DesignTime, LocalQDC = DesignTime, CLOUD = DesignTime, DCS = DesignTime, PackageBuilder = DesignTime,
+        Standard = DesignTime, LocalQDC = DesignTime, DCS = DesignTime, PackageBuilder = DesignTime,
         PREVIEW = Preview, Preview_if_POSSIBLE = Preview, PreviewInConfigApp = Preview, SensePreview = Preview,
         SENSE_ENTITLEMENT_CHECK = Preview,
     }

@@ -85,7 +85,7 @@ static class GoogleDfaReporting
 
     static JsonObject Run(JsonNode report)
     {
-        var id = (Files(report).Max(f => long.Parse((string)f["id"])) + 1).ToString();
+        var id = (Files(report).Select(f => long.Parse((string)f["id"])).DefaultIfEmpty(0).Max() + 1).ToString();
         var file = new JsonObject { ["id"] = id, ["lastModifiedTime"] = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds().ToString() };
         RunFiles.GetOrAdd((string)report["id"], _ => new()).Enqueue(file);
         return file;

@@ -133,6 +133,7 @@ static class MicrosoftGraph
         ["location"] = new JsonObject { ["displayName"] = (string)e["location"] },
         ["attendees"] = new JsonArray(e["attendees"].AsArray().Select(a => { var at = Address((string)a).AsObject(); at["type"] = "required"; return (JsonNode)at; }).ToArray()),
         ["webLink"] = "https://outlook.office365.com/owa/?itemid=" + e["id"],
+        ["recurrence"] = e["recurrence"]?.DeepClone(),
     };
 
     static JsonNode Contact(JsonNode c)
