@@ -73,6 +73,12 @@ namespace Backend.Tests
             Assert.Equal(new[] { "Kim Tools" }, Column(crm, "FetchXMLFromFile", signIn("tulip-42") + "fetchXMLFile=" + file, "name"));
             File.Delete(file);
 
+            // <all-attributes/> keeps every attribute of the records of stubs/XrmTooling/organization.xml.
+            Func<string, string> all = entity => signIn("tulip-42") + "fetchXML=" + Uri.EscapeDataString($"<fetch><entity name='{entity}'><all-attributes/></entity></fetch>");
+            Assert.Equal(new[] { "Ann Lee", "Bo Kim" }, Column(crm, "FetchXML", all("contact"), "fullname"));
+            var acre = JArray.Parse(Run(crm, "FetchXML", all("account"))).Single(a => (string)a["accountid"] == "a1000000-0000-4000-8000-000000000004");
+            Assert.Equal(("Acre Farms", "85", "310000", "05/30/2014 10:00:00"), ((string)acre["name"], (string)acre["numberofemployees"], (string)acre["revenue"], (string)acre["createdon"]));
+
             Assert.Equal("The connection string cannot contain 'Timeout'", Assert.Throws<APIConnectorInvalidParameterException>(() => Run(crm, "CanAuthenticate", signIn("tulip-42;Timeout=5"))).Message);
         }
     }

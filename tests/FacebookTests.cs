@@ -96,8 +96,9 @@ namespace Backend.Tests
 
             var impressions = Rows(fb, "page_impressions", q + days + "pageId=p1&period=day");
             Assert.Equal(new[] { "120", "95", "143" }, impressions.Select(v => (string)v["value"]));
-            // Each day ends at Pacific midnight (end_date_pacific stays empty under Mono, which has no "Pacific Standard Time").
+            // Each day ends at Pacific midnight, dated to the Pacific day it covers.
             Assert.Equal(new[] { "2017-03-02T08:00:00+00:00", "2017-03-03T08:00:00+00:00", "2017-03-04T08:00:00+00:00" }, impressions.Select(v => (string)v["end_time"]));
+            Assert.Equal(new[] { "2017-03-01", "2017-03-02", "2017-03-03" }, impressions.Select(v => (string)v["end_date_pacific"]));
             Assert.Equal(new[] { "US", "GB", "SE" }, Column(fb, "page_fans_country", q + days + "pageId=p1&period=lifetime", "sub_name"));
             Assert.Equal(new[] { "310", "402" }, Column(fb, "post_impressions", q + days + "postId=p1_101&period=lifetime", "value"));
             Assert.Equal(new[] { "5", "4", "6" }, Column(fb, "CustomTable", q + days + "tableName=page_fan_adds&objectId=p1&customPeriod=day", "value"));

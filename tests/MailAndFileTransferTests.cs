@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Xml;
+using APIConnectorEngine.Dalnebex;
 using APIConnectorEngine.Dalnebex.WebServer;
 using APIConnectorInterfaces;
 using APIConnectorInterfaces.Dummy_Implementations;
@@ -8,6 +10,7 @@ using APIConnectorInterfaces.Exceptions;
 using APIConnectorInterfaces.Helpers;
 using APIConnectorInterfaces.Interfaces.Connector_Interfaces;
 using APIConnectorInterfaces.Tables_and_Data;
+using APIConnectorWeb.Services;
 using Newtonsoft.Json.Linq;
 using Xunit;
 using static Backend.Tests.WebServiceConnectorTests;
@@ -88,6 +91,18 @@ namespace Backend.Tests
             Assert.Equal("Reload finished at 06:00.", File.ReadAllText(saved));
 
             Assert.StartsWith("Error connecting to IMAP server (", Assert.Throws<APIConnectorException>(() => Run(imap, "Folders", q.Replace(Pwd, "wrong"))).Message);
+
+            // UIDs restart in every folder: the Archive's first message has the UID of the inbox's
+            // first, and the program's file cache keeps the two apart, read twice.
+            File.WriteAllText(Path.Combine(Env("MAILDIR"), ".Archive", "new", "archived-" + subject), $"From: old@garvo.test\r\nSubject: Archived {subject}\r\n\r\nOld.\r\n");
+            var cached = DalnebexApp.CreateNewAPIConnectorWrapper("MailboxIMAPConnector", Connectors,
+                ConnectorServicesCfg.Create(_dir, "MailboxIMAPConnector", new XmlDocument { InnerXml = LocalServers }.DocumentElement)).Connector;
+            q = $"Server={Host}&Port={Env("IMAP")}&Username={User}&Password={Pwd}&";
+            for (var pass = 0; pass < 2; pass++)
+            {
+                Assert.Contains(subject, Column(cached, "MessagesInFolder", q, "subject"));
+                Assert.Equal(new[] { "Archived " + subject }, Column(cached, "MessagesInFolder", q + "Folder=Archive", "subject"));
+            }
         }
 
         [Fact]

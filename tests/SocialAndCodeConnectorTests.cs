@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Xml;
@@ -108,7 +109,11 @@ namespace Backend.Tests
             var score = Rows(klout, "UserScoreFromTwitterScreenName", "TwitterId=annlee").Single();
             Assert.Equal(("OK", "63.42", "60-69", "-1.25"), ((string)score["status"], (string)score["score"], (string)score["score_bucket"], (string)score["weekChange"]));
             Assert.Equal(new[] { "71.9" }, Column(klout, "UserScoreFromKloutId", "KloutId=888", "score"));
-            Assert.Equal(new[] { "random" }, Column(klout, "UserScoreFromKloutId", "KloutId=888&DevelopmentMode=true", "status"));
+            // A development-mode row: a random score with its bucket, deltas within ±2, ±4 and ±6.
+            var random = Rows(klout, "UserScoreFromKloutId", "KloutId=888&DevelopmentMode=true").Single();
+            var tens = (int)(double.Parse((string)random["score"], CultureInfo.InvariantCulture) / 10) * 10;
+            Assert.Equal(("random", $"{tens}-{tens + 9}"), ((string)random["status"], (string)random["score_bucket"]));
+            Assert.All(new[] { ("dayChange", 2), ("weekChange", 4), ("monthChange", 6) }, c => Assert.InRange(double.Parse((string)random[c.Item1], CultureInfo.InvariantCulture), -c.Item2, c.Item2));
             Assert.Equal(new[] { "Photography", "Cycling" }, Column(klout, "UserTopicsFromTwitterScreenName", "TwitterId=annlee", "displayName"));
             Assert.Equal(new[] { "cycling" }, Column(klout, "UserTopicsFromKloutId", "KloutId=777", "slug"));
             // Whom Ann influences (Cat lists her), then who influences her (Bob).

@@ -42,6 +42,14 @@ namespace Backend.Tests
             Assert.Equal(("PUT", "hello"), ((string)echo["verb"], (string)echo["body"]));
             Assert.Equal(new[] { "2" }, Column(web, "JsonToTable", site + "echo&headers=X-One: 1|X-Two: 2&headersDelimiter=|&xpath=//headers", "X_Two"));
 
+            // verb=FILE reads a local file, after the connector's own local-path check, instead of a URL.
+            var local = Path.GetTempFileName();
+            File.WriteAllText(local, "{\"items\":[{\"name\":\"Rake\"},{\"name\":\"Hoe\"}]}");
+            Assert.Equal(new[] { "Rake", "Hoe" }, Column(web, "JsonToTable", "verb=FILE&xpath=//items&url=" + local, "name"));
+            File.WriteAllText(local, "<shed><tool><name>Spade</name></tool></shed>");
+            Assert.Equal(new[] { "Spade" }, Column(web, "RawXmlToTable", "verb=FILE&xpath=//tool&url=" + local, "name"));
+            File.Delete(local);
+
             var file = Path.GetTempFileName();
             Assert.Equal(new[] { "File written successfully" }, Column(web, "SaveToDisk", site + "price-list.txt&overwriteIfFileExists=true&fileLocation=" + file, "action"));
             Assert.StartsWith("Garden supplies price list", File.ReadAllText(file));

@@ -643,9 +643,9 @@ namespace MailboxIMAPConnector
 
             try
             {
-                // The key is a hash of the UID alone, so entries are shared across folders and
-                // servers; a cached entry is reused without refetching the body.
-                var cacheKey = GetCacheKey("UID", uid);
+                // The key is a hash of server, user, folder and UID, as UIDs restart in every folder;
+                // a cached entry is reused without refetching the body.
+                var cacheKey = GetCacheKey("UID", $"{inputs.server}|{inputs.user}|{inputs.folder}|{uid}");
                 var cached = this.Cache.GetFromCache(cacheKey);
                 if (!string.IsNullOrEmpty(cached))
                 {

@@ -496,7 +496,10 @@ public class FacebookInsightsConnector : APIConnectorBase
                     //end times are in format 2013-10-19T02:20:00+0000
                     try {
                         log("getInsightsDaily:About to parse " + endTimeStr);
-                        var pacific = TimeZoneInfo.FindSystemTimeZoneById("Pacific Standard Time");
+                        TimeZoneInfo pacific;
+                        // Windows knows the zone by its Windows id, Mono on Linux by its IANA id.
+                        try { pacific = TimeZoneInfo.FindSystemTimeZoneById("Pacific Standard Time"); }
+                        catch (TimeZoneNotFoundException) { pacific = TimeZoneInfo.FindSystemTimeZoneById("America/Los_Angeles"); }
                         var dtGiven = DateTime.Parse(endTimeStr);
                         // One second is subtracted before converting to Pacific time, so a period
                         // ending exactly at midnight is dated to the day it covers, e.g.

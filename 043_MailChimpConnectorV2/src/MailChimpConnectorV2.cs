@@ -477,8 +477,8 @@ namespace MailChimpConnectorV2
                 if (string.IsNullOrEmpty(response))
                 {
                     var apiCallDT = DateTime.Now;
-                    // Every page is fetched with POST.
-                    var httpResponse = _http.MakeRequest(eHTTPMethod.POST, thisUrl, state: apiKey);
+                    // Every page is read with GET.
+                    var httpResponse = _http.MakeRequest(eHTTPMethod.GET, thisUrl, state: apiKey);
                     base.TrackAPICall(apiCallDT, TrackingInfo.Table(r.TableName, ExtraInfo.Create(offset.ToString())));
                     response = httpResponse.ReadString();
 	                if (!string.IsNullOrEmpty(key)) //only store in the cache if the param has been set

@@ -412,8 +412,8 @@ namespace MSCRMConnector
                                 }
                                 else
                                 {
-                                    // if the fetch xml doesn't want an attribute do not add it
-                                    if (response3.Query.ColumnSet.Columns.Contains(attrib.Key))
+                                    // if the fetch xml doesn't want an attribute (all-attributes wants all) do not add it
+                                    if (response3.Query.ColumnSet.AllColumns || response3.Query.ColumnSet.Columns.Contains(attrib.Key))
                                     {
                                         DataColumn dc = addColIfNotPresent(attrib.Key);
                                         if (HostServices.Environment.IsRunningIntegratedInSense)

@@ -268,8 +268,9 @@ namespace WebConnector
             }
 
             // Only POST, PUT and PATCH keep a body, which matches the parameter pruning done in
-            // TweakQueryStringParameters. An unknown verb makes Enum.Parse throw here.
-            if (!string.IsNullOrEmpty(i.verb))
+            // TweakQueryStringParameters. FILE is no HTTP method and skips this; another unknown
+            // verb makes Enum.Parse throw here.
+            if (!string.IsNullOrEmpty(i.verb) && i.verb != "FILE")
             {
                 switch (i.verbAsEnum())
                 {

@@ -762,14 +762,16 @@ namespace KloutConnector
         {
             if (random)
             {
-                // The columns follow the SCORE table order: status, score, then three deltas. The
-                // score is roughly normal in [10, 100], and the deltas are uniform in ±2, ±4 and
-                // ±6, rounded to two places with a point separator.
+                // The columns follow the SCORE table order: status, score, its bucket of ten, then
+                // three deltas. The score is roughly normal in [10, 100], and the deltas are uniform
+                // in ±2, ±4 and ±6, rounded to two places with a point separator.
                 using (var dt = DataHelper.CreateDataTable(SELS.SCORE, false))
                 {
+                    var score = Math.Round(randomNormal(10, 100), 2);
                     dt.Rows.Add(
                         "random", 
-                        Math.Round(randomNormal(10, 100), 2).EXT_ToPointSeparatedDecimal(),
+                        score.EXT_ToPointSeparatedDecimal(),
+                        $"{(int)(score / 10) * 10}-{(int)(score / 10) * 10 + 9}",
                         Math.Round(randomDouble(-2, 2), 2).EXT_ToPointSeparatedDecimal(),
                         Math.Round(randomDouble(-4, 4), 2).EXT_ToPointSeparatedDecimal(),
                         Math.Round(randomDouble(-6, 6), 2).EXT_ToPointSeparatedDecimal(), 

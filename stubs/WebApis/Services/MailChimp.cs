@@ -4,7 +4,8 @@
 // export takes ?apikey=; a key of another data centre or none is refused with MailChimp's JSON
 // error. Lists, members, segments and growth come from the data file; campaign reports, click
 // details, time series and email activity are computed from each campaign's opens and clicks.
-// Pages follow count and offset; total_items tells the whole.
+// Pages follow count and offset; total_items tells the whole. Everything here is read with GET; a POST
+// without a body (it would create a record) is refused as invalid, other verbs as not allowed.
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json;
@@ -28,6 +29,9 @@ static class MailChimp
         var account = All("accounts").FirstOrDefault(a => (string)a["apikey"] == key);
         if (account == null || r.Url.Host != DataCentre(key) + ".api.mailchimp.com")
             return Error(401, "API Key Invalid", "Your API key may be invalid, or you've attempted to access the wrong datacenter.");
+        if (r.Method != "GET")
+            return r.Method == "POST" && string.IsNullOrEmpty(r.Body) ? Error(400, "Invalid Resource", "The resource submitted could not be validated.")
+                : Error(405, "Method Not Allowed", "The requested method and resource are not compatible. See the Allow header for this resource's available methods.");
         var path = r.Path.TrimEnd('/').Split('/', StringSplitOptions.RemoveEmptyEntries);
         return path switch
         {
