@@ -105,13 +105,15 @@ namespace Backend.Tests
             Assert.NotEqual("", Column(box, "GetEncryptedRefreshToken", q, "encrypted_refresh_token").Single());
             Assert.Equal(new[] { "Drafts", "Reports", "logo.png" }, Column(box, "ListFilesAndFolders", q, "name"));
             Assert.Equal(new[] { "Drafts", "Reports", "logo.png", "plan.txt", "2016", "sales.csv", "q2 summary.txt" }, Column(box, "ListFilesAndFolders", q + "recurseDepth=-1", "name"));
+            Assert.Equal(new[] { "/Drafts@0", "/Reports@0", "/logo.png@0", "Drafts/plan.txt@33333", "Reports/2016@11111", "Reports/sales.csv@11111" },
+                Rows(box, "ListFilesAndFolders", q + "recurseDepth=2").Select(i => i["path"] + "/" + i["name"] + "@" + i["parentFolderId"]));
             var reports = (JObject)Rows(box, "FolderInfo", q + "folderId=11111").Single();
             Assert.Equal(("Reports", "67"), ((string)reports["name"], (string)reports["size"]));
             Assert.Equal(new[] { "791293", "791294" }, Column(box, "Collaborations", q + "folderId=11111", "id"));
             var file = q + "fileId=5000948880&";
             Assert.Equal(new[] { "sales.csv" }, Column(box, "FileInfo", file, "name"));
             Assert.Equal(new[] { "26261748" }, Column(box, "FileVersions", file, "id"));
-            Assert.Single(Column(box, "FileComments", file, "total_count"));
+            Assert.Equal(new[] { "191969:North looks strong." }, Rows(box, "FileComments", file).Select(c => c["id"] + ":" + c["message"]));
             var task = (JObject)Rows(box, "FileTasks", file).Single();
             Assert.Equal(("1839355", "false"), ((string)task["id"], (string)task["is_completed"]));
             Assert.Equal("region,amount\nnorth,120\nsouth,95\n", Raw(box, "GetRawFileAsText", file));
@@ -120,10 +122,14 @@ namespace Backend.Tests
             Assert.Equal(new[] { "OK" }, Column(box, "DownloadFile", file + "localPath=" + local, "status"));
             Assert.Equal(33, new FileInfo(local).Length);
             File.Delete(local);
-            Assert.Equal(4, Column(box, "UserEvents", q, "chunk_size").Length);
+            Assert.Equal(new[] { "ITEM_UPLOAD:sales.csv", "COMMENT_CREATE:sales.csv", "ITEM_TRASH:old budget.csv", "ITEM_UPLOAD:q2 summary.txt" },
+                Rows(box, "UserEvents", q).Select(e => e["event_type"] + ":" + e["source_name"]));
             Assert.Equal(new[] { "q2 summary.txt" }, Column(box, "EnterpriseEvents", q + "EEType=item_upload, &EECreatedAfter=2016-05-01", "source_name"));
-            Assert.Equal((3, 1), (Column(box, "Search", q + "query=sales", "total_count").Length, Column(box, "Search", q + "query=sales&fileExtensions=csv", "total_count").Length));
-            Assert.Equal((3, 2, 2), (Column(box, "Users", q, "total_count").Length, Column(box, "Groups", q, "total_count").Length, Column(box, "Trash", q, "total_count").Length));
+            Assert.Equal(new[] { "sales.csv", "q2 summary.txt", "plan.txt" }, Column(box, "Search", q + "query=sales", "entries_name"));
+            Assert.Equal(new[] { "sales.csv" }, Column(box, "Search", q + "query=sales&fileExtensions=csv", "entries_name"));
+            Assert.Equal(new[] { "garvo.test@example.com", "ann.other@example.com", "bo.third@example.com" }, Column(box, "Users", q, "entries_login"));
+            Assert.Equal(new[] { "Sales", "Support" }, Column(box, "Groups", q, "entries_name"));
+            Assert.Equal(new[] { "folder:Old plans", "file:old budget.csv" }, Rows(box, "Trash", q).Select(t => t["entries_type"] + ":" + t["entries_name"]));
             Assert.Contains("<name>2016</name>", Raw(box, "CustomRequest", q + "customRequestUrl=folders/22222"));
 
             Assert.Contains("(404) Not Found", Assert.Throws<APIConnectorException>(() => Column(box, "FileInfo", q + "fileId=5000948889", "name")).Message);

@@ -353,6 +353,8 @@ namespace BoxConnector
                                         ids.Add(new Tuple<string, string>(dataRow["id"].ToString(), dataRow["name"].ToString()));
                                     }
                                 }
+                                dt.Columns.Add("path");
+                                dt.Columns.Add("parentFolderId");
                                 base.DataHelper.SetAllRowValues(dt, "path", folderName);
                                 base.DataHelper.SetAllRowValues(dt, "parentFolderId", folderId);
                             }, new DummyProgress(), () => r.Progress.Cancelled);
