@@ -97,8 +97,8 @@ namespace DoubleClickConnector
 
         /// <summary>
         /// Start and end dates stay in the query string only for the two report tables when the
-        /// request's dateRangeType (else the stored one) is CUSTOM_DATE. Otherwise they are removed, so unused dates do not
-        /// vary the request.
+        /// request's dateRangeType (else the stored one) is CUSTOM_DATE. Otherwise they are removed,
+        /// so unused dates do not vary the request.
         /// </summary>
         protected override void TweakQueryStringParameters(string tableName, NameValueCollection queryParams)
         {
