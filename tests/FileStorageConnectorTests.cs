@@ -113,7 +113,7 @@ namespace Backend.Tests
             var file = q + "fileId=5000948880&";
             Assert.Equal(new[] { "sales.csv" }, Column(box, "FileInfo", file, "name"));
             Assert.Equal(new[] { "26261748" }, Column(box, "FileVersions", file, "id"));
-            Assert.Equal(new[] { "191969:North looks strong." }, Rows(box, "FileComments", file).Select(c => c["id"] + ":" + c["message"]));
+            Assert.Equal(new[] { "1:191969:North looks strong." }, Rows(box, "FileComments", file).Select(c => c["total_count"] + ":" + c["id"] + ":" + c["message"]));
             var task = (JObject)Rows(box, "FileTasks", file).Single();
             Assert.Equal(("1839355", "false"), ((string)task["id"], (string)task["is_completed"]));
             Assert.Equal("region,amount\nnorth,120\nsouth,95\n", Raw(box, "GetRawFileAsText", file));
@@ -122,14 +122,20 @@ namespace Backend.Tests
             Assert.Equal(new[] { "OK" }, Column(box, "DownloadFile", file + "localPath=" + local, "status"));
             Assert.Equal(33, new FileInfo(local).Length);
             File.Delete(local);
-            Assert.Equal(new[] { "ITEM_UPLOAD:sales.csv", "COMMENT_CREATE:sales.csv", "ITEM_TRASH:old budget.csv", "ITEM_UPLOAD:q2 summary.txt" },
-                Rows(box, "UserEvents", q).Select(e => e["event_type"] + ":" + e["source_name"]));
+            // The event stream ends on an empty chunk; the JSON body still parses strictly.
+            var events = Run(box, "UserEvents", q);
+            System.Text.Json.JsonDocument.Parse(events).Dispose();
+            Assert.Equal(new[] { "ITEM_UPLOAD:sales.csv:2:All Files", "COMMENT_CREATE:sales.csv:2:All Files", "ITEM_TRASH:old budget.csv:1:All Files", "ITEM_UPLOAD:q2 summary.txt:3:All Files" },
+                JArray.Parse(events).Select(e => e["event_type"] + ":" + e["source_name"] + ":" + e["source_path_collection_total_count"] + ":" + e["source_path_collection_name"]));
+            Assert.Equal(new[] { "4/4" }, JArray.Parse(events).Select(e => e["chunk_size"] + "/" + e["next_stream_position"]).Distinct());
             Assert.Equal(new[] { "q2 summary.txt" }, Column(box, "EnterpriseEvents", q + "EEType=item_upload, &EECreatedAfter=2016-05-01", "source_name"));
-            Assert.Equal(new[] { "sales.csv", "q2 summary.txt", "plan.txt" }, Column(box, "Search", q + "query=sales", "entries_name"));
+            Assert.Equal(new[] { "3/200/0:sales.csv", "3/200/0:q2 summary.txt", "3/200/0:plan.txt" },
+                Rows(box, "Search", q + "query=sales").Select(e => e["total_count"] + "/" + e["limit"] + "/" + e["offset"] + ":" + e["entries_name"]));
             Assert.Equal(new[] { "sales.csv" }, Column(box, "Search", q + "query=sales&fileExtensions=csv", "entries_name"));
-            Assert.Equal(new[] { "garvo.test@example.com", "ann.other@example.com", "bo.third@example.com" }, Column(box, "Users", q, "entries_login"));
-            Assert.Equal(new[] { "Sales", "Support" }, Column(box, "Groups", q, "entries_name"));
-            Assert.Equal(new[] { "folder:Old plans", "file:old budget.csv" }, Rows(box, "Trash", q).Select(t => t["entries_type"] + ":" + t["entries_name"]));
+            Assert.Equal(new[] { "3:garvo.test@example.com", "3:ann.other@example.com", "3:bo.third@example.com" }, Rows(box, "Users", q).Select(u => u["total_count"] + ":" + u["entries_login"]));
+            Assert.Equal(new[] { "2:Sales", "2:Support" }, Rows(box, "Groups", q).Select(g => g["total_count"] + ":" + g["entries_name"]));
+            Assert.Equal(new[] { "2:folder:Old plans:0", "2:file:old budget.csv:0" },
+                Rows(box, "Trash", q).Select(t => t["total_count"] + ":" + t["entries_type"] + ":" + t["entries_name"] + ":" + t["entries_path_collection_id"]));
             Assert.Contains("<name>2016</name>", Raw(box, "CustomRequest", q + "customRequestUrl=folders/22222"));
 
             Assert.Contains("(404) Not Found", Assert.Throws<APIConnectorException>(() => Column(box, "FileInfo", q + "fileId=5000948889", "name")).Message);

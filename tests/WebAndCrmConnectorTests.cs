@@ -75,7 +75,8 @@ namespace Backend.Tests
             Assert.Equal(new[] { "3", "1" }, Column(mailChimp, "CampaignClickReport", key + "campaignId=c1", "total_clicks"));
             Assert.Equal(new[] { "2", "1" }, Column(mailChimp, "CampaignTimeSeriesReport", key + "campaignId=c1", "unique_opens"));
             Assert.Equal(7, Column(mailChimp, "CampaignEmailActivityReport", key + "campaignId=c1", "email_action").Length);
-            Assert.Equal(new[] { "Gmail" }, Column(mailChimp, "MemberInfo", key + "listId=l1&email=Ann@Example.com", "member_email_client"));
+            Assert.Equal(new[] { "l1:Gmail" }, JArray.Parse(Run(mailChimp, "MemberInfo", key + "listId=l1&email=Ann@Example.com")).Select(m => m["list_id"] + ":" + m["member_email_client"]));
+            Assert.Equal(new[] { "l2" }, Column(mailChimp, "MemberInfo", key + "listId=l2&email=dee@example.com", "list_id"));
 
             Assert.Contains("(401) Unauthorized", Column(mailChimp, "CanAuthenticate", "APIKeyEncrypted=0000000000-us7", "error_message")[0]);
         }

@@ -121,7 +121,7 @@ namespace BoxConnector
         /// and is listed as a column alongside the per-entry fields.
         /// </summary>
         internal static List<Selector> Box_fileComments = new List<Selector>() {
-            new SelectorXPath { XPath = "total_count", Name = "total_count", Type = eDataType.String },
+            new SelectorXPath { XPath = "../total_count", Name = "total_count", Type = eDataType.String },
             new SelectorXPath { XPath = "type", Name = "type", Type = eDataType.String },
             new SelectorXPath { XPath = "id", Name = "id", Type = eDataType.String },
             new SelectorXPath { XPath = "is_reply_comment", Name = "is_reply_comment", Type = eDataType.String },
@@ -152,8 +152,8 @@ namespace BoxConnector
         /// list, since they are the table's column names.
         /// </summary>
         internal static List<Selector> Box_userEvents = new List<Selector>() {
-            new SelectorXPath { XPath = "chunk_size", Name = "chunk_size", Type = eDataType.String },
-            new SelectorXPath { XPath = "next_stream_position", Name = "next_stream_position", Type = eDataType.String },
+            new SelectorXPath { XPath = "../chunk_size", Name = "chunk_size", Type = eDataType.String },
+            new SelectorXPath { XPath = "../next_stream_position", Name = "next_stream_position", Type = eDataType.String },
             new SelectorXPath { XPath = "type", Name = "type", Type = eDataType.String },
             new SelectorXPath { XPath = "event_id", Name = "event_id", Type = eDataType.String },
             new SelectorXPath { XPath = "event_type", Name = "event_type", Type = eDataType.String },
@@ -171,10 +171,10 @@ namespace BoxConnector
             new SelectorXPath { XPath = "source/file_version/id", Name = "source_file_version_id", Type = eDataType.String },
             new SelectorXPath { XPath = "source/file_version/sha1", Name = "source_file_version_sha1", Type = eDataType.String },
             new SelectorXPath { XPath = "source/path_collection/total_count", Name = "source_path_collection_total_count", Type = eDataType.String },
-            new SelectorXPath { XPath = "source/path_collection/entry/type", Name = "source_path_collection_type", Type = eDataType.String },
-            new SelectorXPath { XPath = "source/path_collection/entry/id", Name = "source_path_collection_id", Type = eDataType.String },
-            new SelectorXPath { XPath = "source/path_collection/entry/sequence_id", Name = "source_path_collection_sequence_id", Type = eDataType.String },
-            new SelectorXPath { XPath = "source/path_collection/entry/name", Name = "source_path_collection_name", Type = eDataType.String },
+            new SelectorXPath { XPath = "source/path_collection/entries/type", Name = "source_path_collection_type", Type = eDataType.String },
+            new SelectorXPath { XPath = "source/path_collection/entries/id", Name = "source_path_collection_id", Type = eDataType.String },
+            new SelectorXPath { XPath = "source/path_collection/entries/sequence_id", Name = "source_path_collection_sequence_id", Type = eDataType.String },
+            new SelectorXPath { XPath = "source/path_collection/entries/name", Name = "source_path_collection_name", Type = eDataType.String },
             new SelectorXPath { XPath = "source/created_by/type", Name = "source_created_by_type", Type = eDataType.String },
             new SelectorXPath { XPath = "source/created_by/id", Name = "source_created_by_id", Type = eDataType.String },
             new SelectorXPath { XPath = "source/created_by/name", Name = "source_created_by_name", Type = eDataType.String },
@@ -209,13 +209,13 @@ namespace BoxConnector
         internal static List<Selector> Box_enterpriseEvents = new List<Selector>() {
             new SelectorXPath()
             {
-                XPath = "chunk_size", 
+                XPath = "../chunk_size", 
                 Name = "chunk_size", 
                 Type = eDataType.String
             },
             new SelectorXPath()
             {
-                XPath = "next_stream_position",
+                XPath = "../next_stream_position",
                 Name = "next_stream_position", 
                 Type = eDataType.String
             },
@@ -236,10 +236,10 @@ namespace BoxConnector
             new SelectorXPath { XPath = "source/file_version/id", Name = "source_file_version_id", Type = eDataType.String },
             new SelectorXPath { XPath = "source/file_version/sha1", Name = "source_file_version_sha1", Type = eDataType.String },
             new SelectorXPath { XPath = "source/path_collection/total_count", Name = "source_path_collection_total_count", Type = eDataType.String },
-            new SelectorXPath { XPath = "source/path_collection/entry/type", Name = "source_path_collection_type", Type = eDataType.String },
-            new SelectorXPath { XPath = "source/path_collection/entry/id", Name = "source_path_collection_id", Type = eDataType.String },
-            new SelectorXPath { XPath = "source/path_collection/entry/sequence_id", Name = "source_path_collection_sequence_id", Type = eDataType.String },
-            new SelectorXPath { XPath = "source/path_collection/entry/name", Name = "source_path_collection_name", Type = eDataType.String },
+            new SelectorXPath { XPath = "source/path_collection/entries/type", Name = "source_path_collection_type", Type = eDataType.String },
+            new SelectorXPath { XPath = "source/path_collection/entries/id", Name = "source_path_collection_id", Type = eDataType.String },
+            new SelectorXPath { XPath = "source/path_collection/entries/sequence_id", Name = "source_path_collection_sequence_id", Type = eDataType.String },
+            new SelectorXPath { XPath = "source/path_collection/entries/name", Name = "source_path_collection_name", Type = eDataType.String },
             new SelectorXPath { XPath = "source/created_by/type", Name = "source_created_by_type", Type = eDataType.String },
             new SelectorXPath { XPath = "source/created_by/id", Name = "source_created_by_id", Type = eDataType.String },
             new SelectorXPath { XPath = "source/created_by/name", Name = "source_created_by_name", Type = eDataType.String },
@@ -264,9 +264,9 @@ namespace BoxConnector
         /// renderer, vanity_url is not included, and the counters are read as strings.
         /// </summary>
         internal static List<Selector> Box_searchResults = new List<Selector>() {
-            new SelectorXPath { XPath = "total_count", Name = "total_count", Type = eDataType.String },
-            new SelectorXPath { XPath = "limit", Name = "limit", Type = eDataType.String },
-            new SelectorXPath { XPath = "offset", Name = "offset", Type = eDataType.String },
+            new SelectorXPath { XPath = "../total_count", Name = "total_count", Type = eDataType.String },
+            new SelectorXPath { XPath = "../limit", Name = "limit", Type = eDataType.String },
+            new SelectorXPath { XPath = "../offset", Name = "offset", Type = eDataType.String },
             new SelectorXPath { XPath = "type", Name = "entries_type", Type = eDataType.String },
             new SelectorXPath { XPath = "id", Name = "entries_id", Type = eDataType.String },
             new SelectorXPath { XPath = "sequence_id", Name = "entries_sequence_id", Type = eDataType.String },
@@ -300,7 +300,7 @@ namespace BoxConnector
         /// fields.
         /// </summary>
         internal static List<Selector> Box_users = new List<Selector>() {
-            new SelectorXPath { XPath = "total_count", Name = "total_count", Type = eDataType.String },
+            new SelectorXPath { XPath = "../total_count", Name = "total_count", Type = eDataType.String },
             new SelectorXPath { XPath = "type", Name = "entries_type", Type = eDataType.String },
             new SelectorXPath { XPath = "id", Name = "entries_id", Type = eDataType.String },
             new SelectorXPath { XPath = "name", Name = "entries_name", Type = eDataType.String },
@@ -312,7 +312,7 @@ namespace BoxConnector
         /// Columns for the group list. This is the same layout as the user list, without login.
         /// </summary>
         internal static List<Selector> Box_groups = new List<Selector>() {
-            new SelectorXPath { XPath = "total_count", Name = "total_count", Type = eDataType.String },
+            new SelectorXPath { XPath = "../total_count", Name = "total_count", Type = eDataType.String },
             new SelectorXPath { XPath = "type", Name = "entries_type", Type = eDataType.String },
             new SelectorXPath { XPath = "id", Name = "entries_id", Type = eDataType.String },
             new SelectorXPath { XPath = "name", Name = "entries_name", Type = eDataType.String },
@@ -327,7 +327,7 @@ namespace BoxConnector
         /// </summary>
         internal static List<Selector> Box_trashItems = new List<Selector>()
         {
-            new SelectorXPath { XPath = "total_count", Name = "total_count", Type = eDataType.String},
+            new SelectorXPath { XPath = "../total_count", Name = "total_count", Type = eDataType.String},
             new SelectorXPath { XPath = "type", Name = "entries_type", Type = eDataType.String},
             new SelectorXPath { XPath = "id", Name = "entries_id", Type = eDataType.String},
             new SelectorXPath { XPath = "sequence_id", Name = "entries_sequence_id", Type = eDataType.String},
@@ -338,10 +338,10 @@ namespace BoxConnector
             new SelectorXPath { XPath = "file_version/id", Name = "entries_file_version_id", Type = eDataType.String },
             new SelectorXPath { XPath = "file_version/sha1", Name = "entries_file_version_sha1", Type = eDataType.String },
             new SelectorXPath { XPath = "path_collection/total_count", Name = "entries_path_collection_total_count", Type = eDataType.String },
-            new SelectorXPath { XPath = "path_collection/entry/type", Name = "entries_path_collection_type", Type = eDataType.String },
-            new SelectorXPath { XPath = "path_collection/entry/id", Name = "entries_path_collection_id", Type = eDataType.String },
-            new SelectorXPath { XPath = "path_collection/entry/sequence_id", Name = "entries_path_collection_sequence_id", Type = eDataType.String },
-            new SelectorXPath { XPath = "path_collection/entry/name", Name = "entries_path_collection_name", Type = eDataType.String },
+            new SelectorXPath { XPath = "path_collection/entries/type", Name = "entries_path_collection_type", Type = eDataType.String },
+            new SelectorXPath { XPath = "path_collection/entries/id", Name = "entries_path_collection_id", Type = eDataType.String },
+            new SelectorXPath { XPath = "path_collection/entries/sequence_id", Name = "entries_path_collection_sequence_id", Type = eDataType.String },
+            new SelectorXPath { XPath = "path_collection/entries/name", Name = "entries_path_collection_name", Type = eDataType.String },
             new SelectorXPath { XPath = "created_by/type", Name = "entries_created_by_type", Type = eDataType.String },
             new SelectorXPath { XPath = "created_by/id", Name = "entries_created_by_id", Type = eDataType.String },
             new SelectorXPath { XPath = "created_by/name", Name = "entries_created_by_name", Type = eDataType.String },

@@ -204,7 +204,7 @@ namespace MailChimpConnectorV2
         };
 
         /// <summary>
-        /// Each row is one member element. campaign_id and list_id come from the parent.
+        /// Each row is one member element, which holds list_id. campaign_id comes from the parent.
         /// member_timestamp is a DateTime, not formatted text, and a missing one gives
         /// DateTime.MinValue. vip and abuse_report are left as raw text rather than converted to
         /// booleans.
@@ -212,7 +212,7 @@ namespace MailChimpConnectorV2
         internal static List<Selector> MEMBER_INFO = new List<Selector>
         {
             new SelectorFunction("campaign_id", (node, ns) => node.ParentNode.GetNodeValueSafe("campaign_id")),
-            new SelectorFunction("list_id", (node, ns) => node.ParentNode.GetNodeValueSafe("list_id")),
+            new SelectorFunction("list_id", (node, ns) => node.GetNodeValueSafe("list_id")),
             new SelectorFunction("member_email_address", (node, ns) => node.GetNodeValueSafe("email_address")),
             new SelectorFunction("member_id", (node, ns) => node.GetNodeValueSafe("id")),
             new SelectorFunction("member_vip", (node, ns) => node.GetNodeValueSafe("vip")),

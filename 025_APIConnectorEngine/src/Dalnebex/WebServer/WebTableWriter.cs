@@ -24,6 +24,7 @@ namespace APIConnectorEngine.Dalnebex.WebServer
         private readonly eResponseFormat _mode = eResponseFormat.Qvx;
 
         private bool _isFirstTime = true;
+        private bool _jsonRowsWritten;
         private DataTable _dtFirst;
         private int _noWrites;
         private static readonly IList<string> EMPTY_LIST = new List<string>();
@@ -505,10 +506,15 @@ namespace APIConnectorEngine.Dalnebex.WebServer
             {
                 response.WriteString("[" + Environment.NewLine);
             }
-            else
+            if (dt.Rows.Count == 0)
+            {
+                return;
+            }
+            if (_jsonRowsWritten)
             {
                 response.WriteString(",");
             }
+            _jsonRowsWritten = true;
 
             string json = Helpers.Json.DataTableToJson(dt);
 
