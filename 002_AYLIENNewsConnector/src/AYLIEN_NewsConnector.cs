@@ -362,9 +362,9 @@ namespace AYLIEN_NewsConnector
                             new Param("return[]", "published_at", true),
                             new Param("return[]", "links", true)
                     };
-                        // A blank maxResults becomes 0 through GetValueOrDefault, and the loop
-                        // condition then stops before any request is made.
-                        WriteLoopedTableInternal(url, parameters, i.News, i, r, "//DATA/stories", SELS.News, i.newsMaxResults.GetValueOrDefault(), isPreview);
+                        // A blank maxResults falls back to the documented default of 500 through
+                        // GetValueOrDefault.
+                        WriteLoopedTableInternal(url, parameters, i.News, i, r, "//DATA/stories", SELS.News, i.newsMaxResults.GetValueOrDefault(500), isPreview);
                         break;
                     }
 
