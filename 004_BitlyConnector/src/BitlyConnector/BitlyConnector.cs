@@ -298,9 +298,9 @@ namespace BitlyConnector {
         if (i.pageSizeHIDDEN.HasValue) {
           url+=string.Format("&limit={0}",i.pageSizeHIDDEN.Value);
         }
-        // When result_count is missing, total is null and the lifted comparison is false, so the
-        // loop stops only when cancelled or when the URL ends up empty.
-        if (totalRowsWrittenSoFar>=total || r.Progress.Cancelled) {
+        // The loop stops when result_count is missing, when a page returns no rows, when every row
+        // has been written, or when cancelled.
+        if (!total.HasValue || !nodesFound.Any() || totalRowsWrittenSoFar>=total || r.Progress.Cancelled) {
           url=null;
         }
       }
@@ -312,18 +312,19 @@ namespace BitlyConnector {
     /// <summary>
     /// Fetches one response, checks that status_code is "200" and status_txt is "OK", and writes
     /// the nodes matched by nodeSelector as one table. When cacheKey is given, a cached response
-    /// body is used if one exists, and a fresh body is stored.
+    /// body is used if one exists, and a fresh successful body is stored.
     /// </summary>
     private void WriteSingleTable(RequestPackage r, Inputs i, string url, string nodeSelector, System.Collections.Generic.List<Selector> selectors, string cacheKey=null, bool isSingleRowWithStatus=false) {
       throwExceptionIfRateLimited(r.TableName);
       //see http://dev.bitly.com/link_responses.html
       var jsonText="";
+      var saveToCache=false;
       if (!string.IsNullOrEmpty(cacheKey)) {
         jsonText=Cache.GetFromCache(cacheKey);
         // An empty cache hit is treated as a miss, so an empty stored body leads to a new request.
         if (string.IsNullOrEmpty(jsonText)) {
           jsonText=_httpAPI.GetWithAccessToken(url, i.access_token, TrackingInfo.Table(r.TableName)).ReadString();
-          Cache.SaveToCache(cacheKey, jsonText);
+          saveToCache=true;
         }
       } else {
         jsonText=_httpAPI.GetWithAccessToken(url, i.access_token, TrackingInfo.Table(r.TableName)).ReadString();
@@ -333,6 +334,9 @@ namespace BitlyConnector {
       var statusText=doc.SelectSingleNode("DATA/status_txt").InnerText;
       if (!WasSuccessful(statusCode, statusText)) {
         throw new APIConnectorException(string.Format("{0} - {1} returned from request for table {2}", statusCode, statusText, r.TableName), this);
+      }
+      if (saveToCache) {
+        Cache.SaveToCache(cacheKey, jsonText);
       }
       // This value is read but has no effect on the single-table output.
       var total=doc.SelectSingleNode("DATA/data/result_count").EXT_ParseInnerTextAsInt();
