@@ -93,7 +93,7 @@ namespace BitlyConnector
         /// </summary>
         internal static List<Selector> Clicks = new List<Selector>()
         {
-            new SelectorXPath() { XPath = "link_clicks", Name = "link_clicks", Type = eDataType.DateTimeEpochUnixSeconds },
+            new SelectorXPath() { XPath = "link_clicks", Name = "link_clicks", Type = eDataType.String },
         };
 
         #endregion
@@ -106,7 +106,7 @@ namespace BitlyConnector
         internal static List<Selector> Countries = new List<Selector>()
         {
             new SelectorXPath() { XPath = "country", Name = "country", Type = eDataType.String },
-            new SelectorXPath() { XPath = "clicks", Name = "clicks", Type = eDataType.DateTimeEpochUnixSeconds },
+            new SelectorXPath() { XPath = "clicks", Name = "clicks", Type = eDataType.String },
         };
 
         #endregion
@@ -119,7 +119,7 @@ namespace BitlyConnector
         internal static List<Selector> Referrers = new List<Selector>()
         {
             new SelectorXPath("referrer"){Type = eDataType.String},
-            new SelectorXPath("clicks"){Type = eDataType.DateTimeEpochUnixSeconds},
+            new SelectorXPath("clicks"){Type = eDataType.String},
             new SelectorXPath("referrer_app"){Type = eDataType.String},
             new SelectorXPath("url"){Type = eDataType.String},
         };
@@ -175,7 +175,7 @@ namespace BitlyConnector
         {
             new SelectorXPath() { XPath = "dt", Name = "day_start", Type = eDataType.DateTimeEpochUnixSeconds },
             SelectorCreator.UnixEpochToUtc("dt", "day_start_utc"),
-            new SelectorXPath() { XPath = "clicks", Name = "clicks", Type = eDataType.DateTimeEpochUnixSeconds }
+            new SelectorXPath() { XPath = "clicks", Name = "clicks", Type = eDataType.String }
         };
 
         #endregion
