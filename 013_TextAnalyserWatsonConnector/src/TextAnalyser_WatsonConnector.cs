@@ -282,9 +282,9 @@ namespace TextAnalyser_WatsonConnector
             // limit. A smaller user limit is replaced, and a larger one is kept.
             if (r.Environment == eEnvironment.Preview && HostServices.Environment.IsRunningIntegratedInSense)
             {
-                i.limitSemantic = Math.Max(CONSTS.SENSE_PREVIEW_ROW_LIMIT, i.limitSemantic.Value);
-                i.limitEntitiesAndKeywords = Math.Max(CONSTS.SENSE_PREVIEW_ROW_LIMIT, i.limitEntitiesAndKeywords.Value);
-                i.limitConcept = Math.Max(CONSTS.SENSE_PREVIEW_ROW_LIMIT, i.limitConcept.Value);
+                i.limitSemantic = i.limitSemantic.HasValue ? Math.Max(CONSTS.SENSE_PREVIEW_ROW_LIMIT, i.limitSemantic.Value) : i.limitSemantic;
+                i.limitEntitiesAndKeywords = i.limitEntitiesAndKeywords.HasValue ? Math.Max(CONSTS.SENSE_PREVIEW_ROW_LIMIT, i.limitEntitiesAndKeywords.Value) : i.limitEntitiesAndKeywords;
+                i.limitConcept = i.limitConcept.HasValue ? Math.Max(CONSTS.SENSE_PREVIEW_ROW_LIMIT, i.limitConcept.Value) : i.limitConcept;
             }
             var userstate = new BasicAuth(i.username, i.password);
             var postData = BuildJSON(i, tableName);
