@@ -548,9 +548,12 @@ namespace TextAnalyser_RepustateConnector
             // "<hash>_2_fr_Sentiment", while English gives "<hash>_2_Sentiment".
             var lang = string.IsNullOrEmpty(i.lang) ? "" : $"{i.lang}_";
 
+            // Categorise results also depend on the niche, so it is part of that table's key.
+            var niche = identifier == "Categorise" && !string.IsNullOrEmpty(i.niche) ? $"{i.niche}_" : "";
+
             var cacheText = string.IsNullOrEmpty(i.topics) ? i.text : $"{i.text}{i.topics}";
 
-            return $"{Helpers.Util.Sha1HashNotSecure(cacheText)}_2_{lang}{identifier}";
+            return $"{Helpers.Util.Sha1HashNotSecure(cacheText)}_2_{lang}{niche}{identifier}";
         }
 
         private void CacheResultOrError(XmlDocument docToCheckAndCache, string cacheKey)
