@@ -91,12 +91,12 @@ namespace SurveyMonkeyConnector
             // https://developer.surveymonkey.com/mashery/authentication
 
             var sb = new StringBuilder();
-            // The leading "&" makes the body start with an empty field. The values are not URL
-            // encoded, so a secret or code with "&", "+" or "=" would change the form fields.
-            sb.Append("&client_secret=" + _clientSecret);
-            sb.Append("&code=" + code);
-            sb.Append("&redirect_uri=" + _redirectUrl);
-            sb.Append("&client_id=" + _clientId);
+            // The leading "&" makes the body start with an empty field. The values are URL
+            // encoded, so a secret or code with "&", "+" or "=" keeps the form fields intact.
+            sb.Append("&client_secret=" + Web.UrlEncode(_clientSecret));
+            sb.Append("&code=" + Web.UrlEncode(code));
+            sb.Append("&redirect_uri=" + Web.UrlEncode(_redirectUrl));
+            sb.Append("&client_id=" + Web.UrlEncode(_clientId));
             sb.Append("&grant_type=authorization_code");            //https://api.surveymonkey.net/oauth/token
 
             DateTime start = DateTime.Now;
