@@ -37,14 +37,14 @@ namespace DropboxConnector
         };
 
         /// <summary>
-        /// Both used and allocation/allocated are read as Int32. allocation/tag holds the
+        /// Both used and allocation/allocated are read as Int64. allocation/tag holds the
         /// allocation kind, and allocation/allocated is read from the same nested object.
         /// </summary>
         internal static readonly List<Selector> Usage = new List<Selector>
         {
-            new SelectorXPath { XPath = "used", Name = "used", Type = eDataType.Int32 },
+            new SelectorXPath { XPath = "used", Name = "used", Type = eDataType.Int64 },
             new SelectorXPath { XPath = "allocation/tag", Name = "allocation_tag", Type = eDataType.S },
-            new SelectorXPath { XPath = "allocation/allocated", Name = "allocation_allocated", Type = eDataType.Int32 },
+            new SelectorXPath { XPath = "allocation/allocated", Name = "allocation_allocated", Type = eDataType.Int64 },
         };
 
         /// <summary>
@@ -64,7 +64,7 @@ namespace DropboxConnector
             new SelectorXPath { XPath = "client_modified", Name = "client_modified", Type = eDataType.DateTime2, FormatString = DB_DATETIME_FORMAT },
             new SelectorXPath { XPath = "server_modified", Name = "server_modified", Type = eDataType.DateTime2, FormatString = DB_DATETIME_FORMAT },
             new SelectorXPath { XPath = "rev", Name = "rev", Type = eDataType.S },
-            new SelectorXPath { XPath = "size", Name = "size", Type = eDataType.Int32 },
+            new SelectorXPath { XPath = "size", Name = "size", Type = eDataType.Int64 },
             new SelectorXPath("content_hash") { Type = eDataType.S },
             new SelectorXPath("has_explicit_shared_members") { Type = eDataType.S },
             new SelectorXPath { XPath = "media_info/tag", Name = "media_info_tag", Type = eDataType.S },
@@ -88,7 +88,7 @@ namespace DropboxConnector
             new SelectorXPath { XPath = "client_modified", Name = "client_modified", Type = eDataType.DateTime2, FormatString = DB_DATETIME_FORMAT },
             new SelectorXPath { XPath = "server_modified", Name = "server_modified", Type = eDataType.DateTime2, FormatString = DB_DATETIME_FORMAT },
             new SelectorXPath { XPath = "rev", Name = "rev", Type = eDataType.S },
-            new SelectorXPath { XPath = "size", Name = "size", Type = eDataType.Int32 },
+            new SelectorXPath { XPath = "size", Name = "size", Type = eDataType.Int64 },
             new SelectorXPath("content_hash") { Type = eDataType.S },
             new SelectorXPath("has_explicit_shared_members") { Type = eDataType.S },
             new SelectorXPath { XPath = "media_info/tag", Name = "media_info_tag", Type = eDataType.S },
@@ -111,7 +111,7 @@ namespace DropboxConnector
             new SelectorXPath { XPath = "client_modified", Name = "client_modified", Type = eDataType.DateTime2, FormatString = DB_DATETIME_FORMAT },
             new SelectorXPath { XPath = "server_modified", Name = "server_modified", Type = eDataType.DateTime2, FormatString = DB_DATETIME_FORMAT },
             new SelectorXPath { XPath = "rev", Name = "rev", Type = eDataType.S },
-            new SelectorXPath { XPath = "size", Name = "size", Type = eDataType.Int32 },
+            new SelectorXPath { XPath = "size", Name = "size", Type = eDataType.Int64 },
             new SelectorXPath("content_hash") { Type = eDataType.S },
         };
 
@@ -131,7 +131,7 @@ namespace DropboxConnector
             new SelectorXPath { XPath = "metadata/client_modified", Name = "metadata_client_modified", Type = eDataType.DateTime2, FormatString = DB_DATETIME_FORMAT },
             new SelectorXPath { XPath = "metadata/server_modified", Name = "metadata_server_modified", Type = eDataType.DateTime2, FormatString = DB_DATETIME_FORMAT },
             new SelectorXPath { XPath = "metadata/rev", Name = "metadata_rev", Type = eDataType.S },
-            new SelectorXPath { XPath = "metadata/size", Name = "metadata_size", Type = eDataType.Int32 },
+            new SelectorXPath { XPath = "metadata/size", Name = "metadata_size", Type = eDataType.Int64 },
             new SelectorXPath { XPath = "metadata/content_hash", Name = "metadata_content_hash", Type = eDataType.S },
         };
 
@@ -148,7 +148,7 @@ namespace DropboxConnector
             new SelectorXPath { XPath = "client_modified", Name = "client_modified", Type = eDataType.DateTime2, FormatString = DB_DATETIME_FORMAT },
             new SelectorXPath { XPath = "server_modified", Name = "server_modified", Type = eDataType.DateTime2, FormatString = DB_DATETIME_FORMAT },
             new SelectorXPath { XPath = "rev", Name = "rev", Type = eDataType.S },
-            new SelectorXPath { XPath = "size", Name = "size", Type = eDataType.Int32 },
+            new SelectorXPath { XPath = "size", Name = "size", Type = eDataType.Int64 },
         };
 
         /// <summary>
@@ -164,7 +164,7 @@ namespace DropboxConnector
             new SelectorXPath { XPath = "client_modified", Name = "client_modified", Type = eDataType.DateTime2, FormatString = DB_DATETIME_FORMAT },
             new SelectorXPath { XPath = "server_modified", Name = "server_modified", Type = eDataType.DateTime2, FormatString = DB_DATETIME_FORMAT },
             new SelectorXPath { XPath = "rev", Name = "rev", Type = eDataType.S },
-            new SelectorXPath { XPath = "size", Name = "size", Type = eDataType.Int32 },
+            new SelectorXPath { XPath = "size", Name = "size", Type = eDataType.Int64 },
         };
     }
 }
