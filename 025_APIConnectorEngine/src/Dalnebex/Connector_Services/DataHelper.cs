@@ -216,7 +216,7 @@ namespace APIConnectorEngine.Dalnebex.Connector_Services
             if (xPathToTable == null)
             {
                 XmlDocument xml = ConvertJsonToXml(json, troublesomeJSONKeyPatcher);
-                dt = ConvertXmlDocToDataTable(xml);
+                dt = ConvertXmlDocToDataTable(xml) ?? new DataTable();
             }
             else
             {
