@@ -150,9 +150,9 @@ namespace APIConnectorEngine.Dalnebex
     {
       lock (_lock)
       {
-        // When the key is missing, the default value is also passed through decryption, so a
-        // plain-text default goes down the fallback path.
-        return this.SafeDecrypt(key,_wrappedSettingsStorer.GetSetting(key,defaultValue));
+        // When the key is missing, the default value is returned as given and is never decrypted.
+        object storedValue=_wrappedSettingsStorer.GetSetting(key,null);
+        return storedValue == null ? defaultValue : this.SafeDecrypt(key,storedValue);
       }
     }
 
