@@ -4,6 +4,7 @@ namespace APIConnectorEngine.Dalnebex
 
   using System;
   using System.IO;
+  using System.Runtime.InteropServices;
   using System.Security.Cryptography.X509Certificates;
 
   /// <summary>
@@ -48,6 +49,11 @@ namespace APIConnectorEngine.Dalnebex
         throw new APIConnectorException($"Exception checking certificate for '{filePath}'",typeof(SignChecker),ex);
       }
 
+      if (!VerifyFileSignature(filePath))
+      {
+        throw new APIConnectorException($"File signature not valid for '{filePath}'",typeof(SignChecker));
+      }
+
       X509Chain chain=new X509Chain();
 
       chain.ChainPolicy.RevocationFlag=X509RevocationFlag.ExcludeRoot;
@@ -80,6 +86,56 @@ namespace APIConnectorEngine.Dalnebex
       if (certFromFile.Thumbprint != validThumbprint)
       {
         throw new APIConnectorException($"Certificate thumbprint not valid for '{filePath}'",typeof(SignChecker));
+      }
+    }
+
+    [StructLayout(LayoutKind.Sequential)]
+    private struct WinTrustFileInfo
+    {
+      public uint cbStruct;
+      public IntPtr pcwszFilePath;
+      public IntPtr hFile;
+      public IntPtr pgKnownSubject;
+    }
+
+    [StructLayout(LayoutKind.Sequential)]
+    private struct WinTrustData
+    {
+      public uint cbStruct;
+      public IntPtr pPolicyCallbackData;
+      public IntPtr pSIPClientData;
+      public uint dwUIChoice;
+      public uint fdwRevocationChecks;
+      public uint dwUnionChoice;
+      public IntPtr pFile;
+      public uint dwStateAction;
+      public IntPtr hWVTStateData;
+      public IntPtr pwszURLReference;
+      public uint dwProvFlags;
+      public uint dwUIContext;
+      public IntPtr pSignatureSettings;
+    }
+
+    [DllImport("wintrust.dll",ExactSpelling=true,SetLastError=false)]
+    private static extern int WinVerifyTrust(IntPtr hwnd,ref Guid pgActionID,ref WinTrustData pWVTData);
+
+    // Verifies the Authenticode signature, including the file hash, of the given file.
+    private static bool VerifyFileSignature(string filePath)
+    {
+      Guid action=new Guid("00AAC56B-CD44-11d0-8CC2-00C04FC295EE");
+      IntPtr path=Marshal.StringToHGlobalUni(filePath);
+      IntPtr pFile=Marshal.AllocHGlobal(Marshal.SizeOf(typeof(WinTrustFileInfo)));
+      try
+      {
+        WinTrustFileInfo fileInfo=new WinTrustFileInfo{cbStruct=(uint)Marshal.SizeOf(typeof(WinTrustFileInfo)),pcwszFilePath=path};
+        Marshal.StructureToPtr(fileInfo,pFile,false);
+        WinTrustData data=new WinTrustData{cbStruct=(uint)Marshal.SizeOf(typeof(WinTrustData)),dwUIChoice=2,dwUnionChoice=1,pFile=pFile};
+        return WinVerifyTrust(IntPtr.Zero,ref action,ref data)==0;
+      }
+      finally
+      {
+        Marshal.FreeHGlobal(pFile);
+        Marshal.FreeHGlobal(path);
       }
     }
   }
