@@ -202,7 +202,7 @@ namespace APIConnectorEngine.Dalnebex.WebServer
 								{
 									if (cache != null)
 									{
-										noItemsDeleted = wrapper.ConnectorServices.Cache.ClearCache(searchPattern, TimeSpan.Zero);
+										noItemsDeleted = wrapper.ConnectorServices.Cache.ClearCache(searchPattern, new TimeSpan(ageInHoursInt, 0, 0));
 
 										dt.Rows.Add(new object[] { "Success", searchPattern, noItemsDeleted });
 									}
