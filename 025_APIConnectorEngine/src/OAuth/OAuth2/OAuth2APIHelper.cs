@@ -65,6 +65,7 @@ namespace APIConnectorEngine.OAuth.OAuth2
 		private void _httpData_ConfigureRequest(object sender, HttpHelperBeforeRequestEventArgs e)
 		{
 			var state = e.State as RequestState;
+			if (state != null)
 			switch (_oAuth2AccessTokenPlacement)
 			{
 				case eOAuth2AccessTokenPlacement.AuthorizationHeaderBearerToken:
@@ -80,7 +81,7 @@ namespace APIConnectorEngine.OAuth.OAuth2
 			}
 
 			// Subscribers see the caller's own state object, not the internal RequestState.
-			ConfigureRequest?.Invoke(this, new HttpHelperBeforeRequestEventArgs(e.WebRequest, e.AttemptNumber, state.ExternalState));
+			ConfigureRequest?.Invoke(this, new HttpHelperBeforeRequestEventArgs(e.WebRequest, e.AttemptNumber, state?.ExternalState));
 		}
 
 		public IHttpHelper UnderlyingHttpHelper { get { return _httpData; } }
