@@ -215,9 +215,9 @@ namespace SugarCRMConnector
 
         private string getTokenCacheKey()
         {
-            // The key includes user, password and base URL so tokens are never shared across
-            // accounts or servers, and a changed password forces a new sign-in.
-            return $"{_userName}_{_pwd}_{_baseUrl}";
+            // The key includes user, a hash of the password and base URL so tokens are never shared
+            // across accounts or servers, and a changed password forces a new sign-in.
+            return $"{_userName}_{Security.Hash($"{_userName}\n{_baseUrl}\n{_pwd}")}_{_baseUrl}";
         }
 
         public string AuthIfNecessary(bool forceAuth = false)
