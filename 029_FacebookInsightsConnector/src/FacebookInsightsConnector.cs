@@ -570,6 +570,8 @@ public class FacebookInsightsConnector : APIConnectorBase
 			co += string.Join("-", i.appInsightsBreakdowns.EXT_SplitCSVAndTrim());
 		}
 
+		if (isAppInsights && metric == "app_event" && !string.IsNullOrEmpty(i.appEventName)) co += "_" + i.appEventName;
+
 		co += string.Format("_{0}-{1}", start.EXT_FBDate(), end.EXT_FBDate());
 
         string json = null;
@@ -586,6 +588,10 @@ public class FacebookInsightsConnector : APIConnectorBase
 
             url += string.Format("since={0}&until={1}",
                 start.EXT_FBDate(), end.EXT_FBDate());
+
+            if (isAppInsights && metric == "app_event" && !string.IsNullOrEmpty(i.appEventName)) {
+                url += string.Format("&event_name={0}", Uri.EscapeDataString(i.appEventName));
+            }
 
             if (isAppInsights && !string.IsNullOrEmpty(i.appInsightsBreakdowns)) {
                 url += string.Format("&{0}", AppInsightsHelper.ConvertCSVOfBreakDownsToUrlParams(i.appInsightsBreakdowns));
