@@ -7,6 +7,7 @@ using System.Reflection;
 
     internal class AppInsightsHelper {
         static List<AppInsightsMetric> _list;
+        static string _listVersion;
         internal static string ConvertCSVOfBreakDownsToUrlParams(string csvBreakDowns) {
             // Input that is only whitespace produces an empty parameter string.
             if (string.IsNullOrEmpty(csvBreakDowns.Trim())) {
@@ -52,9 +53,9 @@ using System.Reflection;
         }
 
         internal static List<AppInsightsMetric> GetMetricsFromEmbeddedResource(string version) {
-            // The list is built on the first call and the same instance is returned on every later
-            // call.
-            if (_list == null) {
+            // The list is built on the first call for a version and the same instance is returned on
+            // every later call for that version.
+            if (_list == null || _listVersion != version) {
                 var resource = getTSVResource($"FacebookInsightsConnector.AppInsightsResources.metrics.{version}.txt");
                 _list = resource.Select(a => {
                     var newObject = new AppInsightsMetric();
@@ -65,6 +66,7 @@ using System.Reflection;
                     newObject.Periods = a["Values For Period"].EXT_RemoveCSVValues("count", "range");
                     return newObject;
                 }).ToList();
+                _listVersion = version;
             }
             return _list;
         }
