@@ -27,6 +27,7 @@ internal static class InsightsHelper
     }
 
     private static List<InsightsMetric> _list;
+    private static string _listVersion;
 
     private static IList<string[]> getTSVResource(string name)
     {
@@ -42,9 +43,9 @@ internal static class InsightsHelper
     /// <returns>The metrics</returns>
     internal static List<InsightsMetric> GetInsightsTables(string version)
     {
-        // Caches the first load for the whole process, so a later call with a different version
-        // still returns the first version's list.
-        if (_list == null)
+        // Caches the most recently loaded version's list; a call with a different version
+        // reloads it.
+        if (_list == null || _listVersion != version)
         {
             IList<string[]> fromFile = getTSVResource(string.Format("FacebookInsightsConnector.InsightsResources.metrics.{0}.txt", version));
             List<InsightsMetric> final = new List<InsightsMetric>();
@@ -84,6 +85,7 @@ internal static class InsightsHelper
                 }
             }
             _list = final;
+            _listVersion = version;
         }
         return _list;
     }
