@@ -36,7 +36,7 @@ namespace MongoDBConnector
         serverURL = "mongodb://";
         if (!string.IsNullOrEmpty(_inputs.UserName))
         {
-          serverURL += inputs.UserName + ":" + inputs.Password + "@";
+          serverURL += Uri.EscapeDataString(inputs.UserName) + ":" + Uri.EscapeDataString(inputs.Password ?? "") + "@";
         }
         serverURL += inputs.Server;
         if (inputs.Port.HasValue)
