@@ -146,7 +146,7 @@ namespace APIConnector
             new SelectorXPath() { XPath="urlDestinationDetails/steps/url",Name = "urlDestinationDetails_steps_url" , Type = eDataType.VARCHAR},
             new SelectorXPath() { XPath="visitTimeOnSiteDetails/comparisonType",Name="visitTimeOnSiteDetails_comparisonType" , Type = eDataType.VARCHAR},
             new SelectorXPath() { XPath="visitTimeOnSiteDetails/comparisonValue",Name="visitTimeOnSiteDetails_comparisonValue" , Type = eDataType.INT},
-            new SelectorXPath() { XPath="visitNumPagesDetails/comparisonType",Name="visitNumPagesDetails_Type" , Type = eDataType.INT},
+            new SelectorXPath() { XPath="visitNumPagesDetails/comparisonType",Name="visitNumPagesDetails_Type" , Type = eDataType.VARCHAR},
             new SelectorXPath() { XPath="visitNumPagesDetails/comparisonValue",Name="visitNumPagesDetails_Value" , Type = eDataType.INT},
             new SelectorXPath() { XPath="eventDetails/useEventValue",Name="eventDetails_useEventValue" , Type = eDataType.BIT},
             new SelectorXPath() { XPath="eventDetails/eventConditions/type",Name="eventDetails_eventConditions_type" , Type = eDataType.VARCHAR},
