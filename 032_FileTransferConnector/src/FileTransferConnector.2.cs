@@ -29,12 +29,15 @@ namespace FileTransferConnector
         {
             // Each entry is {sequence number, 24-hour local time, level name, message}; the number
             // keeps order when entries share a timestamp.
-            _messages.Add(new object[] {
-            count++,
-            DateTime.Now.EXT_ToStringInvariant(FormatStrings.TIME_24_HOUR),
-            level,
-            message
-        });
+            lock (_messages)
+            {
+                _messages.Add(new object[] {
+                count++,
+                DateTime.Now.EXT_ToStringInvariant(FormatStrings.TIME_24_HOUR),
+                level,
+                message
+            });
+            }
         }
         /// <summary>
         /// Object type, id and area are dropped; only the level name and message are kept.
