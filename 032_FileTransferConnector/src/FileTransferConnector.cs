@@ -422,12 +422,12 @@ namespace FileTransferConnector
                             throw new APIConnectorException("This table can only be used from the user interface.", this);
                         }
 
-                        // The factory returns the current field, so when the store holds nothing
-                        // yet this yields null (or a writer from this instance) and the table asks
-                        // the user to run another table first.
+                        // The factory returns null, so when the store holds nothing yet for this
+                        // user this yields null and the table asks the user to run another table
+                        // first.
                         this._latestLog = this.ConnectorAndUserScopedInMemoryStore.Get<RebexLogWriter>(() =>
                             {
-                                return this._latestLog;
+                                return null;
                             });
 
                         if (this._latestLog != null)

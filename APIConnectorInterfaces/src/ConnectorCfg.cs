@@ -67,9 +67,16 @@ namespace APIConnectorInterfaces
     {
         private readonly ConcurrentDictionary<string, object> _values = new ConcurrentDictionary<string, object>();
 
+        /// <summary>
+        /// A null from create is not stored, so a later call with another factory still creates
+        /// the value.
+        /// </summary>
         public T Get<T>(string key, Func<T> create)
         {
-            return (T)_values.GetOrAdd(key, k => create());
+            object value;
+            if (_values.TryGetValue(key, out value)) return (T)value;
+            var created = create();
+            return created == null ? created : (T)_values.GetOrAdd(key, created);
         }
 
         public T Get<T>(Func<T> create)
