@@ -480,7 +480,7 @@ namespace Connector
                         throw new APIConnectorException(
                             "You must include the element <downloadFormat>XML</downloadFormat>", this);
 
-                    var result = makePost(r, inputs, "__rdxml=" + xmlDoc.OuterXml);
+                    var result = makePost(r, inputs, "__rdxml=" + WebUtility.UrlEncode(xmlDoc.OuterXml));
 
                     processResponse(r, result);
 
@@ -488,7 +488,7 @@ namespace Connector
                 case "AdHocReportFromAWQL":
                     // The AWQL path asks for XML through the __fmt field, so the response takes
                     // the same XML branch in processResponse as the XML-definition path.
-                    string result2 = makePost(r, inputs, "__rdquery=" + inputs.awql + "&__fmt=XML");
+                    string result2 = makePost(r, inputs, "__rdquery=" + WebUtility.UrlEncode(inputs.awql) + "&__fmt=XML");
 
                     processResponse(r, result2);
 
