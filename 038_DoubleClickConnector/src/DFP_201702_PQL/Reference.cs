@@ -277,7 +277,7 @@ namespace DoubleClickConnector.DFP_201702_PQL
         }
 
         [System.Xml.Serialization.XmlArray(Order = 1)]
-        [System.Xml.Serialization.XmlArrayItem("values", typeof(Value), IsNullable = false)]
+        [System.Xml.Serialization.XmlArrayItem("values", typeof(Value[]), IsNullable = false)]
         public Value[][] rows
         {
             get { return this.rowsField; }
