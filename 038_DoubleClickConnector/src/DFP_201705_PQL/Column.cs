@@ -174,7 +174,7 @@ namespace DoubleClickConnector.DFP_201705_PQL
         }
 
         [XmlArrayAttribute(Order = 1)]
-        [XmlArrayItemAttribute("values", typeof(Value), IsNullable = false)]
+        [XmlArrayItemAttribute("values", typeof(Value[]), IsNullable = false)]
         public Value[][] rows
         {
             get
