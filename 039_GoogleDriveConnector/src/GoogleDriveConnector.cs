@@ -615,7 +615,7 @@ namespace GoogleDriveConnector
 
                     r.Write(dataTable);
                 }
-                var next = doc.SelectSingleNode("//nextLink");
+                var next = doc.SelectSingleNode("//x:nextLink", ns);
                 //set the url to the next uri or if empty string quit
                 if (next != null)
                     uri = next.InnerText;
