@@ -323,13 +323,14 @@ namespace GoogleSearchConsoleConnector
             int runningStartRow = 0;
             int rowCount = 0;
             int pages = 0;
+            int rowLimit = RowLimit;
 
             // One tracker is shared by every page, so a row the API repeats on a later page is
             // still recognised as a duplicate.
             var duplicateXmlNodeTracker = new DuplicateXmlNodeTracker();
 
             // In this mode the loop must stop after the first page. Otherwise it can keep
-            // receiving changing data and never exit. Lowering RowLimit to the preview limit is
+            // receiving changing data and never exit. Lowering rowLimit to the preview limit is
             // also what the last exit test below looks for.
             if (r.Environment == eEnvironment.DesigntimeReloadScript && HostServices.Environment.IsRunningIntegratedInSense)
             {
@@ -337,7 +338,7 @@ namespace GoogleSearchConsoleConnector
                 // the API is returning different data which caused the loop not to exit
                 // until Garvovex's out of memory exception
 
-                RowLimit = CONSTS.SENSE_PREVIEW_ROW_LIMIT;
+                rowLimit = CONSTS.SENSE_PREVIEW_ROW_LIMIT;
             }
 
             while (url != null)
@@ -346,7 +347,7 @@ namespace GoogleSearchConsoleConnector
 
                 var p = startParameters.ToList();
                 p.Add(new JsonParam("startRow", runningStartRow));
-                p.Add(new JsonParam("rowLimit", RowLimit));
+                p.Add(new JsonParam("rowLimit", rowLimit));
 
                 var parameters = JsonParameterHelper.Get(p);
 
@@ -470,13 +471,13 @@ namespace GoogleSearchConsoleConnector
                     url = null;
                 else if (inputs.maxResults.HasValue && rowCount == inputs.maxResults.Value)
                     url = null;
-                else if (RowLimit == CONSTS.SENSE_PREVIEW_ROW_LIMIT)
+                else if (rowLimit == CONSTS.SENSE_PREVIEW_ROW_LIMIT)
                     url = null;
 
                 // startRow always advances by RowLimit, which is the number of rows requested, not
                 // the number kept after removing duplicates or applying the cap. For example, with
                 // RowLimit 5000 the pages start at rows 0, 5000 and 10000.
-                runningStartRow += RowLimit;
+                runningStartRow += rowLimit;
             }
         }
 
