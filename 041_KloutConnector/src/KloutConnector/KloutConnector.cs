@@ -374,8 +374,7 @@ namespace KloutConnector
                         try
                         {
                             // The ID lookup is inside the try, so lookup failures become a status
-                            // row. In the influence case below, a lookup failure propagates to the
-                            // caller instead.
+                            // row. The influence case below does the same.
                             string outputId = this.getKloutIdFrom(eKloutIdSource.TwitterSceenName, i.TwitterScreenName, apiKeyToUse);
                             writeKloutScore(r, outputId, ts, apiKeyToUse, false);
                         }
@@ -401,7 +400,20 @@ namespace KloutConnector
                 #region Influence
                 case "UserInfluenceFromTwitterScreenName":
                     {
-                        string klId = getKloutIdFrom(eKloutIdSource.TwitterSceenName, i.TwitterScreenName, apiKeyToUse);
+                        string klId;
+                        try
+                        {
+                            klId = getKloutIdFrom(eKloutIdSource.TwitterSceenName, i.TwitterScreenName, apiKeyToUse);
+                        }
+                        catch (Exception ex)
+                        {
+                            using (DataTable dt = this.DataHelper.CreateDataTable(SELS.INFLUENCEXX, true))
+                            {
+                                dt.Rows[0]["status"] = ex.Message;
+                                r.WriteSingle(dt);
+                            }
+                            break;
+                        }
                         this.writeUserInfluence(r, klId, ts, apiKeyToUse);
                         break;
                     }
