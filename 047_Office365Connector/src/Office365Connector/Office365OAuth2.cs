@@ -88,8 +88,8 @@ namespace Office365Connector
             // The secret is left out when empty, so a client with no secret still sends a valid
             // form.
             if (!String.IsNullOrEmpty(this.clientSecret))
-                sb.Append($"&client_secret={this.clientSecret}");
-            sb.Append($"&code={code}");
+                sb.Append($"&client_secret={Uri.EscapeDataString(this.clientSecret)}");
+            sb.Append($"&code={Uri.EscapeDataString(code)}");
             sb.Append($"&resource={url}");
 
             // Taken before the request so the tracked time marks when the call started.
@@ -160,7 +160,7 @@ namespace Office365Connector
             sb.Append($"&grant_type=refresh_token");
             sb.Append($"&resource=" + this.getClientDetails().BaseUrl);
             if (!String.IsNullOrEmpty(this.clientSecret))
-                sb.Append($"&client_secret=" + this.clientSecret);
+                sb.Append($"&client_secret=" + Uri.EscapeDataString(this.clientSecret));
 
             var now = DateTime.Now;
             var result = Web.HttpWebRequestPost(oAuthTokenUrl, sb.ToString(), "application/x-www-form-urlencoded");
