@@ -583,7 +583,7 @@ namespace OneDriveConnectorV2 {
             if (DateCols.Contains(columnName))
             {
                 return new[] {
-                    GetAdditionalFieldsHelper.Timestamp(columnName, "DD-MM-YYYY hh:mm:ss", qualifier, columnName),
+                    GetAdditionalFieldsHelper.Timestamp($"left({columnName}, 19)", "YYYY-MM-DDThh:mm:ss", qualifier, columnName),
                     GetAdditionalFieldsHelper.Date($"left({columnName}, 10)","YYYY-MM-DD", qualifier, columnName),
                     GetAdditionalFieldsHelper.Time($"mid({columnName}, 12, 8)", "hh:mm:ss", qualifier, columnName)
                 };
