@@ -225,12 +225,12 @@ namespace TextAnalyser_Sentiment140Connector
 
             //only cache single requests (batch request cache implementation would be quite different)
             var firstRow = list.First();
-            // The cache key hashes only the text plus the query. The language is not part of the
-            // key, so the same text in another language returns the cached result.
+            // The cache key hashes the language, the text and the query, so the same text in
+            // another language is fetched separately.
             if (list.Count == 1 && !info.IgnoreCache)
             {
                 //although we use lowercase table names etc for the keys, additional security is worthwhile as these may be large files and somebody may try and be clever
-                var textHashMini = firstRow.text;
+                var textHashMini = lang + "|" + firstRow.text;
                 // Text and query are joined without a separator, so "ab"+"c" and "a"+"bc" share a
                 // key.
                 if (!string.IsNullOrEmpty(firstRow.query))
