@@ -357,7 +357,7 @@ namespace BoxConnector
             new SelectorXPath { XPath = "content_created_at", Name = "entries_content_created_at", Type = eDataType.String },
             new SelectorXPath { XPath = "content_modified_at", Name = "entries_content_modified_at", Type = eDataType.String },
             new SelectorXPath { XPath = "collections", Name = "entries_collections", Type = eDataType.DateTime6, FormatString = _dateTimeFormat },
-            new SelectorXPath { XPath = "size", Name = "entries_size", Type = eDataType.Int32 },
+            new SelectorXPath { XPath = "size", Name = "entries_size", Type = eDataType.Int64 },
             new SelectorXPath { XPath = "item_status", Name = "entries_item_status", Type = eDataType.String },
             new SelectorXPath { XPath = "shared_link/url", Name = "entries_shared_link_url", Type = eDataType.String },
             new SelectorXPath { XPath = "shared_link/download_url", Name = "entries_shared_link_download_url", Type = eDataType.String },
