@@ -59,11 +59,11 @@ namespace DropboxConnector
         {
             var data = new System.Text.StringBuilder();
             data.Append("client_id=" + _clientId);
-            data.Append("&client_secret=" + _clientSecret);
+            data.Append("&client_secret=" + WebUtility.UrlEncode(_clientSecret));
             data.Append("&redirect_uri=" + _redirectUrl);
-            // The code is appended unencoded into the form body; a value containing '&' or '='
-            // would split into extra fields.
-            data.Append("&code=" + code);
+            // The secret and code are URL encoded into the form body, so a value containing '&' or
+            // '=' stays one field.
+            data.Append("&code=" + WebUtility.UrlEncode(code));
             data.Append("&grant_type=authorization_code");
 
             // Start time is captured before the request so the tracked call covers the full round

@@ -94,9 +94,9 @@ internal class SlackOAuth2 : IOAuth2Implementation
     {
         var content = new StringBuilder();
         content.Append("client_id=" + _clientId);
-        content.Append("&client_secret=" + _clientSecret);
-        // The code is appended without encoding, unlike the redirect URI.
-        content.Append("&code=" + code);
+        content.Append("&client_secret=" + Web.UrlEncode(_clientSecret));
+        // The code is encoded, as the redirect URI is.
+        content.Append("&code=" + Web.UrlEncode(code));
         content.Append("&redirect_uri=" + Web.UrlEncode(_redirectUrl));
 
         var start = DateTime.Now;

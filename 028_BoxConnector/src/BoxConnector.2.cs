@@ -69,9 +69,9 @@ namespace BoxConnector
 		{
 			var sb = new StringBuilder();
 			sb.Append("client_id=" + clientId);
-			sb.Append("&client_secret=" + clientSecret);
+			sb.Append("&client_secret=" + Web.UrlEncode(clientSecret));
 			sb.Append("&redirect_uri=" + redirectUrl);
-			sb.Append("&code=" + code);
+			sb.Append("&code=" + Web.UrlEncode(code));
 			sb.Append("&grant_type=authorization_code");
 
             // Each call is timed from this point and reported to the usage tracker once the call
@@ -127,7 +127,7 @@ namespace BoxConnector
 		{
 			var sb = new StringBuilder();
 			sb.Append("client_id=" + clientId);
-			sb.Append("&client_secret=" + clientSecret);
+			sb.Append("&client_secret=" + Web.UrlEncode(clientSecret));
 			sb.Append("&redirect_uri=" + redirectUrl);
 			sb.Append("&refresh_token=" + refresh_token);
 			sb.Append("&grant_type=refresh_token");

@@ -84,8 +84,8 @@ internal class GitHubOAuth2 : IOAuth2Implementation
     {
         StringBuilder postData = new StringBuilder();
         postData.Append("client_id=" + _clientId);
-        postData.Append("&client_secret=" + _clientSecret);
-        postData.Append("&code=" + code);
+        postData.Append("&client_secret=" + Web.UrlEncode(_clientSecret));
+        postData.Append("&code=" + Web.UrlEncode(code));
         // The Accept header is application/json so that the token endpoint answers in JSON, not
         // form encoding.
         DateTime dtStart = DateTime.Now; string res = Web.HttpWebRequestPost(_oAuthTokenUrl, postData.ToString(), "application/x-www-form-urlencoded", "application/json", null);

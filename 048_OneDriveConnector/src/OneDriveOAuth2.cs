@@ -85,9 +85,9 @@ namespace OneDriveConnector
         {
             var sb = new StringBuilder();
             sb.Append("client_id=" + clientId);
-            sb.Append("&client_secret=" + clientSecret);
+            sb.Append("&client_secret=" + Web.UrlEncode(clientSecret));
             sb.Append("&redirect_uri=" + redirectUrl);
-            sb.Append("&code=" + code);
+            sb.Append("&code=" + Web.UrlEncode(code));
             sb.Append("&grant_type=authorization_code");
 
             // Timing starts before the POST so the tracked duration covers the whole round trip.
@@ -151,7 +151,7 @@ namespace OneDriveConnector
         {
             var sb = new StringBuilder();
             sb.Append("client_id=" + clientId);
-            sb.Append("&client_secret=" + clientSecret);
+            sb.Append("&client_secret=" + Web.UrlEncode(clientSecret));
             sb.Append("&redirect_uri=" + redirectUrl);
             sb.Append("&refresh_token=" + refresh_token);
             sb.Append("&grant_type=refresh_token");

@@ -58,13 +58,13 @@ namespace BitlyConnector
 
         public OAuth2Token ConvertCodeToToken(string code)
         {
-            // Form body is built unencoded; a code or secret containing '&' or '=' would split
-            // into extra fields.
+            // The code and secret are URL encoded, so a value containing '&' or '=' stays one
+            // field.
             var postData = new StringBuilder();
             postData.Append("client_id=" + clientId);
-            postData.Append("&client_secret=" + clientSecret);
+            postData.Append("&client_secret=" + Web.UrlEncode(clientSecret));
             postData.Append("&redirect_uri=" + redirectUrl);
-            postData.Append("&code=" + code);
+            postData.Append("&code=" + Web.UrlEncode(code));
 
             var startTime = DateTime.Now;
             var response = Web.HttpWebRequestPost(oAuthTokenUrl, postData.ToString(), "application/x-www-form-urlencoded", "application/json");
