@@ -71,6 +71,7 @@ namespace Backend.Tests
             Assert.NotEqual("s3cr3t", encrypted.GetSetting("secret"));
             Assert.DoesNotContain("s3cr3t", File.ReadAllText(file));
             Assert.Null(encrypted.GetEncryptedSetting("missing"));
+            Assert.Equal("none", encrypted.GetEncryptedSetting("missing", "none"));
         }
 
         [Fact]

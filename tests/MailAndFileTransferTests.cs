@@ -130,6 +130,19 @@ namespace Backend.Tests
         public void FileTransferUploadsListsAndDownloads(string prefix)
         {
             var ftp = Load("FileTransferConnector");
+            // The log table answers in the user interface's preview only.
+            Func<string> latestLog = () =>
+            {
+                var log = new MemoryRequestAndResponse();
+                var writer = new WebTableWriter(ftp.ConnectorId, "LatestLog", log, eResponseFormat.Json, new DummyLogger(), null);
+                writer.Start();
+                ftp.OnRequestTable(new RequestPackage("LatestLog", eEnvironment.Preview, true, Web.ParseQueryString("", false), writer, new WebServerProgress(),
+                    new AdditionalRequestInfo(null, eRequestType.Sync, "127.0.0.1", false, eResponseFormat.Json)));
+                writer.Finish();
+                return log.Text;
+            };
+            // Asked before any transfer, it asks for one, and the transfers below still log.
+            Assert.Equal("Please run another table first.", Assert.Throws<APIConnectorException>(latestLog).Message);
             var q = $"host={Host}&port={Env(prefix)}&userName={User}&password={Pwd}&";
             var source = Path.Combine(_dir, "sales.csv");
             File.WriteAllText(source, "id,amount\n1,250\n2,75\n");
@@ -145,14 +158,7 @@ namespace Backend.Tests
             Assert.Equal(new[] { "OK", "1" }, new[] { "Status", "FileCount" }.Select(c => (string)Row(ftp, prefix + "Download", q + $"remotePath={Home}/files/{prefix}-*.csv&targetDirectory={target}")[c]));
             Assert.Equal(new[] { prefix + "-sales.csv" }, Column(ftp, prefix + "DownloadAndList", q + $"remotePath={remote}&targetDirectory={target}", "FileName"));
             Assert.Equal("id,amount\n1,250\n2,75\n", File.ReadAllText(Path.Combine(target, prefix + "-sales.csv")));
-            // The log table answers in the user interface's preview only.
-            var log = new MemoryRequestAndResponse();
-            var writer = new WebTableWriter(ftp.ConnectorId, "LatestLog", log, eResponseFormat.Json, new DummyLogger(), null);
-            writer.Start();
-            ftp.OnRequestTable(new RequestPackage("LatestLog", eEnvironment.Preview, true, Web.ParseQueryString("", false), writer, new WebServerProgress(),
-                new AdditionalRequestInfo(null, eRequestType.Sync, "127.0.0.1", false, eResponseFormat.Json)));
-            writer.Finish();
-            Assert.Contains("Logging in as " + User + ".", JArray.Parse(log.Text).Select(row => (string)row["Message"]));
+            Assert.Contains("Logging in as " + User + ".", JArray.Parse(latestLog()).Select(row => (string)row["Message"]));
 
             Assert.Equal($"Path '{Home}/files/missing.csv' does not exist.", (string)Row(ftp, prefix + "Download", q + $"remotePath={Home}/files/missing.csv&targetDirectory={target}")["Status"]);
         }

@@ -123,6 +123,7 @@ namespace Backend.Tests
             var unknown = Rows(klout, "KloutIDFromTwitterScreenName", "TwitterId=nobody").Single();
             Assert.Equal("", (string)unknown["KloutID"]);
             Assert.Contains("404", (string)unknown["status"]);
+            Assert.Contains("404", (string)Rows(klout, "UserInfluenceFromTwitterScreenName", "TwitterId=nobody").Single()["status"]);
         }
 
         [Fact]

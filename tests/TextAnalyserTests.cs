@@ -13,6 +13,7 @@ using APIConnectorInterfaces.Helpers;
 using APIConnectorInterfaces.Interfaces;
 using APIConnectorInterfaces.Interfaces.Connector_Interfaces;
 using APIConnectorInterfaces.Tables_and_Data;
+using APIConnectorWeb.Services;
 using Newtonsoft.Json.Linq;
 using Xunit;
 using static Backend.Tests.WebServiceConnectorTests;
@@ -61,6 +62,12 @@ namespace Backend.Tests
             Assert.Equal(new[] { "r0:1", "r1:-1", "r2:0" }, scored.Select(row => row["rowKey"] + ":" + row["score"]).ToArray());
 
             Assert.Equal("Niche", Assert.Throws<APIConnectorInvalidParameterException>(() => Run(repustate, "Categorise", key + "Niche=casino&" + Text(review))).ParameterKey);
+
+            // The program's file cache keeps each niche's categories of one text apart.
+            const string id = "TextAnalyser_RepustateConnector";
+            var cached = DalnebexApp.CreateNewAPIConnectorWrapper(id, Connectors, ConnectorServicesCfg.Create(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString()), id, null)).Connector;
+            Assert.Equal(new[] { "room", "staff", "price" }, Column(cached, "Categorise", key + "Niche=hotel&" + Text(review), "category"));
+            Assert.Equal(new[] { "crew" }, Column(cached, "Categorise", key + "Niche=airline&" + Text(review), "category"));
         }
 
         [Fact]
