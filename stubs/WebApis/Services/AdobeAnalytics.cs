@@ -1,4 +1,4 @@
-// Stand-in for the Adobe Analytics (Omniture) REST API 1.3/1.4 that 010_AdobeAnalyticsConnector
+// Stand-in for the Adobe Analytics (Omniture) REST API 1.3/1.4 that AdobeAnalyticsConnector
 // calls: POST https://{environment}/admin/{version}/rest/?method=... with a JSON body, signed by an
 // X-WSSE UsernameToken header whose PasswordDigest, base64(sha1(nonce + created + secret)), is
 // checked against the user's secret in data/adobeanalytics.json. It answers the Company,

@@ -1,4 +1,4 @@
-// Stand-in for the AlchemyAPI endpoints that 015_TextAnalyserAlchemyConnector calls on
+// Stand-in for the AlchemyAPI endpoints that TextAnalyser_AlchemyConnector calls on
 // access.alchemyapi.com: GET /calls/info/GetAPIKeyInfo?apikey= and form POSTs (apikey, text,
 // outputMode=xml, sentiment=0|1) to /calls/text/TextGetTextSentiment, TextGetRankedConcepts,
 // TextGetCategory, TextGetRankedKeywords, TextGetLanguage, TextGetEmotion, TextGetRelations and

@@ -1,4 +1,4 @@
-// Stand-in for the Amazon S3 REST API (2006-03-01) that 001_AmazonConnector calls, path style on
+// Stand-in for the Amazon S3 REST API (2006-03-01) that AmazonConnector calls, path style on
 // s3.amazonaws.com (us-east-1) and s3.<region>.amazonaws.com: GET / (ListAllMyBuckets), GET /<bucket>
 // (ListObjects: prefix, marker, max-keys, at most 1000 keys a page, IsTruncated) and GET
 // /<bucket>/<key> (the object). Every request must carry an AWS Signature Version 4 Authorization

@@ -1,4 +1,4 @@
-// Stand-in for the AYLIEN News API v1 endpoints that 002_AYLIENNewsConnector calls on
+// Stand-in for the AYLIEN News API v1 endpoints that AYLIEN_NewsConnector calls on
 // api.newsapi.aylien.com, signed with the X-AYLIEN-NewsAPI-Application-ID and -Key headers:
 // /api/v1/stories (text with AND, OR and NOT; published_at.start/.end; language[]; author.name; id[];
 // per_page; cursor, "*" first, next_page_cursor while more remain; return[] picks the fields),

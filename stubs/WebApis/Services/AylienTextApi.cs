@@ -1,4 +1,4 @@
-// Stand-in for the AYLIEN Text Analysis API endpoints that 003_AYLIENSentimentConnector calls:
+// Stand-in for the AYLIEN Text Analysis API endpoints that AYLIEN_SentimentConnector calls:
 // GET api.aylien.com/api/v1/sentiment (text or url, mode, language) and /api/v1/summarize (title,
 // text or url, sentences_number, sentences_percentage, language), signed with the
 // X-AYLIEN-TextAPI-Application-ID and -Key headers. Answers are XML when the Accept header asks

@@ -1,4 +1,4 @@
-// Stand-in for the Bitly API v3 endpoints that 004_BitlyConnector calls on api-ssl.bitly.com: the
+// Stand-in for the Bitly API v3 endpoints that BitlyConnector calls on api-ssl.bitly.com: the
 // code-for-token exchange of BitlyOAuth2 (POST /oauth/access_token) and, under /v3, user/info,
 // user/link_history (offset, limit, link), link/clicks (a total, or one count per day with
 // unit=day&rollup=false), link/countries, link/referrers, expand and info (shortUrl or hash); its

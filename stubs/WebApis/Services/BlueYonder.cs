@@ -1,4 +1,4 @@
-// Stand-in for the Blue Yonder demand-prediction retrieval API that 005_BlueYonderConnector calls
+// Stand-in for the Blue Yonder demand-prediction retrieval API that BlueYonderConnector calls
 // (GET .../retrieval/DemandPredictions?TenantID=&LocationID=&ProductID=&PredictionDay=). Basic auth
 // is checked against the tenant's users in data/blueyonder.json, the interface version against the
 // Accept media type (application/com.blue-yonder-v1.14.7+xml). Without PredictionDay the answer is

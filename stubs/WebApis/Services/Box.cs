@@ -1,4 +1,4 @@
-// Stand-in for the Box Content API 2.0 endpoints that 028_BoxConnector calls on api.box.com: the
+// Stand-in for the Box Content API 2.0 endpoints that BoxConnector calls on api.box.com: the
 // token endpoint of BoxOAuth2 (POST /oauth2/token: a code for an access and refresh token, and a
 // refresh token for a new pair), and, with the access token as a Bearer header (or access_token in the
 // query), users/me, folders/<id> (info), folders/<id>/items (paged by offset and limit, only the

@@ -1,4 +1,4 @@
-// Stand-in for the Dropbox API v2 endpoints that 023_DropboxConnector calls: the code-for-token
+// Stand-in for the Dropbox API v2 endpoints that DropboxConnector calls: the code-for-token
 // exchange of DropboxOAuth2 (POST api.dropboxapi.com/1/oauth2/token) and, with the token as a Bearer
 // header, users/get_current_account, users/get_space_usage, files/get_metadata (a path or id:),
 // files/list_folder and list_folder/continue (paged by a cursor, "pageSize" entries at most),

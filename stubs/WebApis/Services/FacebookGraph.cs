@@ -1,5 +1,5 @@
-// Stand-in for the Facebook Graph API on graph.facebook.com that 009_part (FacebookFanPagesConnector),
-// 029_FacebookInsightsConnector and the framework's FacebookOAuth2Implementation call: the
+// Stand-in for the Facebook Graph API on graph.facebook.com that FacebookFanPagesConnector,
+// FacebookInsightsConnector and the framework's FacebookOAuth2Implementation call: the
 // code-for-token exchange (GET /oauth/access_token, checking the app's id and secret) and, under an
 // optional version (/v2.8, /v2.9), /me and /{id} with fields (metadata=1 adds the node's type), the
 // edges /{id}/feed (since), /{id}/likes and /{id}/comments (filter toplevel or stream), paged by

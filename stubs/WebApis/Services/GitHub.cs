@@ -1,4 +1,4 @@
-// Stand-in for the GitHub v3 endpoints that 033_GitHubConnector calls: the code-for-token exchange
+// Stand-in for the GitHub v3 endpoints that GitHubConnector calls: the code-for-token exchange
 // of GitHubOAuth2 (POST github.com/login/oauth/access_token) and, on api.github.com with the token
 // as access_token (or an Authorization header), the root, user, user/repos, orgs/:org/repos,
 // repos/:repo/branches, commits (sha: a branch or commit, whose ancestors are listed; since),

@@ -1,4 +1,4 @@
-// Stand-in for the AdWords API v201710 as 035_GoogleAdWordsConnector calls it on adwords.google.com:
+// Stand-in for the AdWords API v201710 as GoogleAdWordsConnector calls it on adwords.google.com:
 // the SOAP services ManagedCustomerService.get (the manager named by clientCustomerId and the accounts
 // under it, with the selector's fields), CustomerService.getCustomers (the accounts the user reaches
 // directly) and ReportDefinitionService.getReportFields (a report type's fields), and the report

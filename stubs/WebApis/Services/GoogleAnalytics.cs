@@ -1,4 +1,4 @@
-// Stand-in for the Google Analytics APIs that 031_APIConnector (GoogleAnalyticsConnector) calls on
+// Stand-in for the Google Analytics APIs that APIConnector (GoogleAnalyticsConnector) calls on
 // www.googleapis.com/analytics/v3: the Management API (accounts, web properties, views (profiles),
 // goals, segments, custom dimensions and metrics, unsampled reports: list, get and insert), the
 // Metadata API (metadata/ga/columns, served without a token as Google does), the Core Reporting

@@ -1,4 +1,4 @@
-// Stand-in for the BigQuery API v2 endpoints that 036_GoogleBigQueryConnector calls on
+// Stand-in for the BigQuery API v2 endpoints that GoogleBigQueryConnector calls on
 // www.googleapis.com/bigquery/v2: projects, projects/{p}/datasets, .../datasets/{d}/tables (paged by
 // maxResults and pageToken), .../tables/{t} (with its schema), POST projects/{p}/queries and GET
 // projects/{p}/queries/{jobId} (the rest of a result, by pageToken). A query runs over the small

@@ -1,4 +1,4 @@
-// Stand-in for the Google Calendar API v3 endpoints that 037_GoogleCalendarConnector calls on
+// Stand-in for the Google Calendar API v3 endpoints that GoogleCalendarConnector calls on
 // www.googleapis.com/calendar/v3: users/me/calendarList, calendars/{id}/events (paged by
 // maxResults, default data's pageSize, and pageToken) and calendars/{id}/events/{eventId}. The
 // calendar id "primary" is the user's own. Requests need an access token from GoogleOAuth.

@@ -1,4 +1,4 @@
-// Stand-in for the DCM/DFA Reporting API v2.8 endpoints that 008_GoogleDFAConnector calls on
+// Stand-in for the DCM/DFA Reporting API v2.8 endpoints that GoogleDFAConnector calls on
 // www.googleapis.com/dfareporting/v2.8: userprofiles, userprofiles/{p}/reports (scope ALL: the
 // account's, MINE: the profile's own; paged by maxResults, default data's pageSize, and pageToken),
 // reports/{r}/run (POST: a new file, kept while the stand-in runs), reports/{r}/files,

@@ -1,4 +1,4 @@
-// Stand-in for the DoubleClick for Publishers API v201708 SOAP services that 038_DoubleClickConnector
+// Stand-in for the DoubleClick for Publishers API v201708 SOAP services that DoubleClickConnector
 // calls on ads.google.com/apis/ads/publisher/v201708: NetworkService.getAllNetworks; ReportService's
 // getSavedQueriesByStatement, runReportJob (a new job), getReportJobStatus (IN_PROGRESS on the first
 // call after the run, COMPLETED from then on) and getReportDownloadUrlWithOptions (a link on

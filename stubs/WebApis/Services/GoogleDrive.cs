@@ -1,4 +1,4 @@
-// Stand-in for what 039_GoogleDriveConnector calls of Google Drive and Sheets:
+// Stand-in for what GoogleDriveConnector calls of Google Drive and Sheets:
 // - Drive API v2 on www.googleapis.com/drive/v2: files (paged by the data's pageSize with
 //   nextLink; q of clauses joined by "and": title = / contains '..', mimeType = '..',
 //   '<id>' in parents, trashed = false), files/{id} (PUT: new title and parents),

@@ -1,4 +1,4 @@
-// Stand-in for the Prediction API v1.6 endpoints that 014_GooglePredictionConnector calls on
+// Stand-in for the Prediction API v1.6 endpoints that GooglePredictionConnector calls on
 // www.googleapis.com/prediction/v1.6/projects/{project}/trainedmodels: POST (insert: trains a
 // classification model at once from its storageDataLocation), list, GET {id} (status and model
 // info), GET {id}/analyze, DELETE {id} and POST {id}/predict. The training files (first column the

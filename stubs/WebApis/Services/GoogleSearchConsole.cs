@@ -1,4 +1,4 @@
-// Stand-in for the Search Console (Webmasters) API v3 endpoints that 040_GoogleSearchConsoleConnector
+// Stand-in for the Search Console (Webmasters) API v3 endpoints that GoogleSearchConsoleConnector
 // calls on www.googleapis.com/webmasters/v3: sites (the user's sites), sites/{siteUrl} (one site) and
 // POST sites/{siteUrl}/searchAnalytics/query. The query's JSON body (startDate, endDate, dimensions,
 // searchType, dimensionFilterGroups, aggregationType, startRow, rowLimit) is applied to the site's

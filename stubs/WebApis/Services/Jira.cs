@@ -1,4 +1,4 @@
-// Stand-in for a JIRA server's REST API v2 as 020_JIRAConnector calls it, on the host name
+// Stand-in for a JIRA server's REST API v2 as JIRAConnector calls it, on the host name
 // jira.garvo.test: myself, project, search (jql with startAt/maxResults paging), issue/{key}/worklog,
 // issue/{key}/comment and issue/{key}?expand=changelog. Basic auth is checked against the users of
 // data/jira.json. The JQL evaluated is clauses joined by AND, each "field op value" with op one of

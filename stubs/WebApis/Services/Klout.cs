@@ -1,4 +1,4 @@
-// Stand-in for the Klout v2 endpoints that 041_KloutConnector calls on api.klout.com, each with a
+// Stand-in for the Klout v2 endpoints that KloutConnector calls on api.klout.com, each with a
 // key argument (any non-empty key is let in): identity.json/twitter?screenName=, identity.json/
 // gp|ig|fb/:id and identity.json/klout/:id/tw (identity lookups), and user.json/:kloutId/score,
 // /topics and /influence. Answers are computed from data/klout.json: the score bucket from the

@@ -1,4 +1,4 @@
-// Stand-in for the MailChimp API 3.0 and the list export API 1.0 that 043_MailChimpConnectorV2 calls,
+// Stand-in for the MailChimp API 3.0 and the list export API 1.0 that MailChimpConnectorV2 calls,
 // on the data-centre hosts of the accounts in data/mailchimp.json (<dc>.api.mailchimp.com, the dc
 // being the suffix of the account's API key). API 3.0 takes "Authorization: apikey <key>", the
 // export takes ?apikey=; a key of another data centre or none is refused with MailChimp's JSON

@@ -1,4 +1,4 @@
-// Stand-in for the MeaningCloud Sentiment Analysis API 2.1 that 019_TextAnalyserMeaningCloudConnecto
+// Stand-in for the MeaningCloud Sentiment Analysis API 2.1 that TextAnalyser_MeaningCloudConnector
 // calls: a form POST to api.meaningcloud.com/sentiment-2.1 with key, txt, of (xml or json), model
 // and lang. The key must be one of data/meaningcloud.txt's keys. The global polarity (score_tag P+,
 // P, NEU, N, N+ or NONE), agreement, subjectivity and confidence are computed from the text with the

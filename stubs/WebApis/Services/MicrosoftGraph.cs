@@ -1,5 +1,5 @@
-// Stand-in for the Microsoft Graph API v1.0 (graph.microsoft.com) as 049_OneDriveConnectorV2,
-// 050_Outlook365Connector and MSGraphOAuth2Implementation call it: /me and /users; the signed-in
+// Stand-in for the Microsoft Graph API v1.0 (graph.microsoft.com) as OneDriveConnectorV2,
+// Outlook365Connector and MSGraphOAuth2Implementation call it: /me and /users; the signed-in
 // user's drives (/me/drives, children and content under /me/drive and /drives/{id}, as OneDrive
 // serves them), /me/drive/search(q='...'), /me/drive/recent and /me/drive/sharedWithMe; Outlook's
 // /me/mailFolders (and a folder's childFolders, by id or well-known name), /me/messages (all or a

@@ -1,4 +1,4 @@
-// A small OData (v2) service on odata.garvo.test/svc, for 046_ODataConnector: the service document
+// A small OData (v2) service on odata.garvo.test/svc, for ODataConnector: the service document
 // (its workspace titled "Default"), $metadata (entity types and sets derived from the data), each
 // entity set of data/odata.json as an Atom feed with $filter (eq, ne, gt, ge, lt, le joined by and
 // or or), $orderby, $select, $skip, $top and $inlinecount, served in pages of "pageSize" entries

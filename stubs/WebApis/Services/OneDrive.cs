@@ -1,4 +1,4 @@
-// Stand-in for the OneDrive API v1.0 (api.onedrive.com) as 048_OneDriveConnector calls it: /drives,
+// Stand-in for the OneDrive API v1.0 (api.onedrive.com) as OneDriveConnector calls it: /drives,
 // the children of a drive's root or of a folder (/drive/root/children, /drive/items/{id}/children,
 // /drives/{id}/root/children, /drives/{id}/items/{id}/children) and a file's content
 // (/drive/items/{id}/content). The drives and their items come from data/onedrive.json; an item's

@@ -1,4 +1,4 @@
-// Stand-in for the Repustate API v3 endpoints that 016_TextAnalyserRepustateConnector calls, with the
+// Stand-in for the Repustate API v3 endpoints that TextAnalyser_RepustateConnector calls, with the
 // API key in the path: GET /v3/{key}/usage.json and form POSTs (text, lang) to score.json,
 // bulk-score.json (text1, text2... and lang1...), chunk.json, topic.json (topics), pos.json,
 // categorize.json (niche), entities.json and detect-language.json. Keys and their monthly allowance,

@@ -1,4 +1,4 @@
-// Stand-in for the Saplo JSON-RPC API that 053_TextAnalyserSaploConnector calls: POST
+// Stand-in for the Saplo JSON-RPC API that TextAnalyser_SaploConnector calls: POST
 // api.saplo.com/rpc/json with one call or an array of calls. auth.accessToken takes an account's
 // api_key and secret_key from data/saplo.json and issues a session token; every later call must give
 // it as ?access_token= (error 595 when unknown, or idle for 10 minutes). The methods the connector

@@ -1,4 +1,4 @@
-// Stand-in for the Sentiment140 API that 054_TextAnalyserSentiment140Connecto calls on
+// Stand-in for the Sentiment140 API that TextAnalyser_Sentiment140Connector calls on
 // api.sentiment140.com: GET /api/classify (text, query) and POST /api/bulkClassifyJson, whose JSON
 // body holds "data" (each item a text, and an id and query when sent) and an optional "language"
 // (en, es or auto). Both need an appid. Each text is scored with the word lists of

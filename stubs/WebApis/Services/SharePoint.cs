@@ -1,5 +1,5 @@
 // Stand-in for SharePoint Online's REST API (/_api) on the team site garvo.sharepoint.com, as
-// 047_Office365Connector and its sign-in Office365OAuth2 call it: web/currentuser (JSON), and as
+// Office365Connector and its sign-in Office365OAuth2 call it: web/currentuser (JSON), and as
 // OData Atom feeds web/webinfos, web/lists, a list (web/lists('id') or Web/Lists(guid'id')) and its
 // items, paged by $top with a $skiptoken next link, a folder's Folders and Files
 // (web/GetFolderByServerRelativeUrl('...')) and a file's content (web/GetFileById('id')/$value).

@@ -1,4 +1,4 @@
-// Stand-in for the Slack Web API methods that 027_SlackConnector calls on slack.com: the code-for-
+// Stand-in for the Slack Web API methods that SlackConnector calls on slack.com: the code-for-
 // token exchange of SlackOAuth2 (POST /api/oauth.access) and, with the token as the token argument,
 // auth.test, users.list, channels.list, groups.list, im.list and channels/groups/im.history
 // (channel, count, latest: the messages older than latest, newest first, with has_more). A token is

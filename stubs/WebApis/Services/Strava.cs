@@ -1,4 +1,4 @@
-// Stand-in for the Strava v3 endpoints that 052_StravaConnector calls on www.strava.com: the code-
+// Stand-in for the Strava v3 endpoints that StravaConnector calls on www.strava.com: the code-
 // for-token exchange of StravaOAuth2 (POST /oauth/token) and, with the token as a Bearer header (or
 // access_token), /api/v3/athlete, athletes/:id (and /stats, /friends, /followers, /koms, /routes),
 // athlete/activities, activities/following, gear/:id, routes/:id and segments/:id/leaderboard

@@ -1,4 +1,4 @@
-// Stand-in for a SugarCRM server's REST API v10 as 026_SugarCRMConnector calls it, on a host of its
+// Stand-in for a SugarCRM server's REST API v10 as SugarCRMConnector calls it, on a host of its
 // own, sugarcrm.garvo.test: the password sign-in (POST /rest/v10/oauth2/token, JSON body) gives an
 // access token for an hour, which every other call must carry in the OAuth-Token header (401
 // otherwise, as for an expired or unknown token); /rest/v10/<Module> lists a module's records of

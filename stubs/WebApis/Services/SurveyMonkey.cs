@@ -1,4 +1,4 @@
-// Stand-in for the SurveyMonkey API v3 that 021_SurveyMonkeyConnector calls on api.surveymonkey.net:
+// Stand-in for the SurveyMonkey API v3 that SurveyMonkeyConnector calls on api.surveymonkey.net:
 // the code-for-token exchange of SurveyMonkeyOAuth2 (POST /oauth/token, checking the client of
 // data/surveymonkey.json) and, under /v3, users/me, surveys, surveys/{id}/details,
 // surveys/{id}/collectors, collectors/{id}/responses/bulk and surveys/{id}/responses/bulk. Lists come

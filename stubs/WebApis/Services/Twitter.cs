@@ -1,4 +1,4 @@
-// Stand-in for the Twitter REST API v1.1 on api.twitter.com that 017_part (TwitterConnector) calls, with
+// Stand-in for the Twitter REST API v1.1 on api.twitter.com that TwitterConnector calls, with
 // its OAuth 1.0a sign-in: POST /oauth/request_token (oauth_callback in the header), GET /oauth/authenticate
 // (the page where the data's "me" user approves, showing a PIN in <code>), POST /oauth/access_token
 // (oauth_verifier in the body). Every call must carry an HMAC-SHA1 signature (RFC 5849: method, URL, oauth_*,

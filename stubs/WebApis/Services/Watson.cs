@@ -1,4 +1,4 @@
-// Stand-in for the Watson Natural Language Understanding endpoint that 013_TextAnalyserWatsonConnector
+// Stand-in for the Watson Natural Language Understanding endpoint that TextAnalyser_WatsonConnector
 // calls: POST gateway.watsonplatform.net/natural-language-understanding/api/v1/analyze with HTTP basic
 // authentication (users in data/text-knowledge.json, watson_users) and a JSON body of text, html or url
 // and the features asked for: categories, concepts (limit), emotion and sentiment (document or

@@ -1,4 +1,4 @@
-// Stand-in for the web sites that 055_WebConnector (the general web connector) reads, on a host of
+// Stand-in for the web sites that WebConnector (the general web connector) reads, on a host of
 // its own, webpages.test: a price list from data/webpages.json as JSON (/products.json, optionally
 // ?category=, and /products-array.json as a bare array), as XML (/products.xml) and as a plain page
 // (/price-list.txt); /login sets a session cookie for a user of the data file, /account answers

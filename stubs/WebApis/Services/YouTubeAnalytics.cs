@@ -1,4 +1,4 @@
-// Stand-in for the YouTube Analytics API v1 reports endpoint that 022_YouTubeAnalyticsConnector
+// Stand-in for the YouTube Analytics API v1 reports endpoint that YouTubeAnalyticsConnector
 // calls (www.googleapis.com/youtube/analytics/v1/reports): the daily figures of
 // data/youtube-analytics.json for the channel in ids (channel==MINE or channel==id), from
 // start-date to end-date, kept by filters (dim==a,b;dim2==c), summed per value of the dimensions

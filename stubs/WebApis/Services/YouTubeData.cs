@@ -1,5 +1,5 @@
-// Stand-in for the YouTube Data API v3 endpoints that 018_YouTubeConnector and
-// 022_YouTubeAnalyticsConnector call on www.googleapis.com/youtube/v3: search (videos or channels
+// Stand-in for the YouTube Data API v3 endpoints that YouTubeConnector and
+// YouTubeAnalyticsConnector call on www.googleapis.com/youtube/v3: search (videos or channels
 // by the words of q, forMine, publishedAfter/Before), videos (in the order of the ids asked, each
 // time it is asked) and channels (by id, or mine=true),
 // activities (home: the subscribed channels', mine, or a channelId's) and commentThreads (by
