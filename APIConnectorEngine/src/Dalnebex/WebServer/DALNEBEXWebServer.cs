@@ -184,12 +184,7 @@ namespace APIConnectorEngine.Dalnebex.WebServer
 							var ageInHours = queryParams[CONSTS.ReservedParameterNames.clearcache_ageInHours];
 
 							var ageInHoursInt = 0;
-							var olderThan = DateTime.Now;
-
-							if (int.TryParse(ageInHours, out ageInHoursInt))
-							{
-								olderThan = olderThan - new TimeSpan(ageInHoursInt, 0, 0);
-							}
+							int.TryParse(ageInHours, out ageInHoursInt);
 
 
 							try
