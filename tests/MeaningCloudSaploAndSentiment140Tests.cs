@@ -21,9 +21,9 @@ namespace Backend.Tests
     /// stubs/WebApis through the program's proxy setting.
     /// </summary>
     [Collection(nameof(WebServiceConnectorTests))]
-    public class TextAnalyserPart2Tests
+    public class MeaningCloudSaploAndSentiment140Tests
     {
-        public TextAnalyserPart2Tests()
+        public MeaningCloudSaploAndSentiment140Tests()
         {
             Injected.GlobalSettingsMgr = new FixedGlobalSettings { UseProxy = true, proxyAddress = Environment.GetEnvironmentVariable("WEBAPIS_PROXY") ?? "127.0.0.1:8877" };
         }
