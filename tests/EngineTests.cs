@@ -63,6 +63,9 @@ namespace Backend.Tests
             plain.DeleteSetting("port");
             Assert.Equal("none", plain.GetSetting("port", "none"));
             Assert.Equal(new[] { "user" }, plain.GetAllKeys().ToArray());
+            // A value the serializer refuses leaves the stored settings as they were.
+            Assert.ThrowsAny<InvalidOperationException>(() => plain.SaveSetting("user", new Uri("http://garvo.test")));
+            Assert.Equal("me\nyou", plain.GetSetting("user"));
 
             var file = Path.Combine(_dir, "enc.xml");
             var encrypted = EncryptedXmlFileSettingsStorer.CreateForTest(file, logger);
@@ -124,6 +127,26 @@ namespace Backend.Tests
                 Assert.Equal(new byte[] { 30, (byte)'A', (byte)'d', (byte)'a', 0 }, resp.Bytes.SkipWhile(b => b != 30).Take(5).ToArray());
                 Assert.Equal(28, resp.Bytes.Last());
             }
+        }
+
+        [Theory]
+        [InlineData(eResponseFormat.Xml)]
+        [InlineData(eResponseFormat.OData)]
+        public void WebTableWriterEscapesMarkupAndKeepsTheEnsuredAndFilteredColumns(eResponseFormat format)
+        {
+            var resp = new MemoryRequestAndResponse();
+            var writer = new WebTableWriter("Conn", "People", resp, format, new DummyLogger(), null, new[] { "extra" }, new[] { "name", "extra" });
+            var dt = new DataTable();
+            dt.Columns.Add("name");
+            dt.Columns.Add("note");
+            dt.Rows.Add("<b>Ada</b> & Bo", "x");
+            writer.Start();
+            writer.WriteTable(dt, null);
+            writer.Finish();
+
+            var cells = System.Xml.Linq.XDocument.Parse(resp.Text).Descendants().Where(e => e.Parent?.Name.LocalName is "row" or "properties").ToList();
+            Assert.Equal(new[] { "name", "extra" }, cells.Select(e => e.Name.LocalName));
+            Assert.Equal("<b>Ada</b> & Bo", cells[0].Value);
         }
 
         [Fact]

@@ -70,16 +70,18 @@ namespace APIConnectorEngine.Dalnebex
     private void SaveSettings(ConfigSettings settings)
     {
       // OpenWrite does not truncate, so SetLength(0) is needed; otherwise a shorter document would
-      // leave old bytes at the end of the file.
+      // leave old bytes at the end of the file. The document is built in memory first, so a value
+      // that cannot be serialized throws before the file is truncated.
       using (FileStream fs=File.OpenWrite(this.SettingsFilePath))
       {
-        using (XmlWriter writer=XmlWriter.Create(fs,XML_WRITER_SETTINGS))
+        var ms=new MemoryStream();
+        using (XmlWriter writer=XmlWriter.Create(ms,XML_WRITER_SETTINGS))
         {
-          // Reset to zero length
-          fs.SetLength(0);
-
           _serializer.Serialize(writer,settings);
         }
+        // Reset to zero length
+        fs.SetLength(0);
+        ms.WriteTo(fs);
       }
     }
 

@@ -276,7 +276,7 @@ namespace APIConnectorEngine.Dalnebex.WebServer
 							}
 						}
 
-						if (!formatFromConnector)
+						if (!formatFromConnector && !string.IsNullOrEmpty(formatStr))
 						{
 							if (formatStr.EXT_AreSameLetters("qvx", ignoreCase: true))
 							{

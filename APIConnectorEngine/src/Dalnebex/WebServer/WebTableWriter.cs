@@ -258,24 +258,24 @@ namespace APIConnectorEngine.Dalnebex.WebServer
                     dtThis = _dtFirst;
                 }
                 //  To clarify, we put this AFTER the second pass gets the _dtFirst processed into the new datatable
-                //    so the first datatable will always have at least as many columns
+                //    and apply it to dtThis, the table that is written, so the first datatable will always have at least as many columns
                 foreach (var colName in _ensureColumns)
                 {
-                    if (!dt.Columns.Contains(colName))
-                        dt.Columns.Add(colName);
+                    if (!dtThis.Columns.Contains(colName))
+                        dtThis.Columns.Add(colName);
                 }
 
                 if (_filterColumns.Count > 0)
                 {
                     List<string> removeCols = new List<string>();
-                    foreach (DataColumn dc in dt.Columns)
+                    foreach (DataColumn dc in dtThis.Columns)
                     {
                         if (!_filterColumns.Contains(dc.ColumnName))
                         {
                             removeCols.Add(dc.ColumnName);
                         }
                     }
-                    removeCols.ForEach(a => dt.Columns.Remove(a));
+                    removeCols.ForEach(a => dtThis.Columns.Remove(a));
                 }
 
                 callOnBeforeFirstWrite();
@@ -424,7 +424,7 @@ namespace APIConnectorEngine.Dalnebex.WebServer
                     string colName = dc.ColumnName;
                     string colValue = dr[dc].ToString();
                     //  Replace invalid chars first!
-                    colValue = colValue.Replace("&", "&amp;");
+                    colValue = colValue.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;");
                     colValue = Helpers.Xml.CleanInvalidXmlChars(colValue);
 
                     DataColumnTag dct = dc.EXT_GetDataColumnTag();
@@ -537,7 +537,7 @@ namespace APIConnectorEngine.Dalnebex.WebServer
                 foreach (DataColumn dc in dt.Columns)
                 {
                     string colValue = dr[dc].ToString();
-                    colValue = colValue.Replace("&", "&amp;");
+                    colValue = colValue.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;");
                     sb.Append(string.Format(@"<{0}>{1}</{0}>", dc.ColumnName, colValue));
                 }
                 sb.Append(Environment.NewLine);
