@@ -83,12 +83,15 @@ namespace Backend.Tests
             Assert.Contains("Tech", Column(Rows(saplo, "ListGroups", keys), "name"));
             Assert.Equal("0.6", one("TextRelatedGroups", c + "Saplo_text_id=2", "relevance"));
             Assert.Equal(new[] { "2", "3" }, Column(Rows(saplo, "CollectionRelatedGroups", keys + c + "Saplo_text_id=1"), "text_id"));
+            Assert.Equal(new[] { "2", "3" }, Column(Rows(saplo, "CollectionRelatedGroups", keys + c + "Saplo_ext_text_id=news-2"), "text_id"));
+            Assert.Equal("1101", Assert.Throws<APIConnectorException>(() => Rows(saplo, "CollectionRelatedGroups", keys + "Saplo_collection_id=99&Saplo_text_id=1")).APIErrorCode);
 
             var model = c + "Saplo_model_id=1&";
             Assert.Equal("negative", one("TextPredict", model + "Saplo_text_id=1&Saplo_target_word=volvo", "value"));
             Assert.Equal(new[] { "1", "-1" }, Column(Rows(saplo, "CollectionPredict", keys + model + "Saplo_text_id=2"), "value_numeric"));
+            Assert.Equal("1501", Assert.Throws<APIConnectorException>(() => Rows(saplo, "CollectionPredict", keys + c + "Saplo_model_id=99")).APIErrorCode);
 
-            var added = Rows(saplo, "AddText", keys + c + "text=rows", "rowKey=a&text=Volvo rose.&" + c, "rowKey=b&text=IKEA won.&textId=n5&" + c);
+            var added = Rows(saplo, "AddText", keys + c + "text=rows", "rowKey=a&text=Volvo rose.&" + c, "rowKey=b&text=IKEA won.&Saplo_ext_text_id=n5&" + c);
             Assert.Equal(new[] { "a:4:", "b:5:n5" }, added.Select(row => row["rowKey"] + ":" + row["text_id"] + ":" + row["ext_text_id"]));
 
             Assert.Equal("true", one("DeleteGroup", g, "success"));
@@ -96,8 +99,9 @@ namespace Backend.Tests
             Assert.Contains("News", Column(Rows(saplo, "ListCollections", keys), "name"));
             Assert.Equal("true", one("DeleteCollection", c, "success"));
 
+            // The token cached for the first key and secret is not lent to another secret.
             Assert.StartsWith("Error returned when establishing access token", Assert.Throws<APIConnectorException>(() =>
-                Rows(Load("TextAnalyser_SaploConnector"), "Account", "Saplo_APIKey=saplo-key-1&Saplo_SecretKeyEncrypted=wrong")).Message);
+                Rows(saplo, "Account", "Saplo_APIKey=saplo-key-1&Saplo_SecretKeyEncrypted=wrong")).Message);
         }
     }
 }

@@ -247,7 +247,7 @@ namespace TextAnalyser_SaploConnector
                                 text = a["text"],
                                 collectionId = a[pCollectionId.Name],
                                 rowKey = a[CONSTS.ReservedParameterNames.rowKey],
-                                extTextId = a["textId"]
+                                extTextId = a[pExtTextId.Name]
                             });
                     saplo_addTextBatch(access_token, args, r.Progress, r.Environment, r);
                 }
@@ -262,7 +262,7 @@ namespace TextAnalyser_SaploConnector
             }
             else if (tableName == "CollectionRelatedGroups")
             {
-                saplo_collection_related_groups(access_token, textId, collectionId, r.Progress, r.Environment, r.QueryParams, r);
+                saplo_collection_related_groups(access_token, minTextId, collectionId, r.Progress, r.Environment, r.QueryParams, r);
             }
             else if (tableName == "TextGet")
             {
@@ -310,9 +310,10 @@ namespace TextAnalyser_SaploConnector
         
         private DateTime? _saplo_accessTokenLastAccessed = null;
         private string _saplo_currentAccessToken = null;
+        private string _saplo_currentAccessTokenKeys = null;
 
         /// <summary>
-        /// Returns a cached access token or requests a new one with the key and secret. Any error
+        /// Returns the access token cached for the same key and secret or requests a new one. Any error
         /// node in the reply is thrown as an APIConnectorException with its raw inner XML. This
         /// method does not set the last-accessed time; only saplo_post does, so a fresh token
         /// starts its 9 minute window at the first real call.
@@ -321,7 +322,7 @@ namespace TextAnalyser_SaploConnector
         {
             if (_saplo_accessTokenLastAccessed.HasValue)
             {
-                if (((DateTime.Now - _saplo_accessTokenLastAccessed).Value.TotalMinutes <= 9.0) && !string.IsNullOrEmpty(_saplo_currentAccessToken))
+                if (((DateTime.Now - _saplo_accessTokenLastAccessed).Value.TotalMinutes <= 9.0) && !string.IsNullOrEmpty(_saplo_currentAccessToken) && _saplo_currentAccessTokenKeys == Saplo_APIKey + "\n" + Saplo_APISecret)
                 {
                     return _saplo_currentAccessToken;
                 }
@@ -341,6 +342,7 @@ namespace TextAnalyser_SaploConnector
             // line throws a NullReferenceException rather than a connector error.
             var access_token = doc.SelectSingleNode("DATA/result/access_token").InnerText;
             _saplo_currentAccessToken = access_token;
+            _saplo_currentAccessTokenKeys = Saplo_APIKey + "\n" + Saplo_APISecret;
             return _saplo_currentAccessToken;
         }
 
@@ -586,8 +588,8 @@ namespace TextAnalyser_SaploConnector
         /// <summary>
         /// Pages through collection.relatedGroups 100 at a time, starting at min_text_id. Each next
         /// page starts one past the text_id of the last node in the page. The loop stops on cancel
-        /// or on an empty page. min_text_id must parse as an int or int.Parse throws. The reply is
-        /// not checked for errors, so an error reply yields zero nodes and ends the loop quietly.
+        /// or on an empty page. min_text_id must parse as an int or int.Parse throws. An error
+        /// reply is thrown by saplo_checkForErrors.
         /// </summary>
         private void saplo_collection_related_groups(string access_token, string min_text_id, string collection_id, IProgress progress, eEnvironment environment, NameValueCollection queryParams, RequestPackage r)
         {
@@ -598,6 +600,7 @@ namespace TextAnalyser_SaploConnector
                 Logger.Trace(this, "About to run collection.relatedGroups from id = " + min_text);
                 string command = @"{""method"":""collection.relatedGroups"",""params"":{""limit"":" + 100 + @", ""collection_id"":" + collection_id + @",""min_text_id"":" + min_text + @", ""wait"":60},""id"":0}";
                 var json = saplo_post(command, access_token, r);
+                saplo_checkForErrors(json, command);
                 var nList = DataHelper.ConvertJsonToXml(json).SelectNodes("//related_groups");
                 Logger.Trace(this, nList.Count + " results returned from collection.relatedGroups");
                 totalResultsSoFar += nList.Count;
@@ -617,8 +620,8 @@ namespace TextAnalyser_SaploConnector
 
         /// <summary>
         /// Pages through collection.predict 1000 at a time and tags every row with status OK. The
-        /// loop ends on cancel or an empty page, and error replies also end it silently because the
-        /// reply is not checked. The first page starts at min_text_id.
+        /// loop ends on cancel or an empty page; an error reply is thrown by saplo_checkForErrors.
+        /// The first page starts at min_text_id.
         /// </summary>
         private void saplo_collection_predict(string access_token, string min_text_id, string collection_id, string model_id, string target_word, IProgress progress, RequestPackage r)
         {
@@ -630,6 +633,7 @@ namespace TextAnalyser_SaploConnector
                 Logger.Trace(this, "About to run collection.predict from id = " + min_text);
                 string command = @"{""method"":""collection.predict"",""params"":{""limit"":" + limit + @", ""collection_id"":" + collection_id + @",""min_text_id"":" + min_text + @",""model_id"":" + model_id + @", ""target_word"":""" + DataHelper.EncodeJsString(target_word) + @""", ""wait"":60},""id"":0}";
                 var json = saplo_post(command, access_token, r);
+                saplo_checkForErrors(json, command);
                 var nList = DataHelper.ConvertJsonToXml(json).SelectNodes("DATA/result/predictions");
                 Logger.Trace(this, nList.Count + " results returned from collection.predict");
                 totalResultsSoFar += nList.Count;
