@@ -78,6 +78,11 @@ namespace Backend.Tests
             Assert.Equal(new[] { "l1:Gmail" }, JArray.Parse(Run(mailChimp, "MemberInfo", key + "listId=l1&email=Ann@Example.com")).Select(m => m["list_id"] + ":" + m["member_email_client"]));
             Assert.Equal(new[] { "l2" }, Column(mailChimp, "MemberInfo", key + "listId=l2&email=dee@example.com", "list_id"));
 
+            // The program's file cache keeps one email's member records in two lists apart.
+            const string id = "MailChimpConnectorV2";
+            var cached = DalnebexApp.CreateNewAPIConnectorWrapper(id, Connectors, APIConnectorWeb.Services.ConnectorServicesCfg.Create(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString()), id, null)).Connector;
+            Assert.Equal(new[] { "Gmail", "Outlook" }, new[] { "l1", "l2" }.Select(list => Column(cached, "MemberInfo", key + "listId=" + list + "&email=ann@example.com", "member_email_client").Single()));
+
             Assert.Contains("(401) Unauthorized", Column(mailChimp, "CanAuthenticate", "APIKeyEncrypted=0000000000-us7", "error_message")[0]);
         }
 

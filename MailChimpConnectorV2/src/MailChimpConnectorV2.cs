@@ -409,9 +409,9 @@ namespace MailChimpConnectorV2
 		            // hex characters. ToLower depends on the current culture, and ASCII encoding
 		            // turns any non-ASCII character into '?', which changes the hash.
 		            var hashedEmail = md5(inputs.email.ToLower());
-		            // The member cache key holds the email hash but not the list id, so the same
-		            // email in two lists maps to one cache entry.
-		            var baseCacheKey = $"{CACHE_VERSION}_{r.TableName}_{hashedEmail}";
+		            // The member cache key holds the list id and the email hash, so the same
+		            // email in two lists maps to two cache entries.
+		            var baseCacheKey = $"{CACHE_VERSION}_{r.TableName}_{inputs.listId}_{hashedEmail}";
 		            runAPIRequest1(mailChimpAPIKey, r, $"lists/{inputs.listId}/members/{hashedEmail}", null, "DATA", SELS.MEMBER_INFO, baseCacheKey);
 		            break;
 	            }
