@@ -86,6 +86,8 @@ namespace Backend.Tests
             Assert.Contains(subject, Column(imap, "MessageHeaders", q, "HeaderValue"));
             Assert.Equal("Reload finished at 06:00.", Run(imap, "MessageGetAttachmentAsText", q + "AttachmentFileName=notes.txt", eResponseFormat.Raw));
             Assert.Equal("Reload finished at 06:00.", Run(imap, "MessageGetAttachmentAsBinary", q + "AttachmentFileName=notes.txt", eResponseFormat.Raw));
+            foreach (var table in new[] { "MessageGetAttachmentAsText", "MessageGetAttachmentAsBinary" })
+                Assert.Equal("Attachment other.txt Not Found", Assert.Throws<APIConnectorException>(() => Run(imap, table, q + "AttachmentFileName=other.txt", eResponseFormat.Raw)).Message);
             var saved = Path.Combine(_dir, "saved.txt");
             Assert.Equal(new[] { "OK" }, Column(imap, "MessageDownloadAttachment", q + "AttachmentFileName=notes.txt&TargetPath=" + saved, "Status"));
             Assert.Equal("Reload finished at 06:00.", File.ReadAllText(saved));

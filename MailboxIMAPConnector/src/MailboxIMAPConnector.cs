@@ -1030,6 +1030,7 @@ namespace MailboxIMAPConnector
         private static void MessageDownloadAttachmentAsText(Inputs i, RequestPackage r, AttachmentCollection atts)
         {
             var att = atts.FirstOrDefault(a => a.FileName == i.attachmentFileName);
+            if (att == null) throw new APIConnectorException("Attachment " + i.attachmentFileName + " Not Found");
 
             using (var ms = new MemoryStream())
             {
@@ -1047,6 +1048,7 @@ namespace MailboxIMAPConnector
         private void MessageDownloadAttachmentAsBinary(Inputs i, RequestPackage r, AttachmentCollection atts)
         {
             var att = atts.FirstOrDefault(a => a.FileName == i.attachmentFileName);
+            if (att == null) throw new APIConnectorException("Attachment " + i.attachmentFileName + " Not Found", this);
 
             if (r.Environment == eEnvironment.Preview)
             {
