@@ -651,10 +651,14 @@ namespace DoubleClickConnector
 
 
             // rw_pout starts as COMPLETED, but the status call above always overwrites it before
-            // this test. No terminal status other than COMPLETED ends this loop; only cancellation
+            // this test. COMPLETED ends this loop and FAILED throws; otherwise only cancellation
             // or the time limit does.
             while (rw_pout != ReportJobStatus.COMPLETED)
             {
+                if (rw_pout == ReportJobStatus.FAILED)
+                {
+                    throw new APIConnectorException("Report (" + jobId + ") failed.", this);
+                }
 
                 if (wait <= maxWait)
                 {
