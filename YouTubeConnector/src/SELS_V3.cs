@@ -68,7 +68,7 @@ namespace YouTubeConnector
             new SelectorXPath() { XPath = "id", Name = "id", Type = eDataType.DB_String },
             new SelectorXPath() { XPath = "snippet/title", Name = "title", Type = eDataType.DB_String },
             new SelectorXPath() { XPath = "snippet/description", Name = "description", Type = eDataType.DB_String },
-            new SelectorXPath() { XPath = "statistics/viewCount", Name = "viewCount", Type = eDataType.DB_Int },
+            new SelectorXPath() { XPath = "statistics/viewCount", Name = "viewCount", Type = eDataType.Int64 },
             new SelectorXPath() { XPath = "statistics/likeCount", Name = "likeCount", Type = eDataType.DB_Int },
             new SelectorXPath() { XPath = "statistics/dislikeCount", Name = "dislikeCount", Type = eDataType.DB_Int },
             new SelectorXPath() { XPath = "statistics/commentCount", Name = "commentCount", Type = eDataType.DB_Int },
@@ -112,7 +112,7 @@ namespace YouTubeConnector
         {
             new SelectorXPath() { XPath = "kind", Name = "kind", Type = eDataType.DB_String },
             new SelectorXPath() { XPath = "id", Name = "id", Type = eDataType.DB_String },
-            new SelectorXPath() { XPath = "statistics/viewCount", Name = "viewCount", Type = eDataType.DB_Int },
+            new SelectorXPath() { XPath = "statistics/viewCount", Name = "viewCount", Type = eDataType.Int64 },
             new SelectorXPath() { XPath = "statistics/commentCount", Name = "commentCount", Type = eDataType.DB_Int },
             new SelectorXPath() { XPath = "statistics/subscriberCount", Name = "subscriberCount", Type = eDataType.DB_Int },
             new SelectorXPath() { XPath = "statistics/hiddenSubscriberCount", Name = "hiddenSubscriberCount", Type = eDataType.DB_Boolean },
